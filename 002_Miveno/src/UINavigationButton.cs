@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+public class UINavigationButton : Button {
+    [SerializeField] private PanelID OpenPanelOnClick;
+    [SerializeField] private bool CloseOpenWindows;
+
+    public override void OnPointerClick(PointerEventData eventData) { 
+        // The base call runs the Button's onClick listeners before the panel-open event is
+        // dispatched.
+        base.OnPointerClick(eventData);
+        EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.OpenUIPanel,new OpenPanelEventArgs(OpenPanelOnClick, null, CloseOpenWindows));
+    }
+}
