@@ -59,6 +59,8 @@ namespace Miveno.Chatbots.Team.Core
                 buf = new Buffer { Count = count, Parts = new byte[count][], Received = 0 };
                 _buffers[turnId] = buf;
             }
+            // A later part may declare a larger count; its index is checked against the stored one.
+            if (index >= buf.Count) return false;
             // A duplicate index keeps the first copy and is not counted again, so Received never
             // exceeds Count.
             if (buf.Parts[index] == null)

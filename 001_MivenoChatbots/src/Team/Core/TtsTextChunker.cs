@@ -80,8 +80,8 @@ namespace Miveno.Chatbots.Team.Core
                 while (end < text.Length && IsClosingMark(text[end])) end++;
 
                 // Only break when followed by whitespace or end of text (avoids
-                // splitting "3.14" or mid-token punctuation).
-                if (end < text.Length && !char.IsWhiteSpace(text[end])) continue;
+                // splitting "3.14" or mid-token punctuation); a newline always breaks.
+                if (c != '\n' && end < text.Length && !char.IsWhiteSpace(text[end])) continue;
 
                 // Require the next non-whitespace char to start a new sentence
                 // (uppercase / not lowercase continuation), unless it's a newline.
