@@ -1,0 +1,7 @@
+/// <summary>
+/// Events about one object, sent with its instance id.
+/// </summary>
+public enum ELocalEvent
+{
+    PlayerObjectSetupCompleted
+}
