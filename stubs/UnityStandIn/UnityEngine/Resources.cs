@@ -1,10 +1,8 @@
 // Stand-in of Unity's UnityEngine.Resources: registered assets, then JSON settings assets under 002_Miveno/Resources.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityStandIn;
 
@@ -18,6 +16,11 @@ namespace UnityEngine
     public static partial class Resources
     {
         static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
+
+        static Resources()
+        {
+            JsonUtility.ReferenceResolver = ResolveReference;
+        }
 
         public static string Folder => Path.Combine(Engine.ProjectRoot, "002_Miveno", "Resources");
 
@@ -120,70 +123,23 @@ namespace UnityEngine
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(t, true);
             so.name = Path.GetFileNameWithoutExtension(file);
             s_loaded[rel] = so;
-            List<KeyValuePair<FieldInfo, JToken>> refs = new List<KeyValuePair<FieldInfo, JToken>>();
-            foreach (JProperty p in json.Properties().ToList())
-            {
-                FieldInfo f = FindField(t, p.Name);
-                if (f != null && IsObjectRef(f.FieldType) && (p.Value.Type == JTokenType.String || p.Value.Type == JTokenType.Array))
-                {
-                    refs.Add(new KeyValuePair<FieldInfo, JToken>(f, p.Value));
-                    p.Remove();
-                }
-            }
             JsonUtility.FromJsonOverwrite(json.ToString(), so);
-            foreach (KeyValuePair<FieldInfo, JToken> r in refs)
-            {
-                r.Key.SetValue(so, Resolve(r.Key.FieldType, r.Value));
-            }
             ScriptableObject.s_all.Add(so);
             Messages.Call(so, "Awake");
             Messages.Call(so, "OnEnable");
             return so;
         }
 
-        static FieldInfo FindField(Type t, string name)
+        /// <summary>JsonUtility's reference hook: a string names an asset; {"instanceID":n} is a live object.</summary>
+        internal static object ResolveReference(JToken token, Type type)
         {
-            for (; t != null && t != typeof(object); t = t.BaseType)
+            if (token.Type == JTokenType.String)
             {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return f;
-                }
+                return LoadByName((string)token, type);
             }
-            return null;
-        }
-
-        static Type ElementType(Type t) => t.IsArray ? t.GetElementType()
-            : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
-
-        static bool IsObjectRef(Type t) => typeof(Object).IsAssignableFrom(ElementType(t) ?? t);
-
-        static object Resolve(Type fieldType, JToken value)
-        {
-            Type et = ElementType(fieldType);
-            if (et == null)
-            {
-                return value.Type == JTokenType.String ? LoadByName((string)value, fieldType) : null;
-            }
-            List<Object> items = value.Type == JTokenType.Array
-                ? value.Select(v => v.Type == JTokenType.String ? LoadByName((string)v, et) : null).ToList()
-                : new List<Object> { LoadByName((string)value, et) };
-            if (fieldType.IsArray)
-            {
-                Array a = Array.CreateInstance(et, items.Count);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    a.SetValue(items[i], i);
-                }
-                return a;
-            }
-            IList list = (IList)Activator.CreateInstance(fieldType);
-            foreach (Object o in items)
-            {
-                list.Add(o);
-            }
-            return list;
+            int id = token.Type == JTokenType.Object && token["instanceID"] != null ? (int)token["instanceID"] : 0;
+            return id == 0 ? null : Object.FindAll(type, true).FirstOrDefault(o => o.GetInstanceID() == id)
+                ?? s_loaded.Values.FirstOrDefault(o => o.GetInstanceID() == id && type.IsInstanceOfType(o));
         }
 
         /// <summary>Loads by Resources path, else by asset name anywhere under the Resources folder.</summary>

@@ -24,6 +24,11 @@ namespace UnityStandIn
         static int s_background;
         static float s_fixedAccumulator;
 
+        static Engine()
+        {
+            JsonUtility.ReferenceResolver = Resources.ResolveReference;
+        }
+
         /// <summary>Runs after each frame (after destroys); later libraries hook SyncVar checks and the like here.</summary>
         public static event Action AfterFrame;
 
@@ -106,6 +111,7 @@ namespace UnityStandIn
             QuitRequested = false;
             Time.ResetClock();
             Input.ResetState();
+            UnityEngine.EventSystems.EventSystem.ResetState();
             Assets.Clear();
             OnReset?.Invoke();
         }
