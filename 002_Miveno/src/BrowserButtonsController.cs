@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 /// Wires the browser panel buttons to a CanvasWebViewPrefab; each navigation call assumes
 /// webBrowser.WebView is already initialized.
 /// </summary>
-public class BrowserButtonsController : MonoBehaviour
+public partial class BrowserButtonsController : MonoBehaviour
 {
 
     [SerializeField] private Button BrowserEasyAccessMoodle;

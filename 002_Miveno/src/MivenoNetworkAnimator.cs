@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AYellowpaper.SerializedCollections;
-using Miveno.Chatbots.Team.Configuration;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Animations;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 using com.convalise.UnityMaterialSymbols;
 
 public class PodiumControlPanelUI : MonoBehaviour

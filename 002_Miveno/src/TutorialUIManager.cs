@@ -1,6 +1,6 @@
 using UnityEngine;
 
-    public class TutorialUIManager : _Miveno.Scripts.UI.UIWindow
+    public class TutorialUIManager : UIWindow
     {
         /// <summary>
         /// Holds the most recently awoken instance; a later one replaces it.

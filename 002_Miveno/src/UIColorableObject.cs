@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using _Miveno.Scripts.AssetLibrary;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WebSocketSharp;
 
@@ -288,7 +287,7 @@ public class UIColorableObject : UIColorableItem
         SetObjectNameText(assetLibraryObj.DisplayName, name);
         
         // Every category other than Raumdesign is looked up in the Materialien list.
-        string category = assetLibraryObj.assetLibraryCategory == AssetLibraryCategory.Raumdesign ? "RaumdesignObjekteContent" : "MaterialienObjekteContent";
+        string category = assetLibraryObj.assetLibraryCategory == AssetLibraryCategory.Raumdesign_Objekte ? "RaumdesignObjekteContent" : "MaterialienObjekteContent";
 
         return "UI/UI Canvas/AssetLibraryUI/AssetLibraryUIWindow/Background/Scroll View/Viewport/" + 
                category + "/" + name + "_Preview";

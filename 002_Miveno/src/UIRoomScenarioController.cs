@@ -2,9 +2,6 @@ using System;
 using _Miveno.Scripts;
 using _Miveno.Scripts.AssetLibrary;
 using _Miveno.Scripts.UI;
-using Miveno.UI.NET;
-using DefaultNamespace;
-using PlayerBox;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.AI;
 using Mirror;
 using System;
 using System.Linq;
@@ -560,12 +559,12 @@ namespace _Miveno.Scripts.AssetLibrary
                     }
                     return true;
 
-                case Miveno.Chatbots.Team.Core.MarkerRoute.Team:
+                case Miveno.Chatbots.Team.Core.MarkerRoute.LocalTeam:
                     AvatarChatHintBadge.Hide();
                     team.AskTeam(GetTeamId(), prompt);
                     return true;
 
-                case Miveno.Chatbots.Team.Core.MarkerRoute.Chatbot:
+                case Miveno.Chatbots.Team.Core.MarkerRoute.LocalSingle:
                     AvatarChatHintBadge.Hide();
                     chatbot.SubmitPrompt(prompt);
                     return true;
@@ -840,7 +839,7 @@ namespace _Miveno.Scripts.AssetLibrary
             if (IsMyID(hitObject) && databaseFile.IsValidDatabaseFile() && Input.GetMouseButtonDown(0))
             {
                 DatabaseFileAccessManager.Instance.GetWebbrowser().WebView.LoadUrl(databaseFile.GetFileUrl());
-                browserBtnController.Instance.OnTransferButtonClicked();
+                BrowserButtonsController.Instance.OnTransferButtonClicked();
             }
         }
 

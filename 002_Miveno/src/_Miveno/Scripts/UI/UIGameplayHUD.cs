@@ -256,12 +256,12 @@ namespace _Miveno.Scripts.UI
 
             announcementButton.enabled = MainManager.Instance.HasAnnouncementRights();
 
-            var voiceManager = DissonanceVoiceManager.Instance;
+            var voiceManager = VoiceChatManager.Instance;
             // With no voice manager, the icons keep whatever sprites they already had.
             if (voiceManager != null)
             {
-                OnMicStateChanged(voiceManager.IsMuted);
-                OnAnnouncementStateChanged(voiceManager.IsAnnouncementActive);
+                OnMicStateChanged(voiceManager.GetOwnMuteStatus());
+                OnAnnouncementStateChanged(!voiceManager.SpatialAudio);
             }
         }
 
@@ -346,13 +346,13 @@ namespace _Miveno.Scripts.UI
 
         private void ToggleMicrophone()
         {
-            if (DissonanceVoiceManager.Instance != null)
+            if (VoiceChatManager.Instance != null)
             {
-                DissonanceVoiceManager.Instance.ToggleMute();
+                VoiceChatManager.Instance.ToggleOwnMuteState();
             }
             else
             {
-                Debug.LogError("DissonanceVoiceManager not found!");
+                Debug.LogError("VoiceChatManager not found!");
             }
         }
 
@@ -367,9 +367,9 @@ namespace _Miveno.Scripts.UI
 
         private void ToggleAnnouncement()
         {
-            if (DissonanceVoiceManager.Instance != null)
+            if (VoiceChatManager.Instance != null)
             {
-                DissonanceVoiceManager.Instance.ToggleAnnouncement();
+                VoiceChatManager.Instance.ToggleAnnouncementState();
             }
         }
 

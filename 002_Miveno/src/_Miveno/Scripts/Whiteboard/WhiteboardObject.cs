@@ -102,7 +102,7 @@ namespace _Miveno.Scripts.Whiteboard
             }
 
             // Parse the JSON response
-            Media media = JsonConvert.DeserializeObject<Media>(webRequest.downloadHandler.text);
+            MediaObject media = JsonConvert.DeserializeObject<MediaObject>(webRequest.downloadHandler.text);
             
             // Assign the content URL from the parsed JSON response
             contentUrl = Config.Instance.NetworkSettings.url + "/" + media.contentUrl;

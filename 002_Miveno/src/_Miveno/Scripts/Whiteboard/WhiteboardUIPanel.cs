@@ -1,6 +1,5 @@
 using System.Collections;
 using _Miveno.Scripts.AssetLibrary;
-using _Miveno.Scripts.Database.DatabaseFileBrowser;
 using _Miveno.Scripts.UI;
 using Miveno;
 using DG.Tweening;

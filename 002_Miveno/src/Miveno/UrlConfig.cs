@@ -1,0 +1,10 @@
+namespace Miveno
+{
+    /// <summary>
+    /// Avatar download URL settings of the UserAvatarManager (not read yet).
+    /// </summary>
+    [System.Serializable]
+    public class UrlConfig
+    {
+    }
+}
