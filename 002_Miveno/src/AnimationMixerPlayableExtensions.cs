@@ -1,4 +1,5 @@
 using UnityEngine.Animations;
+using UnityEngine.Playables;
 
 /// <summary>
 /// Input helpers for animation mixers.
