@@ -15,3 +15,69 @@ public class UserSettings
 {
     public string userSettings;
 }
+
+/// <summary>
+/// Holds the signed-in user's profile, loaded at start, and the rights that follow from the
+/// role: admins and professors may do everything, users all but speaking to everyone.
+/// </summary>
+public class MainManager : MonoBehaviour
+{
+    public static MainManager Instance;
+
+    public UserProfileSettings UserProfileSettings;
+
+    public bool isFirstTimeUser;
+
+    private void Awake()
+    {
+        Instance = this;
+        UserProfileSettings = new UserProfileSettings();
+        // Read before anything saves the profile for the first time.
+        isFirstTimeUser = UserProfileSettings.IsFirstTimeUser();
+        UserProfileSettings.Load();
+    }
+
+    /// <summary>
+    /// Enters the room. The network side comes with the room; until then nothing is joined.
+    /// </summary>
+    public void JoinGame()
+    {
+    }
+
+    /// <summary>
+    /// Leaves the room. The network side comes with the room; until then nothing is left.
+    /// </summary>
+    public void DisconnectGame()
+    {
+    }
+
+    public bool HasPrefabRights()
+    {
+        return IsSignedIn();
+    }
+
+    public bool HasVoiceChatRights()
+    {
+        return IsSignedIn();
+    }
+
+    public bool HasAnnouncementRights()
+    {
+        return IsTeacher();
+    }
+
+    public bool HasEmoteRights()
+    {
+        return IsSignedIn();
+    }
+
+    private bool IsTeacher()
+    {
+        return UserProfileSettings.role == "ROLE_ADMIN" || UserProfileSettings.role == "ROLE_PROFESSOR";
+    }
+
+    private bool IsSignedIn()
+    {
+        return IsTeacher() || UserProfileSettings.role == "ROLE_USER";
+    }
+}

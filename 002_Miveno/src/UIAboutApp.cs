@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Tabbed about screen. At most one window in aboutAppWindows is active at a time.
 /// </summary>
-public class UIAboutApp : _Miveno.Scripts.UI.UIPanel
+public class UIAboutApp : UIPanel
 {
     [SerializeField] private List<UIMenuWindow> aboutAppWindows = new List<UIMenuWindow>();
 

@@ -2,7 +2,7 @@ using _Miveno.Scripts.UI;
 using TMPro;
 using UnityEngine;
 
-public class UIMenuWindow : _Miveno.Scripts.UI.UIWindow
+public class UIMenuWindow : UIWindow
 {
     public int WindowID;
     public string WindowTitle;

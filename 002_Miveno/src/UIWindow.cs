@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Base for fading UI: visibility is driven through a CanvasGroup's alpha, interactable and

@@ -1,6 +1,5 @@
 using Miveno.Chatbots.Team.Core;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 [System.Serializable]
 public class VoiceChatSettings

@@ -30,6 +30,7 @@ namespace _Miveno
                 // Stored only when present, so an empty value keeps whatever settings were saved
                 // earlier.
                 PlayerPrefs.SetString("UserSettings", userInfoObj.userSettings);
+                MainManager.Instance.UserProfileSettings.Load();
             }
             else
             {
@@ -45,6 +46,7 @@ namespace _Miveno
             MainManager.Instance.UserProfileSettings.username = userInfoObj.Username;
             MainManager.Instance.UserProfileSettings.isActive = userInfoObj.isActive;
             MainManager.Instance.UserProfileSettings.email = userInfoObj.email;
+            MainManager.Instance.UserProfileSettings.userId = userInfoObj.id;
 
             Debug.Log($"[RoleDebug] SetUserSettings: AFTER assignment - role={MainManager.Instance.UserProfileSettings.role}");
 

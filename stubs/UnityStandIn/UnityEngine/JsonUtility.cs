@@ -3,7 +3,6 @@
 // are the field names; missing keys keep the initialisers; unknown keys are ignored; malformed
 // JSON throws ArgumentException; a Unity object reference is written as {"instanceID":n}.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -73,7 +72,8 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && IsElementType(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsElementType(t.GetGenericArguments()[0]);
             if (t.IsValueType && t.Namespace == "UnityEngine") return true;
-            return !t.IsAbstract && !t.IsInterface && !t.IsGenericType && t.IsSerializable && !typeof(IEnumerable).IsAssignableFrom(t);
+            // [Serializable] classes and structs of the project and plug-ins (not System collections).
+            return !t.IsAbstract && !t.IsInterface && t.IsSerializable && !(t.Namespace ?? "").StartsWith("System");
         }
 
         static bool IsElementType(Type t)

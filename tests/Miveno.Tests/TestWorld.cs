@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using MivenoServers;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityStandIn;
+
+namespace Miveno.Tests
+{
+    /// <summary>
+    /// A fresh engine world per test: empty scene, own PlayerPrefs file, and on request the
+    /// server stand-in in-process on a free port with its own copy of the data file.
+    /// </summary>
+    public abstract class TestWorld : IDisposable
+    {
+        protected ServerStandIn Server;
+
+        protected TestWorld()
+        {
+            Engine.Reset();
+            Debug.Quiet = true;
+            PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "miveno-test-" + Guid.NewGuid().ToString("N") + ".json");
+        }
+
+        /// <summary>Starts the server stand-in; edit changes its data before it starts.</summary>
+        protected string StartServer(Action<JObject> edit = null)
+        {
+            JObject data = JObject.Parse(File.ReadAllText(ServerStandIn.DefaultDataFile));
+            data["version"] = Application.version;
+            edit?.Invoke(data);
+            string file = Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToString());
+            Server = new ServerStandIn(0, file);
+            Server.Start();
+            return Server.Url;
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Reset();
+            Server?.Dispose();
+        }
+    }
+}
