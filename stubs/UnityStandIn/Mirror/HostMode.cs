@@ -33,6 +33,7 @@ namespace Mirror
             Engine.OnReset += () =>
             {
                 NetworkServer.ResetState();
+                NetworkServer.s_nextNetId = 1;
                 NetworkClient.ResetState();
                 NetworkManager.s_singleton = null;
             };
@@ -140,23 +141,27 @@ namespace Mirror
             }
         }
 
+        /// <summary>OnStopLocalPlayer (for the own player) and OnStopClient on the object's behaviours.</summary>
+        internal static void StopOnClient(NetworkIdentity id)
+        {
+            NetworkBehaviour[] behaviours = id.NetworkBehaviours;
+            foreach (NetworkBehaviour b in (object)NetworkClient.localPlayer == id ? behaviours : new NetworkBehaviour[0])
+            {
+                Safe(b.OnStopLocalPlayer);
+            }
+            foreach (NetworkBehaviour b in behaviours)
+            {
+                Safe(b.OnStopClient);
+            }
+        }
+
         /// <summary>Stops the object on the host's client (OnStopLocalPlayer, OnStopClient) and on the server, and forgets its net id.</summary>
         internal static void Unspawn(NetworkIdentity id)
         {
             NetworkBehaviour[] behaviours = id.NetworkBehaviours;
             if (NetworkClient.spawned.Remove(id.netId))
             {
-                if ((object)NetworkClient.localPlayer == id)
-                {
-                    foreach (NetworkBehaviour b in behaviours)
-                    {
-                        Safe(b.OnStopLocalPlayer);
-                    }
-                }
-                foreach (NetworkBehaviour b in behaviours)
-                {
-                    Safe(b.OnStopClient);
-                }
+                StopOnClient(id);
             }
             if (NetworkServer.spawned.Remove(id.netId))
             {

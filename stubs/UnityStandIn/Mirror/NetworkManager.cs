@@ -112,17 +112,7 @@ namespace Mirror
             OnStopClient();
             foreach (NetworkIdentity id in NetworkClient.spawned.Values.ToArray())
             {
-                if ((object)NetworkClient.localPlayer == id)
-                {
-                    foreach (NetworkBehaviour b in id.NetworkBehaviours)
-                    {
-                        HostMode.Safe(b.OnStopLocalPlayer);
-                    }
-                }
-                foreach (NetworkBehaviour b in id.NetworkBehaviours)
-                {
-                    HostMode.Safe(b.OnStopClient);
-                }
+                HostMode.StopOnClient(id);
             }
             OnClientDisconnect();
             NetworkClient.ResetState();

@@ -164,11 +164,7 @@ namespace Mirror
             {
                 HostMode.Unspawn(id);
             }
-            active = false;
-            connections.Clear();
-            spawned.Clear();
-            s_handlers.Clear();
-            localConnection = null;
+            ResetState();
         }
 
         internal static void ResetState()
@@ -178,7 +174,6 @@ namespace Mirror
             spawned.Clear();
             s_handlers.Clear();
             localConnection = null;
-            s_nextNetId = 1;
         }
     }
 }
