@@ -1,0 +1,140 @@
+// Stand-in of Unity's physics (UnityEngine): colliders, rigidbody, character controller, rays and layer masks.
+// Ray casts hit nothing and contacts are not detected yet (a later round).
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>A collider; its bounds are the unit cube around its transform, scaled.</summary>
+    public partial class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+    }
+
+    public partial class MeshCollider : Collider
+    {
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
+    public partial class Rigidbody : Component
+    {
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+    }
+
+    /// <summary>Moves its transform by the motion given; without ground detection yet, it is never grounded.</summary>
+    public partial class CharacterController : Collider
+    {
+        public bool isGrounded { get; private set; }
+
+        public void Move(Vector3 motion)
+        {
+            transform.position += motion;
+        }
+    }
+
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get; set; }
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Vector2 textureCoord { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.GetComponent<Rigidbody>() : null;
+    }
+
+    /// <summary>A collision contact as OnCollisionEnter/Exit receive it.</summary>
+    public partial class Collision
+    {
+        public Collider collider { get; internal set; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    /// <summary>Layer masks and layer names; the names beyond Unity's built-in layers are set by the host (the project's tag manager).</summary>
+    public struct LayerMask
+    {
+        static readonly string[] s_names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, null, null, null,
+            null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null };
+
+        int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_names, layerName);
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                mask |= l >= 0 ? 1 << l : 0;
+            }
+            return mask;
+        }
+
+        /// <summary>Stand-in hook: names a user layer (8..31), as the project's tag manager would.</summary>
+        public static void SetLayerName(int layer, string layerName)
+        {
+            s_names[layer] = layerName;
+        }
+    }
+
+    public static partial class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+        public const int IgnoreRaycastLayer = 4;
+
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        /// <summary>Hits nothing yet (ray casts against colliders come in a later round).</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            hitInfo = default(RaycastHit);
+            return false;
+        }
+
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers) => 0;
+    }
+}
