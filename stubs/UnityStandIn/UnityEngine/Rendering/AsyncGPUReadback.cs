@@ -1,4 +1,4 @@
-// Stand-in of Unity's GPU read-back (UnityEngine.Rendering), GraphicsFormat (UnityEngine.Experimental.Rendering) and NativeArray (Unity.Collections).
+// Stand-in of Unity's GPU read-back (UnityEngine.Rendering) and GraphicsFormat (UnityEngine.Experimental.Rendering); NativeArray is in Unity.Collections/.
 // A read-back yields a Texture2D's pixels, or blank pixels of a render texture's size, on the next frame.
 using System;
 using System.Runtime.InteropServices;
@@ -15,37 +15,6 @@ namespace UnityEngine.Experimental.Rendering
         R8_UNorm = 5,
         R8G8B8_UNorm = 7,
         R8G8B8A8_UNorm = 8
-    }
-}
-
-namespace Unity.Collections
-{
-    /// <summary>A managed array in the stand-in.</summary>
-    public struct NativeArray<T> : IDisposable where T : struct
-    {
-        T[] m_array;
-
-        internal NativeArray(T[] array)
-        {
-            m_array = array;
-        }
-
-        public bool IsCreated => m_array != null;
-        public int Length => m_array?.Length ?? 0;
-
-        public T this[int index]
-        {
-            get { return m_array[index]; }
-            set { m_array[index] = value; }
-        }
-
-        public T[] ToArray() => (T[])m_array.Clone();
-        public void CopyTo(T[] array) => Array.Copy(m_array, array, Length);
-
-        public void Dispose()
-        {
-            m_array = null;
-        }
     }
 }
 
