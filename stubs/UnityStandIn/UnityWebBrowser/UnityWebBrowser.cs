@@ -1,0 +1,142 @@
+// Stand-in of VoltstroStudios UnityWebBrowser: client, client managers, engine/communication/input settings, input enums.
+// No browser engine is started, so a client never connects and has no texture.
+using System;
+using System.IO;
+using UnityEngine;
+using VoltstroStudios.UnityWebBrowser.Communication;
+using VoltstroStudios.UnityWebBrowser.Core.Engines;
+using VoltstroStudios.UnityWebBrowser.Shared;
+using VoltstroStudios.UnityWebBrowser.Shared.Events;
+
+namespace VoltstroStudios.UnityWebBrowser.Core
+{
+    /// <summary>The link to one browser engine process: settings, connection state, navigation and input.</summary>
+    [Serializable]
+    public partial class WebBrowserClient : IDisposable
+    {
+        public EngineConfiguration engine;
+
+        public CommunicationLayer communicationLayer;
+
+        public WebBrowserClient()
+        {
+        }
+
+        /// <summary>The flag's meaning is not used by the project; it is not kept.</summary>
+        public WebBrowserClient(bool flag)
+        {
+        }
+
+        /// <summary>Raised when the engine has connected (never, while no engine is started).</summary>
+        public event Action OnClientConnected;
+
+        public FileInfo CachePath { get; set; }
+
+        public bool IsConnected { get; private set; }
+
+        /// <summary>The page image; null while no engine renders one.</summary>
+        public Texture2D BrowserTexture { get; private set; }
+
+        public void LoadUrl(string url)
+        {
+        }
+
+        public void SendMouseMove(Vector2 mousePos)
+        {
+        }
+
+        public void SendMouseClick(Vector2 mousePos, int clickCount, MouseClickType clickType, MouseEventType eventType)
+        {
+        }
+
+        public void SendMouseScroll(Vector2 mousePos, int mouseScroll)
+        {
+        }
+
+        public void SendKeyboardControls(WindowsKey[] keysDown, WindowsKey[] keysUp, char[] chars)
+        {
+        }
+
+        public void Dispose()
+        {
+            IsConnected = false;
+        }
+    }
+
+    /// <summary>A component that owns a browser client.</summary>
+    public abstract partial class BaseUwbClientManager : MonoBehaviour
+    {
+        public WebBrowserClient browserClient = new WebBrowserClient();
+
+        private void OnDestroy()
+        {
+            browserClient?.Dispose();
+        }
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser
+{
+    /// <summary>The basic UI client manager (a browser shown on a UI image).</summary>
+    public partial class WebBrowserUIBasic : Core.BaseUwbClientManager
+    {
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser.Core.Engines
+{
+    /// <summary>Which engine program to start.</summary>
+    public partial class EngineConfiguration : ScriptableObject
+    {
+        public string engineAppName;
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser.Communication
+{
+    /// <summary>How the client talks to its engine.</summary>
+    public abstract partial class CommunicationLayer : ScriptableObject
+    {
+    }
+
+    /// <summary>Talks to the engine over TCP on two local ports.</summary>
+    public partial class TCPCommunicationLayer : CommunicationLayer
+    {
+        public int inPort;
+
+        public int outPort;
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser.Input
+{
+    /// <summary>Reads browser input through Unity's legacy Input class.</summary>
+    public partial class WebBrowserOldInputHandler : ScriptableObject
+    {
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser.Shared
+{
+    /// <summary>Windows virtual key codes (the project sends none).</summary>
+    public enum WindowsKey
+    {
+        None = 0
+    }
+}
+
+namespace VoltstroStudios.UnityWebBrowser.Shared.Events
+{
+    public enum MouseClickType
+    {
+        Left,
+        Right,
+        Middle
+    }
+
+    public enum MouseEventType
+    {
+        Down,
+        Up
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in of Vuplex 3D WebView (Vuplex.WebView): the canvas web view prefab and its pointer input detector.
+using System;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Vuplex.WebView
+{
+    /// <summary>
+    /// A web view on a canvas. On Start (once active and enabled) it creates its WebView, loads InitialUrl if set,
+    /// and completes WaitUntilInitialized; destroying it disposes the WebView.
+    /// </summary>
+    public partial class CanvasWebViewPrefab : MonoBehaviour, IPointerClickHandler
+    {
+        public string InitialUrl;
+
+        readonly TaskCompletionSource<bool> m_initialized = new TaskCompletionSource<bool>();
+
+        public event EventHandler<ClickedEventArgs> Clicked;
+
+        /// <summary>Null until the prefab is initialized.</summary>
+        public IWebView WebView { get; private set; }
+
+        public Task WaitUntilInitialized() => m_initialized.Task;
+
+        private void Start()
+        {
+            WebView = new StandInWebView();
+            if (!string.IsNullOrEmpty(InitialUrl))
+            {
+                WebView.LoadUrl(InitialUrl);
+            }
+            m_initialized.TrySetResult(true);
+        }
+
+        private void OnDestroy()
+        {
+            WebView?.Dispose();
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            Clicked?.Invoke(this, new ClickedEventArgs(eventData != null ? eventData.position : Vector2.zero));
+        }
+    }
+
+    /// <summary>The prefab's view that takes pointer input; a click on it is a click on its prefab.</summary>
+    public partial class CanvasPointerInputDetector : MonoBehaviour, IPointerClickHandler
+    {
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            GetComponentInParent<CanvasWebViewPrefab>()?.OnPointerClick(eventData);
+        }
+    }
+}
