@@ -61,7 +61,7 @@ namespace Adrenak.UniVoice
         void SendAudioSegment(short peerID, ChatroomAudioSegment data);
     }
 
-    /// <summary>A source of this client's audio: raises OnSegmentReady(segmentIndex, samples) SegmentRate times a second.</summary>
+    /// <summary>A source of this client's audio: raises OnSegmentReady(segmentIndex, samples) for each recorded segment.</summary>
     public interface IAudioInput : IDisposable
     {
         event Action<int, float[]> OnSegmentReady;
@@ -69,17 +69,15 @@ namespace Adrenak.UniVoice
         int Frequency { get; }
 
         int ChannelCount { get; }
-
-        int SegmentRate { get; }
     }
 
     /// <summary>Plays one peer's audio.</summary>
     public interface IAudioOutput : IDisposable
     {
-        void Feed(int segmentIndex, int frequency, int channelCount, float[] samples);
+        void Feed(ChatroomAudioSegment segment);
     }
 
-    /// <summary>Makes the output for a peer who joins.</summary>
+    /// <summary>Makes the output for a peer who joins (segmentLength: samples per segment, 0 while none was recorded).</summary>
     public interface IAudioOutputFactory
     {
         IAudioOutput Create(int frequency, int channelCount, int segmentLength);
@@ -104,6 +102,8 @@ namespace Adrenak.UniVoice
             Network.OnAudioReceived += Receive;
             AudioInput.OnSegmentReady += Send;
         }
+
+        int m_segmentLength;
 
         public IChatroomNetwork Network { get; }
 
@@ -139,8 +139,7 @@ namespace Adrenak.UniVoice
             }
             if (!PeerOutputs.ContainsKey(id))
             {
-                int rate = Math.Max(1, AudioInput.SegmentRate);
-                PeerOutputs[id] = AudioOutputFactory.Create(AudioInput.Frequency, AudioInput.ChannelCount, AudioInput.Frequency * AudioInput.ChannelCount / rate);
+                PeerOutputs[id] = AudioOutputFactory.Create(AudioInput.Frequency, AudioInput.ChannelCount, m_segmentLength);
             }
         }
 
@@ -168,6 +167,7 @@ namespace Adrenak.UniVoice
 
         void Send(int segmentIndex, float[] samples)
         {
+            m_segmentLength = samples != null ? samples.Length : 0;
             if (MuteSelf)
             {
                 return;
@@ -196,7 +196,7 @@ namespace Adrenak.UniVoice
             }
             if (PeerOutputs.TryGetValue(peerID, out IAudioOutput output) && output != null)
             {
-                output.Feed(segment.segmentIndex, segment.frequency, segment.channelCount, segment.samples);
+                output.Feed(segment);
             }
         }
     }
