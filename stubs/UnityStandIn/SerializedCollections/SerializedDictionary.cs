@@ -1,4 +1,4 @@
-// Stand-in of AYellowpaper.SerializedCollections: a dictionary Unity can serialize.
+// Stand-in of AYellowpaper.SerializedCollections: SerializedDictionary, a Dictionary that Unity can serialize.
 using System;
 using System.Collections.Generic;
 
@@ -7,5 +7,12 @@ namespace AYellowpaper.SerializedCollections
     [Serializable]
     public partial class SerializedDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
+        public SerializedDictionary()
+        {
+        }
+
+        public SerializedDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary)
+        {
+        }
     }
 }
