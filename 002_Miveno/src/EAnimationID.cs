@@ -1,6 +1,5 @@
 /// <summary>
-/// Emote animations of the AnimationLibrary; None (no animation playing) is the synced idle value.
-/// The emotes are chosen per button and library entry; no code names one.
+/// Animations the AnimationLibrary looks up; None plays nothing.
 /// </summary>
 public enum EAnimationID
 {
