@@ -14,6 +14,7 @@ namespace Miveno.Tests
     public abstract class TestWorld : IDisposable
     {
         protected ServerStandIn Server;
+        protected string ServerDataFile;
 
         protected TestWorld()
         {
@@ -28,9 +29,9 @@ namespace Miveno.Tests
             JObject data = JObject.Parse(File.ReadAllText(ServerStandIn.DefaultDataFile));
             data["version"] = Application.version;
             edit?.Invoke(data);
-            string file = Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
-            Server = new ServerStandIn(0, file);
+            ServerDataFile = Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(ServerDataFile, data.ToString());
+            Server = new ServerStandIn(0, ServerDataFile);
             Server.Start();
             return Server.Url;
         }
