@@ -15,7 +15,6 @@ using _Miveno.Scripts;
 using _Miveno.Scripts.AssetLibrary;
 using _Miveno.Scripts.Chatbots;
 using _Miveno.Scripts.Chatbots.Tts;
-using _Miveno.Scripts.HistoryDataManagement.OverallProjectSaving;
 using _Miveno.Scripts.UI;
 using _Miveno.Scripts.VoiceChat;
 

@@ -10,7 +10,7 @@ using SimpleFileBrowser;
 /// Buttons are wired only while the local player object exists. Opening or closing through the
 /// toggle also switches GameState.
 /// </summary>
-public class ScreenshotController : _Miveno.Scripts.UI.UIWindow
+public class ScreenshotController : UIWindow
 {
     public static ScreenshotController Instance;
 

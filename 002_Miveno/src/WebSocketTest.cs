@@ -220,7 +220,7 @@ public class WebSocketTest : MonoBehaviour
         }
 
         // GetData returns a view into the Unity-managed buffer, so we must copy.
-        byte[] rawPixels = request.GetData<byte>().ToRawBytes<byte>();
+        byte[] rawPixels = request.GetData<byte>().ToArray();
 
         // Encode and send on the thread pool; the finally block always clears isCaptureInFlight.
         ThreadPool.QueueUserWorkItem(_ => {

@@ -238,7 +238,7 @@ namespace Miveno.Chatbots.Presentation
             if (panelRoot != null)
             {
                 _chrome = PresentationWindowChrome.Attach(panelRoot, ResolveChatBox()?.gameObject, Close,
-                    onExpand: () => {
+                    onRestored: () => {
                         transcript?.NotifyStreamingCaptionChanged(_currentBubble, _currentCaption);
                         transcript?.ScrollToBottom();
                     });

@@ -266,7 +266,7 @@ namespace Miveno.Chatbots.Team
                 {
                     _turnText[e.character_id] = "";
                 },
-                onToken: e =>
+                onTurnChunk: e =>
                 {
                     // Tokens can arrive without a preceding turn_start; the entry is created on
                     // demand so += does not throw.
@@ -284,7 +284,7 @@ namespace Miveno.Chatbots.Team
                     _turnQueue.Enqueue(new TeamSSEEvent { type = "turn_end", character_id = e.character_id, name = e.name, full_text = text });
                     if (!_playing) StartCoroutine(PlayQueue());
                 },
-                onDone: _ =>
+                onAllDone: _ =>
                 {
                     // Done only marks the stream; the button is re-enabled once the queue has also
                     // drained.

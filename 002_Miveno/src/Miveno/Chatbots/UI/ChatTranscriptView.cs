@@ -320,7 +320,7 @@ namespace Miveno.Chatbots.UI
                           ?? msg.GetComponentInChildren<TMP_Text>(true);
             var bubble = msg.GetComponent<ChatbotMessage>();
             if (bubble != null)
-                bubble.Init(text, left ? MessageAlignment.Left : MessageAlignment.Right, owner);
+                bubble.Init(text, left ? MessageAlignment.LEFT : MessageAlignment.RIGHT, owner);
             else if (caption != null)
                 caption.text = text;
 
