@@ -81,7 +81,7 @@ namespace Miveno.Example
             Set(panel, "loginButton", Button("LoginButton", panel.transform, "Anmelden"));
             Button switchMode = Button("SwitchModeButton", panel.transform, "Neues Konto");
             Set(panel, "switchModeButton", switchMode);
-            Set(panel, "switchModeText", switchMode.GetComponentInChildren<TextMeshProUGUI>());
+            Set(panel, "switchModeText", switchMode.GetComponentInChildren<TextMeshProUGUI>(true));
             Set(panel, "errorText", Text("Error", panel.transform, ""));
             return panel;
         }
@@ -109,7 +109,7 @@ namespace Miveno.Example
             var tint = button.gameObject.AddComponent<ColorButtonElements>();
             Set(tint, "buttonOutlineImage", Add<Image>("Outline", button.transform));
             Set(tint, "buttonIcon", Add<Image>("Icon", button.transform));
-            Set(tint, "buttonText", button.GetComponentInChildren<TMP_Text>());
+            Set(tint, "buttonText", button.GetComponentInChildren<TMP_Text>(true));
             Set(tint, "buttonPanelIDs", new List<PanelID>(panels));
             return button;
         }
@@ -188,7 +188,7 @@ namespace Miveno.Example
             var window = Add<UIMenuWindow>(name, parent);
             window.WindowID = id;
             window.WindowTitle = title;
-            Set(window, "WindowTabText", tab.GetComponentInChildren<TextMeshProUGUI>());
+            Set(window, "WindowTabText", tab.GetComponentInChildren<TextMeshProUGUI>(true));
             return window;
         }
 

@@ -19,9 +19,11 @@ namespace Miveno.Tests
             Assert.True(Engine.RunUntil(() => scene.LoginPanel.Active, 10));
         }
 
+        /// <summary>A console command, then the time a user takes (panels finish fading).</summary>
         private static void Do(string command)
         {
             ConsolePlayer.Execute(command);
+            Engine.RunFor(0.3f);
         }
 
         private string Error => scene.LoginPanel.transform.Find("Error").GetComponent<TMPro.TMP_Text>().text;
@@ -80,7 +82,6 @@ namespace Miveno.Tests
             LogIn();
             Engine.RunUntil(() => scene.MainMenu.Active, 10);
             Do("click OptionsButton");
-            Engine.RunFor(0.3f);
             Assert.True(scene.OptionsMenu.Active);
 
             Do("type SfxVolume 0.8");

@@ -49,6 +49,9 @@ namespace TMPro
         public SelectionEvent onDeselect = new SelectionEvent();
         public int characterLimit;
         public ContentType contentType = ContentType.Standard;
+        public bool customCaretColor;
+        public Color caretColor = Color.white;
+        public Color selectionColor = Color.white;
         public LineType lineType = LineType.SingleLine;
         public bool readOnly;
         public bool onFocusSelectAll = true;
@@ -82,6 +85,9 @@ namespace TMPro
         }
 
         public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+        /// <summary>Redraws the label, e.g. after contentType changed.</summary>
+        public void ForceLabelUpdate() => Show();
 
         protected virtual void SetText(string value, bool sendCallback)
         {

@@ -49,6 +49,19 @@ namespace TMPro
         public int characterCount;
         public int wordCount;
         public int lineCount;
+        public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
+        public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
+    }
+
+    /// <summary>No layout is computed: a character knows its line, a line has no extent.</summary>
+    public struct TMP_CharacterInfo
+    {
+        public int lineNumber;
+    }
+
+    public struct TMP_LineInfo
+    {
+        public float descender;
     }
 
     public abstract partial class TMP_Text : MaskableGraphic
@@ -96,6 +109,12 @@ namespace TMPro
                 m_textInfo.characterCount = s.Length;
                 m_textInfo.wordCount = s.Split(new[] { ' ', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
                 m_textInfo.lineCount = s.Length == 0 ? 0 : s.Split('\n').Length;
+                m_textInfo.characterInfo = new TMP_CharacterInfo[s.Length];
+                for (int i = 0, line = 0; i < s.Length; line += s[i] == '\n' ? 1 : 0, i++)
+                {
+                    m_textInfo.characterInfo[i].lineNumber = line;
+                }
+                m_textInfo.lineInfo = new TMP_LineInfo[m_textInfo.lineCount];
                 return m_textInfo;
             }
         }

@@ -70,6 +70,9 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        /// <summary>Every live object of the type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+
         public static void UnloadAsset(Object asset)
         {
         }

@@ -58,6 +58,11 @@ namespace UnityEngine.UI
         public bool maskable { get; set; } = true;
     }
 
+    /// <summary>Unity's legacy UI text (the project only tints it).</summary>
+    public partial class Text : MaskableGraphic
+    {
+    }
+
     public partial class Image : MaskableGraphic
     {
         public enum Type
