@@ -15,7 +15,7 @@ namespace Miveno.Tests
 
         public LobbyTests()
         {
-            scene = LobbyScene.Build(StartServer());
+            scene = LobbyScene.Build(StartServer(data => data["users"][0]["userSettings"] = "{\"chatVolume\":0.2}"));
             Assert.True(Engine.RunUntil(() => scene.LoginPanel.Active, 10));
         }
 
@@ -44,6 +44,8 @@ namespace Miveno.Tests
             UserProfileSettings profile = MainManager.Instance.UserProfileSettings;
             Assert.Equal(("ROLE_PROFESSOR", "lehrer", "lehrer@miveno.test", "1"), (profile.role, profile.username, profile.email, profile.userId));
             Assert.True(MainManager.Instance.HasAnnouncementRights());
+            // Settings saved on the server are kept, not overwritten by the local profile.
+            Assert.Equal(0.2f, profile.chatVolume);
             Assert.Contains("\"userId\":\"1\"", PlayerPrefs.GetString("UserSettings"));
         }
 
