@@ -11,8 +11,9 @@ using System.Threading.Tasks;
 /// Wires the browser panel buttons to a CanvasWebViewPrefab; each navigation call assumes
 /// webBrowser.WebView is already initialized.
 /// </summary>
-public partial class BrowserButtonsController : MonoBehaviour
+public class BrowserButtonsController : MonoBehaviour
 {
+    public static BrowserButtonsController Instance;
 
     [SerializeField] private Button BrowserEasyAccessMoodle;
     [SerializeField] private Button BrowserEasyAccessMath;
@@ -39,6 +40,19 @@ public partial class BrowserButtonsController : MonoBehaviour
     private string BrowserlesezeichenURL = "https://classroom.school.example/download/mobile/";
     private string prevUrl;
     private bool pressed = true; 
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    /// <summary>
+    /// Brings the browser, with the file just loaded, to the user (AssetLibraryObject opens a
+    /// linked file, then calls this). The browser panel comes with its issue.
+    /// </summary>
+    public void OnTransferButtonClicked()
+    {
+    }
 
     void Start()
     {
