@@ -4,7 +4,6 @@
 // JSON throws ArgumentException; a Unity object reference is written as {"instanceID":n}.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -59,11 +58,9 @@ namespace UnityEngine
             }
         }
 
-        internal static bool IsUnityObject(Type t)
+        static bool IsUnityObject(Type t)
         {
-            for (; t != null; t = t.BaseType)
-                if (t.FullName == "UnityEngine.Object") return true;
-            return false;
+            return typeof(Object).IsAssignableFrom(t);
         }
 
         static bool IsSerializableType(Type t)
@@ -95,8 +92,7 @@ namespace UnityEngine
                 foreach (var t in chain)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        bool marked = f.GetCustomAttributes(true).Any(a => a.GetType().Name == "SerializeField");
-                        if ((f.IsPublic || marked) && !f.IsNotSerialized && !f.IsInitOnly && IsSerializableType(f.FieldType))
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly && IsSerializableType(f.FieldType))
                             members.Add(f);
                     }
                 return members;
@@ -170,8 +166,7 @@ namespace UnityEngine
                 }
                 writer.WriteStartObject();
                 writer.WritePropertyName("instanceID");
-                var id = value == null ? 0 : value.GetType().GetMethod("GetInstanceID").Invoke(value, null);
-                writer.WriteValue(id);
+                writer.WriteValue(value == null ? 0 : ((Object)value).GetInstanceID());
                 writer.WriteEndObject();
             }
 
