@@ -295,12 +295,24 @@ public class UICharacterDisplay : MonoBehaviour
 
     #region Event Handlers
 
+    // The card itself is the place button.
     private void AddButtonListeners()
     {
+        Button placeButton = GetComponent<Button>();
+        if (placeButton != null)
+        {
+            placeButton.onClick.RemoveListener(OnPlaceCharacterClicked);
+            placeButton.onClick.AddListener(OnPlaceCharacterClicked);
+        }
     }
 
     private void RemoveButtonListeners()
     {
+        Button placeButton = GetComponent<Button>();
+        if (placeButton != null)
+        {
+            placeButton.onClick.RemoveListener(OnPlaceCharacterClicked);
+        }
     }
 
     private void OnPlaceCharacterClicked()

@@ -47,7 +47,7 @@ namespace UnityStandIn
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
-            ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -57,6 +57,9 @@ namespace UnityStandIn
         public static event Action<GameObject> Hovered;
 
         public static GameObject HoveredObject { get; private set; }
+
+        /// <summary>The world point under the mouse on the hovered object (its position unless `hover` gave one).</summary>
+        public static Vector3 HoveredPoint { get; private set; }
 
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
         public static void Run(TextReader input, TextWriter output, bool echo = false)
@@ -281,6 +284,10 @@ namespace UnityStandIn
         static string Hover(string a)
         {
             GameObject target = null;
+            string[] w = a.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float[] xyz = w.Length > 3 ? w.Skip(w.Length - 3).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray() : null;
+            bool point = xyz != null && !xyz.Any(float.IsNaN);
+            a = point ? string.Join(" ", w.Take(w.Length - 3)) : a;
             if (a.Length > 0 && !a.Equals("none", StringComparison.OrdinalIgnoreCase))
             {
                 target = Find(a, out string why);
@@ -290,7 +297,8 @@ namespace UnityStandIn
                 }
             }
             MoveTo(target);
-            return target != null ? "mouse over " + PathOf(target) : "mouse over nothing";
+            HoveredPoint = point ? new Vector3(xyz[0], xyz[1], xyz[2]) : HoveredPoint;
+            return target != null ? "mouse over " + PathOf(target) + (point ? " at " + HoveredPoint : "") : "mouse over nothing";
         }
 
         static void MoveTo(GameObject target)
@@ -322,6 +330,7 @@ namespace UnityStandIn
                 }
             }
             HoveredObject = target;
+            HoveredPoint = target != null ? target.transform.position : Vector3.zero;
             EventSystem.PointerTarget = target;
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
             {

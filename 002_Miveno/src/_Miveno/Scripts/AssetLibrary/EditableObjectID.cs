@@ -1,9 +1,10 @@
 namespace _Miveno.Scripts.AssetLibrary
 {
     /// <summary>
-    /// Which editing menu an editable object opens (set per asset); no code names a value.
+    /// Which editing menu an editable object opens (set per asset).
     /// </summary>
     public enum EditableObjectID
     {
+        RoundedWall
     }
 }

@@ -16,6 +16,21 @@ namespace _Miveno.Scripts.AssetLibrary
 
         public void OpenEditingMenu(EditableObjectID editID, GameObject editedObject)
         {
+            switch (editID)
+            {
+                case EditableObjectID.RoundedWall:
+                    if (!EO_RoundedWallUIManager.Instance.Active)
+                    {
+                        EO_RoundedWallUIManager.Instance.ToggleMenu();
+                    }
+                    // The wall sends its states to the menu's buttons.
+                    EditableRoundedWall wall = editedObject.GetComponent<EditableRoundedWall>();
+                    if (wall != null)
+                    {
+                        wall.SendButtonUpdate();
+                    }
+                    break;
+            }
         }
     }
 }

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using _Miveno.Scripts.AssetLibrary;
+using Miveno.Chatbots.Team;
+using Mirror;
+using UnityEngine;
+using static Miveno.Example.SceneBuilder;
+
+namespace Miveno.Example
+{
+    /// <summary>
+    /// The asset library's content as its asset files would hold it: a placeholder prefab per
+    /// asset (a box on layer AssetLibraryPrefab with its NetworkIdentity, collider, renderer and
+    /// AssetLibraryObject), the library data listing them in asset-id order, the preset teams, and
+    /// the billboards of linked files. An asset is added by a line in <see cref="Entries"/> (its
+    /// index is its asset id), a team by a line in <see cref="Teams"/>.
+    /// </summary>
+    public static class AssetCatalog
+    {
+        public const string LayerName = "AssetLibraryPrefab";
+
+        /// <summary>One library asset: its prefab's name, card texts and settings.</summary>
+        public sealed class Entry
+        {
+            public string Name;
+            public string DisplayName;
+            public AssetLibraryCategory Category;
+            public Vector3 Size = Vector3.one;
+            public string Description = "";
+            /// <summary>Set for an AI character (an avatar that can sit).</summary>
+            public string CharacterId;
+            public bool ChildSize;
+            public bool TeamAvatar;
+            /// <summary>Set for an object with an editing menu.</summary>
+            public EditableObjectID? EditID;
+        }
+
+        public static readonly List<Entry> Entries = new List<Entry>
+        {
+            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f) },
+            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f) },
+            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f) },
+            new Entry { Name = "RundeWand", DisplayName = "Runde Wand", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(3f, 2f, 0.3f),
+                EditID = EditableObjectID.RoundedWall },
+            new Entry { Name = "Buecherstapel", DisplayName = "Bücherstapel", Category = AssetLibraryCategory.Materialien_Objekte, Size = new Vector3(0.3f, 0.3f, 0.2f) },
+            new Entry { Name = "Globus", DisplayName = "Globus", Category = AssetLibraryCategory.Materialien_Objekte, Size = new Vector3(0.4f, 0.5f, 0.4f) },
+            new Entry { Name = "Lia", DisplayName = "Lia", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.7f, 0.4f),
+                Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
+            new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
+                Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+        };
+
+        public static readonly List<PresetTeam> Teams = new List<PresetTeam>();
+
+        /// <summary>Builds the prefabs under <paramref name="prefabs"/> (an inactive holder, as assets
+        /// are outside the scene) and returns the library data listing them.</summary>
+        public static AssetLibraryData Build(Transform prefabs)
+        {
+            int layer = NamedLayer(LayerName);
+            var data = ScriptableObject.CreateInstance<AssetLibraryData>();
+            foreach (Entry entry in Entries)
+                data.Assets.Add(Prefab(entry, prefabs, layer));
+            data.PresetTeams.AddRange(Teams);
+            return data;
+        }
+
+        /// <summary>A placeholder billboard per kind of linked file, in BillboardSpriteType order.</summary>
+        public static GameObject[] Billboards(Transform prefabs)
+        {
+            var billboards = new List<GameObject>();
+            foreach (BillboardSpriteType type in Enum.GetValues(typeof(BillboardSpriteType)))
+            {
+                var billboard = new GameObject("Billboard_" + type, typeof(MeshRenderer));
+                billboard.transform.SetParent(prefabs, false);
+                billboard.transform.localScale = new Vector3(0.3f, 0.3f, 0.01f);
+                billboards.Add(billboard);
+            }
+            return billboards.ToArray();
+        }
+
+        static AssetLibraryObject Prefab(Entry entry, Transform prefabs, int layer)
+        {
+            var go = new GameObject(entry.Name, typeof(NetworkIdentity), typeof(Collider), typeof(MeshRenderer));
+            go.transform.SetParent(prefabs, false);
+            go.transform.localScale = entry.Size;
+            go.layer = layer;
+            var asset = go.AddComponent<AssetLibraryObject>();
+            asset.assetLibraryCategory = entry.Category;
+            Set(asset, "displayName", entry.DisplayName);
+            Set(asset, "description", entry.Description);
+            if (entry.EditID.HasValue)
+            {
+                Set(asset, "isEditable", true);
+                Set(asset, "editID", entry.EditID.Value);
+            }
+            if (entry.CharacterId != null)
+            {
+                Set(asset, "isAiCharacter", true);
+                Set(asset, "characterId", entry.CharacterId);
+                Set(asset, "isTeamAvatar", entry.TeamAvatar);
+                Set(asset, "canSit", true);
+                var animated = go.AddComponent<TestAvatarController>();
+                Set(animated, "m_animator", go.AddComponent<Animator>());
+                var avatar = go.AddComponent<AvatarConfiguration>();
+                avatar.childSizeAvatar = entry.ChildSize;
+                Set(avatar, "avatarName", entry.DisplayName);
+            }
+            return asset;
+        }
+
+        /// <summary>The layer of that name, naming the first free user layer if none has it (the
+        /// project's tag manager).</summary>
+        public static int NamedLayer(string name)
+        {
+            int layer = LayerMask.NameToLayer(name);
+            for (int i = 8; layer < 0 && i < 32; i++)
+            {
+                if (LayerMask.LayerToName(i) == "")
+                {
+                    LayerMask.SetLayerName(i, name);
+                    layer = i;
+                }
+            }
+            return layer;
+        }
+    }
+}
