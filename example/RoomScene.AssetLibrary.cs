@@ -1,0 +1,134 @@
+using _Miveno.Scripts.AssetLibrary;
+using _Miveno.Scripts.UI;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static Miveno.Example.SceneBuilder;
+
+namespace Miveno.Example
+{
+    /// <summary>
+    /// The room's asset library part: the manager with the catalogue's assets, the library window
+    /// with its category and subcategory tabs, content areas, card prefabs and tooltips, the editing
+    /// menu coordinator, the mouse tooltip, and the windows the library opens and closes (file list,
+    /// colour selection, rounded wall menu) in the plainest form their issues extend.
+    /// </summary>
+    public partial class RoomScene
+    {
+        static readonly string[] Subcategories =
+        {
+            "didaktikCharaktere:Didaktik:Charaktere", "didaktikMethoden:Didaktik:Methoden", "didaktikTeams:Didaktik:Teams",
+            "raumdesignObjekte:Raumdesign:Objekte", "raumdesignSzenarien:Raumdesign:Szenarien", "raumdesignLicht:Raumdesign:Licht",
+            "raumdesignFarbe:Raumdesign:Farbe", "materialienObjekte:Materialien:Objekte", "materialienDokumente:Materialien:Dokumente"
+        };
+
+        /// <summary>Builds the library under managers (scene objects), canvas (UI) and prefabs (an
+        /// inactive holder of assets); the HUD's library button opens the window.</summary>
+        public static AssetLibraryUIManager BuildAssetLibrary(Transform managers, Transform canvas, Transform prefabs, UIGameplayHUD hud)
+        {
+            var manager = new GameObject("AssetLibraryManager", typeof(NetworkIdentity)).AddComponent<AssetLibraryManager>();
+            manager.transform.SetParent(managers, false);
+            Set(manager, "assetLibrary", AssetCatalog.Build(prefabs));
+            Set(manager, "billboardSprites", AssetCatalog.Billboards(prefabs));
+            Set(manager, "placementLayerMask", (LayerMask)~(1 << AssetCatalog.NamedLayer(AssetCatalog.LayerName)));
+            managers.gameObject.AddComponent<EditableObjectsMenuCoordinator>();
+            managers.gameObject.AddComponent<ColoringObjSelectionManager>();
+
+            var tooltip = Add<Canvas>("MouseTooltip", managers);
+            tooltip.renderMode = RenderMode.WorldSpace;
+            Text("Text", tooltip.transform, "Klicken");
+            Set(managers.gameObject.AddComponent<MouseTooltipManager>(), "tooltip", tooltip.gameObject);
+
+            GameObject library = Node("AssetLibraryUI", canvas);
+            var ui = Add<AssetLibraryUIManager>("AssetLibraryUIWindow", library.transform);
+            Transform window = ui.transform;
+            Set(ui, "defaultColor", Color.white);
+            Set(ui, "selectedColor", new Color(1f, 0.8f, 0.2f));
+            Set(ui, "didaktikButton", Button("DidaktikButton", window, "Didaktik"));
+            Set(ui, "raumdesignButton", Button("RaumdesignButton", window, "Raumdesign"));
+            Set(ui, "materialienButton", Button("MaterialienButton", window, "Materialien"));
+            // The rows behind the subcategory buttons; the buttons stay active, as the highlight finds
+            // their labels.
+            foreach (string row in new[] { "didaktik", "raumdesign", "materialien" })
+                Set(ui, row + "Subcategories", Add<Image>(char.ToUpper(row[0]) + row.Substring(1) + "Row", window).gameObject);
+            Transform subcategories = Node("Subcategories", window).transform;
+
+            Transform viewport = Node("Viewport", Node("Scroll View", Node("Background", window).transform).transform).transform;
+            Set(ui, "scrollView", ScrollView(viewport.parent, ui, "scrollViewCanvasGroup"));
+            var documents = ScrollView(Node("DocumentScrollView", window).transform, ui, "documentScrollViewCanvasGroup");
+            Set(ui, "documentScrollView", documents);
+            Set(ui, "colorScrollView", ScrollView(Node("ColorScrollView", window).transform, ui, "colorScrollViewCanvasGroup"));
+            Set(ui, "scrollbar", (RectTransform)Node("Scrollbar", window).transform);
+            foreach (string entry in Subcategories)
+            {
+                string[] parts = entry.Split(':');
+                Set(ui, parts[0] + "Button", Button(parts[1] + parts[2] + "Button", subcategories, parts[2]));
+                Transform area = parts[0] == "materialienDokumente" ? documents.transform : viewport;
+                Set(ui, parts[0] + "ContentArea", Node(parts[1] + parts[2] + "Content", area).transform);
+            }
+
+            foreach (string name in new[] { "instruction", "object", "overwrite", "edit", "sit" })
+            {
+                var tip = Add<UITooltip>(char.ToUpper(name[0]) + name.Substring(1) + "Tooltip", canvas);
+                tip.value = Text("Value", tip.transform, "");
+                tip.GetComponent<CanvasGroup>().blocksRaycasts = false;
+                Set(ui, name + "Tooltip", tip);
+            }
+
+            Add<Image>("PreviewCard", prefabs);
+            Set(ui, "previewPrefab", prefabs.Find("PreviewCard").gameObject);
+            Set(ui, "characterDisplayPrefab", CharacterCard(prefabs));
+            Set(ui, "characterDisplays", new GameObject[0]);
+
+            Add<DatabaseFileListUI>("DatabaseFileList", canvas);
+            BuildColoringWindows(canvas, prefabs);
+            Text("Title", Add<EO_RoundedWallUIManager>("RoundedWallMenu", canvas).transform, "Runde Wand bearbeiten");
+
+            Set(hud, "AssetLibraryWindow", ui);
+            return ui;
+        }
+
+        static ScrollRect ScrollView(Transform view, AssetLibraryUIManager ui, string canvasGroupField)
+        {
+            Set(ui, canvasGroupField, view.gameObject.AddComponent<CanvasGroup>());
+            return view.gameObject.AddComponent<ScrollRect>();
+        }
+
+        /// <summary>The character card prefab: the card (its place button), the preview container and
+        /// the text box holding the header and description stack.</summary>
+        static GameObject CharacterCard(Transform prefabs)
+        {
+            var card = Add<UICharacterDisplay>("CharacterCard", prefabs);
+            card.gameObject.AddComponent<Image>();
+            card.gameObject.AddComponent<Button>();
+            Set(card, "previewContainer", Node("PreviewContainer", card.transform).transform);
+            Transform stack = Node("Texts", Node("TextBox", card.transform).transform).transform;
+            Set(card, "headerText", Text("Header", stack, ""));
+            Set(card, "descriptionText", Text("Description", stack, ""));
+            return card.gameObject;
+        }
+
+        /// <summary>The colour selection menu and colouring window the library's Farbe tab opens, in
+        /// their plainest form.</summary>
+        static void BuildColoringWindows(Transform canvas, Transform prefabs)
+        {
+            var menu = Add<UIColoringObjSelectionMenu>("ColoringObjSelectionMenu", canvas);
+            Set(menu, "itemCount", Text("ItemCount", menu.transform, ""));
+            Set(menu, "itemContentArea", Node("Items", menu.transform));
+            Set(menu, "itemButtonPrefab", Button("ItemButton", prefabs, "").gameObject);
+            Set(menu, "clearSelectionButton", Button("ClearSelectionButton", menu.transform, "Auswahl leeren"));
+            Set(menu, "deleteEntryButton", Button("DeleteEntryButton", menu.transform, "Eintrag entfernen"));
+            Set(menu, "finishSelectionButton", Button("FinishSelectionButton", menu.transform, "Fertig"));
+
+            var coloring = Add<ColoringUIManager>("ColoringWindow", canvas);
+            Set(coloring, "colorPickerButton", Button("ColorPickerButton", coloring.transform, "Farbe"));
+            Set(coloring, "colorAllOptionField", Node("ColorAllOption", coloring.transform));
+            Set(coloring, "colorPicker", Node("ColorPicker", coloring.transform));
+            var hidden = coloring.gameObject.AddComponent<CanvasGroup>();
+            hidden.alpha = 0f;
+            Set(coloring, "canvasGroup", hidden);
+            Set(coloring, "countText", Text("Count", coloring.transform, ""));
+        }
+    }
+}
