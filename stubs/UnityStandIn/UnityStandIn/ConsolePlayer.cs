@@ -48,6 +48,7 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -168,6 +169,21 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Mic(string a)
+        {
+            AudioClip sound = a.Length > 0 && File.Exists(a) ? AudioClip.FromWav(Path.GetFileName(a), File.ReadAllBytes(a)) : null;
+            if (a.Length > 0 && sound == null)
+            {
+                return "mic: cannot read '" + a + "' as a WAV file";
+            }
+            if (Microphone.devices.Length == 0)
+            {
+                Microphone.SetDevices("Mikrofon");
+            }
+            Microphone.Hear(sound);
+            return sound != null ? "the microphone hears " + a + " (" + sound.length.ToString("0.#", CultureInfo.InvariantCulture) + " s)" : "the microphone hears silence";
         }
 
         // ---- finding objects ----

@@ -1,76 +1,32 @@
-// Stand-in of Unity's audio (UnityEngine): AudioClip keeps samples, AudioSource keeps its state, Microphone lists the devices the host sets.
-// Playing in frame time and recording come in a later round.
+// Stand-in of Unity's AudioSource (UnityEngine): plays its clip's samples in frame time, runs OnAudioFilterRead on its
+// object's components while it plays and keeps what it played for GetOutputData. No listener, 3D or mixer effect is rebuilt.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Audio;
+using UnityStandIn;
 
 namespace UnityEngine
 {
-    public enum AudioType
-    {
-        UNKNOWN = 0,
-        AIFF = 2,
-        MPEG = 13,
-        OGGVORBIS = 14,
-        WAV = 20
-    }
-
-    /// <summary>Interleaved float samples in memory.</summary>
-    public partial class AudioClip : Object
-    {
-        float[] m_data = new float[0];
-
-        public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
-        public int frequency { get; private set; } = 44100;
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return new AudioClip
-            {
-                name = name ?? "",
-                samples = Math.Max(0, lengthSamples),
-                channels = Math.Max(1, channels),
-                frequency = frequency,
-                m_data = new float[Math.Max(0, lengthSamples) * Math.Max(1, channels)]
-            };
-        }
-
-        /// <summary>Writes interleaved samples from offsetSamples on, wrapping round the clip's end as Unity does.</summary>
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (data == null || m_data.Length == 0)
-            {
-                return false;
-            }
-            int start = offsetSamples * channels;
-            for (int i = 0; i < data.Length; i++)
-            {
-                m_data[(start + i) % m_data.Length] = data[i];
-            }
-            return true;
-        }
-
-        /// <summary>Reads interleaved samples from offsetSamples on, wrapping round the clip's end as Unity does.</summary>
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || m_data.Length == 0)
-            {
-                return false;
-            }
-            int start = offsetSamples * channels;
-            for (int i = 0; i < data.Length; i++)
-            {
-                data[i] = m_data[(start + i) % m_data.Length];
-            }
-            return true;
-        }
-    }
-
-    /// <summary>Keeps clip, volume and play state; the clip is not yet played in frame time, so time stays where it is set.</summary>
     public partial class AudioSource : Behaviour
     {
+        /// <summary>The output format when no clip plays (OnAudioFilterRead alone makes the sound).</summary>
+        const int OutputRate = 48000, OutputChannels = 2, KeptFrames = 8192;
+
+        static readonly List<AudioSource> s_playing = new List<AudioSource>();
+        static readonly Dictionary<Type, MethodInfo> s_filters = new Dictionary<Type, MethodInfo>();
+
+        static AudioSource()
+        {
+            Engine.BeforeFrame += PlayFrame;
+            Engine.OnReset += s_playing.Clear;
+        }
+
+        bool m_playing;
+        double m_due;
+        float[] m_played = new float[0];
+        int m_playedChannels = 1;
+
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
@@ -78,73 +34,160 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
-        public float time { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying { get; private set; }
+        public bool isPlaying => m_playing;
 
+        /// <summary>The play position in sample frames of the clip.</summary>
+        public int timeSamples { get; set; }
+
+        public float time
+        {
+            get => clip != null && clip.frequency > 0 ? (float)timeSamples / clip.frequency : 0f;
+            set => timeSamples = clip != null ? (int)(value * clip.frequency) : 0;
+        }
+
+        /// <summary>Plays from the current position (a paused source goes on); a playing source starts again.</summary>
         public void Play()
         {
-            isPlaying = clip != null;
+            if (m_playing)
+            {
+                timeSamples = 0;
+            }
+            m_playing = clip != null || Filters().Count > 0;
+            if (m_playing && !s_playing.Contains(this))
+            {
+                s_playing.Add(this);
+            }
         }
 
         public void Pause()
         {
-            isPlaying = false;
+            m_playing = false;
         }
 
         public void UnPause()
         {
-            isPlaying = clip != null;
+            Play();
         }
 
         public void Stop()
         {
-            isPlaying = false;
-            time = 0f;
+            m_playing = false;
+            timeSamples = 0;
         }
 
-        /// <summary>The samples leaving the source now; silence until playback runs in frame time.</summary>
+        /// <summary>The last samples of that channel that left the source (silence while it does not play).</summary>
         public void GetOutputData(float[] samples, int channel)
         {
-            if (samples != null)
+            if (samples == null)
             {
-                Array.Clear(samples, 0, samples.Length);
+                return;
+            }
+            int frames = m_played.Length / m_playedChannels;
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int frame = frames - samples.Length + i;
+                samples[i] = m_playing && frame >= 0 && channel < m_playedChannels ? m_played[frame * m_playedChannels + channel] : 0f;
             }
         }
-    }
 
-    /// <summary>The microphones are those the host sets (none by default); a recording is a silent clip of the asked length.</summary>
-    public static class Microphone
-    {
-        static string[] s_devices = new string[0];
-        static readonly Dictionary<string, AudioClip> s_recordings = new Dictionary<string, AudioClip>();
-
-        public static string[] devices => (string[])s_devices.Clone();
-
-        /// <summary>Stand-in hook: the host (the start or a test) sets the machine's microphones.</summary>
-        public static void SetDevices(params string[] names)
+        static void PlayFrame()
         {
-            s_devices = names ?? new string[0];
-        }
-
-        static string Key(string device) => string.IsNullOrEmpty(device) ? (s_devices.Length > 0 ? s_devices[0] : "") : device;
-
-        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
-        {
-            if (Array.IndexOf(s_devices, Key(deviceName)) < 0)
+            foreach (AudioSource source in s_playing.ToArray())
             {
-                Debug.LogError("Microphone.Start: no microphone '" + deviceName + "'");
-                return null;
+                if (IsNull(source) || !source.m_playing)
+                {
+                    s_playing.Remove(source);
+                }
+                else if (!source.isActiveAndEnabled)
+                {
+                    source.Stop();
+                }
+                else
+                {
+                    source.PlayFor(Time.deltaTime);
+                }
             }
-            AudioClip clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
-            s_recordings[Key(deviceName)] = clip;
-            return clip;
         }
 
-        public static void End(string deviceName) => s_recordings.Remove(Key(deviceName));
-        public static bool IsRecording(string deviceName) => s_recordings.ContainsKey(Key(deviceName));
+        /// <summary>Plays the samples due in seconds: the clip's from the position, then the filters, then the volume.</summary>
+        void PlayFor(float seconds)
+        {
+            int channels = clip != null ? clip.channels : OutputChannels;
+            m_due += seconds * (clip != null ? clip.frequency : OutputRate);
+            int frames = (int)m_due;
+            m_due -= frames;
+            float[] buffer = new float[frames * channels];
+            bool ended = false;
+            if (clip != null)
+            {
+                bool looping = loop && clip.samples > 0;
+                int take = looping ? frames : Math.Max(0, Math.Min(frames, clip.samples - timeSamples));
+                float[] part = new float[take * channels];
+                if (take > 0)
+                {
+                    clip.Read(timeSamples, part);
+                }
+                Array.Copy(part, buffer, part.Length);
+                timeSamples = looping ? (timeSamples + take) % clip.samples : timeSamples + take;
+                ended = !looping && timeSamples >= clip.samples;
+            }
+            foreach (KeyValuePair<MonoBehaviour, MethodInfo> filter in Filters())
+            {
+                try
+                {
+                    filter.Value.Invoke(filter.Key, new object[] { buffer, channels });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException, filter.Key);
+                }
+            }
+            for (int i = 0; i < buffer.Length; i++)
+            {
+                buffer[i] *= mute ? 0f : volume;
+            }
+            Keep(buffer, channels);
+            if (ended)
+            {
+                Stop();
+            }
+        }
 
-        /// <summary>The sample position of the recording; it does not advance yet.</summary>
-        public static int GetPosition(string deviceName) => 0;
+        void Keep(float[] buffer, int channels)
+        {
+            float[] old = channels == m_playedChannels ? m_played : new float[0];
+            int keep = Math.Min(KeptFrames * channels, old.Length + buffer.Length);
+            float[] played = new float[keep];
+            int fromOld = Math.Max(0, keep - buffer.Length);
+            Array.Copy(old, old.Length - fromOld, played, 0, fromOld);
+            Array.Copy(buffer, buffer.Length - (keep - fromOld), played, fromOld, keep - fromOld);
+            m_played = played;
+            m_playedChannels = channels;
+        }
+
+        /// <summary>The enabled behaviours on this object with OnAudioFilterRead(float[] data, int channels).</summary>
+        List<KeyValuePair<MonoBehaviour, MethodInfo>> Filters()
+        {
+            List<KeyValuePair<MonoBehaviour, MethodInfo>> filters = new List<KeyValuePair<MonoBehaviour, MethodInfo>>();
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+            {
+                Type type = b.GetType();
+                if (!s_filters.TryGetValue(type, out MethodInfo m))
+                {
+                    for (Type t = type; m == null && t != null; t = t.BaseType)
+                    {
+                        m = t.GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                            null, new[] { typeof(float[]), typeof(int) }, null);
+                    }
+                    s_filters[type] = m;
+                }
+                if (m != null && b.isActiveAndEnabled)
+                {
+                    filters.Add(new KeyValuePair<MonoBehaviour, MethodInfo>(b, m));
+                }
+            }
+            return filters;
+        }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in of Unity's texture and audio requests (UnityEngine.Networking): textures are decoded with ImageConversion;
-// audio decoding (WAV, MP3) comes in a later round, so an audio request's clip is null for now.
+// Stand-in of Unity's texture and audio requests (UnityEngine.Networking): textures are decoded with ImageConversion,
+// audio (WAV, MP3) into an AudioClip.
 namespace UnityEngine.Networking
 {
     public static partial class UnityWebRequestTexture
@@ -55,7 +55,7 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
     }
 
-    /// <summary>Buffers the body; decoding it into an AudioClip comes in a later round.</summary>
+    /// <summary>Buffers the body and decodes it (WAV or MP3, as the audio type says) into an AudioClip when complete.</summary>
     public partial class DownloadHandlerAudioClip : DownloadHandler
     {
         readonly System.IO.MemoryStream m_buffer = new System.IO.MemoryStream();
@@ -77,6 +77,16 @@ namespace UnityEngine.Networking
         }
 
         protected override byte[] GetData() => m_buffer.ToArray();
+
+        protected override void CompleteContent()
+        {
+            byte[] bytes = m_buffer.ToArray();
+            audioClip = audioType == AudioType.WAV ? AudioClip.FromWav("", bytes) : audioType == AudioType.MPEG ? AudioClip.FromMp3("", bytes) : null;
+            if (audioClip == null)
+            {
+                error = "Failed to decode audio (" + audioType + ")";
+            }
+        }
 
         public static AudioClip GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAudioClip)?.audioClip;
     }

@@ -1,4 +1,4 @@
-// Stand-in of Unity's web request transport: one HttpClient, restricted to loopback hosts; results posted to the main thread.
+// Stand-in of Unity's web request transport: one HttpClient, restricted to loopback hosts and local files; results posted to the main thread.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,7 @@ namespace UnityEngine.Networking
     /// </summary>
     public static class WebTransport
     {
-        static readonly HttpClient s_client = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true })
+        static readonly HttpClient s_client = new HttpClient(new FileHandler(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true }))
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
@@ -47,7 +47,7 @@ namespace UnityEngine.Networking
             try
             {
                 Uri uri;
-                if (!Uri.TryCreate(req.url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
+                if (!Uri.TryCreate(req.url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https" && !uri.IsFile))
                 {
                     throw new StandInWebException("Cannot resolve destination host");
                 }
@@ -195,6 +195,26 @@ namespace UnityEngine.Networking
             public StandInWebException(string message) : base(message)
             {
             }
+        }
+    }
+
+    /// <summary>Answers file:// requests from the local disk (as Unity reads local files); the rest goes to HTTP.</summary>
+    sealed class FileHandler : DelegatingHandler
+    {
+        public FileHandler(HttpMessageHandler inner) : base(inner)
+        {
+        }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (!request.RequestUri.IsFile)
+            {
+                return base.SendAsync(request, cancellationToken);
+            }
+            string path = request.RequestUri.LocalPath;
+            return Task.FromResult(File.Exists(path)
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(File.ReadAllBytes(path)) }
+                : new HttpResponseMessage(HttpStatusCode.NotFound) { Content = new ByteArrayContent(new byte[0]) });
         }
     }
 }
