@@ -18,7 +18,10 @@ namespace Mirror
 
         public bool isServer => netId != 0 && NetworkServer.active && NetworkServer.spawned.ContainsKey(netId);
         public bool isClient => netId != 0 && NetworkClient.active && NetworkClient.spawned.ContainsKey(netId);
-        public bool isLocalPlayer => netId != 0 && (object)NetworkClient.localPlayer == this;
+        /// <summary>True for the host's own player from AddPlayerForConnection on; as in Mirror it stays set while the
+        /// object is stopped and destroyed (its OnDestroy still sees it), and is cleared by UnSpawn.</summary>
+        [field: NonSerialized]
+        public bool isLocalPlayer { get; internal set; }
 
         /// <summary>True when the host's own client owns this object.</summary>
         public bool isOwned => netId != 0 && connectionToClient != null && connectionToClient == NetworkServer.localConnection;

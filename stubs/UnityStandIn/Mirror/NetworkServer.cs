@@ -117,6 +117,7 @@ namespace Mirror
             if (conn == localConnection)
             {
                 NetworkClient.localPlayer = id;
+                id.isLocalPlayer = true;
                 NetworkClient.connection.identity = id;
             }
             Spawn(player, conn);
@@ -154,6 +155,7 @@ namespace Mirror
             if (id != null)
             {
                 HostMode.Unspawn(id);
+                id.isLocalPlayer = false;
             }
         }
 

@@ -11,6 +11,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<KeyCode, bool>> s_pending = new List<KeyValuePair<KeyCode, bool>>();
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
         static string s_pendingString = "";
+        static Vector2 s_pendingDelta, s_pendingScroll;
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
@@ -48,6 +49,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Host side: during the next frame the mouse moves by delta ("Mouse X"/"Mouse Y") and the wheel turns by scroll.</summary>
+        public static void QueueMouse(Vector2 delta, Vector2 scroll)
+        {
+            lock (s_pending)
+            {
+                s_pendingDelta += delta;
+                s_pendingScroll += scroll;
+            }
+        }
+
         /// <summary>Host side: sets an axis value (e.g. "Horizontal", "Mouse X") until changed.</summary>
         public static void SetAxis(string axisName, float value) => s_axes[axisName] = value;
 
@@ -80,6 +91,10 @@ namespace UnityEngine
                 s_pending.AddRange(later);
                 inputString = s_pendingString;
                 s_pendingString = "";
+                s_axes["Mouse X"] = s_pendingDelta.x;
+                s_axes["Mouse Y"] = s_pendingDelta.y;
+                mouseScrollDelta = s_pendingScroll;
+                s_pendingDelta = s_pendingScroll = Vector2.zero;
             }
         }
 
@@ -93,6 +108,7 @@ namespace UnityEngine
             {
                 s_pending.Clear();
                 s_pendingString = "";
+                s_pendingDelta = s_pendingScroll = Vector2.zero;
             }
             inputString = "";
             mousePosition = Vector3.zero;

@@ -48,6 +48,8 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
+            ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -168,6 +170,18 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Mouse(string a, bool wheel)
+        {
+            string[] p = a.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                return wheel ? "scroll: give a number, e.g. scroll 1" : "mouse: give dx and dy, e.g. mouse 40 0";
+            }
+            Input.QueueMouse(wheel ? Vector2.zero : new Vector2(x, y), wheel ? new Vector2(0, y) : Vector2.zero);
+            return wheel ? "scrolled " + p[1] : "moved the mouse by " + p[0] + ", " + p[1];
         }
 
         // ---- finding objects ----
@@ -584,8 +598,20 @@ namespace UnityStandIn
                     ShowNode(c.transform, 0, sb);
                 }
             }
+            Camera cam = Camera.main;
+            if (cam != null)
+            {
+                // What the camera shows of the 3D scene: the objects with colliders, where they are.
+                sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
+                foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
+                {
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                }
+            }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
         }
+
+        static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
         static bool ShowNode(Transform t, int depth, StringBuilder sb)
         {

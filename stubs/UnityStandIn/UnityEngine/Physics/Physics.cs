@@ -1,6 +1,8 @@
 // Stand-in of Unity's physics (UnityEngine): colliders, rigidbody, character controller, rays and layer masks.
-// Ray casts hit nothing and contacts are not detected yet (a later round).
+// A ray cast from the camera hits what the console player hovers; contacts come from bounds (Contacts.cs).
 using System;
+using System.Linq;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -38,14 +40,46 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
     }
 
-    /// <summary>Moves its transform by the motion given; without ground detection yet, it is never grounded.</summary>
+    /// <summary>A box around its transform: center and size in local space, scaled.</summary>
+    public partial class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+    }
+
+    /// <summary>
+    /// Moves its transform by the motion given; a downward move stops on top of the highest solid
+    /// collider below it (then it is grounded). Walls are not detected.
+    /// </summary>
     public partial class CharacterController : Collider
     {
         public bool isGrounded { get; private set; }
+        public Vector3 center { get; set; }
+        public float height { get; set; } = 2f;
+        public float radius { get; set; } = 0.5f;
+        public override Bounds bounds => new Bounds(transform.position + center, new Vector3(2 * radius, height, 2 * radius));
 
         public void Move(Vector3 motion)
         {
-            transform.position += motion;
+            Vector3 to = transform.position + motion;
+            float bottom = bounds.min.y, newBottom = bottom + motion.y;
+            float ground = float.NegativeInfinity;
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                Bounds b = c.bounds;
+                if (c != this && c.enabled && !c.isTrigger && !c.transform.IsChildOf(transform) && b.max.y <= bottom + 1e-4f
+                    && b.max.y > newBottom && to.x >= b.min.x && to.x <= b.max.x && to.z >= b.min.z && to.z <= b.max.z)
+                {
+                    ground = Mathf.Max(ground, b.max.y);
+                }
+            }
+            isGrounded = motion.y < 0f && ground > float.NegativeInfinity;
+            if (isGrounded)
+            {
+                to.y += ground - newBottom;
+            }
+            transform.position = to;
         }
     }
 
@@ -127,11 +161,21 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        /// <summary>Hits nothing yet (ray casts against colliders come in a later round).</summary>
+        /// <summary>
+        /// The project casts from the camera through the mouse: the ray hits the object the console player hovers, when it
+        /// (or a parent) has an enabled collider on a layer in the mask within maxDistance; the hit point is the bounds' centre.
+        /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            GameObject hovered = ConsolePlayer.HoveredObject;
+            Collider c = hovered != null && hovered.activeInHierarchy ? hovered.GetComponentsInParent<Collider>().FirstOrDefault(x => x.enabled) : null;
+            if (c == null || (layerMask & (1 << c.gameObject.layer)) == 0 || Vector3.Distance(ray.origin, c.bounds.center) > maxDistance)
+            {
+                return false;
+            }
+            hitInfo = new RaycastHit { collider = c, point = c.bounds.center, normal = -ray.direction, distance = Vector3.Distance(ray.origin, c.bounds.center) };
+            return true;
         }
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
