@@ -24,6 +24,7 @@ namespace Miveno.Example
         public UIOptionsMenu OptionsMenu;
         public UIAboutApp AboutApp;
         public UIPanel VersionUpdatePanel;
+        public RoomScene Room;
 
         /// <summary>Builds and activates the lobby; serverUrl, when given, replaces the settings' url.</summary>
         public static LobbyScene Build(string serverUrl = null)
@@ -42,6 +43,7 @@ namespace Miveno.Example
             managers.AddComponent<GameStateManager>();
             managers.AddComponent<MainManager>();
             managers.AddComponent<UserSettingsController>();
+            managers.AddComponent<Miveno.UserAvatarManager>();
 
             Canvas canvas = Add<Canvas>("LobbyCanvas", scene.Root.transform);
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
@@ -51,7 +53,8 @@ namespace Miveno.Example
             scene.LoginPanel = BuildLoginPanel(canvas.transform);
             scene.OptionsMenu = BuildOptionsMenu(canvas.transform);
             scene.AboutApp = BuildAboutApp(canvas.transform);
-            scene.MainMenu = BuildMainMenu(canvas.transform, new List<UIPanel> { scene.OptionsMenu, scene.AboutApp });
+            scene.Room = RoomScene.Build(scene, canvas.transform);
+            scene.MainMenu = BuildMainMenu(canvas.transform, new List<UIPanel> { scene.OptionsMenu, scene.AboutApp }, scene.Room.Hud);
 
             scene.VersionUpdatePanel = Panel<UIPanel>("VersionUpdateRequired", canvas.transform, PanelID.VersionUpdateRequired);
             Text("Message", scene.VersionUpdatePanel.transform,
@@ -86,7 +89,7 @@ namespace Miveno.Example
             return panel;
         }
 
-        static UIMainMenu BuildMainMenu(Transform canvas, List<UIPanel> menuPanels)
+        static UIMainMenu BuildMainMenu(Transform canvas, List<UIPanel> menuPanels, UIWindow hud)
         {
             var menu = Panel<UIMainMenu>("MainMenu", canvas, PanelID.MainMenu);
             Set(menu, "startGameButton", MenuButton("StartGameButton", menu.transform, "Raum betreten"));
@@ -96,8 +99,7 @@ namespace Miveno.Example
             Set(menu, "legalNoticeButton", MenuButton("AboutButton", menu.transform, "Über Miveno", PanelID.AboutApp));
             Set(menu, "disconnectButton", MenuButton("DisconnectButton", menu.transform, "Abmelden"));
             Set(menu, "quitGameButton", MenuButton("QuitButton", menu.transform, "Beenden"));
-            // The room's HUD comes with the room; the lobby holds its window.
-            Set(menu, "GameplayHUDPanel", Add<UIWindow>("GameplayHUD", canvas));
+            Set(menu, "GameplayHUDPanel", hud);
             Set(menu, "menuPanels", menuPanels);
             return menu;
         }

@@ -1,3 +1,4 @@
+using Mirror;
 using TMPro;
 using UnityEngine;
 
@@ -38,17 +39,19 @@ public class MainManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Enters the room. The network side comes with the room; until then nothing is joined.
+    /// Enters the room: this app hosts it (server and own client), and its player spawns.
     /// </summary>
     public void JoinGame()
     {
+        NetworkManager.singleton.StartHost();
     }
 
     /// <summary>
-    /// Leaves the room. The network side comes with the room; until then nothing is left.
+    /// Leaves the room: the host stops and the player is destroyed. Outside a room nothing happens.
     /// </summary>
     public void DisconnectGame()
     {
+        NetworkManager.singleton.StopHost();
     }
 
     public bool HasPrefabRights()

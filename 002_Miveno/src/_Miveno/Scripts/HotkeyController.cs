@@ -2,7 +2,10 @@ using UnityEngine;
 
 namespace _Miveno.Scripts
 {
-    /// <summary>The room's keyboard shortcuts; blocked while a text field has the focus.</summary>
+    /// <summary>
+    /// The room's keyboard shortcuts: Escape closes the open windows (CloseUIWindow). Blocked while
+    /// a text field has the focus.
+    /// </summary>
     public class HotkeyController : MonoBehaviour
     {
         public static HotkeyController Instance;
@@ -10,6 +13,12 @@ namespace _Miveno.Scripts
         public bool HotkeysBlocked { get; private set; }
 
         private void Awake() { Instance = this; }
+
+        private void Update()
+        {
+            if (!HotkeysBlocked && Input.GetKeyDown(KeyCode.Escape))
+                EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.CloseUIWindow, null);
+        }
 
         public void BlockHotkeys(bool block) { HotkeysBlocked = block; }
     }
