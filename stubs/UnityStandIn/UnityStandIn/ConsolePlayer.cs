@@ -60,6 +60,11 @@ namespace UnityStandIn
 
         public static GameObject HoveredObject { get; private set; }
 
+        static ConsolePlayer()
+        {
+            Engine.OnReset += () => HoveredObject = null;
+        }
+
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
         public static void Run(TextReader input, TextWriter output, bool echo = false)
         {

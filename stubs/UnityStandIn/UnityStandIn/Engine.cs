@@ -92,7 +92,9 @@ namespace UnityStandIn
             }
             foreach (GameObject go in s_gameObjects)
             {
+                // Objects made while destroying (an OnDestroy reaching a lazy singleton) go too.
                 go.m_destroyed = true;
+                go.m_components.ForEach(c => c.m_destroyed = true);
             }
             foreach (ScriptableObject so in ScriptableObject.s_all)
             {

@@ -191,17 +191,37 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
 
-        public bool IsPointerOverGameObject(int pointerId)
+        public bool IsPointerOverGameObject(int pointerId) => HitsUi(PointerTarget);
+
+        /// <summary>UI under the pointer catches it unless a CanvasGroup above lets rays through (a hidden window).</summary>
+        static bool HitsUi(GameObject t)
         {
-            GameObject t = PointerTarget;
-            return t != null && t.activeInHierarchy && t.GetComponentInParent<Canvas>() != null;
+            if (t == null || !t.activeInHierarchy || t.GetComponentInParent<Canvas>() == null)
+            {
+                return false;
+            }
+            for (Transform x = t.transform; x != null; x = x.parent)
+            {
+                foreach (CanvasGroup g in x.GetComponents<CanvasGroup>())
+                {
+                    if (g.enabled && !g.blocksRaycasts)
+                    {
+                        return false;
+                    }
+                    if (g.enabled && g.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return true;
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             GameObject t = PointerTarget;
-            if (t != null && t.activeInHierarchy && t.GetComponentInParent<Canvas>() != null)
+            if (HitsUi(t))
             {
                 raycastResults.Add(new RaycastResult { gameObject = t, screenPosition = eventData.position });
             }

@@ -1,0 +1,59 @@
+using System.Linq;
+using Miveno.Example;
+using Mirror;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Miveno.Tests
+{
+    /// <summary>
+    /// The room for tests: the server stand-in, the lobby and the room built by the example's scene
+    /// code, signed in as the data file's professor and, unless a test asks otherwise, joined.
+    /// </summary>
+    public abstract class RoomWorld : TestWorld
+    {
+        protected LobbyScene Scene;
+
+        protected RoomWorld(bool join = true)
+        {
+            Scene = LobbyScene.Build(StartServer());
+            Assert.True(Engine.RunUntil(() => Scene.LoginPanel.Active, 10));
+            Do("type Email lehrer@miveno.test");
+            Do("type Password miveno");
+            Do("click LoginButton");
+            Assert.True(Engine.RunUntil(() => Scene.MainMenu.Active, 10));
+            if (join)
+            {
+                Join();
+            }
+        }
+
+        protected RoomScene Room => Scene.Room;
+
+        /// <summary>The local player, once spawned.</summary>
+        protected static GameObject Player => NetworkClient.localPlayer != null ? NetworkClient.localPlayer.gameObject : null;
+
+        /// <summary>The main menu's start button: the player spawns and the HUD shows.</summary>
+        protected void Join()
+        {
+            Do("click StartGameButton");
+            Assert.True(Engine.RunUntil(() => Player != null && Room.Hud.Active, 5));
+        }
+
+        /// <summary>A console command, then the time a user takes; returns the command's report.</summary>
+        protected static string Do(string command)
+        {
+            string report = ConsolePlayer.Execute(command);
+            Engine.RunFor(0.3f);
+            return report;
+        }
+
+        /// <summary>Another user's client joins and sends its name (the console's peer).</summary>
+        protected static NetworkConnectionToClient Peer(string name)
+        {
+            Do("peer " + name);
+            return MirrorPeers.All.Last();
+        }
+    }
+}
