@@ -65,6 +65,7 @@ namespace Miveno.Example
             {
                 scene.LoginPanel, scene.MainMenu, scene.OptionsMenu, scene.AboutApp, scene.VersionUpdatePanel
             };
+            scene.PanelManager.UIPanels.AddRange(scene.Room.Panels);
             scene.PanelManager.StartOnPanel = PanelID.LoginPanel;
 
             scene.Root.SetActive(true);

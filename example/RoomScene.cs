@@ -41,6 +41,8 @@ namespace Miveno.Example
         /// then it is a blank window.
         /// </summary>
         public UIWindow AssetLibraryWindow, EmotePanelWindow, ScreenshotWindow, BrowserWindow;
+        /// <summary>Panels an area builds (opened by PanelID); the lobby hands them to its panel manager.</summary>
+        public List<UIPanel> Panels = new List<UIPanel>();
 
         /// <summary>Builds the room under the lobby's root; the lobby activates both together.</summary>
         public static RoomScene Build(LobbyScene lobby, Transform canvas)
