@@ -49,6 +49,8 @@ namespace UnityStandIn
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
             ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
+            ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
+            ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -58,6 +60,11 @@ namespace UnityStandIn
         public static event Action<GameObject> Hovered;
 
         public static GameObject HoveredObject { get; private set; }
+
+        static ConsolePlayer()
+        {
+            Engine.OnReset += () => HoveredObject = null;
+        }
 
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
         public static void Run(TextReader input, TextWriter output, bool echo = false)
@@ -184,6 +191,18 @@ namespace UnityStandIn
             }
             Microphone.Hear(sound);
             return sound != null ? "the microphone hears " + a + " (" + sound.length.ToString("0.#", CultureInfo.InvariantCulture) + " s)" : "the microphone hears silence";
+        }
+
+        static string Mouse(string a, bool wheel)
+        {
+            string[] p = a.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                return wheel ? "scroll: give a number, e.g. scroll 1" : "mouse: give dx and dy, e.g. mouse 40 0";
+            }
+            Input.QueueMouse(wheel ? Vector2.zero : new Vector2(x, y), wheel ? new Vector2(0, y) : Vector2.zero);
+            return wheel ? "scrolled " + p[1] : "moved the mouse by " + p[0] + ", " + p[1];
         }
 
         // ---- finding objects ----
@@ -600,8 +619,20 @@ namespace UnityStandIn
                     ShowNode(c.transform, 0, sb);
                 }
             }
+            Camera cam = Camera.main;
+            if (cam != null)
+            {
+                // What the camera shows of the 3D scene: the objects with colliders, where they are.
+                sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
+                foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
+                {
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                }
+            }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
         }
+
+        static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
         static bool ShowNode(Transform t, int depth, StringBuilder sb)
         {
