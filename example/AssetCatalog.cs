@@ -80,8 +80,10 @@ namespace Miveno.Example
 
         static AssetLibraryObject Prefab(Entry entry, Transform prefabs, int layer)
         {
-            var go = new GameObject(entry.Name, typeof(NetworkIdentity), typeof(Collider), typeof(MeshRenderer));
+            var go = new GameObject(entry.Name, typeof(NetworkIdentity), typeof(MeshRenderer));
             go.transform.SetParent(prefabs, false);
+            // Standing on its position.
+            go.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
             go.transform.localScale = entry.Size;
             go.layer = layer;
             var asset = go.AddComponent<AssetLibraryObject>();

@@ -23,24 +23,39 @@ namespace Miveno.Example
             "raumdesignFarbe:Raumdesign:Farbe", "materialienObjekte:Materialien:Objekte", "materialienDokumente:Materialien:Dokumente"
         };
 
-        /// <summary>Builds the library under managers (scene objects), canvas (UI) and prefabs (an
-        /// inactive holder of assets); the HUD's library button opens the window.</summary>
-        public static AssetLibraryUIManager BuildAssetLibrary(Transform managers, Transform canvas, Transform prefabs, UIGameplayHUD hud)
+        public AssetLibraryManager AssetLibrary;
+
+        /// <summary>
+        /// Builds the library: the manager with the catalogue's assets (placed on the floor, the
+        /// raycaster reporting them in build mode), the room's chairs near which an AI avatar sits,
+        /// and the window the HUD's library button opens.
+        /// </summary>
+        void BuildAssetLibrary()
         {
-            var manager = new GameObject("AssetLibraryManager", typeof(NetworkIdentity)).AddComponent<AssetLibraryManager>();
-            manager.transform.SetParent(managers, false);
-            Set(manager, "assetLibrary", AssetCatalog.Build(prefabs));
-            Set(manager, "billboardSprites", AssetCatalog.Billboards(prefabs));
-            Set(manager, "placementLayerMask", (LayerMask)~(1 << AssetCatalog.NamedLayer(AssetCatalog.LayerName)));
+            Transform managers = Thing("AssetLibraryManagers", Root.transform, Vector3.zero).transform;
+            int layer = AssetCatalog.NamedLayer(AssetCatalog.LayerName);
+            AssetLibrary = new GameObject("AssetLibraryManager", typeof(NetworkIdentity)).AddComponent<AssetLibraryManager>();
+            AssetLibrary.transform.SetParent(managers, false);
+            Set(AssetLibrary, "assetLibrary", AssetCatalog.Build(Prefabs));
+            Set(AssetLibrary, "billboardSprites", AssetCatalog.Billboards(Prefabs));
+            Set(AssetLibrary, "placementLayerMask", (LayerMask)~(1 << layer));
+            Root.GetComponentInChildren<AssetLibraryRaycaster>(true).assetLibraryLayerMask = 1 << layer;
             managers.gameObject.AddComponent<EditableObjectsMenuCoordinator>();
             managers.gameObject.AddComponent<ColoringObjSelectionManager>();
+            foreach (GameObject chair in Chairs)
+            {
+                var near = chair.AddComponent<BoxCollider>();
+                near.isTrigger = true;
+                near.center = new Vector3(0, 0.5f, 0);
+                near.size = new Vector3(1.5f, 1, 1.5f);
+            }
 
             var tooltip = Add<Canvas>("MouseTooltip", managers);
             tooltip.renderMode = RenderMode.WorldSpace;
             Text("Text", tooltip.transform, "Klicken");
             Set(managers.gameObject.AddComponent<MouseTooltipManager>(), "tooltip", tooltip.gameObject);
 
-            GameObject library = Node("AssetLibraryUI", canvas);
+            GameObject library = Node("AssetLibraryUI", Canvas);
             var ui = Add<AssetLibraryUIManager>("AssetLibraryUIWindow", library.transform);
             Transform window = ui.transform;
             Set(ui, "defaultColor", Color.white);
@@ -70,23 +85,22 @@ namespace Miveno.Example
 
             foreach (string name in new[] { "instruction", "object", "overwrite", "edit", "sit" })
             {
-                var tip = Add<UITooltip>(char.ToUpper(name[0]) + name.Substring(1) + "Tooltip", canvas);
+                var tip = Add<UITooltip>(char.ToUpper(name[0]) + name.Substring(1) + "Tooltip", Canvas);
                 tip.value = Text("Value", tip.transform, "");
                 tip.GetComponent<CanvasGroup>().blocksRaycasts = false;
                 Set(ui, name + "Tooltip", tip);
             }
 
-            Add<Image>("PreviewCard", prefabs);
-            Set(ui, "previewPrefab", prefabs.Find("PreviewCard").gameObject);
-            Set(ui, "characterDisplayPrefab", CharacterCard(prefabs));
+            Add<Image>("PreviewCard", Prefabs);
+            Set(ui, "previewPrefab", Prefabs.Find("PreviewCard").gameObject);
+            Set(ui, "characterDisplayPrefab", CharacterCard(Prefabs));
             Set(ui, "characterDisplays", new GameObject[0]);
 
-            Add<DatabaseFileListUI>("DatabaseFileList", canvas);
-            BuildColoringWindows(canvas, prefabs);
-            Text("Title", Add<EO_RoundedWallUIManager>("RoundedWallMenu", canvas).transform, "Runde Wand bearbeiten");
+            Add<DatabaseFileListUI>("DatabaseFileList", Canvas);
+            BuildColoringWindows(Canvas, Prefabs);
+            Text("Title", Add<EO_RoundedWallUIManager>("RoundedWallMenu", Canvas).transform, "Runde Wand bearbeiten");
 
-            Set(hud, "AssetLibraryWindow", ui);
-            return ui;
+            AssetLibraryWindow = ui;
         }
 
         static ScrollRect ScrollView(Transform view, AssetLibraryUIManager ui, string canvasGroupField)

@@ -48,6 +48,9 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
+            ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
+            ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
+            ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -58,8 +61,13 @@ namespace UnityStandIn
 
         public static GameObject HoveredObject { get; private set; }
 
-        /// <summary>The world point under the mouse on the hovered object (its position unless `hover` gave one).</summary>
-        public static Vector3 HoveredPoint { get; private set; }
+        /// <summary>The world point `hover` gave on the hovered object, or null.</summary>
+        public static Vector3? HoveredPoint { get; private set; }
+
+        static ConsolePlayer()
+        {
+            Engine.OnReset += () => (HoveredObject, HoveredPoint) = (null, null);
+        }
 
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
         public static void Run(TextReader input, TextWriter output, bool echo = false)
@@ -171,6 +179,33 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Mic(string a)
+        {
+            AudioClip sound = a.Length > 0 && File.Exists(a) ? AudioClip.FromWav(Path.GetFileName(a), File.ReadAllBytes(a)) : null;
+            if (a.Length > 0 && sound == null)
+            {
+                return "mic: cannot read '" + a + "' as a WAV file";
+            }
+            if (Microphone.devices.Length == 0)
+            {
+                Microphone.SetDevices("Mikrofon");
+            }
+            Microphone.Hear(sound);
+            return sound != null ? "the microphone hears " + a + " (" + sound.length.ToString("0.#", CultureInfo.InvariantCulture) + " s)" : "the microphone hears silence";
+        }
+
+        static string Mouse(string a, bool wheel)
+        {
+            string[] p = a.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                return wheel ? "scroll: give a number, e.g. scroll 1" : "mouse: give dx and dy, e.g. mouse 40 0";
+            }
+            Input.QueueMouse(wheel ? Vector2.zero : new Vector2(x, y), wheel ? new Vector2(0, y) : Vector2.zero);
+            return wheel ? "scrolled " + p[1] : "moved the mouse by " + p[0] + ", " + p[1];
         }
 
         // ---- finding objects ----
@@ -298,7 +333,7 @@ namespace UnityStandIn
             }
             MoveTo(target);
             HoveredPoint = point ? new Vector3(xyz[0], xyz[1], xyz[2]) : HoveredPoint;
-            return target != null ? "mouse over " + PathOf(target) + (point ? " at " + HoveredPoint : "") : "mouse over nothing";
+            return target != null ? "mouse over " + PathOf(target) + (point ? " at " + HoveredPoint.Value : "") : "mouse over nothing";
         }
 
         static void MoveTo(GameObject target)
@@ -330,7 +365,7 @@ namespace UnityStandIn
                 }
             }
             HoveredObject = target;
-            HoveredPoint = target != null ? target.transform.position : Vector3.zero;
+            HoveredPoint = null;
             EventSystem.PointerTarget = target;
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
             {
@@ -593,8 +628,20 @@ namespace UnityStandIn
                     ShowNode(c.transform, 0, sb);
                 }
             }
+            Camera cam = Camera.main;
+            if (cam != null)
+            {
+                // What the camera shows of the 3D scene: the objects with colliders, where they are.
+                sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
+                foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
+                {
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                }
+            }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
         }
+
+        static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
         static bool ShowNode(Transform t, int depth, StringBuilder sb)
         {
