@@ -15,7 +15,7 @@ namespace Miveno.Example
     /// the UIPanelManager opens. Built under an inactive root, then activated, so every Awake
     /// sees its serialized references, as on scene load.
     /// </summary>
-    public class LobbyScene
+    public partial class LobbyScene
     {
         public GameObject Root;
         public UIPanelManager PanelManager;
@@ -63,6 +63,7 @@ namespace Miveno.Example
                 scene.LoginPanel, scene.MainMenu, scene.OptionsMenu, scene.AboutApp, scene.VersionUpdatePanel
             };
             scene.PanelManager.StartOnPanel = PanelID.LoginPanel;
+            scene.BuildAvatarMenu(canvas.transform, managers);
 
             scene.Root.SetActive(true);
             return scene;

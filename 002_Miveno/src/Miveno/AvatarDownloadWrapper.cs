@@ -1,4 +1,6 @@
 using System;
+using ReadyPlayerMe.Core;
+using UnityEngine;
 
 namespace Miveno
 {
@@ -20,6 +22,18 @@ namespace Miveno
         /// </summary>
         public void LoadAvatarData(Action<string, AvatarPreset> onLoaded, Action<string, string> onFailed)
         {
+            var loader = new AvatarObjectLoader();
+            loader.OnCompleted += (sender, args) =>
+            {
+                AvatarPreset preset = ScriptableObject.CreateInstance<AvatarPreset>();
+                preset.name = args.Avatar.name;
+                preset.ReadyPlayerMeURL = Url;
+                preset.AvatarPrefab = args.Avatar;
+                preset.AvatarMetadata = args.Metadata;
+                onLoaded(Url, preset);
+            };
+            loader.OnFailed += (sender, args) => onFailed(Url, args.Message);
+            loader.LoadAvatar(Url);
         }
     }
 }

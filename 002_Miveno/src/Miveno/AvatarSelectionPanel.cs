@@ -42,6 +42,12 @@ namespace Miveno
         private AvatarPresetSelectionUIWindow FemaleAvatarPresetSelectionWindow;
 
         [SerializeField]
+        private Button ShowMalePresetsButton;
+
+        [SerializeField]
+        private Button ShowFemalePresetsButton;
+
+        [SerializeField]
         private Button CancelAvatarButton;
 
         [SerializeField]
@@ -73,6 +79,12 @@ namespace Miveno
 
             ConfirmAvatarButton.onClick.RemoveAllListeners();
             ConfirmAvatarButton.onClick.AddListener(OnClickConfirm);
+
+            ShowMalePresetsButton.onClick.RemoveAllListeners();
+            ShowMalePresetsButton.onClick.AddListener(OnClickShowMalePresetsBtn);
+
+            ShowFemalePresetsButton.onClick.RemoveAllListeners();
+            ShowFemalePresetsButton.onClick.AddListener(OnClickShowFemalePresetsBtn);
 
 
             // Both windows feed one handler; the active one drives the preview.
@@ -183,6 +195,7 @@ namespace Miveno
         {
             // Saves and broadcasts only if the URL changed.
             UserAvatarManager.Instance.UserAvatar = PreviewAvatarUrl;
+            MaleAvatarPresetSelectionWindow.OnConfirmedSelectedAvatar(PreviewAvatarUrl);
             FemaleAvatarPresetSelectionWindow.OnConfirmedSelectedAvatar(PreviewAvatarUrl);
             // The button is set to its selected look before the panel closes.
             ChangeConfirmButtonState(true);

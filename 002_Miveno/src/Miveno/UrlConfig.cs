@@ -1,7 +1,7 @@
 namespace Miveno
 {
     /// <summary>
-    /// Avatar download URL settings of the UserAvatarManager (not read yet).
+    /// Avatar download URL settings of the UserAvatarManager; serialized there, read by nothing.
     /// </summary>
     [System.Serializable]
     public class UrlConfig

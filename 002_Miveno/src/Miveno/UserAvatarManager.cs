@@ -166,8 +166,9 @@ namespace Miveno
 		void Start()
 		{
 			// Loads the saved URL here, so its SelectedAvatarChanged may fire before other
-			// components subscribe.
-			UserAvatar = MainManager.Instance.UserProfileSettings.avatarUrl;
+			// components subscribe. A new user, with no saved URL, gets the default avatar.
+			string savedAvatar = MainManager.Instance.UserProfileSettings.avatarUrl;
+			UserAvatar = string.IsNullOrEmpty(savedAvatar) ? defaultAvatar : savedAvatar;
 
 			// Built-in presets come first. For a duplicate URL, the first entry wins.
 			foreach(var avatar in MalePresets) {

@@ -35,7 +35,8 @@ namespace UnityEngine
                 return a;
             }
             string rel = Assets.Normalize(path);
-            string file = Directory.Exists(Folder) ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Folder, rel)) ?? Folder, Path.GetFileName(rel) + ".*").FirstOrDefault() : null;
+            string dir = Path.GetDirectoryName(Path.Combine(Folder, rel)) ?? Folder;
+            string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(rel) + ".*").FirstOrDefault() : null;
             if (file == null || !File.Exists(file))
             {
                 return null;
@@ -119,7 +120,8 @@ namespace UnityEngine
                     return null;
                 }
             }
-            if (!typeof(ScriptableObject).IsAssignableFrom(t) || t.IsAbstract)
+            // As in Unity, an asset of another type than the one asked for is not loaded.
+            if (!typeof(ScriptableObject).IsAssignableFrom(t) || t.IsAbstract || !type.IsAssignableFrom(t))
             {
                 return null;
             }

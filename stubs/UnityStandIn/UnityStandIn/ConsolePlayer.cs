@@ -195,10 +195,19 @@ namespace UnityStandIn
             return true;
         }
 
-        /// <summary>The active object with that name or path suffix ("Panel/OK"), visible UI first; null with the reason.</summary>
+        /// <summary>
+        /// The active object with that name or path suffix ("Panel/OK"), visible UI first; "Name#2" is the second visible
+        /// one of that name, in the order `show` lists them. Null with the reason.
+        /// </summary>
         public static GameObject Find(string nameOrPath, out string why)
         {
             why = null;
+            int hash = nameOrPath.LastIndexOf('#');
+            int nth = 0;
+            if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out nth))
+            {
+                nameOrPath = nameOrPath.Substring(0, hash);
+            }
             string[] parts = nameOrPath.Trim().Trim('/').Split('/');
             List<GameObject> all = Engine.s_gameObjects.ToList();
             List<GameObject> hits = all.Where(g => Matches(g, parts, StringComparison.Ordinal)).ToList();
@@ -217,7 +226,24 @@ namespace UnityStandIn
                 why = "'" + nameOrPath + "' is not active (" + PathOf(hits[0]) + ")";
                 return null;
             }
+            if (nth > 0)
+            {
+                List<GameObject> shown = active.Where(g => HiddenBy(g) == null).OrderBy(ShowOrder, StringComparer.Ordinal).ToList();
+                why = nth <= shown.Count ? null : "only " + shown.Count + " visible '" + nameOrPath + "'";
+                return why == null ? shown[nth - 1] : null;
+            }
             return active.FirstOrDefault(g => HiddenBy(g) == null) ?? active[0];
+        }
+
+        /// <summary>Sibling indices from the root down: sorts objects as the hierarchy lists them.</summary>
+        static string ShowOrder(GameObject go)
+        {
+            string key = "";
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                key = t.GetSiblingIndex().ToString("D6") + "/" + key;
+            }
+            return key;
         }
 
         /// <summary>The CanvasGroup that hides it (alpha 0) or blocks its pointer events, or null.</summary>
@@ -655,6 +681,11 @@ namespace UnityStandIn
             if (b != null && b.enabled)
             {
                 parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]");
+            }
+            Image image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null)
+            {
+                parts.Add("[image " + Quote(image.sprite.name) + "]");
             }
             TMP_Text text = go.GetComponent<TMP_Text>();
             TMP_InputField owner = go.GetComponentInParent<TMP_InputField>();
