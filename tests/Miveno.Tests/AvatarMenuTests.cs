@@ -10,9 +10,9 @@ namespace Miveno.Tests
     /// <summary>The avatar menu in the lobby: preview, presets, the gender switch, the creator and the manager.</summary>
     public class AvatarMenuTests : TestWorld
     {
-        private const string Lena = "https://models.readyplayer.me/miveno-preset-lena.glb";
-        private const string Leon = "https://models.readyplayer.me/miveno-preset-leon.glb";
-        private const string Mia = "https://models.readyplayer.me/miveno-preset-mia.glb";
+        internal const string Lena = "https://models.readyplayer.me/miveno-preset-lena.glb";
+        internal const string Leon = "https://models.readyplayer.me/miveno-preset-leon.glb";
+        internal const string Mia = "https://models.readyplayer.me/miveno-preset-mia.glb";
 
         private LobbyScene scene;
         private readonly List<string> selected = new List<string>();

@@ -652,7 +652,9 @@ namespace UnityStandIn
                 sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
                 foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
                 {
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                    // A skinned model below it (an avatar) is named by its mesh.
+                    string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : ""));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
