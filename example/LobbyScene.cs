@@ -15,7 +15,7 @@ namespace Miveno.Example
     /// the UIPanelManager opens. Built under an inactive root, then activated, so every Awake
     /// sees its serialized references, as on scene load.
     /// </summary>
-    public class LobbyScene
+    public partial class LobbyScene
     {
         public GameObject Root;
         public UIPanelManager PanelManager;
@@ -43,7 +43,6 @@ namespace Miveno.Example
             managers.AddComponent<GameStateManager>();
             managers.AddComponent<MainManager>();
             managers.AddComponent<UserSettingsController>();
-            managers.AddComponent<Miveno.UserAvatarManager>();
 
             Canvas canvas = Add<Canvas>("LobbyCanvas", scene.Root.transform);
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
@@ -67,6 +66,7 @@ namespace Miveno.Example
             };
             scene.PanelManager.UIPanels.AddRange(scene.Room.Panels);
             scene.PanelManager.StartOnPanel = PanelID.LoginPanel;
+            scene.BuildAvatarMenu(canvas.transform, managers);
 
             scene.Root.SetActive(true);
             return scene;
