@@ -125,7 +125,7 @@ namespace Miveno.Tests
         }
 
         [Fact]
-        public void AnAiAvatarPlacedNearAChairSitsOnIt()
+        public void AnAiAvatarPlacedNearAChairSitsOnItButNotAfterACancel()
         {
             Open("DidaktikCharaktereButton");
             Do("click Lia_Preview");
@@ -135,6 +135,13 @@ namespace Miveno.Tests
             AssetLibraryObject lia = Placed.Single();
             Assert.Equal(Room.Chairs[1].transform.Find("SitPosition").position, lia.transform.position);
             Assert.False(Library.placeAvatarOnChair);
+
+            // One taken back from a chair with Escape leaves no seat for the next.
+            Do("click Leon_Preview");
+            Do("hover Floor 1 0 3.6");
+            Do("key Escape");
+            Open("DidaktikCharaktereButton");
+            Assert.Equal(new Vector3(2, 0, -2), Place("Leon", "2 0 -2").transform.position);
         }
     }
 }

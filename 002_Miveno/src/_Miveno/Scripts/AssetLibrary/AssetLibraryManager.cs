@@ -85,12 +85,15 @@ namespace _Miveno.Scripts.AssetLibrary
             isPlacingPrefab = isRepositioningObject = placementBlocked = false;
         }
 
-        /// <summary>Ends placing without placing: a repositioned object stays where it was, with its file.</summary>
+        /// <summary>Ends placing without placing: a repositioned object stays where it was, with its file,
+        /// and no avatar placed later sits on the chair the test object stood at.</summary>
         private void CancelPlacement()
         {
             EndPlacement();
-            isRepositioningDatabaseFile = reattachDbFileFlag = false;
+            isRepositioningDatabaseFile = reattachDbFileFlag = placeAvatarOnChair = false;
             repositionObjectDatabaseFile = null;
+            intendedAvatarChair = null;
+            AssetLibraryUIManager.Instance.ResetSitTooltip();
         }
 
         private void Update()
