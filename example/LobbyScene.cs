@@ -15,7 +15,7 @@ namespace Miveno.Example
     /// the UIPanelManager opens. Built under an inactive root, then activated, so every Awake
     /// sees its serialized references, as on scene load.
     /// </summary>
-    public class LobbyScene
+    public partial class LobbyScene
     {
         public GameObject Root;
         public UIPanelManager PanelManager;
@@ -50,6 +50,7 @@ namespace Miveno.Example
 
             scene.LoginPanel = BuildLoginPanel(canvas.transform);
             scene.OptionsMenu = BuildOptionsMenu(canvas.transform);
+            scene.BuildTokens(managers, serverUrl);
             scene.AboutApp = BuildAboutApp(canvas.transform);
             scene.MainMenu = BuildMainMenu(canvas.transform, new List<UIPanel> { scene.OptionsMenu, scene.AboutApp });
 

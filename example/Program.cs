@@ -8,7 +8,7 @@ namespace Miveno.Example
     /// <summary>
     /// The start: does the Unity player's part. Builds the lobby, then runs frames while the
     /// console player reads the user's commands (type `help`).
-    /// Options: --server URL (backend, default from the settings), --prefs FILE (PlayerPrefs).
+    /// Options: --server URL (backend and chatbot service, default from the settings), --prefs FILE (PlayerPrefs).
     /// </summary>
     public static class Program
     {

@@ -1,24 +1,52 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Miveno.Chatbots
 {
     /// <summary>
     /// Popup that asks the player for the KI-Assistent token before a team or character chat
     /// (hosting a <see cref="BearerTokenEntryController"/> in Popup mode); the callback runs once
-    /// a valid token is saved. The popup itself is a later job.
+    /// a valid token is saved and the popup is hidden. Closing it calls nothing.
     /// </summary>
     public class BearerTokenPromptUI : MonoBehaviour
     {
         public static BearerTokenPromptUI Instance;
 
-        private void Awake() { Instance = this; }
+        /// <summary>The token window, inactive while no prompt is open.</summary>
+        [SerializeField] private BearerTokenEntryController entry;
+        [SerializeField] private Button[] closeButtons;
 
-        public void PromptForTeam(string teamId, Action onSaved) { }
+        private void Awake()
+        {
+            Instance = this;
+            foreach (Button button in closeButtons)
+                button.onClick.AddListener(Hide);
+        }
 
-        public void PromptForCharacter(string characterId, Action onSaved) { }
+        public void PromptForTeam(string teamId, Action onSaved) => Show(teamId, null, null, onSaved);
+
+        public void PromptForCharacter(string characterId, Action onSaved) => Show(null, characterId, null, onSaved);
 
         /// <summary>Asks again after the stored token was rejected; <paramref name="retry"/> may be null.</summary>
-        public void PromptReentryForTeam(string teamId, string message, Action retry) { }
+        public void PromptReentryForTeam(string teamId, string message, Action retry) => Show(teamId, null, message, retry);
+
+        public void Hide() => entry.gameObject.SetActive(false);
+
+        private void Show(string teamId, string characterId, string message, Action onSaved)
+        {
+            entry.Mode = BearerTokenEntryController.DisplayMode.Popup;
+            entry.ValidationTeamId = teamId;
+            entry.ValidationCharacterId = characterId;
+            entry.OnSaved = () =>
+            {
+                Hide();
+                onSaved?.Invoke();
+            };
+            entry.gameObject.SetActive(true);
+            BearerTokenMoreInfo moreInfo = entry.GetComponent<BearerTokenMoreInfo>();
+            if (moreInfo != null) moreInfo.Collapse();
+            if (!string.IsNullOrEmpty(message)) entry.ShowMessage(message);
+        }
     }
 }
