@@ -25,7 +25,7 @@ namespace Miveno.Example
         }
 
         /// <summary>The popup under canvas, its window closed until a prompt opens it.</summary>
-        public static BearerTokenPromptUI Build(Transform canvas, KIAssistentConfig config)
+        public static BearerTokenPromptUI Build(Transform canvas)
         {
             var prompt = Add<BearerTokenPromptUI>("BearerTokenPrompt", canvas);
             GameObject window = Node("BearerTokenWindow", prompt.transform);
@@ -38,6 +38,7 @@ namespace Miveno.Example
                 "Für die KI-Assistenten brauchst du deinen persönlichen Token. Er beginnt mit kb_sk_; "
                 + "du bekommst ihn von deiner Lehrkraft. Er wird nur auf diesem Gerät gespeichert.");
             Add<Image>("Guide Image", input);
+            var config = Resources.Load<KIAssistentConfig>("KIAssistentConfig");
             BearerTokenEntryController entry = Entry(window, Node("Middle Content", input).transform, config);
             Set(entry, "statusText", Text("UserID error message text (TMP) (1)", input, ""));
             Set(entry, "saveButton", Button("Confirm Button", input, "Speichern"));

@@ -74,9 +74,8 @@ namespace Miveno.Tests
         {
             var root = new GameObject("Room");
             root.SetActive(false);
-            var config = TokenPrompt.AddValidator(root, StartServer());
-            Canvas canvas = SceneBuilder.Add<Canvas>("Canvas", root.transform);
-            BearerTokenPromptUI prompt = TokenPrompt.Build(canvas.transform, config);
+            TokenPrompt.AddValidator(root, StartServer());
+            BearerTokenPromptUI prompt = TokenPrompt.Build(SceneBuilder.Add<Canvas>("Canvas", root.transform).transform);
             root.SetActive(true);
 
             int saved = 0;
