@@ -43,7 +43,6 @@ namespace Miveno.Example
             managers.AddComponent<GameStateManager>();
             managers.AddComponent<MainManager>();
             managers.AddComponent<UserSettingsController>();
-            managers.AddComponent<Miveno.UserAvatarManager>();
 
             Canvas canvas = Add<Canvas>("LobbyCanvas", scene.Root.transform);
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
@@ -68,6 +67,7 @@ namespace Miveno.Example
             };
             scene.PanelManager.UIPanels.AddRange(scene.Room.Panels);
             scene.PanelManager.StartOnPanel = PanelID.LoginPanel;
+            scene.BuildAvatarMenu(canvas.transform, managers);
 
             scene.Root.SetActive(true);
             return scene;
