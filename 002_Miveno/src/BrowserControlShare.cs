@@ -334,8 +334,9 @@ public class BrowserControlShare : NetworkBehaviour
         Debug.Log("RpcLockClientBrowsers called with lockControl: " + lockControl);
 
         // The sharer's browser keeps its focus. Other browsers lose focus while locked and regain
-        // it when unlocked.
-        if (netIdentity != sharingPlayer)
+        // it when unlocked. This runs on the sharer's object, which is the local player only on the
+        // sharer's own client.
+        if (!isLocalPlayer)
         {
             webViewPrefab.WebView.SetFocused(!lockControl);
         }

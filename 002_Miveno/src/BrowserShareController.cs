@@ -22,6 +22,12 @@ public class BrowserShareController : NetworkBehaviour
     /// </summary>
     private static bool listenersRegistered = false;
 
+    /// <summary>
+    /// The on button the listeners went to; after a scene reload it is destroyed, and the new scene's buttons
+    /// need listeners again.
+    /// </summary>
+    private static GameObject listenersRegisteredOn;
+
     private string[] browserNames = {
         "FirstVuplexBrowserToBeShared",
         "SecVuplexBrowserToBeShared",
@@ -129,7 +135,7 @@ public class BrowserShareController : NetworkBehaviour
             }
         }
 
-        if (!listenersRegistered)
+        if (!listenersRegistered || listenersRegisteredOn == null)
         {
             for (int i = 0; i < shareButtons.Length; i++)
             {
@@ -185,6 +191,7 @@ public class BrowserShareController : NetworkBehaviour
             }
 
             listenersRegistered = true;
+            listenersRegisteredOn = onButtons[0];
             Debug.Log($"[BrowserShare] Listeners registered for {shareButtons.Length} buttons (first time).");
         }
         else

@@ -38,6 +38,8 @@ public class WorldSpaceWebBrowser : MonoBehaviour
         };
 
         browser.OnClientConnected += OnBrowserReady;
+        // A client built in code is started here; nothing else starts it.
+        browser.Init();
     }
 
     void OnBrowserReady()

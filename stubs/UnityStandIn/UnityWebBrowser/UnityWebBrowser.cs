@@ -1,7 +1,10 @@
 // Stand-in of VoltstroStudios UnityWebBrowser: client, client managers, engine/communication/input settings, input enums.
-// No browser engine is started, so a client never connects and has no texture.
+// No browser engine is started: Init connects the client on the next frame with a blank page texture, and what the
+// client is told to load or send (URL, mouse, keys) is recorded.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using UnityStandIn;
 using UnityEngine;
 using VoltstroStudios.UnityWebBrowser.Communication;
 using VoltstroStudios.UnityWebBrowser.Core.Engines;
@@ -27,34 +30,59 @@ namespace VoltstroStudios.UnityWebBrowser.Core
         {
         }
 
-        /// <summary>Raised when the engine has connected (never, while no engine is started).</summary>
+        /// <summary>Raised on the main thread when the engine has connected.</summary>
         public event Action OnClientConnected;
 
         public FileInfo CachePath { get; set; }
 
         public bool IsConnected { get; private set; }
 
-        /// <summary>The page image; null while no engine renders one.</summary>
+        /// <summary>The page image (blank); null until connected.</summary>
         public Texture2D BrowserTexture { get; private set; }
+
+        /// <summary>The URL last loaded.</summary>
+        public string Url { get; private set; }
+
+        /// <summary>The mouse and key input sent, oldest first, e.g. "click 256,256 Left Down" or "chars ab".</summary>
+        public List<string> Sent { get; } = new List<string>();
+
+        /// <summary>Starts the engine: the client connects on the next frame.</summary>
+        public void Init()
+        {
+            Engine.Post(() =>
+            {
+                BrowserTexture = new Texture2D(1920, 1080);
+                IsConnected = true;
+                OnClientConnected?.Invoke();
+            });
+        }
 
         public void LoadUrl(string url)
         {
+            Url = url;
         }
 
         public void SendMouseMove(Vector2 mousePos)
         {
+            Sent.Add("move " + mousePos.x + "," + mousePos.y);
         }
 
         public void SendMouseClick(Vector2 mousePos, int clickCount, MouseClickType clickType, MouseEventType eventType)
         {
+            Sent.Add("click " + mousePos.x + "," + mousePos.y + " " + clickType + " " + eventType);
         }
 
         public void SendMouseScroll(Vector2 mousePos, int mouseScroll)
         {
+            Sent.Add("scroll " + mousePos.x + "," + mousePos.y + " " + mouseScroll);
         }
 
         public void SendKeyboardControls(WindowsKey[] keysDown, WindowsKey[] keysUp, char[] chars)
         {
+            if (chars.Length > 0)
+            {
+                Sent.Add("chars " + new string(chars));
+            }
         }
 
         public void Dispose()
@@ -63,10 +91,15 @@ namespace VoltstroStudios.UnityWebBrowser.Core
         }
     }
 
-    /// <summary>A component that owns a browser client.</summary>
+    /// <summary>A component that owns a browser client and starts it.</summary>
     public abstract partial class BaseUwbClientManager : MonoBehaviour
     {
         public WebBrowserClient browserClient = new WebBrowserClient();
+
+        private void Start()
+        {
+            browserClient.Init();
+        }
 
         private void OnDestroy()
         {

@@ -74,7 +74,8 @@ namespace Vuplex.WebView
 
     /// <summary>
     /// A web view without a browser engine: it keeps the URL and the back/forward history and raises UrlChanged
-    /// (next frame) when the URL changes. Pages are not loaded, so no script runs and no message is emitted.
+    /// (next frame) when the URL changes. Pages are not loaded: scripts given to ExecuteJavaScript are recorded, and a
+    /// page's message comes from EmitMessage (a test stands in for the page's postMessage).
     /// </summary>
     public partial class StandInWebView : IWebView
     {
@@ -96,9 +97,13 @@ namespace Vuplex.WebView
 
         public List<string> PageLoadScripts { get; } = new List<string>();
 
+        /// <summary>The scripts given to ExecuteJavaScript, oldest first.</summary>
+        public List<string> ExecutedScripts { get; } = new List<string>();
+
+        /// <summary>Loading the URL shown again reloads it, as a browser does: the history gets no new entry.</summary>
         public void LoadUrl(string url)
         {
-            if (IsDisposed)
+            if (IsDisposed || url == Url)
             {
                 return;
             }
@@ -140,8 +145,24 @@ namespace Vuplex.WebView
         {
         }
 
-        /// <summary>No page runs scripts here, so the result is null.</summary>
-        public Task<string> ExecuteJavaScript(string javaScript) => Task.FromResult<string>(null);
+        /// <summary>No page runs scripts here: the script is recorded and the result is null.</summary>
+        public Task<string> ExecuteJavaScript(string javaScript)
+        {
+            if (!IsDisposed)
+            {
+                ExecutedScripts.Add(javaScript);
+            }
+            return Task.FromResult<string>(null);
+        }
+
+        /// <summary>The page posts a message (window.vuplex.postMessage): MessageEmitted is raised.</summary>
+        public void EmitMessage(string message)
+        {
+            if (!IsDisposed)
+            {
+                MessageEmitted?.Invoke(this, new EventArgs<string>(message));
+            }
+        }
 
         public void SetFocused(bool focused)
         {
@@ -187,5 +208,14 @@ namespace Vuplex.WebView
         {
             public Task<bool> DeleteCookies(string url, string cookieName = null) => Task.FromResult(true);
         }
+    }
+}
+
+namespace Vuplex.WebView.Internal
+{
+    /// <summary>The on-screen keyboard's manager; the project reads its Instance by reflection to create it early.</summary>
+    public partial class KeyboardManager
+    {
+        public static KeyboardManager Instance { get; } = new KeyboardManager();
     }
 }

@@ -1,0 +1,122 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using VoltstroStudios.UnityWebBrowser;
+using Vuplex.WebView;
+using static Miveno.Example.SceneBuilder;
+
+namespace Miveno.Example
+{
+    /// <summary>
+    /// The room's web browsers as the scene and the panel prefab would hold them: six course panels switched on
+    /// and off per user (each with its toolbar, number, on/off buttons and LoadURL button), the confirm dialog of
+    /// LoadURL, the brainstorming browser whose URL and scroll are mirrored, and two UnityWebBrowser screens.
+    /// </summary>
+    public static class RoomBrowsers
+    {
+        public static readonly string[] Prefixes = { "First", "Sec", "Third", "Fourth", "Fifth", "Sixth" };
+        static readonly string[] Courses = { "Biografie/G1", "Geografie/G1", "Geografie/G2", "Geografie/G3", "Geografie/G4", "Geografie/G6" };
+
+        /// <summary>Builds the browsers under parent; mainUICanvas is the UI the LoadURL dialog hides while it is open.</summary>
+        public static GameObject Build(Transform parent, GameObject mainUICanvas)
+        {
+            GameObject root = Node("Browsers", parent);
+            root.AddComponent<VuplexCacheClearer>();
+
+            Canvas dialogCanvas = Add<Canvas>("BrowserDialogCanvas", root.transform);
+            dialogCanvas.sortingOrder = 10;
+            GameObject dialog = Node("LoadURLDialog", dialogCanvas.transform);
+            Text("Title", dialog.transform, "Diese Seite im Browser des Raums laden?");
+            TextMeshProUGUI url = Text("Url", dialog.transform, "");
+            Toggle toggle = WithLabel(Add<Toggle>("PrivateToggle", dialog.transform), "Nur für mich");
+            Image border = Add<Image>("Border", toggle.transform);
+            Button yes = Button("YesButton", dialog.transform, "Ja");
+            Button no = Button("NoButton", dialog.transform, "Nein");
+            dialog.SetActive(false);
+
+            for (int i = 0; i < Prefixes.Length; i++)
+            {
+                Transform panel = Add<Canvas>(Prefixes[i] + "VuplexBrowserToBeShared", root.transform).transform;
+                panel.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+                panel.gameObject.AddComponent<GraphicRaycaster>();
+                panel.gameObject.AddComponent<VuplexBrowserStartupStopper>();
+                Button on = Button(Prefixes[i] + "BrowserOnButton", panel, "Browser an");
+                Button off = Button(Prefixes[i] + "BrowserOffButton", panel, "Browser aus");
+                off.gameObject.SetActive(false);
+
+                CanvasWebViewPrefab prefab = BrowserPrefab(panel, "https://courses.example/projects/" + Courses[i] + "/");
+                prefab.gameObject.AddComponent<VuplexGroupInfo>().canvasIndexNumber = i + 1;
+                Set(Add<NumberOnPanelController>("NumberOnPanel", prefab.transform), "vuplexNumberText",
+                    Text("Number", prefab.transform, (i + 1).ToString()));
+                Toolbar(prefab);
+
+                var buttons = Add<BrowserPanelButtonController>("PanelButtons", prefab.transform);
+                Set(buttons, "browserOnButton", on.gameObject);
+                Set(buttons, "browserOffButton", off.gameObject);
+                var load = Button("LoadURL", buttons.transform, "URL für alle laden").gameObject.AddComponent<LoadURLforAll>();
+                load.confirmationDialog = dialog;
+                load.mainUICanvas = mainUICanvas;
+                load.confirmationDialogText = url;
+                load.confirmationYesButton = yes;
+                load.confirmationNoButton = no;
+                load.TogglePrivateBrowserURLShareButton = toggle;
+                load.background = (Image)toggle.targetGraphic;
+                load.border = border;
+            }
+
+            Transform brainstorming = Add<Canvas>("VuplexBrowserToBeShared", root.transform).transform;
+            brainstorming.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            BrowserPrefab(brainstorming, "");
+            Button("StartBrainstorminngButton", brainstorming, "Brainstorming teilen");
+            Button("StopBrainstorminngButton", brainstorming, "Teilen beenden").gameObject.SetActive(false);
+
+            GameObject screen3D = ScreenMesh("WebScreen", root.transform);
+            var initializer = screen3D.AddComponent<Browser3DInitializer>();
+            initializer.webBrowserUI = screen3D.AddComponent<WebBrowserUIBasic>();
+            initializer.screenRenderer = screen3D.GetComponent<MeshRenderer>();
+            GameObject worldScreen = ScreenMesh("WorldSpaceWebBrowser", root.transform);
+            worldScreen.AddComponent<MeshCollider>();
+            worldScreen.AddComponent<WorldSpaceWebBrowser>().screenRenderer = worldScreen.GetComponent<MeshRenderer>();
+            return root;
+        }
+
+        /// <summary>The Vuplex prefab with its view: a raw image that takes pointer input and may stream (off).</summary>
+        static CanvasWebViewPrefab BrowserPrefab(Transform parent, string initialUrl)
+        {
+            var prefab = Add<CanvasWebViewPrefab>("CanvasWebViewPrefab", parent);
+            prefab.InitialUrl = initialUrl;
+            var view = Add<RawImage>("CanvasWebViewPrefabView", prefab.transform);
+            view.gameObject.AddComponent<CanvasPointerInputDetector>();
+            var stream = view.gameObject.AddComponent<WebSocketTest>();
+            stream.sourceImage = view;
+            stream.enabled = false;
+            return prefab;
+        }
+
+        static void Toolbar(CanvasWebViewPrefab prefab)
+        {
+            var bar = Add<BrowserButtonsController>("Toolbar", prefab.transform);
+            bar.webBrowser = prefab;
+            bar.BrowserInputField = Input("BrowserInputField", bar.transform, "URL eingeben");
+            bar.BrowserGoButton = Button("BrowserGoButton", bar.transform, "Los");
+            bar.BrowserBackButton = Button("BrowserBackButton", bar.transform, "Zurück");
+            bar.BrowserForwardButton = Button("BrowserForwardButton", bar.transform, "Vor");
+            bar.BrowserRefreshButton = Button("BrowserRefreshButton", bar.transform, "Neu laden");
+            bar.BrowserAnsehenButton = Button("BrowserAnsehenButton", bar.transform, "Ansehen");
+            bar.BrowserShareButton = Button("BrowserShareButton", bar.transform, "Teilen");
+            Set(bar, "BrowserEasyAccessMath", Button("BrowserEasyAccessMath", bar.transform, "Mathe"));
+            Set(bar, "BrowserEasyAccessMoodle", Button("BrowserEasyAccessMoodle", bar.transform, "Moodle"));
+            Set(bar, "BrowserBookmarkButton", Button("BrowserBookmarkButton", bar.transform, "Lesezeichen"));
+            Set(bar, "WebSocket", prefab.GetComponentInChildren<WebSocketTest>(true));
+        }
+
+        /// <summary>A screen mesh with its own blank material.</summary>
+        static GameObject ScreenMesh(string name, Transform parent)
+        {
+            var screen = new GameObject(name);
+            screen.transform.SetParent(parent, false);
+            screen.AddComponent<MeshRenderer>().sharedMaterial = new Material((Material)null);
+            return screen;
+        }
+    }
+}
