@@ -222,8 +222,7 @@ public class LoadURLforAll : NetworkBehaviour
 
 
     /// <summary>
-    /// Runs on each client when the room relay arrives; isPrivate picks the private whiteboard path
-    /// over the shared browser.
+    /// Runs on each client when the room relay arrives; a private URL reaches only the sender's client.
     /// </summary>
     public void OnTargetLoadUrl(string url, bool isPrivate)
     {
@@ -231,17 +230,8 @@ public class LoadURLforAll : NetworkBehaviour
     
         if (isPrivate)
         {
-            if (whiteboardUIPanel == null)
-            {
-                // The cached panel may have been null in Start if the singleton was not up yet, so
-                // it is looked up again here.
-                whiteboardUIPanel = WhiteboardUIPanel.Instance;
-            }
-
-            if (whiteboardUIPanel == null)
-            {
-                Debug.LogError("WhiteboardUIPanel.Instance is null! Cannot load URL to private browser.");
-            }
+            // The sender's own browser, already on, loads it.
+            StartCoroutine(WaitAndLoadUrl(url));
         }
         else
         {

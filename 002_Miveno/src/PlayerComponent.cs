@@ -159,13 +159,17 @@ public class PlayerComponent : NetworkBehaviour
             {
                 Debug.Log($"[RpcRequestLoadUrlForRoom] Checking player {player.username} (netId={identity.netId})");
 
+                // Each client loads once, through its own player; a private URL only on the sender's client.
+                if (player.isLocalPlayer && (!isPrivate || isLocalPlayer))
+                {
                     Debug.Log($"[RpcRequestLoadUrlForRoom] MATCH: Executing load for {player.username} (netId={identity.netId})");
                     player.RpcLocalLoadUrl(url, canvasIndexNumber, isPrivate);
+                }
             }
         }
     }
     
-    [ClientRpc]
+    /// <summary>Runs on this client alone (called from the room relay above).</summary>
     public void RpcLocalLoadUrl(string url, int canvasIndexNumber, bool isPrivate)
     {
         VuplexGroupInfo[] vuplexGroups = FindObjectsOfType<VuplexGroupInfo>();

@@ -44,11 +44,11 @@ namespace UnityStandIn
             ["click"] = new ConsoleCommand("click <name|path>         press and release the left mouse button on it", Click),
             ["type"] = new ConsoleCommand("type <name|path> <text>   set an input field's text (or pick a dropdown option, or a slider value)", TypeText),
             ["submit"] = new ConsoleCommand("submit <name|path>        press Enter in an input field", Submit),
+            ["clip"] = new ConsoleCommand("clip <text>               copy the text to the clipboard", a => { GUIUtility.systemCopyBuffer = a; return "clipboard: \"" + a + "\""; }),
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
-            ["clip"] = new ConsoleCommand("clip <text>               copy the text to the clipboard", a => { GUIUtility.systemCopyBuffer = a; return "clipboard: \"" + a + "\""; }),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
