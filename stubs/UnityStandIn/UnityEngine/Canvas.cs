@@ -63,8 +63,19 @@ namespace UnityEngine
 
     public static partial class RectTransformUtility
     {
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => ScreenRect(rect).Contains(screenPoint);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => ScreenRect(rect).Contains(screenPoint);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+
+        /// <summary>On a world-space canvas, which is not projected here, the point is the mouse's: inside when the console player hovers the rect or a child.</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            Canvas canvas = rect.GetComponentInParent<Canvas>(true);
+            if (canvas != null && canvas.rootCanvas.renderMode == RenderMode.WorldSpace)
+            {
+                GameObject hovered = ConsolePlayer.HoveredObject;
+                return hovered != null && hovered.transform.IsChildOf(rect);
+            }
+            return ScreenRect(rect).Contains(screenPoint);
+        }
 
         /// <summary>Stand-in helper: the screen rectangle from anchors, pivot, size and position alone (layout groups are not run).</summary>
         public static Rect ScreenRect(RectTransform rt)
