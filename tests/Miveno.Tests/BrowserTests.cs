@@ -1,5 +1,5 @@
-using Miveno.Example;
 using System.Reflection;
+using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
@@ -10,43 +10,25 @@ using Xunit;
 namespace Miveno.Tests
 {
     /// <summary>The room's browsers, driven through the console player as the user would.</summary>
-    public class BrowserTests : TestWorld
+    public class BrowserTests : RoomWorld
     {
-        private readonly GameObject browsers;
-
         public BrowserTests()
         {
-            var room = new GameObject("Room");
-            room.SetActive(false);
-            browsers = RoomBrowsers.Build(room.transform, new GameObject("HUD"));
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.transform.SetParent(room.transform);
-            var player = new GameObject("Player");
-            player.SetActive(false);
-            player.AddComponent<NetworkIdentity>();
-            player.AddComponent<BrowserShareController>();
-            player.AddComponent<BrowserControlShare>();
-            player.AddComponent<BrowserCanvasCameraAssigner>();
-            room.AddComponent<NetworkManager>().playerPrefab = player;
-            room.SetActive(true);
-            NetworkManager.singleton.StartHost();
-            Engine.RunFor(0.1f);
+            // The course browsers are reset 3 s after the room starts; what the user does follows that.
+            Engine.RunFor(3.1f);
         }
 
-        private static void Do(string command)
+        /// <summary>A command the peer's client sends from one behaviour of its player object.</summary>
+        private static void Command(NetworkBehaviour behaviour, string name, params object[] args)
         {
-            Assert.DoesNotContain("cannot", ConsolePlayer.Execute(command));
-            Engine.RunFor(0.1f);
+            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(behaviour, args);
         }
 
-        /// <summary>A command the peer's client sends from its own player object.</summary>
-        private static void PeerCommand(NetworkBehaviour behaviour, string name, params object[] args)
-        {
-            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(behaviour, args);
-        }
-
-        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomBrowsers.Prefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
+        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
 
         private static string Url(int i) => Panel(i).LivePrefab.WebView.Url;
+
+        private Vector3 Position => Player.transform.position;
 
         [Fact]
         public void SwitchingAPanelOnMakesItsBrowserAndOffDisposesIt()
@@ -83,46 +65,117 @@ namespace Miveno.Tests
         }
 
         [Fact]
-        public void OpenPanelsGetTheirCourseAgainAfterABlankPageAtStart()
+        public void OpenPanelsGetTheirCourseAgainAfterABlankPageWhenTheClearerStarts()
         {
             Do("click SecBrowserOnButton");
             Do("type BrowserInputField https://example.org/");
             Do("click BrowserGoButton");
-            Engine.RunFor(2f);
+            Room.Browsers.AddComponent<VuplexCacheClearer>();
+            Engine.RunFor(2.1f);
             Assert.Equal("about:blank", Url(1));
             Engine.RunFor(1f);
             Assert.Equal("https://courses.example/projects/Geografie/G1/", Url(1));
         }
 
         [Fact]
+        public void ClickingIntoAPanelBlocksWalkingAndCameraUntilAClickElsewhere()
+        {
+            Do("click FirstBrowserOnButton");
+            Do("click FirstVuplexBrowserToBeShared/CanvasWebViewPrefab/CanvasWebViewPrefabView");
+            Vector3 start = Position;
+            float zoom = SimplePlayerMovement.Instance.CameraRig.camTargetPos.z;
+            Do("hold W");
+            Do("scroll 1");
+            Do("release W");
+            Assert.Equal(start, Position);
+            Assert.Equal(zoom, SimplePlayerMovement.Instance.CameraRig.camTargetPos.z);
+
+            Do("click Floor");
+            Do("hold W");
+            Do("release W");
+            Assert.NotEqual(start, Position);
+        }
+
+        [Fact]
+        public void ACopiedHttpsUrlConfirmedLoadsIntoThatRoomsBrowserForEveryone()
+        {
+            Do("click FirstBrowserOnButton");
+            Do("clip http://example.org/insecure");
+            Do("click LoadURL");
+            Assert.False(GameObject.Find("LoadURLDialog"));
+
+            Do("clip example.org/page");
+            Do("click LoadURL");
+            Assert.Contains("\"https://example.org/page\"", ConsolePlayer.Show());
+            Assert.False(Room.Canvas.gameObject.activeSelf);
+            Do("click YesButton");
+            Assert.Equal("https://example.org/page", Url(0));
+            Assert.True(Room.Canvas.gameObject.activeSelf);
+
+            // Another user's client relays its URL to the room; a private one stays on that client.
+            var peer = Peer("anna").identity.GetComponent<PlayerComponent>();
+            peer.CmdRelayLoadUrlToRoom("https://example.org/anna", 1, false);
+            Engine.RunFor(0.1f);
+            Assert.Equal("https://example.org/anna", Url(0));
+            peer.CmdRelayLoadUrlToRoom("https://example.org/private", 1, true);
+            Engine.RunFor(0.1f);
+            Assert.Equal("https://example.org/anna", Url(0));
+            Do("clip https://example.org/mine");
+            Do("click LoadURL");
+            Do("click PrivateToggle");
+            Do("click YesButton");
+            Assert.Equal("https://example.org/mine", Url(0));
+        }
+
+        [Fact]
+        public void TheSharersUrlAndScrollReachTheOthersLockedBrowser()
+        {
+            var sharer = Peer("anna").identity.GetComponent<BrowserControlShare>();
+            Engine.RunFor(1f);
+            var view = (StandInWebView)GameObject.Find("VuplexBrowserToBeShared").GetComponentInChildren<CanvasWebViewPrefab>().WebView;
+
+            Command(sharer, "CmdStartSharing");
+            Command(sharer, "CmdUpdateUrl", "https://example.org/");
+            Command(sharer, "CmdUpdateScroll", "scroll", 0f, 500f);
+            Assert.Equal("https://example.org/", view.Url);
+            Assert.Equal("window.scrollTo(0, 500);", view.ExecutedScripts[view.ExecutedScripts.Count - 1]);
+            Assert.False(view.IsFocused);
+            Assert.False(GameObject.Find("StartBrainstorminngButton"));
+
+            Command(sharer, "CmdUpdateUrl", "streaming-assets://index.html");
+            Assert.Equal("https://example.org/", view.Url);
+            Command(sharer, "CmdStopSharing");
+            Assert.True(view.IsFocused);
+        }
+
+        [Fact]
         public void UnityWebBrowserScreenShowsThePageOnItsMesh()
         {
-            Engine.RunFor(0.1f);
-            var screen = browsers.transform.Find("WebScreen");
+            var screen = Room.Browsers.transform.Find("WebScreen");
             var client = screen.GetComponent<WebBrowserUIBasic>().browserClient;
             Assert.Equal("https://de.wikipedia.org", client.Url);
             Assert.Same(client.BrowserTexture, screen.GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
         }
 
         [Fact]
-        public void TheSharersUrlAndScrollReachTheOthersLockedBrowser()
+        public void WorldSpaceBrowserTakesMouseAndKeysOnceClicked()
         {
-            var sharer = MirrorPeers.Connect().identity.GetComponent<BrowserControlShare>();
-            Engine.RunFor(1.2f);
-            var view = (StandInWebView)GameObject.Find("VuplexBrowserToBeShared").GetComponentInChildren<CanvasWebViewPrefab>().WebView;
+            var screen = Room.Browsers.transform.Find("WorldSpaceWebBrowser").GetComponent<WorldSpaceWebBrowser>();
+            var client = (VoltstroStudios.UnityWebBrowser.Core.WebBrowserClient)typeof(WorldSpaceWebBrowser)
+                .GetField("browser", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            Assert.Equal("https://www.wikipedia.org", client.Url);
 
-            PeerCommand(sharer, "CmdStartSharing");
-            PeerCommand(sharer, "CmdUpdateUrl", "https://example.org/");
-            PeerCommand(sharer, "CmdUpdateScroll", "scroll", 0f, 500f);
-            Assert.Equal("https://example.org/", view.Url);
-            Assert.Equal("window.scrollTo(0, 500);", view.ExecutedScripts[view.ExecutedScripts.Count - 1]);
-            Assert.False(view.IsFocused);
-            Assert.False(GameObject.Find("StartBrainstorminngButton"));
+            Do("type WorldSpaceWebBrowser vorher");
+            Do("click WorldSpaceWebBrowser");
+            Do("type WorldSpaceWebBrowser hallo");
+            Assert.Contains("click 512,512 Left Down", client.Sent);
+            Assert.Contains("click 512,512 Left Up", client.Sent);
+            Assert.Contains("chars hallo", client.Sent);
+            Assert.DoesNotContain("chars vorher", client.Sent);
+            Assert.Equal(Color.white, screen.screenRenderer.material.color);
 
-            PeerCommand(sharer, "CmdUpdateUrl", "streaming-assets://index.html");
-            Assert.Equal("https://example.org/", view.Url);
-            PeerCommand(sharer, "CmdStopSharing");
-            Assert.True(view.IsFocused);
+            Do("click Floor");
+            Assert.Equal(Color.gray, screen.screenRenderer.material.color);
         }
     }
 }

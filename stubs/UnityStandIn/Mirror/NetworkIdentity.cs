@@ -12,6 +12,9 @@ namespace Mirror
         [field: NonSerialized]
         public uint netId { get; internal set; }
 
+        /// <summary>A scene object disabled until the server spawned it; it is disabled again when the server stops.</summary>
+        [NonSerialized] internal bool m_disabledInScene;
+
         /// <summary>The owner's connection on the server (null for scene objects).</summary>
         [field: NonSerialized]
         public NetworkConnectionToClient connectionToClient { get; internal set; }

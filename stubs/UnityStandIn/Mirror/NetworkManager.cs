@@ -76,8 +76,11 @@ namespace Mirror
             s_singleton = this;
             NetworkServer.active = true;
             OnStartServer();
-            foreach (NetworkIdentity id in FindObjectsOfType<NetworkIdentity>().Where(i => i.netId == 0).ToArray())
+            // Scene objects, also those the scene keeps disabled until the server starts (not prefabs under an inactive holder).
+            foreach (NetworkIdentity id in FindObjectsOfType<NetworkIdentity>(true).Where(i => i.netId == 0 && (i.gameObject.activeInHierarchy
+                || !i.gameObject.activeSelf && (i.transform.parent == null || i.transform.parent.gameObject.activeInHierarchy))).ToArray())
             {
+                id.m_disabledInScene = !id.gameObject.activeSelf;
                 NetworkServer.Spawn(id.gameObject);
             }
         }

@@ -165,6 +165,10 @@ namespace Mirror
             foreach (NetworkIdentity id in spawned.Values.ToArray())
             {
                 HostMode.Unspawn(id);
+                if (id.m_disabledInScene)
+                {
+                    id.gameObject.SetActive(false);
+                }
             }
             ResetState();
         }

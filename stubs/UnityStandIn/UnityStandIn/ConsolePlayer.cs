@@ -529,7 +529,10 @@ namespace UnityStandIn
                 slider.value = v;
                 return "set " + PathOf(slider.gameObject) + " to " + slider.value.ToString(CultureInfo.InvariantCulture);
             }
-            return "cannot type into " + PathOf(go) + ": no input field, dropdown or slider there";
+            // Elsewhere the keys reach the app itself (Input.inputString), e.g. a 3D browser screen that has focus.
+            MoveTo(go);
+            Input.QueueString(text);
+            return "typed \"" + text + "\" with the mouse over " + PathOf(go);
         }
 
         static string Submit(string a)
@@ -612,6 +615,7 @@ namespace UnityStandIn
             StringBuilder sb = new StringBuilder();
             IEnumerable<Canvas> roots = UnityEngine.Object.FindObjectsOfType<Canvas>()
                 .Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
+                .Where(c => c.renderMode != RenderMode.WorldSpace || Camera.main != null) // seen only through a camera
                 .OrderBy(c => c.sortingOrder);
             foreach (Canvas c in roots)
             {
@@ -703,6 +707,11 @@ namespace UnityStandIn
             if (b != null && b.enabled)
             {
                 parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]");
+            }
+            Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+            if (web != null && web.WebView != null && !web.WebView.IsDisposed)
+            {
+                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
             }
             TMP_Text text = go.GetComponent<TMP_Text>();
             TMP_InputField owner = go.GetComponentInParent<TMP_InputField>();

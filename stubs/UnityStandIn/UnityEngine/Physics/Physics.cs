@@ -174,7 +174,9 @@ namespace UnityEngine
             {
                 return false;
             }
-            hitInfo = new RaycastHit { collider = c, point = c.bounds.center, normal = -ray.direction, distance = Vector3.Distance(ray.origin, c.bounds.center) };
+            // The centre's texture coordinate on a quad or plane is (0.5, 0.5).
+            hitInfo = new RaycastHit { collider = c, point = c.bounds.center, normal = -ray.direction, distance = Vector3.Distance(ray.origin, c.bounds.center),
+                textureCoord = new Vector2(0.5f, 0.5f) };
             return true;
         }
 

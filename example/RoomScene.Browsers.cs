@@ -1,3 +1,4 @@
+using Mirror;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,15 +13,28 @@ namespace Miveno.Example
     /// and off per user (each with its toolbar, number, on/off buttons and LoadURL button), the confirm dialog of
     /// LoadURL, the brainstorming browser whose URL and scroll are mirrored, and two UnityWebBrowser screens.
     /// </summary>
-    public static class RoomBrowsers
+    public partial class RoomScene
     {
-        public static readonly string[] Prefixes = { "First", "Sec", "Third", "Fourth", "Fifth", "Sixth" };
+        public static readonly string[] BrowserPrefixes = { "First", "Sec", "Third", "Fourth", "Fifth", "Sixth" };
         static readonly string[] Courses = { "Biografie/G1", "Geografie/G1", "Geografie/G2", "Geografie/G3", "Geografie/G4", "Geografie/G6" };
+        public GameObject Browsers;
+
+        /// <summary>The browsers along the front wall; each player carries the parts that switch, mirror and block them.</summary>
+        void BuildBrowsers()
+        {
+            Browsers = BuildBrowsers(Root.transform, Canvas.gameObject);
+            PlayerPrefab.AddComponent<BrowserShareController>();
+            PlayerPrefab.AddComponent<BrowserControlShare>();
+            PlayerPrefab.AddComponent<BrowserCanvasCameraAssigner>();
+        }
 
         /// <summary>Builds the browsers under parent; mainUICanvas is the UI the LoadURL dialog hides while it is open.</summary>
-        public static GameObject Build(Transform parent, GameObject mainUICanvas)
+        public static GameObject BuildBrowsers(Transform parent, GameObject mainUICanvas)
         {
+            // A scene object of the room (LoadURLforAll is networked): disabled until the server starts.
             GameObject root = Node("Browsers", parent);
+            root.AddComponent<NetworkIdentity>();
+            root.SetActive(false);
             root.AddComponent<VuplexCacheClearer>();
 
             Canvas dialogCanvas = Add<Canvas>("BrowserDialogCanvas", root.transform);
@@ -34,14 +48,15 @@ namespace Miveno.Example
             Button no = Button("NoButton", dialog.transform, "Nein");
             dialog.SetActive(false);
 
-            for (int i = 0; i < Prefixes.Length; i++)
+            for (int i = 0; i < BrowserPrefixes.Length; i++)
             {
-                Transform panel = Add<Canvas>(Prefixes[i] + "VuplexBrowserToBeShared", root.transform).transform;
+                Transform panel = Add<Canvas>(BrowserPrefixes[i] + "VuplexBrowserToBeShared", root.transform).transform;
+                panel.localPosition = new Vector3(-7.5f + 3 * i, 2, 9.5f);
                 panel.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
                 panel.gameObject.AddComponent<GraphicRaycaster>();
                 panel.gameObject.AddComponent<VuplexBrowserStartupStopper>();
-                Button on = Button(Prefixes[i] + "BrowserOnButton", panel, "Browser an");
-                Button off = Button(Prefixes[i] + "BrowserOffButton", panel, "Browser aus");
+                Button on = Button(BrowserPrefixes[i] + "BrowserOnButton", panel, "Browser an");
+                Button off = Button(BrowserPrefixes[i] + "BrowserOffButton", panel, "Browser aus");
                 off.gameObject.SetActive(false);
 
                 CanvasWebViewPrefab prefab = BrowserPrefab(panel, "https://courses.example/projects/" + Courses[i] + "/");
@@ -70,12 +85,11 @@ namespace Miveno.Example
             Button("StartBrainstorminngButton", brainstorming, "Brainstorming teilen");
             Button("StopBrainstorminngButton", brainstorming, "Teilen beenden").gameObject.SetActive(false);
 
-            GameObject screen3D = ScreenMesh("WebScreen", root.transform);
+            GameObject screen3D = ScreenMesh("WebScreen", root.transform, new Vector3(-3, 2, -9.5f));
             var initializer = screen3D.AddComponent<Browser3DInitializer>();
             initializer.webBrowserUI = screen3D.AddComponent<WebBrowserUIBasic>();
             initializer.screenRenderer = screen3D.GetComponent<MeshRenderer>();
-            GameObject worldScreen = ScreenMesh("WorldSpaceWebBrowser", root.transform);
-            worldScreen.AddComponent<MeshCollider>();
+            GameObject worldScreen = ScreenMesh("WorldSpaceWebBrowser", root.transform, new Vector3(3, 2, -9.5f));
             worldScreen.AddComponent<WorldSpaceWebBrowser>().screenRenderer = worldScreen.GetComponent<MeshRenderer>();
             return root;
         }
@@ -110,12 +124,13 @@ namespace Miveno.Example
             Set(bar, "WebSocket", prefab.GetComponentInChildren<WebSocketTest>(true));
         }
 
-        /// <summary>A screen mesh with its own blank material.</summary>
-        static GameObject ScreenMesh(string name, Transform parent)
+        /// <summary>A screen mesh (a plane with its collider) on the back wall with its own blank material.</summary>
+        static GameObject ScreenMesh(string name, Transform parent, Vector3 position)
         {
-            var screen = new GameObject(name);
-            screen.transform.SetParent(parent, false);
+            GameObject screen = Thing(name, parent, position);
+            screen.transform.localScale = new Vector3(4, 2.25f, 0.05f);
             screen.AddComponent<MeshRenderer>().sharedMaterial = new Material((Material)null);
+            screen.AddComponent<MeshCollider>();
             return screen;
         }
     }
