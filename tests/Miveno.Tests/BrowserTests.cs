@@ -18,7 +18,7 @@ namespace Miveno.Tests
             Engine.RunFor(3.1f);
         }
 
-        /// <summary>A command the peer's client sends from one behaviour of its player object.</summary>
+        /// <summary>A command the peer's client sends from this behaviour of its player (its name is taken twice there).</summary>
         private static void Command(NetworkBehaviour behaviour, string name, params object[] args)
         {
             behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(behaviour, args);
@@ -113,11 +113,11 @@ namespace Miveno.Tests
             Assert.True(Room.Canvas.gameObject.activeSelf);
 
             // Another user's client relays its URL to the room; a private one stays on that client.
-            var peer = Peer("anna").identity.GetComponent<PlayerComponent>();
-            peer.CmdRelayLoadUrlToRoom("https://example.org/anna", 1, false);
+            NetworkConnectionToClient peer = Peer("anna");
+            MirrorPeers.Command(peer, "CmdRelayLoadUrlToRoom", "https://example.org/anna", 1, false);
             Engine.RunFor(0.1f);
             Assert.Equal("https://example.org/anna", Url(0));
-            peer.CmdRelayLoadUrlToRoom("https://example.org/private", 1, true);
+            MirrorPeers.Command(peer, "CmdRelayLoadUrlToRoom", "https://example.org/private", 1, true);
             Engine.RunFor(0.1f);
             Assert.Equal("https://example.org/anna", Url(0));
             Do("clip https://example.org/mine");
