@@ -62,6 +62,7 @@ namespace Miveno.Example
             room.BuildTutorial();
             room.BuildBrowsers();
             room.BuildHud();
+            TokenPrompt.Build(canvas);
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;
         }
