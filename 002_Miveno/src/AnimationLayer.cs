@@ -24,6 +24,7 @@ public class AnimationLayer
     private PlayableGraph parentGraph;
     private AnimationLayerMixerPlayable parentLayerMixer;
     private int layerInputIndex;
+    private int blendTreeInputIndex = -1;
 
     public AnimationLayer(float Weight, PlayableGraph graph, AnimationLayerMixerPlayable layerMixer)
     {
@@ -98,7 +99,14 @@ public class AnimationLayer
                 var blendDuration = animationLength - fadeInTime;
                 // Inverse range goes from 1 to 0 over the last fadeInTime, e.g. length 2, fade
                 // 0.25: timer 1.875 gives 0.5.
-                parentLayerMixer.SetInputWeight(layerInputIndex, Mathf.InverseLerp(animationLength, blendDuration, timer));
+                var fadeOutCurveValue = Mathf.InverseLerp(animationLength, blendDuration, timer);
+                // The layer returns to its resting weight, and a blend tree on it to full weight.
+                parentLayerMixer.SetInputWeight(layerInputIndex, Mathf.Lerp(TargetWeight, 1, fadeOutCurveValue));
+                if (blendTreeInputIndex >= 0)
+                {
+                    OutputMixer.SetInputWeight(newPlayableIndex, fadeOutCurveValue);
+                    OutputMixer.SetInputWeight(blendTreeInputIndex, 1 - fadeOutCurveValue);
+                }
             }
 
             // Time advances by a frame after the yield, so the loop can end up to a frame past the
@@ -109,20 +117,21 @@ public class AnimationLayer
         }
 
         Debug.Log("Finished Animation on  " + layerInputIndex);
-        // Every valid input is destroyed, including a blend tree attached with AddBlendTree, not
-        // only clips added by this call.
+        // Every valid input but a blend tree attached with AddBlendTree is destroyed, not only
+        // clips added by this call.
         for (int i = 0; i < OutputMixer.GetInputCount(); i++)
         {
             var input    = OutputMixer.GetInput(i);
             var isValid  = input.IsValid();
 
-            if (isValid)
+            if (isValid && i != blendTreeInputIndex)
             {
                 // Destroy inputs that might be leftover from old layer
                 input.Destroy();
             }
         }
-        parentLayerMixer.SetInputWeight(layerInputIndex, 0);
+        if (blendTreeInputIndex >= 0) OutputMixer.SetInputWeight(blendTreeInputIndex, 1);
+        parentLayerMixer.SetInputWeight(layerInputIndex, TargetWeight);
         CurrentlyPlayingAnimation = false;
         // Runs only on normal completion; a stopped coroutine never reaches it.
         onAnimationFinished?.Invoke();
@@ -139,8 +148,8 @@ public class AnimationLayer
     {
         var blendPlayable = blendTree.InitizalizeBlendTree(parentGraph);
         // Added at full weight, so locomotion plays on this layer until a clip crossfade lowers
-        // it.
-        OutputMixer.AddInput(blendPlayable.Mixer, 0, 1f);
+        // it; kept when a clip ends.
+        blendTreeInputIndex = OutputMixer.AddInput(blendPlayable.Mixer, 0, 1f);
         return blendPlayable;
     }
     #endregion

@@ -7,10 +7,21 @@ using UnityEngine.Playables;
 public static class AnimationMixerPlayableExtensions
 {
     /// <summary>
-    /// Connects the playable to the mixer at the given weight and returns its input index.
+    /// Connects the playable to the first input whose playable is gone (destroyed or never set),
+    /// else to a new input, at the given weight; returns the input index.
     /// </summary>
-    public static int AddToFreeInput(this AnimationMixerPlayable mixer, AnimationClipPlayable playable, int sourceOutputIndex, float weight)
+    public static int AddToFreeInput<V>(this AnimationMixerPlayable mixer, V playable, int sourceOutputIndex, float weight)
+        where V : struct, IPlayable
     {
+        for (int i = 0; i < mixer.GetInputCount(); i++)
+        {
+            if (!mixer.GetInput(i).IsValid())
+            {
+                mixer.ConnectInput(i, playable, sourceOutputIndex, weight);
+                return i;
+            }
+        }
+
         return mixer.AddInput(playable, sourceOutputIndex, weight);
     }
 }

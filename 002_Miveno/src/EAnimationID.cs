@@ -1,7 +1,16 @@
 /// <summary>
-/// Animations the AnimationLibrary looks up; None plays nothing.
+/// Animations the AnimationLibrary looks up; None plays nothing. The others are the emotes the
+/// emote panel and wheel offer.
 /// </summary>
 public enum EAnimationID
 {
-    None
+    None,
+    Wave,
+    Clap,
+    Cheer,
+    ThumbsUp,
+    RaiseHand,
+    Nod,
+    ShakeHead,
+    Dance
 }

@@ -23,8 +23,9 @@ public class MivenoNetworkAnimator : NetworkBehaviour
     private                  float                                                            CharacterControllerMovementSpeed = 5f;
     private                  PlayableGraph                                                    playableGraph;
     /// <summary>
-    /// The hook plays the gesture on every client that receives the new value; resetting to None
-    /// afterwards makes a repeat of the same gesture a real change that syncs again.
+    /// The hook plays the gesture on every client that receives the new value (not on the owner,
+    /// which plays it itself); resetting to None afterwards makes a repeat of the same gesture a
+    /// real change that syncs again.
     /// </summary>
     [SyncVar(hook = nameof(SetFullBodyAnimation))] private EAnimationID                       LastFullBodyAnimation;
     [SyncVar(hook = nameof(SetUpperBodyAnimation))] private EAnimationID                      LastUpperBodyAnimation;
@@ -152,13 +153,13 @@ public class MivenoNetworkAnimator : NetworkBehaviour
         Debug.Log("SetUpperBodyAnimation called on " + gameObject.name);
         // None marks "nothing playing" and is the value written when a gesture ends, so it must
         // not start anything.
-        if (newValue != EAnimationID.None) PlayAnimation(newValue, onLayer: EAnimationLayers.UpperBody);
+        if (newValue != EAnimationID.None && !isLocalPlayer) PlayAnimation(newValue, onLayer: EAnimationLayers.UpperBody);
     }
 
     private void SetFullBodyAnimation(EAnimationID prevValue, EAnimationID newValue)
     {
         Debug.Log("SetFullBodyAnimation called on " + gameObject.name);
-        if (newValue != EAnimationID.None) PlayAnimation(newValue);
+        if (newValue != EAnimationID.None && !isLocalPlayer) PlayAnimation(newValue);
     }
 
     private void SetisSitting(bool oldValou, bool newValue)

@@ -10,6 +10,7 @@ public class PlayableBlendTree
 {
     public AnimationMixerPlayable Mixer;
     private readonly BlendTreeObject blendTree;
+    private Vector2 blendPosition;
 
     public PlayableBlendTree(BlendTreeObject blendTree, PlayableGraph graph)
     {
@@ -19,12 +20,36 @@ public class PlayableBlendTree
         {
             Mixer.AddInput(AnimationClipPlayable.Create(graph, entry.Clip), 0, 0f);
         }
+        UpdateBlendTree(0, 0, 0, 0);
     }
 
     /// <summary>
-    /// Moves the blend position toward (x, y), smoothed over deltaTime, and sets the input weights.
+    /// Moves the blend position toward (x, y), smoothed over deltaTime, and sets the input weights:
+    /// an entry at the position takes all the weight, else each gets the inverse of its squared
+    /// distance, normalised to a sum of 1.
     /// </summary>
     public void UpdateBlendTree(float x, float y, float deltaTime, float smoothing)
     {
+        blendPosition = Vector2.Lerp(blendPosition, new Vector2(x, y), Mathf.Clamp01(deltaTime * smoothing));
+        var entries = blendTree.BlendTreeEntrys;
+        float[] weights = new float[entries.Count];
+        float sum = 0;
+        for (int i = 0; i < entries.Count; i++)
+        {
+            float sqrDistance = (entries[i].Position - blendPosition).sqrMagnitude;
+            if (sqrDistance < 1e-6f)
+            {
+                weights = new float[entries.Count];
+                weights[i] = sum = 1;
+                break;
+            }
+            weights[i] = 1 / sqrDistance;
+            sum += weights[i];
+        }
+
+        for (int i = 0; i < entries.Count; i++)
+        {
+            Mixer.SetInputWeight(i, weights[i] / sum);
+        }
     }
 }

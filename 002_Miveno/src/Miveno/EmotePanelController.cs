@@ -34,8 +34,8 @@ namespace Miveno
 
         private void OnDestroy()
         {
-            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed,
-                OnLocalPlayerObjectDestroyed);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.CloseUIWindow, OnCloseUIWindow);
         }
 
         private void OnCloseUIWindow(object obj)

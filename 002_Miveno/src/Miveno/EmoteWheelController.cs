@@ -1,3 +1,4 @@
+using _Miveno.Scripts;
 using _Miveno.Scripts.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +23,7 @@ namespace Miveno
             // through it.
             Instance = this;
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+            EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.CloseUIWindow, OnCloseUIWindow);
             
             // The close button toggles, so it closes only while the wheel is active.
@@ -30,8 +32,21 @@ namespace Miveno
 
         private void OnDestroy()
         {
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed,
                 OnLocalPlayerObjectDestroyed);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.CloseUIWindow, OnCloseUIWindow);
+        }
+
+        /// <summary>
+        /// The wheel's hotkey toggles it while the local player is in the room and no text field
+        /// blocks the hotkeys.
+        /// </summary>
+        private void Update()
+        {
+            bool hotkeysBlocked = HotkeyController.Instance != null && HotkeyController.Instance.HotkeysBlocked;
+            if (localPlayerSpawned && !hotkeysBlocked && Input.GetKeyDown(emoteWheelKeycode))
+                ToggleEmoteWheel();
         }
 
         private void OnCloseUIWindow(object obj)

@@ -133,12 +133,19 @@ namespace UnityEngine
             return so;
         }
 
-        /// <summary>JsonUtility's reference hook: a string names an asset; {"instanceID":n} is a live object.</summary>
+        /// <summary>JsonUtility's reference hook: a string names an asset; {"instanceID":n} is a live object; another object is
+        /// a placeholder asset written in place, e.g. a clip {"name": "Wave", "length": 2}: a new object with those properties.</summary>
         internal static object ResolveReference(JToken token, Type type)
         {
             if (token.Type == JTokenType.String)
             {
                 return LoadByName((string)token, type);
+            }
+            if (token.Type == JTokenType.Object && token["instanceID"] == null && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
+            {
+                Object placeholder = (Object)Activator.CreateInstance(type, true);
+                Newtonsoft.Json.JsonConvert.PopulateObject(token.ToString(), placeholder);
+                return placeholder;
             }
             int id = token.Type == JTokenType.Object && token["instanceID"] != null ? (int)token["instanceID"] : 0;
             return id == 0 ? null : Object.FindAll(type, true).FirstOrDefault(o => o.GetInstanceID() == id)

@@ -204,6 +204,15 @@ namespace UnityStandIn
             {
                 return v;
             }
+            if (v is IDictionary d && t.Assembly == s_standIn)
+            {
+                IDictionary r = (IDictionary)NewInstance(t);
+                foreach (DictionaryEntry e in d)
+                {
+                    r[CopyValue(e.Key, map)] = CopyValue(e.Value, map);
+                }
+                return r;
+            }
             if (t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && !(v is Delegate))
             {
                 object r = NewInstance(t);

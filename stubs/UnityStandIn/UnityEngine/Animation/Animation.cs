@@ -1,5 +1,7 @@
-// Stand-in of Unity's animation assets and Animator (UnityEngine): data holders; state machines come in a later round.
+// Stand-in of Unity's animation assets and Animator (UnityEngine): data holders; the Animator keeps its controller's
+// parameters and the triggers set on it (no state machine consumes them).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,8 +31,10 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60f;
     }
 
+    /// <summary>A controller asset; the stand-in holds the parameters its state machine would declare.</summary>
     public partial class RuntimeAnimatorController : Object
     {
+        public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
     }
 
     public partial class Avatar : Object
@@ -41,22 +45,36 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Animator: stores its avatar, controller and root-motion flag; triggers do nothing yet (state machines come later).</summary>
+    /// <summary>Animator: stores its avatar, controller and root-motion flag; a trigger of the controller stays set until reset.</summary>
     public partial class Animator : Behaviour
     {
+        readonly HashSet<string> m_triggers = new HashSet<string>();
+
         public Avatar avatar { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
         public float speed { get; set; } = 1f;
-        public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
+        public AnimatorControllerParameter[] parameters => runtimeAnimatorController != null ? runtimeAnimatorController.parameters : new AnimatorControllerParameter[0];
 
         public void SetTrigger(string name)
         {
+            if (Array.Exists(parameters, p => p.name == name && p.type == AnimatorControllerParameterType.Trigger))
+            {
+                m_triggers.Add(name);
+            }
+            else
+            {
+                Debug.LogWarning("Parameter '" + name + "' does not exist.");
+            }
         }
 
         public void ResetTrigger(string name)
         {
+            m_triggers.Remove(name);
         }
+
+        /// <summary>A trigger parameter reads true while it is set.</summary>
+        public bool GetBool(string name) => m_triggers.Contains(name);
     }
 
     [Serializable]

@@ -1,5 +1,7 @@
-// Stand-in of Unity's UnityEngine.Playables: graphs and playables keep their inputs, weights, time and speed; nothing is evaluated yet.
+// Stand-in of Unity's UnityEngine.Playables: graphs and playables keep their inputs, weights, time and speed; a playing
+// graph advances its playing nodes' time by the frame's delta times their speed after each frame. No pose is evaluated.
 using System.Collections.Generic;
+using UnityStandIn;
 
 namespace UnityEngine.Playables
 {
@@ -52,6 +54,41 @@ namespace UnityEngine.Playables
             internal bool destroyed;
             internal bool playing;
             internal DirectorUpdateMode mode = DirectorUpdateMode.GameTime;
+            internal readonly List<PlayableNode> nodes = new List<PlayableNode>();
+            static readonly List<Data> s_live = new List<Data>();
+
+            static Data()
+            {
+                Engine.AfterFrame += Advance;
+                Engine.OnReset += s_live.Clear;
+            }
+
+            internal Data()
+            {
+                s_live.Add(this);
+            }
+
+            /// <summary>Playing graphs not in Manual mode move the time of their playing nodes on.</summary>
+            static void Advance()
+            {
+                s_live.RemoveAll(d => d.destroyed);
+                foreach (Data d in s_live.ToArray())
+                {
+                    float dt = d.mode == DirectorUpdateMode.GameTime ? Time.deltaTime : Time.unscaledDeltaTime;
+                    if (!d.playing || d.mode == DirectorUpdateMode.Manual)
+                    {
+                        continue;
+                    }
+                    foreach (PlayableNode n in d.nodes)
+                    {
+                        if (n.Valid && n.state == PlayState.Playing)
+                        {
+                            n.time += dt * n.speed;
+                        }
+                    }
+                    d.nodes.RemoveAll(n => n.destroyed);
+                }
+            }
         }
 
         internal Data m_data;
@@ -92,6 +129,7 @@ namespace UnityEngine.Playables
         internal PlayableHandle NewNode(object payload, int inputCount)
         {
             PlayableNode n = new PlayableNode { graph = m_data, payload = payload };
+            m_data?.nodes.Add(n);
             for (int i = 0; i < inputCount; i++)
             {
                 n.inputs.Add(null);
