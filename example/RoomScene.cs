@@ -60,6 +60,7 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildEmotes();
             room.BuildHud();
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;
@@ -160,7 +161,7 @@ namespace Miveno.Example
             managers.AddComponent<AssetLibraryRaycaster>().defaultLayerMask = LayerMask.GetMask("Default");
         }
 
-        /// <summary>The console's `peer`: another user's client joins; its app sends the user's name.</summary>
+        /// <summary>The console's `peer`: another user's client joins; its app sends the user's name and wears an avatar.</summary>
         static string Peer(string name)
         {
             NetworkConnectionToClient peer = MirrorPeers.Connect();
@@ -172,6 +173,8 @@ namespace Miveno.Example
             {
                 MirrorPeers.Command(peer, "CmdSetUsername", name);
             }
+            // Like a new user's app, it wears the default avatar.
+            peer.identity.GetComponent<PlayerComponent>().avatarUrl = Miveno.UserAvatarManager.Instance.defaultAvatar;
             return "peer " + peer.connectionId + " joined: " + peer.identity.name;
         }
 
@@ -209,7 +212,7 @@ namespace Miveno.Example
             Tutorial = Add<TutorialUIWindow>("Tutorial", Canvas);
             Text("Title", Tutorial.transform, "Anleitung");
             Text("Controls", Tutorial.transform, "W A S D: laufen   Umschalt: rennen   rechte Maustaste + Maus: umsehen   "
-                + "Mausrad: zoomen   Klick auf einen Stuhl: hinsetzen   Enter: Chat   Esc: Fenster schließen");
+                + "Mausrad: zoomen   Klick auf einen Stuhl: hinsetzen   G: Emote-Rad   Enter: Chat   Esc: Fenster schließen");
             Set(Tutorial, "closeButtons", new[] { Button("TutorialCloseButton", Tutorial.transform, "Schließen") });
 
             FirstLoginWindow = Add<TutorialUIManager>("Welcome", Canvas);

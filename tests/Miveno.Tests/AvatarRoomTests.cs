@@ -40,7 +40,7 @@ namespace Miveno.Tests
         {
             GameObject anna = Peer("anna").identity.gameObject;
             PlayerComponent remote = anna.GetComponent<PlayerComponent>();
-            Assert.Null(remote.avatarUrl);
+            Assert.Equal(Lena, remote.avatarUrl);
 
             // What the other user's client writes reaches the host's copy, whose hook puts the model on.
             remote.avatarUrl = Leon;
