@@ -52,14 +52,25 @@ namespace Miveno.Example
 
         public static readonly List<PresetTeam> Teams = new List<PresetTeam>();
 
+        /// <summary>The triggers of the AI avatars' animator controller (sitting, and the gestures
+        /// TestAvatarController fires).</summary>
+        static readonly string[] AvatarTriggers =
+        {
+            "sit_trigger", "happy_trigger", "frustrated_trigger", "raise_hand_trigger", "thinking_trigger", "nod_trigger",
+            "start_sit_trigger", "unsure_trigger", "stand_trigger", "adult_point_trigger", "adult_explaining_trigger"
+        };
+
         /// <summary>Builds the prefabs under <paramref name="prefabs"/> (an inactive holder, as assets
         /// are outside the scene) and returns the library data listing them.</summary>
         public static AssetLibraryData Build(Transform prefabs)
         {
             int layer = NamedLayer(LayerName);
             var data = ScriptableObject.CreateInstance<AssetLibraryData>();
+            var controller = new RuntimeAnimatorController { name = "AiAvatarAnimator" };
+            controller.parameters = Array.ConvertAll(AvatarTriggers,
+                t => new AnimatorControllerParameter { name = t, type = AnimatorControllerParameterType.Trigger });
             foreach (Entry entry in Entries)
-                data.Assets.Add(Prefab(entry, prefabs, layer));
+                data.Assets.Add(Prefab(entry, prefabs, layer, controller));
             data.PresetTeams.AddRange(Teams);
             return data;
         }
@@ -78,7 +89,7 @@ namespace Miveno.Example
             return billboards.ToArray();
         }
 
-        static AssetLibraryObject Prefab(Entry entry, Transform prefabs, int layer)
+        static AssetLibraryObject Prefab(Entry entry, Transform prefabs, int layer, RuntimeAnimatorController controller)
         {
             var go = new GameObject(entry.Name, typeof(NetworkIdentity), typeof(MeshRenderer));
             go.transform.SetParent(prefabs, false);
@@ -102,7 +113,9 @@ namespace Miveno.Example
                 Set(asset, "isTeamAvatar", entry.TeamAvatar);
                 Set(asset, "canSit", true);
                 var animated = go.AddComponent<TestAvatarController>();
-                Set(animated, "m_animator", go.AddComponent<Animator>());
+                var animator = go.AddComponent<Animator>();
+                animator.runtimeAnimatorController = controller;
+                Set(animated, "m_animator", animator);
                 var avatar = go.AddComponent<AvatarConfiguration>();
                 avatar.childSizeAvatar = entry.ChildSize;
                 Set(avatar, "avatarName", entry.DisplayName);

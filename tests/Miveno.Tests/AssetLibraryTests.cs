@@ -134,6 +134,7 @@ namespace Miveno.Tests
             Do("key Mouse0");
             AssetLibraryObject lia = Placed.Single();
             Assert.Equal(Room.Chairs[1].transform.Find("SitPosition").position, lia.transform.position);
+            Assert.True(lia.GetComponent<Animator>().GetBool("sit_trigger"));
             Assert.False(Library.placeAvatarOnChair);
 
             // One taken back from a chair with Escape leaves no seat for the next.

@@ -44,6 +44,7 @@ namespace UnityStandIn
             ["click"] = new ConsoleCommand("click <name|path>         press and release the left mouse button on it", Click),
             ["type"] = new ConsoleCommand("type <name|path> <text>   set an input field's text (or pick a dropdown option, or a slider value)", TypeText),
             ["submit"] = new ConsoleCommand("submit <name|path>        press Enter in an input field", Submit),
+            ["clip"] = new ConsoleCommand("clip <text>               copy the text to the clipboard", a => { GUIUtility.systemCopyBuffer = a; return "clipboard: \"" + a + "\""; }),
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
@@ -563,7 +564,10 @@ namespace UnityStandIn
                 slider.value = v;
                 return "set " + PathOf(slider.gameObject) + " to " + slider.value.ToString(CultureInfo.InvariantCulture);
             }
-            return "cannot type into " + PathOf(go) + ": no input field, dropdown or slider there";
+            // Elsewhere the keys reach the app itself (Input.inputString), e.g. a 3D browser screen that has focus.
+            MoveTo(go);
+            Input.QueueString(text);
+            return "typed \"" + text + "\" with the mouse over " + PathOf(go);
         }
 
         static string Submit(string a)
@@ -646,6 +650,7 @@ namespace UnityStandIn
             StringBuilder sb = new StringBuilder();
             IEnumerable<Canvas> roots = UnityEngine.Object.FindObjectsOfType<Canvas>()
                 .Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
+                .Where(c => c.renderMode != RenderMode.WorldSpace || Camera.main != null) // seen only through a camera
                 .OrderBy(c => c.sortingOrder);
             foreach (Canvas c in roots)
             {
@@ -663,7 +668,8 @@ namespace UnityStandIn
                 {
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : ""));
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : ""));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
@@ -739,6 +745,11 @@ namespace UnityStandIn
             if (b != null && b.enabled)
             {
                 parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]");
+            }
+            Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+            if (web != null && web.WebView != null && !web.WebView.IsDisposed)
+            {
+                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
             }
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
