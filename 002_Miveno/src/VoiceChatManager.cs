@@ -5,6 +5,7 @@ using Adrenak.UniMic;
 using Adrenak.UniVoice;
 using Mirror;
 using UnityEngine;
+using _Miveno.Scripts.UI;
 using _Miveno.Scripts.UniNet;
 using Object = UnityEngine.Object;
 
@@ -52,6 +53,10 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
     [SerializeField]
     private bool displayGUI = true;
     public bool SpatialAudio = true;
+    /// <summary>With the profile's pushToTalkEnabled, holding this key sends a muted microphone.</summary>
+    [SerializeField]
+    private KeyCode pushToTalkKey = KeyCode.V;
+    private bool pushToTalkHeld;
 
     public ChatroomAgent chatRoomAgent;
 
@@ -63,6 +68,42 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
 
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.NetworkEvent, HandleNetworkEvent);
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.MicDeviceChanged, OnMicDeviceChanged);
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.MicStateChanged, OnMicStateChanged);
+    }
+
+    /// <summary>
+    /// Push-to-talk: while the profile has it on, the badge shows the key, and holding it unmutes a muted
+    /// microphone until the key is let go.
+    /// </summary>
+    private void Update()
+    {
+        bool pushToTalk = chatRoomAgent != null && MainManager.Instance.UserProfileSettings.pushToTalkEnabled;
+        if (pushToTalk)
+            PushToTalkHintBadge.Show(pushToTalkKey);
+        else
+            PushToTalkHintBadge.Hide();
+
+        bool held = pushToTalk && Input.GetKey(pushToTalkKey);
+        if (held && !pushToTalkHeld && chatRoomAgent.MuteSelf)
+        {
+            pushToTalkHeld = true;
+            ToggleOwnMuteState();
+        }
+        else if (!held && pushToTalkHeld)
+        {
+            pushToTalkHeld = false;
+            if (chatRoomAgent != null && !chatRoomAgent.MuteSelf)
+                ToggleOwnMuteState();
+        }
+    }
+
+    /// <summary>
+    /// The mute state set elsewhere (the options' toggle) reaches the agent; its own dispatches change nothing.
+    /// </summary>
+    private void OnMicStateChanged(object obj)
+    {
+        if (chatRoomAgent != null)
+            chatRoomAgent.MuteSelf = (bool)obj;
     }
 
     /// <summary>
@@ -115,13 +156,15 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
 
             case NetworkEventType.OnStopServer:
                 OnClosedChatroom?.Invoke();
+                peerIDs.Clear();
+                ConnectionIDs.Clear();
                 NetworkServer.UnregisterHandler<AudioSegmentNetworkMessage>();
                 break;
 
             case NetworkEventType.OnClientConnect:
-                // A host reaches here after OnStartServer, so it builds a second agent, which
-                // replaces the first.
-                CreateNewChatroomAgent();
+                // A host reaches here after OnStartServer and keeps the agent made there.
+                if (chatRoomAgent == null)
+                    CreateNewChatroomAgent();
                 OnJoinedChatroom?.Invoke(OwnID);
 
                 RegisterClientNetworkHandlers();
@@ -165,6 +208,8 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
 
     private void DestroyChatroomAgent()
     {
+        chatRoomAgent?.Dispose();
+        chatRoomAgent = null;
         // Destroy mic object
         Destroy(Mic.Instance.gameObject);
     }
@@ -200,8 +245,9 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
         switch (networkEvent)
         {
             case NetworkEventType.OnServerAddPlayer:
-                // The local player's own join is skipped, so no output is set up for it.
-                if (args.playerID != OwnID)
+                // The local player's own join is skipped, so no output is set up for it, and so is a
+                // peer the list sync (sent first) has already set up.
+                if (args.playerID != OwnID && !chatRoomAgent.PeerSettings.ContainsKey(args.playerID))
                 {
                     OnPeerJoinedChatroom?.Invoke(args.playerID);
                     AssignAudioSourceToMixer(args.playerID);
@@ -448,9 +494,9 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
     public void ToggleAnnouncementState()
     {
         // SpatialAudio true means normal positional voice, so turning announcement on sets it to
-        // false.
+        // false; the event carries whether the announcement is on.
         SpatialAudio = !SpatialAudio;
-        EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.AnnouncementStateChanged, SpatialAudio);
+        EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.AnnouncementStateChanged, !SpatialAudio);
 
         // Toggling back to spatial also unmutes a muted mic; it never mutes it.
         if(chatRoomAgent.MuteSelf)

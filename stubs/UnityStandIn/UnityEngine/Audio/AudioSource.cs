@@ -1,5 +1,6 @@
 // Stand-in of Unity's AudioSource (UnityEngine): plays its clip's samples in frame time, runs OnAudioFilterRead on its
-// object's components while it plays and keeps what it played for GetOutputData. No listener, 3D or mixer effect is rebuilt.
+// object's components while it plays and keeps what it played for GetOutputData. No listener, 3D roll-off or mixer
+// effect is rebuilt: spatial values are kept.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -8,6 +9,13 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
+    public enum AudioRolloffMode
+    {
+        Logarithmic,
+        Linear,
+        Custom
+    }
+
     public partial class AudioSource : Behaviour
     {
         /// <summary>The output format when no clip plays (OnAudioFilterRead alone makes the sound).</summary>
@@ -34,6 +42,9 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
+        public AudioRolloffMode rolloffMode { get; set; }
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => m_playing;
 

@@ -1,4 +1,5 @@
 using System;
+using Adrenak.UniMic;
 using Adrenak.UniVoice;
 
 namespace _Miveno.Scripts.UniNet
@@ -18,15 +19,34 @@ namespace _Miveno.Scripts.UniNet
         /// <summary>VoiceChatSettings.SampleSize.</summary>
         public int SampleSize { get; }
 
+        private readonly Mic mic;
+
+        /// <summary>Starts recording at once, in segments of sampleSize milliseconds.</summary>
         public MivenoUniVoiceUniMicInput(int deviceIndex, int frequency, int sampleSize)
         {
             DeviceIndex = deviceIndex;
             Frequency = frequency;
             SampleSize = sampleSize;
+
+            mic = Mic.Instance;
+            // The saved index counts "(System Default)" as 0, which UniMic's first device stands for.
+            mic.SetDeviceIndex(Math.Max(0, deviceIndex - 1));
+            mic.OnSampleReady += ForwardSegment;
+            mic.StartRecording(frequency, sampleSize);
+        }
+
+        private void ForwardSegment(int segmentIndex, float[] samples)
+        {
+            OnSegmentReady?.Invoke(segmentIndex, samples);
         }
 
         public void Dispose()
         {
+            if (mic != null)
+            {
+                mic.OnSampleReady -= ForwardSegment;
+                mic.StopRecording();
+            }
         }
     }
 }
