@@ -30,6 +30,8 @@ namespace Miveno.Example
             }
 
             PlayerPrefs.FilePath = prefs;
+            // The machine's microphone; it hears silence until the console's `mic <wav>` names a file.
+            Microphone.SetDevices("Mikrofon");
             LobbyScene.Build(server);
             Console.WriteLine("Miveno läuft. Befehle: help");
             ConsolePlayer.Run(Console.In, Console.Out);

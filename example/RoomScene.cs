@@ -61,6 +61,7 @@ namespace Miveno.Example
             room.BuildTextChat();
             room.BuildTutorial();
             room.BuildHud();
+            room.BuildVoiceChat();
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;
         }

@@ -15,8 +15,10 @@ namespace Miveno.Tests
     {
         protected LobbyScene Scene;
 
-        protected RoomWorld(bool join = true)
+        /// <summary>The machine has the given microphones from the start.</summary>
+        protected RoomWorld(bool join = true, params string[] microphones)
         {
+            Microphone.SetDevices(microphones);
             Scene = LobbyScene.Build(StartServer());
             Assert.True(Engine.RunUntil(() => Scene.LoginPanel.Active, 10));
             Do("type Email lehrer@miveno.test");

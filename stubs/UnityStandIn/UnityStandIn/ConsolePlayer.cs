@@ -626,10 +626,32 @@ namespace UnityStandIn
                 sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
                 foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
                 {
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// What is heard from the object (its playing AudioSources: 2D or 3D, and the level of what they just played)
+        /// and, for another user's player, what that user's client has received so far, by message type.
+        /// </summary>
+        static string Heard(GameObject go)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (AudioSource source in go.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying))
+            {
+                float[] samples = new float[1024];
+                source.GetOutputData(samples, 0);
+                double level = Math.Sqrt(samples.Sum(x => x * x) / samples.Length);
+                sb.Append(", sound " + (source.spatialBlend < 0.5f ? "2D" : "3D") + " level " + level.ToString("0.00", CultureInfo.InvariantCulture));
+            }
+            IReadOnlyList<object> got = MirrorPeers.Received(go.GetComponent<Mirror.NetworkIdentity>()?.connectionToClient);
+            if (got.Count > 0)
+            {
+                sb.Append(", its client got " + string.Join(", ", got.GroupBy(m => m.GetType().Name).Select(g => g.Count() + " " + g.Key)));
+            }
+            return sb.ToString();
         }
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
@@ -697,6 +719,11 @@ namespace UnityStandIn
                 parts.Add("[slider " + sl.value.ToString("0.##", CultureInfo.InvariantCulture) + " of "
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
+            }
+            Image icon = go.GetComponent<Image>();
+            if (icon != null && icon.enabled && icon.sprite != null && icon.sprite.name.Length > 0)
+            {
+                parts.Add("[icon " + Quote(icon.sprite.name) + "]");
             }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)

@@ -28,6 +28,11 @@ namespace _Miveno.Scripts.UniNet
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.RegisterAudioZone, RegisterAudioZone);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.UnregisterAudioZone, UnregisterAudioZone);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.AnnouncementStateChanged, OnAnnouncementStateChanged);
+
+            // The room's zones were enabled (and dispatched their registration) before the local
+            // player existed, so they are registered now.
+            foreach (AudioZone zone in FindObjectsOfType<AudioZone>())
+                RegisterAudioZone(zone);
         }
 
         private void OnLocalPlayerDestroyed(object obj)
