@@ -748,11 +748,6 @@ namespace UnityStandIn
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
             }
-            Image icon = go.GetComponent<Image>();
-            if (icon != null && icon.enabled && icon.sprite != null && icon.sprite.name.Length > 0)
-            {
-                parts.Add("[icon " + Quote(icon.sprite.name) + "]");
-            }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)
             {
