@@ -64,6 +64,7 @@ namespace Miveno.Example
             room.BuildBrowsers();
             room.BuildEmotes();
             room.BuildHud();
+            room.BuildVoiceChat();
             TokenPrompt.Build(canvas);
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;

@@ -669,10 +669,32 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : ""));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// What is heard from the object (its playing AudioSources: 2D or 3D, and the level of what they just played)
+        /// and, for another user's player, what that user's client has received so far, by message type.
+        /// </summary>
+        static string Heard(GameObject go)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (AudioSource source in go.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying))
+            {
+                float[] samples = new float[1024];
+                source.GetOutputData(samples, 0);
+                double level = Math.Sqrt(samples.Sum(x => x * x) / samples.Length);
+                sb.Append(", sound " + (source.spatialBlend < 0.5f ? "2D" : "3D") + " level " + level.ToString("0.00", CultureInfo.InvariantCulture));
+            }
+            IReadOnlyList<object> got = MirrorPeers.Received(go.GetComponent<Mirror.NetworkIdentity>()?.connectionToClient);
+            if (got.Count > 0)
+            {
+                sb.Append(", its client got " + string.Join(", ", got.GroupBy(m => m.GetType().Name).Select(g => g.Count() + " " + g.Key)));
+            }
+            return sb.ToString();
         }
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
