@@ -60,6 +60,7 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildAssetLibrary();
             room.BuildBrowsers();
             room.BuildEmotes();
             room.BuildHud();
