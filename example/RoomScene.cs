@@ -63,6 +63,7 @@ namespace Miveno.Example
             room.BuildAssetLibrary();
             room.BuildBrowsers();
             room.BuildEmotes();
+            room.BuildPresentation();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);

@@ -319,10 +319,11 @@ namespace Miveno.Chatbots.Presentation
                 p.StopSpeaking();
         }
 
+        // A rejection leaves the presenter role as it was: the presenter of the running session
+        // (asking another team) still sends to and ends it.
         private void HandleRejected(string reason)
         {
             _pendingPrompt = null;
-            _amPresenter = false;
             Debug.Log($"[Presentation] Rejected: {reason}");
         }
 
