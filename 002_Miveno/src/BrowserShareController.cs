@@ -289,7 +289,7 @@ public class BrowserShareController : NetworkBehaviour
             WebSocketTest test = webSocket.GetComponent<WebSocketTest>();
             if (test == null) test = webSocket.gameObject.AddComponent<WebSocketTest>();
             test.sourceImage = webSocket.GetComponent<RawImage>();
-            test.webSocketBaseURL = "wss://browser-share.example:5300/ws/";
+            test.webSocketBaseURL = Config.Instance.NetworkSettings.streamRelayUrl;
             test.wsPath = "ws1";
             // Streaming stays off here; only the sharer turns it on through
             // TargetActivateWebSocketTest, so panels opened by viewers or the on button never

@@ -252,8 +252,8 @@ IEnumerator WaitAndLoadHtml(string htmlContent)
     
     private string GenerateEmbeddedHtml(int browserIndex)
     {
-        // Literal braces are doubled because this is an interpolated string. Only browserIndex is
-        // substituted, and IsEmbeddedStreamHtml depends on that.
+        // Literal braces are doubled because this is an interpolated string. Only the relay of the
+        // settings and browserIndex are substituted, and IsEmbeddedStreamHtml depends on that.
         return $@"
 <!DOCTYPE html>
 <html lang='en'>
@@ -292,7 +292,7 @@ IEnumerator WaitAndLoadHtml(string htmlContent)
       }}
       const token = generateJWT(userId, secretKey);
       const encodedToken = encodeURIComponent(token);
-      const webSocketURL = `wss://stream-host.example:5300/ws/ws{browserIndex}?token=${{encodedToken}}`;
+      const webSocketURL = `{Config.Instance.NetworkSettings.streamRelayUrl}ws{browserIndex}?token=${{encodedToken}}`;
       const signalingServer = new WebSocket(webSocketURL);
       signalingServer.binaryType = 'blob';
       signalingServer.onmessage = (message) => {{

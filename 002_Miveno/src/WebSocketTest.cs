@@ -31,7 +31,10 @@ public class WebSocketTest : MonoBehaviour
     /// The userId claim in the token sent to the server.
     /// </summary>
     private string userId = "example-user";
-    public string webSocketBaseURL = "wss://stream-server.example:5300/ws/";
+    /// <summary>
+    /// Empty: the relay of the settings (NetworkSettings.streamRelayUrl).
+    /// </summary>
+    public string webSocketBaseURL;
     public string wsPath = "ws1";
     public string fullWebSocketURL;
 
@@ -68,6 +71,10 @@ public class WebSocketTest : MonoBehaviour
     private void InitializeWebSocket()
     {
         string token = JWTGenerator.GenerateToken(userId);
+        if (string.IsNullOrEmpty(webSocketBaseURL))
+        {
+            webSocketBaseURL = Config.Instance.NetworkSettings.streamRelayUrl;
+        }
         // The JWT goes in the query string, so logs use the redacted form below.
         fullWebSocketURL = webSocketBaseURL + wsPath + "?token=" + token;
         string redactedUrl = webSocketBaseURL + wsPath + "?token=***";

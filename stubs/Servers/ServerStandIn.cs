@@ -1,5 +1,5 @@
 // Stand-in of the app's backend servers: the host that serves every stand-in on 127.0.0.1, one
-// port. Tests start it in-process; Program runs it from the command line.
+// port (the stream relay on a second, TLS port). Tests start it in-process; Program runs it from the command line.
 using System;
 using System.IO;
 using System.Linq;
@@ -56,12 +56,18 @@ namespace MivenoServers
                 new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
-            builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
+            builder.WebHost.ConfigureKestrel(o =>
+            {
+                o.Listen(IPAddress.Loopback, port);
+                o.Listen(IPAddress.Loopback, RelayPort, l => l.UseHttps(LocalCertificateAuthority.IssueFor127001()));
+            });
             app = builder.Build();
+            MapRelay(app);
             MapBackend(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             app.StartAsync().GetAwaiter().GetResult();
-            Url = app.Urls.First();
+            Url = app.Urls.First(u => u.StartsWith("http:"));
+            RelayPort = new Uri(app.Urls.First(u => u.StartsWith("https:"))).Port;
         }
 
         public void Stop()

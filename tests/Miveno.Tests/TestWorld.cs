@@ -31,7 +31,7 @@ namespace Miveno.Tests
             edit?.Invoke(data);
             ServerDataFile = Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(ServerDataFile, data.ToString());
-            Server = new ServerStandIn(0, ServerDataFile);
+            Server = new ServerStandIn(0, ServerDataFile) { RelayPort = 0 };
             Server.Start();
             return Server.Url;
         }
