@@ -51,6 +51,7 @@ namespace Miveno.Example
 
             scene.LoginPanel = BuildLoginPanel(canvas.transform);
             scene.OptionsMenu = BuildOptionsMenu(canvas.transform);
+            scene.BuildTokens(managers, serverUrl);
             scene.AboutApp = BuildAboutApp(canvas.transform);
             scene.Room = RoomScene.Build(scene, canvas.transform);
             scene.MainMenu = BuildMainMenu(canvas.transform, new List<UIPanel> { scene.OptionsMenu, scene.AboutApp }, scene.Room.Hud);
