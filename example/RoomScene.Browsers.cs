@@ -117,7 +117,7 @@ namespace Miveno.Example
             bar.BrowserForwardButton = Button("BrowserForwardButton", bar.transform, "Vor");
             bar.BrowserRefreshButton = Button("BrowserRefreshButton", bar.transform, "Neu laden");
             bar.BrowserAnsehenButton = Button("BrowserAnsehenButton", bar.transform, "Ansehen");
-            bar.BrowserShareButton = Button("BrowserShareButton", bar.transform, "Teilen");
+            bar.BrowserShareButton = Button("BrowserStreamButton", bar.transform, "Streamen");
             Set(bar, "BrowserEasyAccessMath", Button("BrowserEasyAccessMath", bar.transform, "Mathe"));
             Set(bar, "BrowserEasyAccessMoodle", Button("BrowserEasyAccessMoodle", bar.transform, "Moodle"));
             Set(bar, "BrowserBookmarkButton", Button("BrowserBookmarkButton", bar.transform, "Lesezeichen"));

@@ -61,6 +61,7 @@ namespace Miveno.Example
             room.BuildTextChat();
             room.BuildTutorial();
             room.BuildBrowsers();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();
             TokenPrompt.Build(canvas);

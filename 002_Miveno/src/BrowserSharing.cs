@@ -159,14 +159,14 @@ public class BrowserSharing : NetworkBehaviour
     [ClientRpc]
     void RpcActivateBrowserShareScript(bool activate, NetworkIdentity sharingPlayer)
     {
-        // The streaming script is switched only on the sharer's copy, turning on at start and off
-        // at stop.
-        if (netIdentity == sharingPlayer & activate)
+        // The streaming script is switched only on the sharer's own client, turning on at start and
+        // off at stop.
+        if (isLocalPlayer & activate)
         {
             canvasWebViewPrefabView.GetComponent<WebSocketTest>().enabled = activate;
         }
 
-        if (netIdentity == sharingPlayer && activate == false)
+        if (isLocalPlayer && activate == false)
         {
             canvasWebViewPrefabView.GetComponent<WebSocketTest>().enabled = activate;
         }
@@ -176,8 +176,9 @@ public class BrowserSharing : NetworkBehaviour
     void RpcLockClientBrowsers(bool lockControl, NetworkIdentity sharingPlayer)
     {
         Debug.Log("RpcLockClientBrowsers called with lockControl: " + lockControl);
-        // Lock or unlock all clients except the one that initiated the sharing
-        if (netIdentity != sharingPlayer)
+        // Lock or unlock all clients except the one that initiated the sharing: this runs on the
+        // sharer's object, which is the local player only on the sharer's own client.
+        if (!isLocalPlayer)
         {
             webViewPrefab.WebView.SetFocused(!lockControl);
         }
@@ -187,9 +188,9 @@ public class BrowserSharing : NetworkBehaviour
     private void RpcSetButtonsVisibility(bool sharing)
     {
         Debug.Log("RpcSetButtonsVisibility called with sharing: " + sharing);
-        // Buttons are shown only on the local player's object, and share and stop are never active
-        // together.
-        shareButton.SetActive(!sharing && isLocalPlayer);
+        // The stop button shows only on the sharer's own client; after a stop everyone gets the
+        // share button back. Share and stop are never active together.
+        shareButton.SetActive(!sharing);
         stopButton.SetActive(sharing && isLocalPlayer);
     }
 }

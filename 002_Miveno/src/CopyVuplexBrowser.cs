@@ -24,13 +24,13 @@ public class CopyVuplexBrowser : NetworkBehaviour
     private string currentRoomName;
     /// <summary>
     /// This cache is static, so it is shared by every instance. The first prefab found for each
-    /// canvas index is kept for all later lookups.
+    /// canvas index is kept for later lookups until it is destroyed.
     /// </summary>
     private static Dictionary<int, CanvasWebViewPrefab> _webViewCache = new Dictionary<int, CanvasWebViewPrefab>();
 
     private CanvasWebViewPrefab GetCachedWebViewPrefab(int index)
     {
-        if (_webViewCache.TryGetValue(index, out var result))
+        if (_webViewCache.TryGetValue(index, out var result) && result != null)
         {
             return result;
         }

@@ -66,7 +66,19 @@ namespace MivenoServers
             MapBackend(app);
             MapChatbot(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
-            app.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                app.StartAsync().GetAwaiter().GetResult();
+            }
+            catch (IOException e) when (RelayPort != 0 && e.Message.Contains(":" + RelayPort))
+            {
+                // Another server holds the relay's port: this one takes a free port (printed by Program).
+                Console.Error.WriteLine(e.Message + " The stream relay takes a free port.");
+                ((IDisposable)app).Dispose();
+                RelayPort = 0;
+                Start();
+                return;
+            }
             Url = app.Urls.First(u => u.StartsWith("http:"));
             RelayPort = new Uri(app.Urls.First(u => u.StartsWith("https:"))).Port;
         }

@@ -740,7 +740,9 @@ namespace UnityStandIn
             Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
             if (web != null && web.WebView != null && !web.WebView.IsDisposed)
             {
-                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
+                string html = (web.WebView as Vuplex.WebView.StandInWebView)?.Html;
+                parts.Add(html != null ? "[web page from HTML " + Quote(System.Text.RegularExpressions.Regex.Match(html, "<title>(.*?)</title>").Groups[1].Value) + "]"
+                    : "[web page " + Quote(web.WebView.Url) + "]");
             }
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)

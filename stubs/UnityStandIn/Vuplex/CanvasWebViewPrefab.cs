@@ -3,12 +3,14 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Vuplex.WebView
 {
     /// <summary>
-    /// A web view on a canvas. On Start (once active and enabled) it creates its WebView, loads InitialUrl if set,
-    /// and completes WaitUntilInitialized; destroying it disposes the WebView.
+    /// A web view on a canvas. On Start (once active and enabled) it creates its WebView, shows the web view's texture
+    /// (a blank page of the view's size, nothing is rendered) on its view, loads InitialUrl if set, and completes
+    /// WaitUntilInitialized; destroying it disposes the WebView.
     /// </summary>
     public partial class CanvasWebViewPrefab : MonoBehaviour, IPointerClickHandler
     {
@@ -26,6 +28,12 @@ namespace Vuplex.WebView
         private void Start()
         {
             WebView = new StandInWebView();
+            RawImage view = GetComponentInChildren<RawImage>(true);
+            if (view != null)
+            {
+                Rect size = view.rectTransform.rect;
+                view.texture = new Texture2D(Mathf.Max(1, (int)size.width), Mathf.Max(1, (int)size.height));
+            }
             if (!string.IsNullOrEmpty(InitialUrl))
             {
                 WebView.LoadUrl(InitialUrl);

@@ -92,7 +92,7 @@ namespace Vuplex.WebView
 
         public bool IsFocused { get; private set; }
 
-        /// <summary>The HTML last given to LoadHtml.</summary>
+        /// <summary>The HTML last given to LoadHtml while its page is shown (null once a URL is loaded).</summary>
         public string Html { get; private set; }
 
         public List<string> PageLoadScripts { get; } = new List<string>();
@@ -103,7 +103,7 @@ namespace Vuplex.WebView
         /// <summary>Loading the URL shown again reloads it, as a browser does: the history gets no new entry.</summary>
         public void LoadUrl(string url)
         {
-            if (IsDisposed || url == Url)
+            if (IsDisposed || (url == Url && Html == null))
             {
                 return;
             }
@@ -176,6 +176,7 @@ namespace Vuplex.WebView
 
         void SetUrl(string url)
         {
+            Html = null;
             if (url == Url)
             {
                 return;

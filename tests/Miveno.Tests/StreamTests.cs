@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Threading;
+using Miveno.Example;
+using Mirror;
+using UnityEngine;
+using UnityEngine.UI;
+using Vuplex.WebView;
+using Xunit;
+
+namespace Miveno.Tests
+{
+    /// <summary>The browsers' live stream over the relay stand-in, as the users share, watch and stop it.</summary>
+    public class StreamTests : RoomWorld
+    {
+        public StreamTests()
+        {
+            Config.Instance.NetworkSettings.streamRelayUrl = Server.RelayUrl;
+            // The course browsers are reset 3 s after the room starts; what the user does follows that.
+            UnityStandIn.Engine.RunFor(3.1f);
+        }
+
+        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
+
+        private static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
+
+        private static WebSocketTest Sender(int i) => Panel(i).LivePrefab.GetComponentInChildren<WebSocketTest>(true);
+
+        /// <summary>A command the peer's client sends from this behaviour of its player (its name is taken twice there).</summary>
+        private static void Command(NetworkBehaviour behaviour, string name, params object[] args)
+        {
+            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(behaviour, args);
+        }
+
+        /// <summary>The next whole message a viewer on the relay gets, while the frames run.</summary>
+        private static byte[] Receive(ClientWebSocket viewer)
+        {
+            MemoryStream message = new MemoryStream();
+            byte[] buffer = new byte[64 * 1024];
+            WebSocketReceiveResult part;
+            do
+            {
+                var receiving = viewer.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                Assert.True(UnityStandIn.Engine.RunUntil(() => receiving.IsCompleted, 10));
+                part = receiving.Result;
+                message.Write(buffer, 0, part.Count);
+            }
+            while (!part.EndOfMessage);
+            return message.ToArray();
+        }
+
+        [Fact]
+        public void SharingAPanelSendsJpegFramesToTheRelaysViewersUntilTheSharerStops()
+        {
+            using var viewer = new ClientWebSocket();
+            viewer.ConnectAsync(new Uri(Server.RelayUrl + "ws1?token=" + JWTGenerator.GenerateToken("viewer")), CancellationToken.None).Wait();
+            Do("click FirstBrowserOnButton");
+            Do("click FirstBrowserShareButton");
+            Assert.True(new Texture2D(1, 1).LoadImage(Receive(viewer)));
+            Assert.True(GameObject.Find("FirstBrowserStopShareButton"));
+            Assert.False(GameObject.Find("SecBrowserShareButton"));
+
+            Do("click FirstBrowserStopShareButton");
+            Assert.False(Sender(0).enabled);
+            Thread.Sleep(200);
+            long frames = Server.RelayedFrames("ws1");
+            Do("wait 1");
+            Assert.Equal(frames, Server.RelayedFrames("ws1"));
+            Assert.True(GameObject.Find("SecBrowserShareButton"));
+        }
+
+        [Fact]
+        public void OthersWatchTheViewerPageWithoutAStopButtonAndGetTheirPageBack()
+        {
+            var anna = Peer("anna").identity.GetComponent<BrowserShareController>();
+            Command(anna, "CmdStartSharing", 0, null);
+            Do("wait 0.5");
+            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.True(File.Exists(Path.Combine(Application.streamingAssetsPath, "index.html")));
+            Assert.False(GameObject.Find("FirstBrowserStopShareButton"));
+            Assert.False(GameObject.Find("FirstBrowserShareButton"));
+
+            Command(anna, "CmdStopSharing", 0, null);
+            Do("wait 0.5");
+            Assert.Equal("https://courses.example/projects/Biografie/G1/", WebView(0).Url);
+            Assert.True(GameObject.Find("FirstBrowserShareButton"));
+        }
+
+        [Fact]
+        public void ProjectingTheStreamLoadsItsPageOnTheOtherPanelUntilTheStreamStops()
+        {
+            Do("click SecBrowserOnButton");
+            Do("click FirstBrowserOnButton");
+            Do("click FirstBrowserShareButton");
+            Do("click ProjectOnto2");
+            Do("wait 2.5");
+            var destination = (StandInWebView)WebView(1);
+            Assert.Contains(Server.RelayUrl + "ws1?token=", destination.Html);
+
+            Do("click FirstBrowserStopShareButton");
+            Assert.Null(destination.Html);
+            Assert.Equal("https://courses.example/projects/Geografie/G1/", destination.Url);
+
+            // The destination shows its on button again. Both panels' browsers are made anew: the
+            // buttons find the new destination.
+            foreach (string button in new[] { "SecBrowserOnButton", "SecBrowserOffButton", "SecBrowserOnButton", "FirstBrowserOffButton", "FirstBrowserOnButton" })
+            {
+                Assert.StartsWith("clicked", Do("click " + button));
+            }
+            Do("wait 0.5");
+            Assert.True(Panel(0).LivePrefab.transform.Find("ProjectStream/ProjectOnto2").GetComponent<Button>().interactable);
+        }
+
+        [Fact]
+        public void TheToolbarShowsTheViewerPageAndStreamsItsPanel()
+        {
+            Do("click FirstBrowserOnButton");
+            Do("click BrowserAnsehenButton");
+            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.Equal("eye", GameObject.Find("BrowserAnsehenButton").GetComponent<Image>().sprite.name);
+            Do("click BrowserAnsehenButton");
+            Assert.Equal("https://courses.example/projects/Biografie/G1/", WebView(0).Url);
+
+            Do("click BrowserStreamButton");
+            Assert.True(UnityStandIn.Engine.RunUntil(() => Server.RelayedFrames("ws1") > 0, 10));
+            Do("click BrowserStreamButton");
+            Assert.False(Sender(0).enabled);
+        }
+
+        [Fact]
+        public void TheBrainstormingBrowserStreamsFromItsSharerOnlyAndEveryoneGetsTheShareButtonBack()
+        {
+            var sender = GameObject.Find("VuplexBrowserToBeShared").GetComponentInChildren<WebSocketTest>(true);
+            Do("click BrowserShareButton");
+            Assert.True(sender.enabled);
+            Do("click BrowserStopShareButton");
+            Assert.False(sender.enabled);
+            Assert.True(GameObject.Find("BrowserShareButton"));
+
+            var anna = Peer("anna").identity.GetComponent<BrowserSharing>();
+            IWebView viewer = GameObject.Find("VuplexStreamViewer").GetComponentInChildren<CanvasWebViewPrefab>().WebView;
+            Command(anna, "CmdStartSharing");
+            Do("wait 0.5");
+            Assert.False(sender.enabled);
+            Assert.Equal("streaming-assets://index.html", viewer.Url);
+            Assert.False(GameObject.Find("BrowserShareButton"));
+            Command(anna, "CmdStopSharing");
+            Do("wait 0.5");
+            Assert.True(GameObject.Find("BrowserShareButton"));
+            Assert.Equal("https://www.google.com", viewer.Url);
+            Assert.True(((StandInWebView)viewer).IsFocused);
+        }
+    }
+}
