@@ -13,6 +13,7 @@ public class PlayPauseButton : MonoBehaviour
     public Sprite pauseImage;
     private bool isPlaying = true;
     private MonoBehaviour mediaSource;
+    private WhiteboardObject whiteboardObject;
     private AudioSource audioSource;
     private VideoPlayer videoPlayer;
     private Image buttonImage;
@@ -28,8 +29,9 @@ public class PlayPauseButton : MonoBehaviour
         var panelID = (OpenPanelEventArgs)obj;
         if (panelID.PanelID == PanelID.WhiteboardPanel)
         {
-            SetupAudioVideoSource(WhiteboardUIPanel.Instance.currentWhiteboardObject.loadedContentType);
-            WhiteboardUIPanel.Instance.currentWhiteboardObject.OnMediaContentChanged += HandleOnMediaContentChanged;
+            whiteboardObject = (WhiteboardObject)panelID.Parameter;
+            SetupAudioVideoSource(whiteboardObject.loadedContentType);
+            whiteboardObject.OnMediaContentChanged += HandleOnMediaContentChanged;
         }
     }
 
@@ -38,9 +40,11 @@ public class PlayPauseButton : MonoBehaviour
         var panelID = (ClosePanelEventArgs)obj;
         if (panelID.PanelID == PanelID.WhiteboardPanel)
         {
-            // Detaches from whichever whiteboard object is current at close, so it must be the one
-            // subscribed to on open.
-            WhiteboardUIPanel.Instance.currentWhiteboardObject.OnMediaContentChanged -= HandleOnMediaContentChanged;
+            // Detaches from the whiteboard object subscribed to on open; the panel may have cleared
+            // its own reference already.
+            if (whiteboardObject != null)
+                whiteboardObject.OnMediaContentChanged -= HandleOnMediaContentChanged;
+            whiteboardObject = null;
         }
     }
 
@@ -64,12 +68,12 @@ public class PlayPauseButton : MonoBehaviour
     {
         if (contentType == ContentType.Audio)
         {
-            audioSource = WhiteboardUIPanel.Instance.currentWhiteboardObject.audioSource;
+            audioSource = whiteboardObject.audioSource;
             videoPlayer = null;
         }
         else if (contentType == ContentType.Video)
         {
-            videoPlayer = WhiteboardUIPanel.Instance.currentWhiteboardObject.videoController.GetComponent<VideoPlayer>();
+            videoPlayer = whiteboardObject.videoController.GetComponent<VideoPlayer>();
             audioSource = null;
         }
     }

@@ -29,7 +29,8 @@ public class WhiteboardDocumentRenderer : MonoBehaviour
         // share one cache location.
         webBrowserClient.CachePath = CreateTempFileInfo();
         // The ports are read when Awake runs, so changes to inPort or outPort after that do not
-        // reach the layer.
+        // reach the layer; CheckPort moves them off the other boards' ports first.
+        CheckPort();
         webBrowserClient.communicationLayer = InitializeCommunicationLayer();
 
         whiteboardObject.OnMediaContentChanged += HandleOnMediaContentChanged;
@@ -69,7 +70,7 @@ public class WhiteboardDocumentRenderer : MonoBehaviour
     {
         if (contentType.Equals(ContentType.Document))
         {
-            whiteboardObject.loadedContentType = ContentType.Document;
+            LoadWebBrowserContent(contentUrl);
         }
     }
 

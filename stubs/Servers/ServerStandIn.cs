@@ -59,6 +59,7 @@ namespace MivenoServers
             builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
             app = builder.Build();
             MapBackend(app);
+            MapMedia(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             app.StartAsync().GetAwaiter().GetResult();
             Url = app.Urls.First();

@@ -29,7 +29,8 @@ namespace Miveno.Tests
             JObject data = JObject.Parse(File.ReadAllText(ServerStandIn.DefaultDataFile));
             data["version"] = Application.version;
             edit?.Invoke(data);
-            ServerDataFile = Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N") + ".json");
+            // A folder of its own: uploads go to the "media" folder beside the data file.
+            ServerDataFile = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N"))).FullName, "data.json");
             File.WriteAllText(ServerDataFile, data.ToString());
             Server = new ServerStandIn(0, ServerDataFile);
             Server.Start();

@@ -1,8 +1,12 @@
 // Stand-in of SimpleFileBrowser: the load dialog as a coroutine. The answer is what the host queued (the console
-// player's pick command); with none queued the dialog is cancelled.
+// player's pick command); with none queued, or with a file where a folder is asked or the other way round, the
+// dialog is cancelled.
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityStandIn;
 
 namespace SimpleFileBrowser
 {
@@ -15,6 +19,11 @@ namespace SimpleFileBrowser
         }
 
         static readonly Queue<string[]> s_answers = new Queue<string[]>();
+
+        static FileBrowser()
+        {
+            Engine.OnReset += s_answers.Clear;
+        }
 
         /// <summary>Whether the last dialog ended with a choice.</summary>
         public static bool Success { get; private set; }
@@ -37,7 +46,9 @@ namespace SimpleFileBrowser
             if (s_answers.Count > 0)
             {
                 Result = s_answers.Dequeue();
-                Success = Result != null && Result.Length > 0;
+                Success = Result != null && Result.Length > 0
+                    && Result.All(p => pickMode == PickMode.Folders ? Directory.Exists(p) : File.Exists(p));
+                Result = Success ? Result : null;
             }
             Debug.Log("[FileBrowser] " + title + ": " + (Success ? string.Join(", ", Result) : "cancelled"));
         }

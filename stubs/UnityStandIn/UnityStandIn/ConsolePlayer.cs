@@ -48,6 +48,7 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["pick"] = new ConsoleCommand("pick <path>               the next file dialog answers with this file or folder", Pick),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -168,6 +169,17 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Pick(string a)
+        {
+            string path = a.Trim().Trim('"');
+            if (path.Length == 0 || !File.Exists(path) && !Directory.Exists(path))
+            {
+                return "pick: no file or folder '" + path + "'";
+            }
+            SimpleFileBrowser.FileBrowser.QueueAnswer(Path.GetFullPath(path));
+            return "the next file dialog answers with " + Path.GetFullPath(path);
         }
 
         // ---- finding objects ----
@@ -650,6 +662,14 @@ namespace UnityStandIn
                 parts.Add("[slider " + sl.value.ToString("0.##", CultureInfo.InvariantCulture) + " of "
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
+            }
+            Image image = go.GetComponent<Image>();
+            RawImage raw = go.GetComponent<RawImage>();
+            Texture shown = image != null && image.enabled && image.sprite != null ? image.sprite.texture : raw != null && raw.enabled ? raw.texture : null;
+            if (shown != null)
+            {
+                parts.Add("[image " + (image != null && image.sprite != null && image.sprite.name.Length > 0 ? image.sprite.name + " " : "")
+                    + shown.width + "x" + shown.height + "]");
             }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)

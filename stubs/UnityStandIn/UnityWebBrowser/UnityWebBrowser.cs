@@ -1,5 +1,5 @@
 // Stand-in of VoltstroStudios UnityWebBrowser: client, client managers, engine/communication/input settings, input enums.
-// No browser engine is started, so a client never connects and has no texture.
+// No browser engine is started: a client counts as connected once its manager starts, keeps the URL it loads and has no texture.
 using System;
 using System.IO;
 using UnityEngine;
@@ -37,8 +37,19 @@ namespace VoltstroStudios.UnityWebBrowser.Core
         /// <summary>The page image; null while no engine renders one.</summary>
         public Texture2D BrowserTexture { get; private set; }
 
+        /// <summary>The last URL loaded (no page is rendered).</summary>
+        public string Url { get; private set; }
+
+        /// <summary>Starts the engine; with none to start, the client counts as connected at once.</summary>
+        internal void Init()
+        {
+            IsConnected = true;
+            OnClientConnected?.Invoke();
+        }
+
         public void LoadUrl(string url)
         {
+            Url = url;
         }
 
         public void SendMouseMove(Vector2 mousePos)
@@ -67,6 +78,11 @@ namespace VoltstroStudios.UnityWebBrowser.Core
     public abstract partial class BaseUwbClientManager : MonoBehaviour
     {
         public WebBrowserClient browserClient = new WebBrowserClient();
+
+        private void Start()
+        {
+            browserClient.Init();
+        }
 
         private void OnDestroy()
         {

@@ -284,7 +284,10 @@ namespace _Miveno.Scripts.Whiteboard
         {
             AudioSource audioSource =
                 currentWhiteboardObject.audioSource;
-            // Needs a clip assigned; example 15 s of a 60 s clip gives a ratio of 0.25.
+            // The type is set before the clip has downloaded; example 15 s of a 60 s clip gives a
+            // ratio of 0.25.
+            if (audioSource.clip == null)
+                return;
             float ratio = (float)(audioSource.time / audioSource.clip.length);
             timelineProgress.rectTransform.sizeDelta = new Vector2(
                 timelineBackground.rectTransform.sizeDelta.x * ratio,
