@@ -49,6 +49,7 @@ namespace UnityStandIn
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
             ["pick"] = new ConsoleCommand("pick <path>               the next file dialog answers with this file or folder", Pick),
+            ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["wait"] = new ConsoleCommand("wait <seconds>            let time pass", Wait),
             ["help"] = new ConsoleCommand("help                      list the commands", a => Help()),
             ["quit"] = new ConsoleCommand("quit                      quit the application", a => { Application.Quit(); return "quitting"; })
@@ -180,6 +181,21 @@ namespace UnityStandIn
             }
             SimpleFileBrowser.FileBrowser.QueueAnswer(Path.GetFullPath(path));
             return "the next file dialog answers with " + Path.GetFullPath(path);
+        }
+
+        static string Mic(string a)
+        {
+            AudioClip sound = a.Length > 0 && File.Exists(a) ? AudioClip.FromWav(Path.GetFileName(a), File.ReadAllBytes(a)) : null;
+            if (a.Length > 0 && sound == null)
+            {
+                return "mic: cannot read '" + a + "' as a WAV file";
+            }
+            if (Microphone.devices.Length == 0)
+            {
+                Microphone.SetDevices("Mikrofon");
+            }
+            Microphone.Hear(sound);
+            return sound != null ? "the microphone hears " + a + " (" + sound.length.ToString("0.#", CultureInfo.InvariantCulture) + " s)" : "the microphone hears silence";
         }
 
         // ---- finding objects ----
