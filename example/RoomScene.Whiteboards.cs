@@ -9,6 +9,18 @@ using static Miveno.Example.SceneBuilder;
 
 namespace Miveno.Example
 {
+    public partial class RoomScene
+    {
+        public WhiteboardScene Whiteboards;
+
+        /// <summary>The whiteboards on the front wall; their panel is opened by PanelID.</summary>
+        void BuildWhiteboards()
+        {
+            Whiteboards = WhiteboardScene.Build(Root.transform, Canvas);
+            Panels.Add(Whiteboards.Panel);
+        }
+    }
+
     /// <summary>
     /// The room's whiteboards as the scene and the whiteboard prefab hold them: boards on the wall,
     /// each showing the server's media object of its mediaId, a marker board with its topic image,
@@ -20,17 +32,15 @@ namespace Miveno.Example
         public WhiteboardUIPanel Panel;
         public WhiteboardController Controller;
 
-        /// <summary>Boards and their media ids in the server's sample data (image, audio, video, PDF, text).</summary>
-        static readonly string[] BoardNames = { "Tafel1", "Tafel2", "Tafel3", "Tafel4", "Tafel5" };
-
         public static WhiteboardScene Build(Transform parent, Transform canvas)
         {
             var scene = new WhiteboardScene();
             GameObject root = new GameObject("Whiteboards");
             root.transform.SetParent(parent, false);
             scene.Controller = root.AddComponent<WhiteboardController>();
-            for (int i = 0; i < BoardNames.Length; i++)
-                scene.Boards.Add(BuildBoard(BoardNames[i], i + 1, new Vector3(-8f + 4f * i, 1.5f, 9.8f), root.transform));
+            // Media ids 1-5: the server's sample image, audio, video, PDF and text.
+            for (int i = 1; i <= 5; i++)
+                scene.Boards.Add(BuildBoard("Tafel" + i, i, new Vector3(4f * i - 12f, 1.5f, -9.8f), root.transform));
             BuildMarkerBoard(root.transform);
             scene.Panel = BuildPanel(canvas);
             return scene;
@@ -43,7 +53,7 @@ namespace Miveno.Example
             go.transform.position = position;
             go.transform.localScale = new Vector3(3f, 2f, 0.1f);
             go.tag = "Whiteboard";
-            go.AddComponent<MeshCollider>();
+            go.AddComponent<BoxCollider>();
             var board = go.AddComponent<WhiteboardObject>();
             board.mediaId = mediaId;
             board.audioSource = go.AddComponent<AudioSource>();
@@ -86,7 +96,7 @@ namespace Miveno.Example
         {
             var go = new GameObject("MarkerBoard");
             go.transform.SetParent(parent, false);
-            go.transform.position = new Vector3(9.8f, 1.5f, 4f);
+            go.transform.position = new Vector3(9.8f, 1.5f, -4f);
             var markerBoard = go.AddComponent<MarkerBoard.MarkerBoard>();
             var surface = new GameObject("ImageSurface");
             surface.transform.SetParent(go.transform, false);
