@@ -62,7 +62,9 @@ namespace Miveno.Example
             room.BuildTutorial();
             room.BuildWhiteboards();
             room.BuildScreenshot();
+            room.BuildBrowsers();
             room.BuildHud();
+            TokenPrompt.Build(canvas);
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;
         }

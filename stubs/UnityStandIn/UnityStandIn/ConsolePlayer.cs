@@ -44,6 +44,7 @@ namespace UnityStandIn
             ["click"] = new ConsoleCommand("click <name|path>         press and release the left mouse button on it", Click),
             ["type"] = new ConsoleCommand("type <name|path> <text>   set an input field's text (or pick a dropdown option, or a slider value)", TypeText),
             ["submit"] = new ConsoleCommand("submit <name|path>        press Enter in an input field", Submit),
+            ["clip"] = new ConsoleCommand("clip <text>               copy the text to the clipboard", a => { GUIUtility.systemCopyBuffer = a; return "clipboard: \"" + a + "\""; }),
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
@@ -242,10 +243,19 @@ namespace UnityStandIn
             return true;
         }
 
-        /// <summary>The active object with that name or path suffix ("Panel/OK"), visible UI first; null with the reason.</summary>
+        /// <summary>
+        /// The active object with that name or path suffix ("Panel/OK"), visible UI first; "Name#2" is the second visible
+        /// one of that name, in the order `show` lists them. Null with the reason.
+        /// </summary>
         public static GameObject Find(string nameOrPath, out string why)
         {
             why = null;
+            int hash = nameOrPath.LastIndexOf('#');
+            int nth = 0;
+            if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out nth))
+            {
+                nameOrPath = nameOrPath.Substring(0, hash);
+            }
             string[] parts = nameOrPath.Trim().Trim('/').Split('/');
             List<GameObject> all = Engine.s_gameObjects.ToList();
             List<GameObject> hits = all.Where(g => Matches(g, parts, StringComparison.Ordinal)).ToList();
@@ -264,7 +274,24 @@ namespace UnityStandIn
                 why = "'" + nameOrPath + "' is not active (" + PathOf(hits[0]) + ")";
                 return null;
             }
+            if (nth > 0)
+            {
+                List<GameObject> shown = active.Where(g => HiddenBy(g) == null).OrderBy(ShowOrder, StringComparer.Ordinal).ToList();
+                why = nth <= shown.Count ? null : "only " + shown.Count + " visible '" + nameOrPath + "'";
+                return why == null ? shown[nth - 1] : null;
+            }
             return active.FirstOrDefault(g => HiddenBy(g) == null) ?? active[0];
+        }
+
+        /// <summary>Sibling indices from the root down: sorts objects as the hierarchy lists them.</summary>
+        static string ShowOrder(GameObject go)
+        {
+            string key = "";
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                key = t.GetSiblingIndex().ToString("D6") + "/" + key;
+            }
+            return key;
         }
 
         /// <summary>The CanvasGroup that hides it (alpha 0) or blocks its pointer events, or null.</summary>
@@ -540,7 +567,10 @@ namespace UnityStandIn
                 slider.value = v;
                 return "set " + PathOf(slider.gameObject) + " to " + slider.value.ToString(CultureInfo.InvariantCulture);
             }
-            return "cannot type into " + PathOf(go) + ": no input field, dropdown or slider there";
+            // Elsewhere the keys reach the app itself (Input.inputString), e.g. a 3D browser screen that has focus.
+            MoveTo(go);
+            Input.QueueString(text);
+            return "typed \"" + text + "\" with the mouse over " + PathOf(go);
         }
 
         static string Submit(string a)
@@ -623,6 +653,7 @@ namespace UnityStandIn
             StringBuilder sb = new StringBuilder();
             IEnumerable<Canvas> roots = UnityEngine.Object.FindObjectsOfType<Canvas>()
                 .Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
+                .Where(c => c.renderMode != RenderMode.WorldSpace || Camera.main != null) // seen only through a camera
                 .OrderBy(c => c.sortingOrder);
             foreach (Canvas c in roots)
             {
@@ -638,7 +669,9 @@ namespace UnityStandIn
                 sb.AppendLine("3D view from " + cam.name + " at " + Position(cam.transform) + ":");
                 foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct())
                 {
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform));
+                    // A skinned model below it (an avatar) is named by its mesh.
+                    string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : ""));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
@@ -710,18 +743,25 @@ namespace UnityStandIn
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
             }
-            Image image = go.GetComponent<Image>();
             RawImage raw = go.GetComponent<RawImage>();
-            Texture shown = image != null && image.enabled && image.sprite != null ? image.sprite.texture : raw != null && raw.enabled ? raw.texture : null;
-            if (shown != null)
+            if (raw != null && raw.enabled && raw.texture != null)
             {
-                parts.Add("[image " + (image != null && image.sprite != null && image.sprite.name.Length > 0 ? image.sprite.name + " " : "")
-                    + shown.width + "x" + shown.height + "]");
+                parts.Add("[image " + raw.texture.width + "x" + raw.texture.height + "]");
             }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)
             {
                 parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]");
+            }
+            Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+            if (web != null && web.WebView != null && !web.WebView.IsDisposed)
+            {
+                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
+            }
+            Image image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null)
+            {
+                parts.Add("[image " + Quote(image.sprite.name) + (image.sprite.texture != null ? " " + image.sprite.texture.width + "x" + image.sprite.texture.height : "") + "]");
             }
             TMP_Text text = go.GetComponent<TMP_Text>();
             TMP_InputField owner = go.GetComponentInParent<TMP_InputField>();
