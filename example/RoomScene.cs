@@ -62,9 +62,11 @@ namespace Miveno.Example
             room.BuildTutorial();
             room.BuildWhiteboards();
             room.BuildScreenshot();
+            room.BuildAssetLibrary();
             room.BuildBrowsers();
             room.BuildEmotes();
             room.BuildHud();
+            room.BuildVoiceChat();
             TokenPrompt.Build(canvas);
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
             return room;

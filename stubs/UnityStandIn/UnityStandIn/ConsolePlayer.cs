@@ -48,7 +48,7 @@ namespace UnityStandIn
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
-            ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
             ["pick"] = new ConsoleCommand("pick <path>               the next file dialog answers with this file or folder", Pick),
             ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
@@ -63,9 +63,12 @@ namespace UnityStandIn
 
         public static GameObject HoveredObject { get; private set; }
 
+        /// <summary>The world point `hover` gave on the hovered object, or null.</summary>
+        public static Vector3? HoveredPoint { get; private set; }
+
         static ConsolePlayer()
         {
-            Engine.OnReset += () => HoveredObject = null;
+            Engine.OnReset += () => (HoveredObject, HoveredPoint) = (null, null);
         }
 
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
@@ -355,6 +358,10 @@ namespace UnityStandIn
         static string Hover(string a)
         {
             GameObject target = null;
+            string[] w = a.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float[] xyz = w.Length > 3 ? w.Skip(w.Length - 3).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray() : null;
+            bool point = xyz != null && !xyz.Any(float.IsNaN);
+            a = point ? string.Join(" ", w.Take(w.Length - 3)) : a;
             if (a.Length > 0 && !a.Equals("none", StringComparison.OrdinalIgnoreCase))
             {
                 target = Find(a, out string why);
@@ -364,7 +371,8 @@ namespace UnityStandIn
                 }
             }
             MoveTo(target);
-            return target != null ? "mouse over " + PathOf(target) : "mouse over nothing";
+            HoveredPoint = point ? new Vector3(xyz[0], xyz[1], xyz[2]) : HoveredPoint;
+            return target != null ? "mouse over " + PathOf(target) + (point ? " at " + HoveredPoint.Value : "") : "mouse over nothing";
         }
 
         static void MoveTo(GameObject target)
@@ -396,6 +404,7 @@ namespace UnityStandIn
                 }
             }
             HoveredObject = target;
+            HoveredPoint = null;
             EventSystem.PointerTarget = target;
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
             {
@@ -672,10 +681,32 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : ""));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// What is heard from the object (its playing AudioSources: 2D or 3D, and the level of what they just played)
+        /// and, for another user's player, what that user's client has received so far, by message type.
+        /// </summary>
+        static string Heard(GameObject go)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (AudioSource source in go.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying))
+            {
+                float[] samples = new float[1024];
+                source.GetOutputData(samples, 0);
+                double level = Math.Sqrt(samples.Sum(x => x * x) / samples.Length);
+                sb.Append(", sound " + (source.spatialBlend < 0.5f ? "2D" : "3D") + " level " + level.ToString("0.00", CultureInfo.InvariantCulture));
+            }
+            IReadOnlyList<object> got = MirrorPeers.Received(go.GetComponent<Mirror.NetworkIdentity>()?.connectionToClient);
+            if (got.Count > 0)
+            {
+                sb.Append(", its client got " + string.Join(", ", got.GroupBy(m => m.GetType().Name).Select(g => g.Count() + " " + g.Key)));
+            }
+            return sb.ToString();
         }
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
