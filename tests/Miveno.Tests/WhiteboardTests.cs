@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using _Miveno.Scripts.Whiteboard;
+using Miveno.Example;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using VoltstroStudios.UnityWebBrowser;
+using Xunit;
+
+namespace Miveno.Tests
+{
+    /// <summary>The room's whiteboards: open one, see and play its media, upload and download.</summary>
+    public class WhiteboardTests : RoomWorld
+    {
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-board-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public WhiteboardTests()
+        {
+            Assert.True(Engine.RunUntil(() => Boards.All(b => b.loadedContentType != ContentType.None), 10));
+        }
+
+        private WhiteboardScene Whiteboards => Room.Whiteboards;
+        private WhiteboardObject[] Boards => Whiteboards.Boards.ToArray();
+        private WhiteboardUIPanel Panel => Whiteboards.Panel;
+
+        private void Open(string board)
+        {
+            Do("hover " + board);
+            Do("click " + board);
+            Assert.True(Panel.Active);
+        }
+
+        [Fact]
+        public void ClickingABoardOpensThePanelWithItsContentUntilClosed()
+        {
+            Open("Tafel1");
+            Assert.Same(Boards[0], Panel.currentWhiteboardObject);
+            Assert.Same(Panel.transform.Find("Screen"), Boards[0].browserWindow.parent);
+            Assert.False(Room.Hud.Active);
+
+            Do("click CloseButton");
+            Assert.False(Panel.Active);
+            Assert.Same(Boards[0].worldScreenTransform, Boards[0].browserWindow.parent);
+            Assert.True(Room.Hud.Active);
+        }
+
+        [Fact]
+        public void EachBoardShowsItsMediaByType()
+        {
+            Assert.Equal(new[] { ContentType.Image, ContentType.Audio, ContentType.Video, ContentType.Document, ContentType.File },
+                Boards.Select(b => b.loadedContentType));
+            Sprite image = Boards[0].imageController.GetComponent<Image>().sprite;
+            Assert.Equal((64, 48), (image.texture.width, image.texture.height));
+            Assert.True(Boards[0].imageController.activeSelf);
+            Assert.Equal(Boards[3].contentUrl, Boards[3].pdfController.GetComponent<WebBrowserUIBasic>().browserClient.Url);
+            Assert.True(Boards[2].videoController.GetComponent<UnityEngine.Video.VideoPlayer>().isPlaying);
+        }
+
+        [Fact]
+        public void AudioPlaysPausesAndStopsWithTheTimeline()
+        {
+            AudioSource audio = Boards[1].audioSource;
+            RectTransform progress = Panel.transform.Find("MediaControls/Timeline/Progress").GetComponent<RectTransform>();
+            Open("Tafel2");
+            Assert.True(Engine.RunUntil(() => audio.clip != null, 5));
+
+            Do("click PlayPauseButton");
+            Assert.True(audio.isPlaying);
+            Assert.Equal(0f, audio.spatialBlend);
+            Engine.RunFor(0.5f);
+            Assert.InRange(progress.sizeDelta.x, 100f, 300f);
+
+            Do("click PlayPauseButton");
+            Assert.False(audio.isPlaying);
+            float paused = audio.time;
+            Engine.RunFor(0.3f);
+            Assert.Equal(paused, audio.time);
+
+            Do("click StopButton");
+            Assert.Equal(0f, audio.time);
+            Assert.Equal(0f, progress.sizeDelta.x);
+        }
+
+        [Fact]
+        public void AnUploadIsStoredAndShownOnTheBoardForEveryone()
+        {
+            var peer = Peer("anna");
+            string file = Path.Combine(folder, "aufgabe.txt");
+            File.WriteAllText(file, "Aufgabe 5");
+            Open("Tafel1");
+            Do("pick " + file);
+            Do("click UploadButton");
+
+            Assert.True(Engine.RunUntil(() => Boards[0].contentUrl.EndsWith("/media/aufgabe.txt"), 5));
+            Assert.Equal(ContentType.File, Boards[0].loadedContentType);
+            JObject item = (JObject)JObject.Parse(File.ReadAllText(ServerDataFile))["media"].Last;
+            Assert.Equal("media/aufgabe.txt", (string)item["contentUrl"]);
+            Assert.Equal("Aufgabe 5", File.ReadAllText(Path.Combine(Path.GetDirectoryName(ServerDataFile), "media", "aufgabe.txt")));
+            Assert.Contains(MirrorPeers.Received(peer).OfType<WhiteboardMediaMessage>(), m => m.whiteboardName == "Tafel1" && m.mediaId == (int)item["id"]);
+            Assert.Contains("Datei aufgabe.txt hochgeladen.", ConsolePlayer.Show());
+        }
+
+        [Fact]
+        public void ADownloadWritesTheShownFileIntoThePickedFolder()
+        {
+            Open("Tafel1");
+            Do("pick " + folder);
+            Do("click DownloadButton");
+
+            Assert.True(Engine.RunUntil(() => File.Exists(Path.Combine(folder, "tafelbild.png")), 5));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "media", "tafelbild.png")), File.ReadAllBytes(Path.Combine(folder, "tafelbild.png")));
+            Assert.Contains("Datei gespeichert unter", ConsolePlayer.Show());
+        }
+    }
+}
