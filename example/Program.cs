@@ -35,6 +35,8 @@ namespace Miveno.Example
             }
 
             PlayerPrefs.FilePath = prefs;
+            // The machine's microphone; it hears silence until the console's `mic <wav>` names a file.
+            Microphone.SetDevices("Mikrofon");
             LobbyScene.Build(server);
             if (relay != null)
                 Config.Instance.NetworkSettings.streamRelayUrl = relay;

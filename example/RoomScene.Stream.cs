@@ -41,13 +41,5 @@ namespace Miveno.Example
             BrowserPrefab(viewer.transform, "about:blank");
             PlayerPrefab.AddComponent<BrowserSharing>();
         }
-
-        /// <summary>A blank placeholder icon.</summary>
-        static Sprite Icon(string name)
-        {
-            Sprite icon = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
-            icon.name = name;
-            return icon;
-        }
     }
 }

@@ -64,6 +64,7 @@ namespace MivenoServers
             app = builder.Build();
             MapRelay(app);
             MapBackend(app);
+            MapMedia(app);
             MapChatbot(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             try
