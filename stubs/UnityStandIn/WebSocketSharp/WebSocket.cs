@@ -99,6 +99,13 @@ namespace WebSocketSharp
             Task.Run(Run);
         }
 
+        /// <summary>Connects and waits until the connection is open or has failed; the events come as with ConnectAsync.</summary>
+        public void Connect()
+        {
+            ConnectAsync();
+            ((IAsyncResult)m_connect).AsyncWaitHandle.WaitOne();
+        }
+
         /// <summary>Sends a text message and waits until it is sent.</summary>
         public void Send(string data)
         {
