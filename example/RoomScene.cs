@@ -64,6 +64,7 @@ namespace Miveno.Example
             room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildBrowsers();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();
             room.BuildVoiceChat();
