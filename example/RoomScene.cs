@@ -60,8 +60,11 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildWhiteboards();
+            room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildBrowsers();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildPresentation();
             room.BuildHud();
