@@ -58,6 +58,7 @@ namespace Miveno.Example
             room.BuildPlayerPrefab();
             room.BuildManagers();
             // Each area's builder is called here, before the HUD that opens its windows.
+            room.BuildSeating();
             room.BuildTextChat();
             room.BuildTutorial();
             room.BuildHud();

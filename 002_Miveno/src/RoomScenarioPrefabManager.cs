@@ -41,7 +41,7 @@ public class RoomScenarioPrefabManager : MonoBehaviour
         }
         else if (nwArgs.networkEventType == NetworkEventType.OnStartClient)
         {
-            isServer = false;
+            // A host's client starts after its server, which stays the one that builds.
             SetForm(defaultFormType);
         }
     }

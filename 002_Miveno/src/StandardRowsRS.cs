@@ -74,11 +74,11 @@ public class StandardRowsRS : MonoBehaviour
         column = 0;
         int restColumn = 0;
 
-        // The instantiated copy is a child of this transform. Setting its localPosition and
-        // reading position turns the chairs-only offsets into world points that follow this
-        // object's rotation and scale.
+        // A helper child of this transform, destroyed once the layout is spawned. Setting its
+        // localPosition and reading position turns the chairs-only offsets into world points
+        // that follow this object's rotation and scale.
         GameObject Rotationpoint = new GameObject();
-        Rotationpoint = Instantiate(Rotationpoint, transform);
+        Rotationpoint.transform.SetParent(transform, false);
         Rotationpoint.transform.position = transform.position;
         int actualMaxColumn = chairsOnly ? MaxChairOnlyColumen : MaxColumen;
         
@@ -142,6 +142,7 @@ public class StandardRowsRS : MonoBehaviour
                 if (i + 2 == row)
                     column = restColumn;
             }            
+            Destroy(Rotationpoint);
             return;
         }
 
@@ -177,6 +178,7 @@ public class StandardRowsRS : MonoBehaviour
 
 
         }
+        Destroy(Rotationpoint);
     }
    
 

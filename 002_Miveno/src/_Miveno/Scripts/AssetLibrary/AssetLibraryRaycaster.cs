@@ -41,11 +41,11 @@ namespace _Miveno.Scripts.AssetLibrary
             if (LocalPlayerSpawned)
             {
                 // Used to raycast every third frame only; for example frames 3, 6 and 9 test,
-                // unless a key or button went down this frame.
+                // unless a key or button went down, or the left button up, this frame.
                 _frameCounter++;
 
                 // skip most frames but still process immediately if there’s an actual input event
-                if ((_frameCounter % 3 != 0) && !Input.anyKeyDown)
+                if ((_frameCounter % 3 != 0) && !Input.anyKeyDown && !Input.GetMouseButtonUp(0))
                 {
                     return;
                 }

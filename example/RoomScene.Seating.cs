@@ -1,0 +1,122 @@
+using com.convalise.UnityMaterialSymbols;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static Miveno.Example.SceneBuilder;
+
+namespace Miveno.Example
+{
+    /// <summary>
+    /// The room's furnishing: the podium with its info boards and control panel, the sliding double
+    /// door at the back, a poster. Players carry the tag Player the doors look for.
+    /// </summary>
+    public partial class RoomScene
+    {
+        public PodiumControlManager Podium;
+        public PodiumControlPanelUI PodiumPanel;
+        public DoorController[] Doors;
+
+        void BuildSeating()
+        {
+            PlayerPrefab.tag = "Player";
+            BuildPodium();
+            BuildDoors();
+            BuildPoster();
+        }
+
+        /// <summary>
+        /// The podium on the left side, retracted (its parts and the info boards inactive), the
+        /// trigger over its area, and the control panel beside it.
+        /// </summary>
+        void BuildPodium()
+        {
+            Transform area = Thing("PodiumArea", Root.transform, new Vector3(-6, 0, 0)).transform;
+            Podium = area.gameObject.AddComponent<PodiumControlManager>();
+            area.gameObject.AddComponent<NetworkIdentity>();
+            Set(Podium, "centerPodiumParent", new[] { Box("Podium", area, new Vector3(0, 0.25f, 0), new Vector3(3, 0.5f, 3)) });
+            Set(Podium, "screen", Box("PodiumScreen", area, new Vector3(0, 2, -1.5f), new Vector3(3, 1.7f, 0.1f)));
+            Set(Podium, "stehpult", Box("Stehpult", area, new Vector3(0, 1, 0.8f), new Vector3(0.6f, 1.1f, 0.5f)));
+            Set(Podium, "seatingAreaLeft", Box("SeatingAreaLeft", area, new Vector3(-2, 0.2f, 0), new Vector3(1, 0.4f, 3)));
+            Set(Podium, "seatingAreaRight", Box("SeatingAreaRight", area, new Vector3(2, 0.2f, 0), new Vector3(1, 0.4f, 3)));
+            Set(Podium, "stepsLeft", Box("StepsLeft", area, new Vector3(-1, 0.1f, 1.8f), new Vector3(1, 0.2f, 0.6f)));
+            Set(Podium, "stepsRight", Box("StepsRight", area, new Vector3(1, 0.1f, 1.8f), new Vector3(1, 0.2f, 0.6f)));
+            Set(Podium, "cushionsLeft", new[] { Box("CushionLeft", area, new Vector3(-2, 0.45f, 0), new Vector3(0.5f, 0.1f, 0.5f)) });
+            Set(Podium, "cushionsRight", new[] { Box("CushionRight", area, new Vector3(2, 0.45f, 0), new Vector3(0.5f, 0.1f, 0.5f)) });
+            Set(Podium, "infoBoardsLeft", new[] { Box("InfoBoardLeft", area, new Vector3(-3, 1.2f, -1.5f), new Vector3(1.5f, 1.5f, 0.1f)) });
+            Set(Podium, "infoBoardsRight", new[] { Box("InfoBoardRight", area, new Vector3(3, 1.2f, -1.5f), new Vector3(1.5f, 1.5f, 0.1f)) });
+            Set(Podium, "infoBoardsScreenside", new[] { Box("InfoBoardScreenside", area, new Vector3(0, 3.2f, -1.5f), new Vector3(3, 0.6f, 0.1f)) });
+            foreach (Transform part in area)
+                part.gameObject.SetActive(false);
+
+            Canvas panel = Add<Canvas>("PodiumControlPanel", area);
+            panel.renderMode = RenderMode.WorldSpace;
+            panel.transform.localPosition = new Vector3(3.5f, 1.2f, 2);
+            PodiumPanel = panel.gameObject.AddComponent<PodiumControlPanelUI>();
+            Set(PodiumPanel, "statusText", Text("Status", panel.transform, ""));
+            Set(PodiumPanel, "greyColor", new Color(0.5f, 0.5f, 0.5f, 1f));
+            PodiumButton(panel.transform, "TogglePodiumAndBoardButton", "podiumAndBoard", "podiumAndBoardIconArrowUp");
+            Set(PodiumPanel, "podiumAndBoardIconArrowDown", Add<MaterialSymbol>("ArrowDown", panel.transform.Find("TogglePodiumAndBoardButton/Circle")));
+            PodiumButton(panel.transform, "TogglePodiumButton", "podium", "podiumIcon");
+            PodiumButton(panel.transform, "ToggleBoardButton", "board", "boardIcon");
+
+            // Players walking onto the podium's area are counted by its trigger.
+            var trigger = Thing("CenterPodiumCollider", area, new Vector3(0, 1, 0));
+            var box = trigger.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(3, 2, 3);
+            Set(PodiumPanel, "centerPodiumCollider", trigger.AddComponent<CenterPodiumCollider>());
+        }
+
+        /// <summary>A panel button: its label, a circle image and an arrow symbol in it.</summary>
+        void PodiumButton(Transform panel, string name, string prefix, string iconField)
+        {
+            Button button = Button(name, panel, "");
+            Set(PodiumPanel, name, button);
+            Set(PodiumPanel, prefix + "ButtonText", button.GetComponentInChildren<TextMeshProUGUI>(true));
+            var circle = Add<Image>("Circle", button.transform);
+            Set(PodiumPanel, prefix + "ImageCircle", circle);
+            Set(PodiumPanel, iconField, Add<MaterialSymbol>("ArrowUp", circle.transform));
+        }
+
+        /// <summary>The sliding double door at the back wall; the sensor in front of it opens both.</summary>
+        void BuildDoors()
+        {
+            Transform doorway = Thing("Doorway", Root.transform, new Vector3(0, 0, -9)).transform;
+            Doors = new DoorController[2];
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject door = Box(i == 0 ? "DoorLeft" : "DoorRight", doorway, new Vector3(i == 0 ? -0.6f : 0.6f, 1.1f, 0), new Vector3(1.2f, 2.2f, 0.1f));
+                door.AddComponent<NetworkIdentity>();
+                Doors[i] = door.AddComponent<DoorController>();
+                Set(Doors[i], "openPositionOffset", new Vector3(i == 0 ? -1.2f : 1.2f, 0, 0));
+            }
+            GameObject sensor = Thing("DoorSensor", doorway, new Vector3(0, 1, 1));
+            sensor.AddComponent<NetworkIdentity>();
+            var area = sensor.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = new Vector3(3, 2, 4);
+            var doorSensor = sensor.AddComponent<DoorSensor>();
+            Set(doorSensor, "leftDoorBehaviour", Doors[0]);
+            Set(doorSensor, "rightDoorBehaviour", Doors[1]);
+        }
+
+        /// <summary>A poster on the right wall; it takes its picture's proportions.</summary>
+        void BuildPoster()
+        {
+            GameObject poster = Thing("Poster", Root.transform, new Vector3(9.9f, 1.8f, 0));
+            poster.transform.rotation = Quaternion.Euler(0, 90, 0);
+            poster.AddComponent<MeshRenderer>();
+            poster.AddComponent<PosterAutoScaler>().posterTexture = new Texture2D(1600, 800) { name = "Poster" };
+        }
+
+        /// <summary>A solid box of that size standing at the position (its centre).</summary>
+        static GameObject Box(string name, Transform parent, Vector3 localPosition, Vector3 size)
+        {
+            GameObject box = Thing(name, parent, localPosition);
+            box.transform.localScale = size;
+            box.AddComponent<BoxCollider>();
+            return box;
+        }
+    }
+}
