@@ -1,3 +1,4 @@
+using _Miveno.Scripts.AssetLibrary;
 using com.convalise.UnityMaterialSymbols;
 using Mirror;
 using TMPro;
@@ -16,6 +17,7 @@ namespace Miveno.Example
         public PodiumControlManager Podium;
         public PodiumControlPanelUI PodiumPanel;
         public DoorController[] Doors;
+        public Animator SideDoorAnimator;
 
         void BuildSeating()
         {
@@ -99,6 +101,17 @@ namespace Miveno.Example
             var doorSensor = sensor.AddComponent<DoorSensor>();
             Set(doorSensor, "leftDoorBehaviour", Doors[0]);
             Set(doorSensor, "rightDoorBehaviour", Doors[1]);
+
+            // The side door's animation opens and closes it for whoever walks up; the player hears it.
+            GameObject sideDoor = Thing("SideDoor", Root.transform, new Vector3(-9.5f, 1.1f, 6));
+            var nearby = sideDoor.AddComponent<BoxCollider>();
+            nearby.isTrigger = true;
+            nearby.size = new Vector3(3, 2.2f, 2);
+            SideDoorAnimator = sideDoor.AddComponent<Animator>();
+            var sound = sideDoor.AddComponent<AudioSource>();
+            sound.playOnAwake = false;
+            sound.clip = AudioClip.Create("DoorSound", 22050, 1, 44100, false);
+            sideDoor.AddComponent<TriggerDoor>();
         }
 
         /// <summary>A poster on the right wall; it takes its picture's proportions.</summary>
@@ -108,6 +121,101 @@ namespace Miveno.Example
             poster.transform.rotation = Quaternion.Euler(0, 90, 0);
             poster.AddComponent<MeshRenderer>();
             poster.AddComponent<PosterAutoScaler>().posterTexture = new Texture2D(1600, 800) { name = "Poster" };
+        }
+
+        /// <summary>
+        /// The seating planner on the right: the layouts are built around the builders' object (the
+        /// default one when the room opens); its board (tag Clickable) opens the planner window. The
+        /// old planner's board opens its own panel and live camera for the same layouts. Chairs and
+        /// tables are the asset library's, found by their prefabs' names.
+        /// </summary>
+        void BuildPlanners(GameObject chair, GameObject table)
+        {
+            GameObject scenarios = Thing("RoomScenarios", Root.transform, Vector3.zero);
+            scenarios.AddComponent<NetworkIdentity>();
+            scenarios.AddComponent<RoomScenario>();
+
+            GameObject layouts = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 0));
+            var manager = layouts.AddComponent<RoomScenarioPrefabManager>();
+            manager.defaultFormType = RoomScenarioForm.ColumnRow;
+            var rows = layouts.AddComponent<StandardRowsRS>();
+            Set(rows, "deskOffset", new Vector3(2, 0, 2));
+            Set(rows, "chairOnlyOffset", new Vector3(1, 0, 1.5f));
+            var uShape = layouts.AddComponent<UShapeRS>();
+            var circle = layouts.AddComponent<CircleRS>();
+            foreach (MonoBehaviour builder in new MonoBehaviour[] { rows, uShape, circle })
+            {
+                Set(builder, "StuhlPrefab", chair);
+                Set(builder, "TischPrefab", table);
+            }
+            Set(manager, "standardRowsRS", rows);
+            Set(manager, "uShapeRS", uShape);
+            Set(manager, "circleRS", circle);
+
+            GameObject board = Box("Sitzplaner", layouts.transform, new Vector3(-2, 1.2f, -4), new Vector3(1, 0.7f, 0.1f));
+            board.tag = "Clickable";
+            var clickable = board.AddComponent<RoomScenarioClickablePanel>();
+            Set(clickable, "roomScenarioPrefabManager", manager);
+            Set(clickable, "tooltipTransform", board.transform);
+            var window = Add<UIRoomScenarioController>("SeatingPlannerWindow", Canvas);
+            Text("Title", window.transform, "Sitzplaner");
+            PlannerControls(window.transform, window, window);
+            Set(window, "deleteButton", Button("DeleteButton", window.transform, "Sitzordnung löschen"));
+
+            GameObject oldBoard = Box("Sitzplan", layouts.transform, new Vector3(-1, 1.2f, -4), new Vector3(1, 0.7f, 0.1f));
+            oldBoard.tag = "Clickable";
+            GameObject liveCamera = Thing("LiveCamera", layouts.transform, new Vector3(0, 8, 0));
+            liveCamera.transform.rotation = Quaternion.Euler(90, 0, 0);
+            liveCamera.AddComponent<Camera>();
+            liveCamera.SetActive(false);
+            GameObject panel = Node("SeatingPlanPanel", Canvas);
+            panel.SetActive(false);
+            var formSelect = panel.AddComponent<UIRoomScenarioFormSelect>();
+            var planner = panel.AddComponent<sitzPlanerController>();
+            Text("Title", panel.transform, "Sitzplan");
+            PlannerControls(panel.transform, formSelect, planner);
+            Set(formSelect, "LiveCamera", liveCamera);
+            Set(formSelect, "controlPanel", panel);
+            Set(formSelect, "RoomScenatioPrefabManager", manager);
+            Set(planner, "circleRoomScenario", circle);
+            Set(planner, "uShapeRoomScenario", uShape);
+            Set(planner, "standardRowsRoomScenario", rows);
+            Set(planner, "formSelect", formSelect);
+            Set(planner, "RoomScenatioPrefabManager", manager);
+            var oldClickable = oldBoard.AddComponent<SitzClickableGameobject>();
+            Set(oldClickable, "FormManager", panel);
+            Set(oldClickable, "LiveCamera", liveCamera);
+            Set(oldClickable, "tooltipTransform", oldBoard.transform);
+        }
+
+        /// <summary>
+        /// A planner's controls: the form toggles (legacy text labels) and close button of forms,
+        /// the seat count, tables toggle (on: with tables), build and done buttons of builds.
+        /// </summary>
+        static void PlannerControls(Transform panel, MonoBehaviour forms, MonoBehaviour builds)
+        {
+            Set(forms, "Reihe", LabelledToggle("Reihe", panel, "Reihen"));
+            Set(forms, "u_Form", LabelledToggle("UForm", panel, "U-Form"));
+            Set(forms, "o_Form", LabelledToggle("OForm", panel, "O-Form"));
+            Set(forms, "CloseButton", Button("CloseButton", panel, "Schließen"));
+            var slider = Add<Slider>("SeatCount", panel);
+            slider.minValue = 1;
+            slider.maxValue = 20;
+            slider.wholeNumbers = true;
+            slider.value = 5;
+            Set(builds, "valueSlider", slider);
+            Toggle withTables = LabelledToggle("WithTables", panel, "Mit Tischen");
+            withTables.isOn = true;
+            Set(builds, "chairsOnlyToggle", withTables);
+            Set(builds, "createNewCircleButton", Button("CreateButton", panel, "Erstellen"));
+            Set(builds, "fertigButton", Button("DoneButton", panel, "Fertig"));
+        }
+
+        static Toggle LabelledToggle(string name, Transform parent, string label)
+        {
+            var toggle = Add<Toggle>(name, parent);
+            Add<Text>("Label", toggle.transform).text = label;
+            return toggle;
         }
 
         /// <summary>A solid box of that size standing at the position (its centre).</summary>

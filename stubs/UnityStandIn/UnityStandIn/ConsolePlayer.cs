@@ -745,6 +745,11 @@ namespace UnityStandIn
             {
                 parts.Add(Quote(text.GetParsedText()));
             }
+            Text legacy = go.GetComponent<Text>();
+            if (legacy != null && legacy.enabled && legacy.text.Length > 0)
+            {
+                parts.Add(Quote(legacy.text));
+            }
             return parts.Count == 0 ? null : string.Join(" ", parts);
         }
     }

@@ -58,9 +58,17 @@ namespace UnityEngine.UI
         public bool maskable { get; set; } = true;
     }
 
-    /// <summary>Unity's legacy UI text (the project only tints it).</summary>
+    /// <summary>Unity's legacy UI text: its string and tint.</summary>
     public partial class Text : MaskableGraphic
     {
+        [SerializeField]
+        string m_Text = "";
+
+        public virtual string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? ""; }
+        }
     }
 
     public partial class Image : MaskableGraphic
