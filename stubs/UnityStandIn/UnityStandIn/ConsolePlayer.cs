@@ -44,6 +44,7 @@ namespace UnityStandIn
             ["click"] = new ConsoleCommand("click <name|path>         press and release the left mouse button on it", Click),
             ["type"] = new ConsoleCommand("type <name|path> <text>   set an input field's text (or pick a dropdown option, or a slider value)", TypeText),
             ["submit"] = new ConsoleCommand("submit <name|path>        press Enter in an input field", Submit),
+            ["clip"] = new ConsoleCommand("clip <text>               copy the text to the clipboard", a => { GUIUtility.systemCopyBuffer = a; return "clipboard: \"" + a + "\""; }),
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
@@ -554,7 +555,10 @@ namespace UnityStandIn
                 slider.value = v;
                 return "set " + PathOf(slider.gameObject) + " to " + slider.value.ToString(CultureInfo.InvariantCulture);
             }
-            return "cannot type into " + PathOf(go) + ": no input field, dropdown or slider there";
+            // Elsewhere the keys reach the app itself (Input.inputString), e.g. a 3D browser screen that has focus.
+            MoveTo(go);
+            Input.QueueString(text);
+            return "typed \"" + text + "\" with the mouse over " + PathOf(go);
         }
 
         static string Submit(string a)
@@ -637,6 +641,7 @@ namespace UnityStandIn
             StringBuilder sb = new StringBuilder();
             IEnumerable<Canvas> roots = UnityEngine.Object.FindObjectsOfType<Canvas>()
                 .Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
+                .Where(c => c.renderMode != RenderMode.WorldSpace || Camera.main != null) // seen only through a camera
                 .OrderBy(c => c.sortingOrder);
             foreach (Canvas c in roots)
             {
@@ -654,10 +659,33 @@ namespace UnityStandIn
                 {
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : ""));
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// What is heard from the object (its playing AudioSources: 2D or 3D, and the level of what they just played)
+        /// and, for another user's player, what that user's client has received so far, by message type.
+        /// </summary>
+        static string Heard(GameObject go)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (AudioSource source in go.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying))
+            {
+                float[] samples = new float[1024];
+                source.GetOutputData(samples, 0);
+                double level = Math.Sqrt(samples.Sum(x => x * x) / samples.Length);
+                sb.Append(", sound " + (source.spatialBlend < 0.5f ? "2D" : "3D") + " level " + level.ToString("0.00", CultureInfo.InvariantCulture));
+            }
+            IReadOnlyList<object> got = MirrorPeers.Received(go.GetComponent<Mirror.NetworkIdentity>()?.connectionToClient);
+            if (got.Count > 0)
+            {
+                sb.Append(", its client got " + string.Join(", ", got.GroupBy(m => m.GetType().Name).Select(g => g.Count() + " " + g.Key)));
+            }
+            return sb.ToString();
         }
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
@@ -730,6 +758,11 @@ namespace UnityStandIn
             if (b != null && b.enabled)
             {
                 parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]");
+            }
+            Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+            if (web != null && web.WebView != null && !web.WebView.IsDisposed)
+            {
+                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
             }
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
