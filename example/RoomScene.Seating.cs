@@ -88,10 +88,10 @@ namespace Miveno.Example
             Doors = new DoorController[2];
             for (int i = 0; i < 2; i++)
             {
-                GameObject door = Box(i == 0 ? "DoorLeft" : "DoorRight", doorway, new Vector3(i == 0 ? -0.6f : 0.6f, 1.1f, 0), new Vector3(1.2f, 2.2f, 0.1f));
+                GameObject door = Box(i == 0 ? "DoorLeft" : "DoorRight", doorway, new Vector3(i == 0 ? -0.4f : 0.4f, 1.1f, 0), new Vector3(0.8f, 2.2f, 0.1f));
                 door.AddComponent<NetworkIdentity>();
                 Doors[i] = door.AddComponent<DoorController>();
-                Set(Doors[i], "openPositionOffset", new Vector3(i == 0 ? -1.2f : 1.2f, 0, 0));
+                Set(Doors[i], "openPositionOffset", new Vector3(i == 0 ? -0.8f : 0.8f, 0, 0));
             }
             GameObject sensor = Thing("DoorSensor", doorway, new Vector3(0, 1, 1));
             sensor.AddComponent<NetworkIdentity>();
@@ -135,7 +135,7 @@ namespace Miveno.Example
             scenarios.AddComponent<NetworkIdentity>();
             scenarios.AddComponent<RoomScenario>();
 
-            GameObject layouts = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 0));
+            GameObject layouts = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 5));
             var manager = layouts.AddComponent<RoomScenarioPrefabManager>();
             manager.defaultFormType = RoomScenarioForm.ColumnRow;
             var rows = layouts.AddComponent<StandardRowsRS>();
@@ -152,7 +152,7 @@ namespace Miveno.Example
             Set(manager, "uShapeRS", uShape);
             Set(manager, "circleRS", circle);
 
-            GameObject board = Box("Sitzplaner", layouts.transform, new Vector3(-2, 1.2f, -4), new Vector3(1, 0.7f, 0.1f));
+            GameObject board = Box("Sitzplaner", layouts.transform, new Vector3(-1.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
             board.tag = "Clickable";
             var clickable = board.AddComponent<RoomScenarioClickablePanel>();
             Set(clickable, "roomScenarioPrefabManager", manager);
@@ -162,7 +162,7 @@ namespace Miveno.Example
             PlannerControls(window.transform, window, window);
             Set(window, "deleteButton", Button("DeleteButton", window.transform, "Sitzordnung löschen"));
 
-            GameObject oldBoard = Box("Sitzplan", layouts.transform, new Vector3(-1, 1.2f, -4), new Vector3(1, 0.7f, 0.1f));
+            GameObject oldBoard = Box("Sitzplan", layouts.transform, new Vector3(-0.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
             oldBoard.tag = "Clickable";
             GameObject liveCamera = Thing("LiveCamera", layouts.transform, new Vector3(0, 8, 0));
             liveCamera.transform.rotation = Quaternion.Euler(90, 0, 0);

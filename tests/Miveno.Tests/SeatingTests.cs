@@ -58,8 +58,8 @@ namespace Miveno.Tests
             Vector3 left = Room.Doors[0].transform.position, right = Room.Doors[1].transform.position;
             Player.transform.position = new Vector3(0, 0, -7.5f);
             Engine.RunFor(1f);
-            Assert.Equal(left + new Vector3(-1.2f, 0, 0), Room.Doors[0].transform.position);
-            Assert.Equal(right + new Vector3(1.2f, 0, 0), Room.Doors[1].transform.position);
+            Assert.Equal(left + new Vector3(-0.8f, 0, 0), Room.Doors[0].transform.position);
+            Assert.Equal(right + new Vector3(0.8f, 0, 0), Room.Doors[1].transform.position);
 
             Player.transform.position = Vector3.zero;
             Engine.RunFor(1f);
