@@ -61,6 +61,7 @@ namespace Miveno.Example
             room.BuildSeating();
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildAssetLibrary();
             room.BuildBrowsers();
             room.BuildEmotes();
             room.BuildHud();
