@@ -33,6 +33,8 @@ namespace Miveno.Example
             public bool TeamAvatar;
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
+            /// <summary>A fixed asset id the code names; the ids skipped before it hold no asset.</summary>
+            public int Id = -1;
         }
 
         public static readonly List<Entry> Entries = new List<Entry>
@@ -48,6 +50,9 @@ namespace Miveno.Example
                 Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
             new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
                 Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+            // The seating planner's marker: placed, it spawns the planner's board (asset 38) above it.
+            new Entry { Name = "Sitzplaner", DisplayName = "Sitzplaner", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.6f, 0.05f, 0.6f) },
+            new Entry { Name = "SitzplanerTafel", DisplayName = "Sitzplaner-Tafel", Category = AssetLibraryCategory.Raumdesign_Objekte, Id = 38 },
         };
 
         public static readonly List<PresetTeam> Teams = new List<PresetTeam>();
@@ -70,7 +75,11 @@ namespace Miveno.Example
             controller.parameters = Array.ConvertAll(AvatarTriggers,
                 t => new AnimatorControllerParameter { name = t, type = AnimatorControllerParameterType.Trigger });
             foreach (Entry entry in Entries)
+            {
+                while (data.Assets.Count < entry.Id)
+                    data.Assets.Add(null);
                 data.Assets.Add(Prefab(entry, prefabs, layer, controller));
+            }
             data.PresetTeams.AddRange(Teams);
             return data;
         }

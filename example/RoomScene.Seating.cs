@@ -10,7 +10,9 @@ namespace Miveno.Example
 {
     /// <summary>
     /// The room's furnishing: the podium with its info boards and control panel, the sliding double
-    /// door at the back, a poster. Players carry the tag Player the doors look for.
+    /// door at the back and the animated side door, a poster, the seating planners, and the parts
+    /// of the asset library's rounded wall and planner. Players carry the tag Player the doors look
+    /// for.
     /// </summary>
     public partial class RoomScene
     {
@@ -25,6 +27,8 @@ namespace Miveno.Example
             BuildPodium();
             BuildDoors();
             BuildPoster();
+            BuildPlanners(LibraryPrefab("Stuhl"), LibraryPrefab("Tisch"));
+            BuildRoundedWall(LibraryPrefab("RundeWand"));
         }
 
         /// <summary>
@@ -108,6 +112,11 @@ namespace Miveno.Example
             nearby.isTrigger = true;
             nearby.size = new Vector3(3, 2.2f, 2);
             SideDoorAnimator = sideDoor.AddComponent<Animator>();
+            SideDoorAnimator.runtimeAnimatorController = new RuntimeAnimatorController { name = "SideDoor", parameters = new[]
+            {
+                new AnimatorControllerParameter { name = "Open", type = AnimatorControllerParameterType.Trigger },
+                new AnimatorControllerParameter { name = "Closed", type = AnimatorControllerParameterType.Trigger }
+            } };
             var sound = sideDoor.AddComponent<AudioSource>();
             sound.playOnAwake = false;
             sound.clip = AudioClip.Create("DoorSound", 22050, 1, 44100, false);
@@ -124,10 +133,11 @@ namespace Miveno.Example
         }
 
         /// <summary>
-        /// The seating planner on the right: the layouts are built around the builders' object (the
-        /// default one when the room opens); its board (tag Clickable) opens the planner window. The
-        /// old planner's board opens its own panel and live camera for the same layouts. Chairs and
-        /// tables are the asset library's, found by their prefabs' names.
+        /// The seating planners. The scene's, on the right, opens the room with its default layout
+        /// of rows; its board opens the planner window, the old board the old panel and live camera
+        /// for the same layouts. The library's marker, once placed, spawns the library's planner
+        /// board (asset 38) above it: its layouts go around the marker, and deleting them removes
+        /// the board. Chairs and tables are the library's, found by their prefabs' names.
         /// </summary>
         void BuildPlanners(GameObject chair, GameObject table)
         {
@@ -135,36 +145,25 @@ namespace Miveno.Example
             scenarios.AddComponent<NetworkIdentity>();
             scenarios.AddComponent<RoomScenario>();
 
-            GameObject layouts = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 5));
-            var manager = layouts.AddComponent<RoomScenarioPrefabManager>();
+            GameObject layout = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 1));
+            GameObject board = Box("PlannerBoard", layout.transform, new Vector3(-1.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
+            RoomScenarioPrefabManager manager = Planner(layout, board, chair, table);
             manager.defaultFormType = RoomScenarioForm.ColumnRow;
-            var rows = layouts.AddComponent<StandardRowsRS>();
-            Set(rows, "deskOffset", new Vector3(2, 0, 2));
-            Set(rows, "chairOnlyOffset", new Vector3(1, 0, 1.5f));
-            var uShape = layouts.AddComponent<UShapeRS>();
-            var circle = layouts.AddComponent<CircleRS>();
-            foreach (MonoBehaviour builder in new MonoBehaviour[] { rows, uShape, circle })
-            {
-                Set(builder, "StuhlPrefab", chair);
-                Set(builder, "TischPrefab", table);
-            }
-            Set(manager, "standardRowsRS", rows);
-            Set(manager, "uShapeRS", uShape);
-            Set(manager, "circleRS", circle);
-
-            GameObject board = Box("Sitzplaner", layouts.transform, new Vector3(-1.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
-            board.tag = "Clickable";
-            var clickable = board.AddComponent<RoomScenarioClickablePanel>();
-            Set(clickable, "roomScenarioPrefabManager", manager);
-            Set(clickable, "tooltipTransform", board.transform);
             var window = Add<UIRoomScenarioController>("SeatingPlannerWindow", Canvas);
             Text("Title", window.transform, "Sitzplaner");
             PlannerControls(window.transform, window, window);
             Set(window, "deleteButton", Button("DeleteButton", window.transform, "Sitzordnung löschen"));
 
-            GameObject oldBoard = Box("Sitzplan", layouts.transform, new Vector3(-0.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
+            LibraryPrefab("Sitzplaner").AddComponent<RoomScenarioSpawner>();
+            GameObject placed = LibraryPrefab("SitzplanerTafel");
+            GameObject origin = Thing("Layout", placed.transform, new Vector3(0, -1.698089f, 0));
+            GameObject placedBoard = Box("Tafel", placed.transform, new Vector3(0, 0.5f, 0), new Vector3(1, 0.6f, 0.1f));
+            Set(Planner(origin, placedBoard, chair, table), "RoomScenarioID", (RoomScenarioID)1);
+            Set(placedBoard.GetComponent<RoomScenarioClickablePanel>(), "Parent", placed);
+
+            GameObject oldBoard = Box("SeatingPlanBoard", layout.transform, new Vector3(-0.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
             oldBoard.tag = "Clickable";
-            GameObject liveCamera = Thing("LiveCamera", layouts.transform, new Vector3(0, 8, 0));
+            GameObject liveCamera = Thing("LiveCamera", layout.transform, new Vector3(0, 8, 0));
             liveCamera.transform.rotation = Quaternion.Euler(90, 0, 0);
             liveCamera.AddComponent<Camera>();
             liveCamera.SetActive(false);
@@ -177,15 +176,87 @@ namespace Miveno.Example
             Set(formSelect, "LiveCamera", liveCamera);
             Set(formSelect, "controlPanel", panel);
             Set(formSelect, "RoomScenatioPrefabManager", manager);
-            Set(planner, "circleRoomScenario", circle);
-            Set(planner, "uShapeRoomScenario", uShape);
-            Set(planner, "standardRowsRoomScenario", rows);
+            Set(planner, "circleRoomScenario", layout.GetComponent<CircleRS>());
+            Set(planner, "uShapeRoomScenario", layout.GetComponent<UShapeRS>());
+            Set(planner, "standardRowsRoomScenario", layout.GetComponent<StandardRowsRS>());
             Set(planner, "formSelect", formSelect);
             Set(planner, "RoomScenatioPrefabManager", manager);
             var oldClickable = oldBoard.AddComponent<SitzClickableGameobject>();
             Set(oldClickable, "FormManager", panel);
             Set(oldClickable, "LiveCamera", liveCamera);
             Set(oldClickable, "tooltipTransform", oldBoard.transform);
+        }
+
+        /// <summary>
+        /// A planner: the manager and the three builders on the layouts' origin; the board (tag
+        /// Clickable, on the Default layer the raycaster tests) opens the planner window for them.
+        /// </summary>
+        static RoomScenarioPrefabManager Planner(GameObject origin, GameObject board, GameObject chair, GameObject table)
+        {
+            var manager = origin.AddComponent<RoomScenarioPrefabManager>();
+            var rows = origin.AddComponent<StandardRowsRS>();
+            Set(rows, "deskOffset", new Vector3(2, 0, 2));
+            Set(rows, "chairOnlyOffset", new Vector3(1, 0, 1.5f));
+            var uShape = origin.AddComponent<UShapeRS>();
+            var circle = origin.AddComponent<CircleRS>();
+            foreach (MonoBehaviour builder in new MonoBehaviour[] { rows, uShape, circle })
+            {
+                Set(builder, "StuhlPrefab", chair);
+                Set(builder, "TischPrefab", table);
+            }
+            Set(manager, "standardRowsRS", rows);
+            Set(manager, "uShapeRS", uShape);
+            Set(manager, "circleRS", circle);
+
+            board.tag = "Clickable";
+            var clickable = board.AddComponent<RoomScenarioClickablePanel>();
+            Set(clickable, "roomScenarioPrefabManager", manager);
+            Set(clickable, "tooltipTransform", board.transform);
+            return manager;
+        }
+
+        /// <summary>
+        /// The rounded wall's parts on the library's prefab, and its menu's buttons on the menu the
+        /// asset library holds. The wall starts tall and bare; the short wall, the bars with their
+        /// cushions on either side and the screen come from the menu.
+        /// </summary>
+        void BuildRoundedWall(GameObject prefab)
+        {
+            var wall = prefab.AddComponent<EditableRoundedWall>();
+            var tall = WallPart<MeshCollider>("TallWall", prefab, new Vector3(0, 0.5f, 0), Vector3.one, true);
+            Set(wall, "tallWall", tall.gameObject);
+            Set(wall, "tallWallCollider", tall);
+            var low = WallPart<MeshCollider>("ShortWall", prefab, new Vector3(0, 0.25f, 0), new Vector3(1, 0.5f, 1), false);
+            low.enabled = false;
+            Set(wall, "shortWall", low.gameObject);
+            Set(wall, "shortWallCollider", low);
+            Set(wall, "screen", WallPart<BoxCollider>("Screen", prefab, new Vector3(0, 0.75f, -1), new Vector3(0.6f, 0.4f, 0.2f), false).gameObject);
+            Set(wall, "leftSideStand", WallPart<BoxCollider>("LeftBar", prefab, new Vector3(-0.3f, 0.25f, -3), new Vector3(0.3f, 0.5f, 2), false).gameObject);
+            Set(wall, "rightSideStand", WallPart<BoxCollider>("RightBar", prefab, new Vector3(0.3f, 0.25f, -3), new Vector3(0.3f, 0.5f, 2), false).gameObject);
+            Set(wall, "cushionsLeftSide", WallPart<BoxCollider>("CushionsLeft", prefab, new Vector3(-0.3f, 0.05f, -6), new Vector3(0.3f, 0.1f, 2), false).gameObject);
+            Set(wall, "cushionsRightSide", WallPart<BoxCollider>("CushionsRight", prefab, new Vector3(0.3f, 0.05f, -6), new Vector3(0.3f, 0.1f, 2), false).gameObject);
+
+            Transform menu = Canvas.Find("RoundedWallMenu");
+            var manager = menu.GetComponent<EO_RoundedWallUIManager>();
+            Set(manager, "standButton", Button("StandButton", menu, "Theke aufstellen"));
+            Set(manager, "sideButton", Button("SideButton", menu, "Theke nach links"));
+            Set(manager, "screenButton", Button("ScreenButton", menu, "Bildschirm anbringen"));
+            Set(manager, "cushionsButton", Button("CushionsButton", menu, "Sitzkissen auslegen"));
+            Set(manager, "closeButton", Button("WallMenuCloseButton", menu, "Schließen"));
+        }
+
+        /// <summary>A part of the wall (the prefab's scale applies), shown in the 3D view while active.</summary>
+        static T WallPart<T>(string name, GameObject wall, Vector3 localPosition, Vector3 localScale, bool active) where T : Collider
+        {
+            GameObject part = Thing(name, wall.transform, localPosition);
+            part.transform.localScale = localScale;
+            part.SetActive(active);
+            return part.AddComponent<T>();
+        }
+
+        GameObject LibraryPrefab(string name)
+        {
+            return AssetLibrary.AssetLibrary.Assets.Find(a => a != null && a.name == name).gameObject;
         }
 
         /// <summary>
@@ -197,7 +268,7 @@ namespace Miveno.Example
             Set(forms, "Reihe", LabelledToggle("Reihe", panel, "Reihen"));
             Set(forms, "u_Form", LabelledToggle("UForm", panel, "U-Form"));
             Set(forms, "o_Form", LabelledToggle("OForm", panel, "O-Form"));
-            Set(forms, "CloseButton", Button("CloseButton", panel, "Schließen"));
+            Set(forms, "CloseButton", Button("PlannerCloseButton", panel, "Schließen"));
             var slider = Add<Slider>("SeatCount", panel);
             slider.minValue = 1;
             slider.maxValue = 20;

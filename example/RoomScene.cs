@@ -58,10 +58,10 @@ namespace Miveno.Example
             room.BuildPlayerPrefab();
             room.BuildManagers();
             // Each area's builder is called here, before the HUD that opens its windows.
-            room.BuildSeating();
             room.BuildTextChat();
             room.BuildTutorial();
             room.BuildAssetLibrary();
+            room.BuildSeating();
             room.BuildBrowsers();
             room.BuildEmotes();
             room.BuildHud();

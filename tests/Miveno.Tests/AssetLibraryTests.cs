@@ -13,7 +13,15 @@ namespace Miveno.Tests
     {
         static AssetLibraryManager Library => AssetLibraryManager.Instance;
 
-        static AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
+        /// <summary>What the room placed itself (its default seating) before the test.</summary>
+        readonly AssetLibraryObject[] roomPlaced;
+
+        public AssetLibraryTests()
+        {
+            roomPlaced = Object.FindObjectsOfType<AssetLibraryObject>();
+        }
+
+        AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && !roomPlaced.Contains(a)).ToArray();
 
         static void Open(string tab)
         {
@@ -22,7 +30,7 @@ namespace Miveno.Tests
         }
 
         /// <summary>A card click, the mouse on the floor at that point, a left click.</summary>
-        static AssetLibraryObject Place(string asset, string at)
+        AssetLibraryObject Place(string asset, string at)
         {
             Do("click " + asset + "_Preview");
             Do("hover Floor " + at);
@@ -58,7 +66,7 @@ namespace Miveno.Tests
             Open("RaumdesignObjekteButton");
             Do("click Tisch_Preview");
             Do("hover Floor 2 0 1");
-            var test = Object.FindObjectsOfType<AssetLibraryObject>().Single();
+            var test = Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced).Single();
             Assert.False(test.isPlaced);
             Assert.Equal(new Vector3(2, 0, 1), test.transform.position);
 
@@ -78,7 +86,7 @@ namespace Miveno.Tests
             Assert.Single(Placed);
             Do("key Escape");
             Assert.False(Library.isPlacingPrefab);
-            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>());
+            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced));
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using System.Linq;
+using _Miveno.Scripts.AssetLibrary;
+using _Miveno.Scripts.UI;
+using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -5,6 +9,102 @@ using Xunit;
 
 namespace Miveno.Tests
 {
+    /// <summary>The seating planners and the rounded wall's menu, joined as the professor.</summary>
+    public class SeatingTests : RoomWorld
+    {
+        private static AssetLibraryObject[] Placed(string asset) =>
+            Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && a.name == asset + "(Clone)").ToArray();
+
+        [Fact]
+        public void APlannedUFormOfSevenWithTablesIsSpawnedForEveryoneRebuiltAndDeleted()
+        {
+            // The room opened with the default rows; the host builds a chosen form at once.
+            AssetLibraryObject[] rows = Placed("Stuhl");
+            Assert.Equal(5, rows.Length);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "New Game Object");
+
+            Do("click PlannerBoard");
+            Assert.True(UIRoomScenarioController.Instance.Active);
+            Assert.Equal(GameState.Sitzplaner, GameStateManager.Instance.CurrentState);
+            Do("click UForm");
+            Assert.All(rows, a => Assert.True(a == null));
+            Do("type SeatCount 7");
+            Do("click CreateButton");
+            AssetLibraryObject[] layout = Placed("Stuhl").Concat(Placed("Tisch")).ToArray();
+            Assert.Equal((7, 7), (Placed("Stuhl").Length, Placed("Tisch").Length));
+            Assert.All(layout, a => Assert.True(NetworkServer.spawned.ContainsKey(a.netId)));
+
+            Do("click CreateButton");
+            Assert.All(layout, a => Assert.True(a == null));
+            Assert.Equal(14, Placed("Stuhl").Length + Placed("Tisch").Length);
+
+            Do("click DeleteButton");
+            Assert.Empty(Placed("Stuhl").Concat(Placed("Tisch")));
+            Do("click DoneButton");
+            Assert.False(UIRoomScenarioController.Instance.Active);
+            Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+        }
+
+        [Fact]
+        public void TheOldPlannerBuildsACircleOfAtMostTenChairsAndCloses()
+        {
+            Do("click SeatingPlanBoard");
+            Assert.True(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
+            Do("click OForm");
+            Do("click WithTables");
+            Do("type SeatCount 12");
+            Do("click CreateButton");
+            Assert.Equal((10, 0), (Placed("Stuhl").Length, Placed("Tisch").Length));
+
+            Do("click DoneButton");
+            Assert.False(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
+            Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+        }
+
+        [Fact]
+        public void APlacedPlannerMarkerBringsItsBoardWhoseDeleteRemovesIt()
+        {
+            AssetLibraryManager.Instance.RequestSpawnPrefab(new Vector3(-3, 0, -4), Quaternion.identity, 8);
+            Engine.RunFor(0.1f);
+            AssetLibraryObject board = Placed("SitzplanerTafel").Single();
+            Assert.Equal(new Vector3(-3, 1.698089f, -4), board.transform.position);
+
+            Do("click SitzplanerTafel(Clone)/Tafel");
+            Do("click UForm");
+            Do("click CreateButton");
+            Assert.Equal(10, Placed("Stuhl").Length);
+            Do("click DeleteButton");
+            Assert.Equal(5, Placed("Stuhl").Length);
+            Assert.True(board == null);
+        }
+
+        [Fact]
+        public void AnotherClientsScreenToggleShowsTheScreenAndUpdatesTheMenu()
+        {
+            AssetLibraryManager.Instance.RequestSpawnPrefab(new Vector3(-2, 0, -4), Quaternion.identity, 3);
+            Engine.RunFor(0.1f);
+            AssetLibraryObject wall = Placed("RundeWand").Single();
+            Do("click AssetLibraryButton");
+            Do("hover " + wall.name);
+            Do("key E");
+            Assert.True(EO_RoundedWallUIManager.Instance.Active);
+            Button screen = EO_RoundedWallUIManager.Instance.transform.Find("ScreenButton").GetComponent<Button>();
+            Assert.Equal("Bildschirm anbringen", screen.GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            MirrorPeers.Command(Peer("anna"), wall.netIdentity, "CmdToggleScreen");
+            Engine.RunFor(0.1f);
+            Assert.True(wall.transform.Find("Screen").gameObject.activeSelf);
+            Assert.False(wall.transform.Find("ShortWall").gameObject.activeSelf);
+            Assert.Equal("Bildschirm entfernen", screen.GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            // The bar replaces the screen; its side and cushions become switchable.
+            Do("click StandButton");
+            Assert.False(wall.transform.Find("Screen").gameObject.activeSelf);
+            Assert.True(wall.transform.Find("RightBar").gameObject.activeSelf && wall.transform.Find("ShortWall").gameObject.activeSelf);
+            Assert.True(EO_RoundedWallUIManager.Instance.transform.Find("CushionsButton").GetComponent<Button>().interactable);
+        }
+    }
+
     /// <summary>The room's podium, doors and poster.</summary>
     public class RoomFurnishingTests : RoomWorld
     {
@@ -65,6 +165,12 @@ namespace Miveno.Tests
             Engine.RunFor(1f);
             Assert.Equal(left, Room.Doors[0].transform.position);
             Assert.Equal(right, Room.Doors[1].transform.position);
+
+            // The side door's animation opens for the player, who hears it.
+            Player.transform.position = Room.SideDoorAnimator.transform.position;
+            Engine.RunFor(0.1f);
+            Assert.True(Room.SideDoorAnimator.GetBool("Open"));
+            Assert.True(Room.SideDoorAnimator.GetComponent<AudioSource>().isPlaying);
         }
 
         [Fact]

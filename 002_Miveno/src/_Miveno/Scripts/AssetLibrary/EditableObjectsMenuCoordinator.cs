@@ -23,10 +23,11 @@ namespace _Miveno.Scripts.AssetLibrary
                     {
                         EO_RoundedWallUIManager.Instance.ToggleMenu();
                     }
-                    // The wall sends its states to the menu's buttons.
+                    // The menu edits this wall, which sends its states to the menu's buttons.
                     EditableRoundedWall wall = editedObject.GetComponent<EditableRoundedWall>();
                     if (wall != null)
                     {
+                        EO_RoundedWallUIManager.Instance.roundedWall = wall;
                         wall.SendButtonUpdate();
                     }
                     break;
