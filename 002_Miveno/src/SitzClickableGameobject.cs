@@ -23,7 +23,6 @@ public class SitzClickableGameobject : MonoBehaviour
     private void OnDisable()
     {
         AssetLibraryRaycaster.OnObjectHit -= HandleOnObjectHit;
-        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
     }
 
     private void HanldeOpenUIPanelEvent(object args)
@@ -31,9 +30,15 @@ public class SitzClickableGameobject : MonoBehaviour
         // args must be an OpenPanelEventArgs, otherwise the cast throws.
         OpenPanelEventArgs ev_args = (OpenPanelEventArgs)args;
  
-        // Opening any real panel closes the planner form and hides its tooltip.
+        // Opening any real panel closes the planner form, with its live camera and game state as
+        // its close button does, and hides its tooltip.
         if (ev_args.PanelID != PanelID.None)
         {
+            if (FormManager.activeSelf)
+            {
+                LiveCamera.SetActive(false);
+                EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.GameStateChanged, GameState.Normal);
+            }
             FormManager.SetActive(false);
             DisplayMouseTooltip(false);
         }

@@ -59,6 +59,12 @@ namespace Miveno.Tests
             Do("click DoneButton");
             Assert.False(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
             Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+
+            // Opening the menu closes it too, and leaves the state that lets the boards be clicked.
+            Do("click SeatingPlanBoard");
+            Do("click MenuButton");
+            Assert.False(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
+            Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
         }
 
         [Fact]
