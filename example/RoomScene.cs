@@ -60,9 +60,12 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildWhiteboards();
+            room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildSeating();
             room.BuildBrowsers();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();
             room.BuildVoiceChat();
