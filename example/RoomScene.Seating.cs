@@ -10,7 +10,7 @@ namespace Miveno.Example
 {
     /// <summary>
     /// The room's furnishing: the podium with its info boards and control panel, the sliding double
-    /// door at the back and the animated side door, a poster, the seating planners, and the parts
+    /// door and the animated side door in the left wall, a poster, the seating planners, and the parts
     /// of the asset library's rounded wall and planner. Players carry the tag Player the doors look
     /// for.
     /// </summary>
@@ -85,23 +85,23 @@ namespace Miveno.Example
             Set(PodiumPanel, iconField, Add<MaterialSymbol>("ArrowUp", circle.transform));
         }
 
-        /// <summary>The sliding double door at the back wall; the sensor in front of it opens both.</summary>
+        /// <summary>The sliding double door in the left wall; the sensor in front of it opens both.</summary>
         void BuildDoors()
         {
-            Transform doorway = Thing("Doorway", Root.transform, new Vector3(0, 0, -9)).transform;
+            Transform doorway = Thing("Doorway", Root.transform, new Vector3(-9.5f, 0, -6)).transform;
             Doors = new DoorController[2];
             for (int i = 0; i < 2; i++)
             {
-                GameObject door = Box(i == 0 ? "DoorLeft" : "DoorRight", doorway, new Vector3(i == 0 ? -0.4f : 0.4f, 1.1f, 0), new Vector3(0.8f, 2.2f, 0.1f));
+                GameObject door = Box(i == 0 ? "DoorLeft" : "DoorRight", doorway, new Vector3(0, 1.1f, i == 0 ? -0.4f : 0.4f), new Vector3(0.1f, 2.2f, 0.8f));
                 door.AddComponent<NetworkIdentity>();
                 Doors[i] = door.AddComponent<DoorController>();
-                Set(Doors[i], "openPositionOffset", new Vector3(i == 0 ? -0.8f : 0.8f, 0, 0));
+                Set(Doors[i], "openPositionOffset", new Vector3(0, 0, i == 0 ? -0.8f : 0.8f));
             }
-            GameObject sensor = Thing("DoorSensor", doorway, new Vector3(0, 1, 1));
+            GameObject sensor = Thing("DoorSensor", doorway, new Vector3(1, 1, 0));
             sensor.AddComponent<NetworkIdentity>();
             var area = sensor.AddComponent<BoxCollider>();
             area.isTrigger = true;
-            area.size = new Vector3(3, 2, 4);
+            area.size = new Vector3(4, 2, 3);
             var doorSensor = sensor.AddComponent<DoorSensor>();
             Set(doorSensor, "leftDoorBehaviour", Doors[0]);
             Set(doorSensor, "rightDoorBehaviour", Doors[1]);

@@ -162,10 +162,10 @@ namespace Miveno.Tests
         {
             Join();
             Vector3 left = Room.Doors[0].transform.position, right = Room.Doors[1].transform.position;
-            Player.transform.position = new Vector3(0, 0, -7.5f);
+            Player.transform.position = new Vector3(-8, 0, -6);
             Engine.RunFor(1f);
-            Assert.Equal(left + new Vector3(-0.8f, 0, 0), Room.Doors[0].transform.position);
-            Assert.Equal(right + new Vector3(0.8f, 0, 0), Room.Doors[1].transform.position);
+            Assert.Equal(left + new Vector3(0, 0, -0.8f), Room.Doors[0].transform.position);
+            Assert.Equal(right + new Vector3(0, 0, 0.8f), Room.Doors[1].transform.position);
 
             Player.transform.position = Vector3.zero;
             Engine.RunFor(1f);
