@@ -62,6 +62,7 @@ namespace Miveno.Example
             room.BuildTutorial();
             room.BuildAssetLibrary();
             room.BuildBrowsers();
+            room.BuildFiles();
             room.BuildEmotes();
             room.BuildHud();
             room.BuildVoiceChat();

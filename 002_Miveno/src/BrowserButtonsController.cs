@@ -41,17 +41,26 @@ public class BrowserButtonsController : MonoBehaviour
     private string prevUrl;
     private bool pressed = true; 
 
+    /// <summary>
+    /// The first toolbar, the shared browser's (awake from the room's start), stays the instance;
+    /// the panels' toolbars come and go with their browsers.
+    /// </summary>
     private void Awake()
     {
-        Instance = this;
+        if (Instance == null)
+        {
+            Instance = this;
+        }
     }
 
     /// <summary>
     /// Brings the browser, with the file just loaded, to the user (AssetLibraryObject opens a
-    /// linked file, then calls this). The browser panel comes with its issue.
+    /// linked file, then calls this): its panel moves in front of the user's camera.
     /// </summary>
     public void OnTransferButtonClicked()
     {
+        Transform view = Camera.main.transform;
+        webBrowser.GetComponentInParent<Canvas>().transform.SetPositionAndRotation(view.position + view.forward * 2f, view.rotation);
     }
 
     void Start()

@@ -1,8 +1,12 @@
+using System.Collections;
+using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.Networking;
 using Vuplex.WebView;
 
 /// <summary>
-/// Finds backend media files by id and opens them in the shared web browser.
+/// Loads the backend's media files into the file list when the local player spawns, finds them by
+/// id, and holds the shared web browser that linked files open in.
 /// </summary>
 public class DatabaseFileAccessManager : MonoBehaviour
 {
@@ -13,12 +17,30 @@ public class DatabaseFileAccessManager : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, player => StartCoroutine(LoadMediaList()));
+    }
+
+    /// <summary>GET /api/media: the hydra list of the media objects, a row each in the file list.</summary>
+    private IEnumerator LoadMediaList()
+    {
+        string url = Config.Instance.NetworkSettings.url;
+        using (UnityWebRequest request = UnityWebRequest.Get(url + "/api/media"))
+        {
+            yield return request.SendWebRequest();
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogError("Media list could not be loaded: " + request.error);
+                yield break;
+            }
+            MediaResponse response = JsonConvert.DeserializeObject<MediaResponse>(request.downloadHandler.text);
+            DatabaseFileListUI.Instance.ShowFiles(url, response.media);
+        }
     }
 
     /// <summary>The file with that media id, or null.</summary>
     public DatabaseFile GetDatabaseFileById(int mediaId)
     {
-        return null;
+        return DatabaseFileListUI.Instance.GetDatabaseFile(mediaId);
     }
 
     /// <summary>The shared browser linked files open in.</summary>

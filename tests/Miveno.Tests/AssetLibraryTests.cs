@@ -15,14 +15,14 @@ namespace Miveno.Tests
 
         static AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
 
-        static void Open(string tab)
+        internal static void Open(string tab)
         {
             Do("click AssetLibraryButton");
             Do("click " + tab);
         }
 
         /// <summary>A card click, the mouse on the floor at that point, a left click.</summary>
-        static AssetLibraryObject Place(string asset, string at)
+        internal static AssetLibraryObject Place(string asset, string at)
         {
             Do("click " + asset + "_Preview");
             Do("hover Floor " + at);

@@ -669,7 +669,7 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Heard(go));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Shown(go) + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
@@ -696,6 +696,11 @@ namespace UnityStandIn
             }
             return sb.ToString();
         }
+
+        /// <summary>What is shown on the object's children without a collider of their own: meshes by name, 3D texts by text (a linked file's billboard and label).</summary>
+        static string Shown(GameObject go) => string.Concat(go.GetComponentsInChildren<Transform>()
+            .Where(t => t != go.transform && t.GetComponent<Collider>() == null && (t.GetComponent<MeshRenderer>() != null || t.GetComponent<TextMeshPro>() != null))
+            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name)));
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 

@@ -789,7 +789,7 @@ namespace _Miveno.Scripts.AssetLibrary
         /// </summary>
         private void CloseAssetLibraryUI()
         {
-            if (!DatabaseFileListUI.Instance.IsDisplayingFileList())
+            if (DatabaseFileListUI.Instance.IsDisplayingFileList())
             {
                 DatabaseFileListUI.Instance.ToggleDatabaseFileListUI();
             }
