@@ -8,8 +8,8 @@ namespace Miveno.Example
 {
     /// <summary>
     /// The room's files from the server: the access manager with the shared browser linked files
-    /// open in (the brainstorming browser, given a toolbar), the file list of the library's
-    /// Dokumente tab with its row prefab and delete toggle, and the ray of normal mode reaching
+    /// open in (the brainstorming browser, given a toolbar), the file list the library's
+    /// Dokumente tab opens, with its row prefab and delete toggle, and the ray of normal mode reaching
     /// placed objects, as a linked one opens on a click.
     /// </summary>
     public partial class RoomScene
@@ -22,7 +22,7 @@ namespace Miveno.Example
             Toolbar(shared);
 
             var list = Canvas.Find("DatabaseFileList").GetComponent<DatabaseFileListUI>();
-            Set(list, "fileListContent", AssetLibraryWindow.transform.Find("DocumentScrollView/MaterialienDokumenteContent"));
+            Set(list, "fileListContent", Node("Files", list.transform).transform);
             Set(list, "deleteFileAssignmentToggle", WithLabel(Add<Toggle>("DeleteFileAssignmentToggle", list.transform), "Verknüpfung entfernen"));
             Set(list, "databaseFilePrefab", FileRow(Prefabs));
 

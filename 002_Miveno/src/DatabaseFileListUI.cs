@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Window listing the backend's media files as DatabaseFile rows (in the library's Dokumente
-/// content area). The selected row's id (-1 none, -2 a custom URL) is the file linked to the next
+/// Window listing the backend's media files as DatabaseFile rows (the library's Dokumente tab
+/// opens it). The selected row's id (-1 none, -2 a custom URL) is the file linked to the next
 /// clicked asset-library object; with the delete toggle on, a click removes an object's link
 /// instead. Selecting a file and the delete toggle exclude each other, and closing the window ends
 /// both.
