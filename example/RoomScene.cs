@@ -64,6 +64,7 @@ namespace Miveno.Example
             room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildBrowsers();
+            room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();
