@@ -133,8 +133,8 @@ namespace Miveno.Example
         }
 
         /// <summary>
-        /// The seating planners. The scene's, on the right, opens the room with its default layout
-        /// of rows; its board opens the planner window, the old board the old panel and live camera
+        /// The seating planners. The scene's, on the right, opens the room with its default layout,
+        /// a U of chairs; its board opens the planner window, the old board the old panel and live camera
         /// for the same layouts. The library's marker, once placed, spawns the library's planner
         /// board (asset 38) above it: its layouts go around the marker, and deleting them removes
         /// the board. Chairs and tables are the library's, found by their prefabs' names.
@@ -148,7 +148,8 @@ namespace Miveno.Example
             GameObject layout = Thing("SeatingLayout", Root.transform, new Vector3(5, 0, 1));
             GameObject board = Box("PlannerBoard", layout.transform, new Vector3(-1.5f, 1.2f, -3), new Vector3(0.8f, 0.6f, 0.1f));
             RoomScenarioPrefabManager manager = Planner(layout, board, chair, table);
-            manager.defaultFormType = RoomScenarioForm.ColumnRow;
+            manager.defaultFormType = RoomScenarioForm.U_Form;
+            Set(layout.GetComponent<UShapeRS>(), "chairsOnly", true);
             var window = Add<UIRoomScenarioController>("SeatingPlannerWindow", Canvas);
             Text("Title", window.transform, "Sitzplaner");
             PlannerControls(window.transform, window, window);

@@ -65,6 +65,7 @@ namespace Miveno.Example
             room.BuildAssetLibrary();
             room.BuildSeating();
             room.BuildBrowsers();
+            room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();

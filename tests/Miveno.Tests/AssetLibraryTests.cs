@@ -21,21 +21,23 @@ namespace Miveno.Tests
             roomPlaced = Object.FindObjectsOfType<AssetLibraryObject>();
         }
 
-        AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && !roomPlaced.Contains(a)).ToArray();
+        static AssetLibraryObject[] AllPlaced => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
 
-        static void Open(string tab)
+        AssetLibraryObject[] Placed => AllPlaced.Except(roomPlaced).ToArray();
+
+        internal static void Open(string tab)
         {
             Do("click AssetLibraryButton");
             Do("click " + tab);
         }
 
         /// <summary>A card click, the mouse on the floor at that point, a left click.</summary>
-        AssetLibraryObject Place(string asset, string at)
+        internal static AssetLibraryObject Place(string asset, string at)
         {
             Do("click " + asset + "_Preview");
             Do("hover Floor " + at);
             Do("key Mouse0");
-            return Placed.LastOrDefault();
+            return AllPlaced.LastOrDefault();
         }
 
         /// <summary>The mouse on a placed object, then a key.</summary>

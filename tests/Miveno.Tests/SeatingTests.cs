@@ -18,16 +18,18 @@ namespace Miveno.Tests
         [Fact]
         public void APlannedUFormOfSevenWithTablesIsSpawnedForEveryoneRebuiltAndDeleted()
         {
-            // The room opened with the default rows; the host builds a chosen form at once.
-            AssetLibraryObject[] rows = Placed("Stuhl");
-            Assert.Equal(5, rows.Length);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "New Game Object");
+            // The room opened with a U of chairs; the host builds a chosen form at once, with tables.
+            AssetLibraryObject[] opening = Placed("Stuhl");
+            Assert.Equal((5, 0), (opening.Length, Placed("Tisch").Length));
 
             Do("click PlannerBoard");
             Assert.True(UIRoomScenarioController.Instance.Active);
             Assert.Equal(GameState.Sitzplaner, GameStateManager.Instance.CurrentState);
+            Do("click Reihe");
+            Assert.All(opening, a => Assert.True(a == null));
+            Assert.Equal((5, 5), (Placed("Stuhl").Length, Placed("Tisch").Length));
+            Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "New Game Object");
             Do("click UForm");
-            Assert.All(rows, a => Assert.True(a == null));
             Do("type SeatCount 7");
             Do("click CreateButton");
             AssetLibraryObject[] layout = Placed("Stuhl").Concat(Placed("Tisch")).ToArray();
