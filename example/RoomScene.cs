@@ -63,7 +63,9 @@ namespace Miveno.Example
             room.BuildWhiteboards();
             room.BuildScreenshot();
             room.BuildAssetLibrary();
+            room.BuildSeating();
             room.BuildBrowsers();
+            room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildPresentation();
