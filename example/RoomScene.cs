@@ -62,6 +62,7 @@ namespace Miveno.Example
             room.BuildTutorial();
             room.BuildBrowsers();
             room.BuildEmotes();
+            room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);

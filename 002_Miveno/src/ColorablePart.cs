@@ -165,19 +165,23 @@ public class ColorablePart : NetworkBehaviour
         // the reset goes to standardColor over the network.
         if (isTempColored)
         {
-            if (isColored)
-            {
-                ApplyColorLocally(currentColor);
-            }
-            else
-            {
-                ApplyColorLocally(standardColor);
-            }
+            ApplyColorLocally(currentColor);
             isTempColored = false;
         }
         else
         {
             SetColor(standardColor);
+        }
+    }
+
+    /// <summary>
+    /// Drops a pending preview (the picker is closed); a committed colour stays.
+    /// </summary>
+    public void CancelTemporaryColoring()
+    {
+        if (isTempColored)
+        {
+            ResetColor();
         }
     }
 

@@ -6,5 +6,10 @@ public enum ObjectMeshPartName
 {
     Gestell,
     Strebe,
-    Basis
+    Basis,
+    Sitz,
+    Lehne,
+    Tischplatte,
+    Tischbein,
+    Topf
 }

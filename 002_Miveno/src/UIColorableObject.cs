@@ -401,6 +401,12 @@ public class UIColorableObject : UIColorableItem
         {
             if (colorableObject != null)
             {
+                // A collection's member rows are not listed, so an expanded collection is collapsed
+                // first to hide them too.
+                if (!detailedViewActive && colorableObject.TryGetComponent(out UIColorablePartCollection collection))
+                {
+                    collection.CollapseDetailedView();
+                }
                 colorableObject.SetActive(detailedViewActive);
             }
             else

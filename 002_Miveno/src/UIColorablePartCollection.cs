@@ -69,6 +69,17 @@ public class UIColorablePartCollection : UIColorableItem
         UIColorablePartsInCollection.Clear();
     }
     
+    /// <summary>
+    /// Hides the member rows if they are shown (the object row above is collapsing).
+    /// </summary>
+    public void CollapseDetailedView()
+    {
+        if (detailedViewActive)
+        {
+            ToggleDetailedView();
+        }
+    }
+
     #region private
     private void ToggleDetailedView()
     {
@@ -107,7 +118,7 @@ public class UIColorablePartCollection : UIColorableItem
     /// <summary>
     /// The first member stands for the whole collection; an empty collection throws here.
     /// </summary>
-    public GameObject GetSelectedItem()
+    public override GameObject GetSelectedItem()
     {
         Debug.Log("Returning first item from collection");
         return UIColorablePartsInCollection[0].gameObject; //use the first element for selection

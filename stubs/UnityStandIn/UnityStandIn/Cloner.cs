@@ -178,9 +178,16 @@ namespace UnityStandIn
                 return map.TryGetValue(o, out object m) ? m : o;
             }
             Type t = v.GetType();
-            if (v is UnityEventBase)
+            if (v is UnityEventBase ev)
             {
-                return Activator.CreateInstance(t, true);
+                // Runtime listeners stay behind; the inspector's call the copy's own targets.
+                UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(t, true);
+                foreach (Delegate call in ev.m_persistent)
+                {
+                    copy.m_persistent.Add(call.Target is Object target && map.TryGetValue(target, out object mapped)
+                        ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method) : call);
+                }
+                return copy;
             }
             if (v is Array a)
             {

@@ -660,10 +660,19 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Heard(go));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Colours(go) + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>The colours of its meshes that have a material of their own, e.g. ", colours Sitz #E53935".</summary>
+        static string Colours(GameObject go)
+        {
+            string[] meshes = go.GetComponentsInChildren<MeshRenderer>().Where(r => r.sharedMaterial != null).Select(r => r.name + " "
+                + string.Format("#{0:X2}{1:X2}{2:X2}", Mathf.RoundToInt(r.sharedMaterial.color.r * 255), Mathf.RoundToInt(r.sharedMaterial.color.g * 255),
+                    Mathf.RoundToInt(r.sharedMaterial.color.b * 255))).ToArray();
+            return meshes.Length > 0 ? ", colours " + string.Join(", ", meshes) : "";
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in of Unity's UnityEngine.Events: UnityAction delegates and UnityEvent (runtime listeners only).
+// Stand-in of Unity's UnityEngine.Events: UnityAction delegates and UnityEvent (runtime listeners, and the inspector's through UnityEditor.Events).
 using System;
 using System.Collections.Generic;
 
@@ -16,8 +16,13 @@ namespace UnityEngine.Events
         [NonSerialized]
         internal readonly List<Delegate> m_listeners = new List<Delegate>();
 
+        /// <summary>Listeners set in the inspector (UnityEventTools.AddPersistentListener); they stay on RemoveAllListeners
+        /// and, in a copy made by Instantiate, call the copy's own target.</summary>
+        [NonSerialized]
+        internal readonly List<Delegate> m_persistent = new List<Delegate>();
+
         public void RemoveAllListeners() => m_listeners.Clear();
-        public int GetPersistentEventCount() => 0;
+        public int GetPersistentEventCount() => m_persistent.Count;
         internal int ListenerCount => m_listeners.Count;
 
         protected void Add(Delegate d)
@@ -40,7 +45,9 @@ namespace UnityEngine.Events
         /// <summary>Calls every listener; an exception in one is logged and the others still run.</summary>
         protected void Fire(Action<Delegate> call)
         {
-            foreach (Delegate d in m_listeners.ToArray())
+            List<Delegate> all = new List<Delegate>(m_persistent);
+            all.AddRange(m_listeners);
+            foreach (Delegate d in all)
             {
                 try
                 {
@@ -84,5 +91,17 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Fire(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
+    }
+}
+
+namespace UnityEditor.Events
+{
+    /// <summary>What the inspector does when a listener is set on an event (the start builds the scene in code).</summary>
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call)
+        {
+            unityEvent.m_persistent.Add(call);
+        }
     }
 }
