@@ -48,7 +48,7 @@ namespace UnityStandIn
             ["key"] = new ConsoleCommand("key <KeyCode>             press a key for one frame", a => Key(a, true, true)),
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
-            ["hover"] = new ConsoleCommand("hover <name|path>         move the mouse over it (hover none: away)", Hover),
+            ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
             ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
             ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
@@ -62,9 +62,12 @@ namespace UnityStandIn
 
         public static GameObject HoveredObject { get; private set; }
 
+        /// <summary>The world point `hover` gave on the hovered object, or null.</summary>
+        public static Vector3? HoveredPoint { get; private set; }
+
         static ConsolePlayer()
         {
-            Engine.OnReset += () => HoveredObject = null;
+            Engine.OnReset += () => (HoveredObject, HoveredPoint) = (null, null);
         }
 
         /// <summary>Runs the player until EOF, `quit` or Application.Quit(). Echo prints each command before its report.</summary>
@@ -343,6 +346,10 @@ namespace UnityStandIn
         static string Hover(string a)
         {
             GameObject target = null;
+            string[] w = a.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float[] xyz = w.Length > 3 ? w.Skip(w.Length - 3).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray() : null;
+            bool point = xyz != null && !xyz.Any(float.IsNaN);
+            a = point ? string.Join(" ", w.Take(w.Length - 3)) : a;
             if (a.Length > 0 && !a.Equals("none", StringComparison.OrdinalIgnoreCase))
             {
                 target = Find(a, out string why);
@@ -352,7 +359,8 @@ namespace UnityStandIn
                 }
             }
             MoveTo(target);
-            return target != null ? "mouse over " + PathOf(target) : "mouse over nothing";
+            HoveredPoint = point ? new Vector3(xyz[0], xyz[1], xyz[2]) : HoveredPoint;
+            return target != null ? "mouse over " + PathOf(target) + (point ? " at " + HoveredPoint.Value : "") : "mouse over nothing";
         }
 
         static void MoveTo(GameObject target)
@@ -384,6 +392,7 @@ namespace UnityStandIn
                 }
             }
             HoveredObject = target;
+            HoveredPoint = null;
             EventSystem.PointerTarget = target;
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
             {

@@ -163,7 +163,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The project casts from the camera through the mouse: the ray hits the object the console player hovers, when it
-        /// (or a parent) has an enabled collider on a layer in the mask within maxDistance; the hit point is the bounds' centre.
+        /// (or a parent) has an enabled collider on a layer in the mask within maxDistance; the hit point is the one `hover` gave, else the bounds' centre.
         /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -175,7 +175,7 @@ namespace UnityEngine
                 return false;
             }
             // The centre's texture coordinate on a quad or plane is (0.5, 0.5).
-            hitInfo = new RaycastHit { collider = c, point = c.bounds.center, normal = -ray.direction, distance = Vector3.Distance(ray.origin, c.bounds.center),
+            hitInfo = new RaycastHit { collider = c, point = ConsolePlayer.HoveredPoint ?? c.bounds.center, normal = -ray.direction, distance = Vector3.Distance(ray.origin, c.bounds.center),
                 textureCoord = new Vector2(0.5f, 0.5f) };
             return true;
         }
