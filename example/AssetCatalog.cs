@@ -33,13 +33,18 @@ namespace Miveno.Example
             public bool TeamAvatar;
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
+            /// <summary>Its colourable meshes by part name; without them it cannot be coloured.</summary>
+            public ObjectMeshPartName[] Parts;
         }
 
         public static readonly List<Entry> Entries = new List<Entry>
         {
-            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f) },
-            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f) },
-            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f) },
+            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f),
+                Parts = new[] { ObjectMeshPartName.Sitz, ObjectMeshPartName.Lehne, ObjectMeshPartName.Gestell } },
+            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f),
+                Parts = new[] { ObjectMeshPartName.Tischplatte, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein } },
+            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f),
+                Parts = new[] { ObjectMeshPartName.Topf } },
             new Entry { Name = "RundeWand", DisplayName = "Runde Wand", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(3f, 2f, 0.3f),
                 EditID = EditableObjectID.RoundedWall },
             new Entry { Name = "Buecherstapel", DisplayName = "Bücherstapel", Category = AssetLibraryCategory.Materialien_Objekte, Size = new Vector3(0.3f, 0.3f, 0.2f) },
@@ -101,6 +106,19 @@ namespace Miveno.Example
             asset.assetLibraryCategory = entry.Category;
             Set(asset, "displayName", entry.DisplayName);
             Set(asset, "description", entry.Description);
+            Set(asset, "isNotColorable", entry.Parts == null);
+            if (entry.Parts != null)
+            {
+                go.AddComponent<ColorableObject>();
+                foreach (ObjectMeshPartName name in entry.Parts)
+                {
+                    var mesh = new GameObject(name.ToString(), typeof(MeshRenderer));
+                    mesh.transform.SetParent(go.transform, false);
+                    var part = mesh.AddComponent<ColorablePart>();
+                    part.partName = name;
+                    Set(part, "standardColor", Color.white);
+                }
+            }
             if (entry.EditID.HasValue)
             {
                 Set(asset, "isEditable", true);

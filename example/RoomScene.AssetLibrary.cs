@@ -12,7 +12,8 @@ namespace Miveno.Example
     /// The room's asset library part: the manager with the catalogue's assets, the library window
     /// with its category and subcategory tabs, content areas, card prefabs and tooltips, the editing
     /// menu coordinator, the mouse tooltip, and the windows the library opens and closes (file list,
-    /// colour selection, rounded wall menu) in the plainest form their issues extend.
+    /// rounded wall menu) in the plainest form their issues extend; the colouring window is the
+    /// colouring part's.
     /// </summary>
     public partial class RoomScene
     {
@@ -41,7 +42,6 @@ namespace Miveno.Example
             Set(AssetLibrary, "placementLayerMask", (LayerMask)~(1 << layer));
             Root.GetComponentInChildren<AssetLibraryRaycaster>(true).assetLibraryLayerMask = 1 << layer;
             managers.gameObject.AddComponent<EditableObjectsMenuCoordinator>();
-            managers.gameObject.AddComponent<ColoringObjSelectionManager>();
             foreach (GameObject chair in Chairs)
             {
                 var near = chair.AddComponent<BoxCollider>();
@@ -97,7 +97,6 @@ namespace Miveno.Example
             Set(ui, "characterDisplays", new GameObject[0]);
 
             Add<DatabaseFileListUI>("DatabaseFileList", Canvas);
-            BuildColoringWindows(Canvas, Prefabs);
             Text("Title", Add<EO_RoundedWallUIManager>("RoundedWallMenu", Canvas).transform, "Runde Wand bearbeiten");
 
             AssetLibraryWindow = ui;
@@ -121,28 +120,6 @@ namespace Miveno.Example
             Set(card, "headerText", Text("Header", stack, ""));
             Set(card, "descriptionText", Text("Description", stack, ""));
             return card.gameObject;
-        }
-
-        /// <summary>The colour selection menu and colouring window the library's Farbe tab opens, in
-        /// their plainest form.</summary>
-        static void BuildColoringWindows(Transform canvas, Transform prefabs)
-        {
-            var menu = Add<UIColoringObjSelectionMenu>("ColoringObjSelectionMenu", canvas);
-            Set(menu, "itemCount", Text("ItemCount", menu.transform, ""));
-            Set(menu, "itemContentArea", Node("Items", menu.transform));
-            Set(menu, "itemButtonPrefab", Button("ItemButton", prefabs, "").gameObject);
-            Set(menu, "clearSelectionButton", Button("ClearSelectionButton", menu.transform, "Auswahl leeren"));
-            Set(menu, "deleteEntryButton", Button("DeleteEntryButton", menu.transform, "Eintrag entfernen"));
-            Set(menu, "finishSelectionButton", Button("FinishSelectionButton", menu.transform, "Fertig"));
-
-            var coloring = Add<ColoringUIManager>("ColoringWindow", canvas);
-            Set(coloring, "colorPickerButton", Button("ColorPickerButton", coloring.transform, "Farbe"));
-            Set(coloring, "colorAllOptionField", Node("ColorAllOption", coloring.transform));
-            Set(coloring, "colorPicker", Node("ColorPicker", coloring.transform));
-            var hidden = coloring.gameObject.AddComponent<CanvasGroup>();
-            hidden.alpha = 0f;
-            Set(coloring, "canvasGroup", hidden);
-            Set(coloring, "countText", Text("Count", coloring.transform, ""));
         }
     }
 }

@@ -18,12 +18,6 @@ namespace Miveno.Tests
             Engine.RunFor(3.1f);
         }
 
-        /// <summary>A command the peer's client sends from this behaviour of its player (its name is taken twice there).</summary>
-        private static void Command(NetworkBehaviour behaviour, string name, params object[] args)
-        {
-            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(behaviour, args);
-        }
-
         private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
 
         private static string Url(int i) => Panel(i).LivePrefab.WebView.Url;

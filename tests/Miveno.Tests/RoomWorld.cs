@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Miveno.Example;
 using Mirror;
 using UnityEngine;
@@ -49,6 +50,12 @@ namespace Miveno.Tests
             string report = ConsolePlayer.Execute(command);
             Engine.RunFor(0.3f);
             return report;
+        }
+
+        /// <summary>A command another user's client sends from this behaviour (of its player, or of a scene object).</summary>
+        protected static void Command(NetworkBehaviour behaviour, string name, params object[] args)
+        {
+            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(behaviour, args);
         }
 
         /// <summary>Another user's client joins and sends its name (the console's peer).</summary>
