@@ -14,7 +14,7 @@ public class ColorPicker : MonoBehaviour
     [SerializeField] private Button colorButtonPrefab;
 
     /// <summary>The row the picker is open for.</summary>
-    public UIColorableItem CurrentItem { get; private set; }
+    private UIColorableItem currentItem;
 
     private void Awake()
     {
@@ -35,14 +35,14 @@ public class ColorPicker : MonoBehaviour
     /// </summary>
     public void Activate(UIColorableItem item)
     {
-        CurrentItem = item;
+        currentItem = item;
     }
 
     private void PreviewColor(Color color)
     {
-        if (CurrentItem != null)
+        if (currentItem != null)
         {
-            CurrentItem.ColorItem(color, false, true);
+            currentItem.ColorItem(color, false, true);
         }
     }
 
@@ -58,7 +58,7 @@ public class ColorPicker : MonoBehaviour
         }
 
         GameObject picker = ColoringUIManager.Instance.GetColorPicker();
-        picker.GetComponent<ColorPicker>().CurrentItem = null;
+        picker.GetComponent<ColorPicker>().currentItem = null;
         picker.SetActive(false);
     }
 }
