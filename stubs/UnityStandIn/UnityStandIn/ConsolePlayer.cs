@@ -49,6 +49,7 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
+            ["pick"] = new ConsoleCommand("pick <path>               the next file dialog answers with this file or folder", Pick),
             ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
             ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
@@ -180,6 +181,17 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Pick(string a)
+        {
+            string path = a.Trim().Trim('"');
+            if (path.Length == 0 || !File.Exists(path) && !Directory.Exists(path))
+            {
+                return "pick: no file or folder '" + path + "'";
+            }
+            SimpleFileBrowser.FileBrowser.QueueAnswer(Path.GetFullPath(path));
+            return "the next file dialog answers with " + Path.GetFullPath(path);
         }
 
         static string Mic(string a)
@@ -669,7 +681,7 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Colours(go) + Heard(go));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Shown(go) + Colours(go) + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
@@ -705,6 +717,11 @@ namespace UnityStandIn
             }
             return sb.ToString();
         }
+
+        /// <summary>What is shown on the object's children without a collider of their own: meshes by name, 3D texts by text (a linked file's billboard and label).</summary>
+        static string Shown(GameObject go) => string.Concat(go.GetComponentsInChildren<Transform>()
+            .Where(t => t != go.transform && t.GetComponent<Collider>() == null && (t.GetComponent<MeshRenderer>() != null || t.GetComponent<TextMeshPro>() != null))
+            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name)));
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
@@ -772,6 +789,11 @@ namespace UnityStandIn
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
             }
+            RawImage raw = go.GetComponent<RawImage>();
+            if (raw != null && raw.enabled && raw.texture != null)
+            {
+                parts.Add("[image " + raw.texture.width + "x" + raw.texture.height + "]");
+            }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)
             {
@@ -780,12 +802,14 @@ namespace UnityStandIn
             Vuplex.WebView.CanvasWebViewPrefab web = go.GetComponent<Vuplex.WebView.CanvasWebViewPrefab>();
             if (web != null && web.WebView != null && !web.WebView.IsDisposed)
             {
-                parts.Add("[web page " + Quote(web.WebView.Url) + "]");
+                string html = (web.WebView as Vuplex.WebView.StandInWebView)?.Html;
+                parts.Add(html != null ? "[web page from HTML " + Quote(System.Text.RegularExpressions.Regex.Match(html, "<title>(.*?)</title>").Groups[1].Value) + "]"
+                    : "[web page " + Quote(web.WebView.Url) + "]");
             }
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
             {
-                parts.Add("[image " + Quote(image.sprite.name) + "]");
+                parts.Add("[image " + Quote(image.sprite.name) + (image.sprite.texture != null ? " " + image.sprite.texture.width + "x" + image.sprite.texture.height : "") + "]");
             }
             TMP_Text text = go.GetComponent<TMP_Text>();
             TMP_InputField owner = go.GetComponentInParent<TMP_InputField>();
