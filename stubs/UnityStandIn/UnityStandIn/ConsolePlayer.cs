@@ -681,19 +681,10 @@ namespace UnityStandIn
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
                     sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "")
-                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Shown(go) + Colours(go) + Heard(go));
+                        + (go.GetComponent<Outline>() != null ? ", outlined" : "") + Shown(go) + Heard(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
-        }
-
-        /// <summary>The colours of its meshes that have a material of their own, e.g. ", colours Sitz #E53935".</summary>
-        static string Colours(GameObject go)
-        {
-            string[] meshes = go.GetComponentsInChildren<MeshRenderer>().Where(r => r.sharedMaterial != null).Select(r => r.name + " "
-                + string.Format("#{0:X2}{1:X2}{2:X2}", Mathf.RoundToInt(r.sharedMaterial.color.r * 255), Mathf.RoundToInt(r.sharedMaterial.color.g * 255),
-                    Mathf.RoundToInt(r.sharedMaterial.color.b * 255))).ToArray();
-            return meshes.Length > 0 ? ", colours " + string.Join(", ", meshes) : "";
         }
 
         /// <summary>
@@ -718,10 +709,15 @@ namespace UnityStandIn
             return sb.ToString();
         }
 
-        /// <summary>What is shown on the object's children without a collider of their own: meshes by name, 3D texts by text (a linked file's billboard and label).</summary>
+        /// <summary>What is shown on the object's children without a collider of their own: meshes by name (with the colour of
+        /// a material of their own), 3D texts by text (a linked file's billboard and label).</summary>
         static string Shown(GameObject go) => string.Concat(go.GetComponentsInChildren<Transform>()
             .Where(t => t != go.transform && t.GetComponent<Collider>() == null && (t.GetComponent<MeshRenderer>() != null || t.GetComponent<TextMeshPro>() != null))
-            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name)));
+            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name + Colour(t.GetComponent<MeshRenderer>()))));
+
+        /// <summary>" #RRGGBB", the colour of the renderer's own material; nothing without one.</summary>
+        static string Colour(MeshRenderer r) => r == null || r.sharedMaterial == null ? "" : string.Format(" #{0:X2}{1:X2}{2:X2}",
+            Mathf.RoundToInt(r.sharedMaterial.color.r * 255), Mathf.RoundToInt(r.sharedMaterial.color.g * 255), Mathf.RoundToInt(r.sharedMaterial.color.b * 255));
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
