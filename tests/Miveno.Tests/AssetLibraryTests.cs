@@ -13,7 +13,17 @@ namespace Miveno.Tests
     {
         static AssetLibraryManager Library => AssetLibraryManager.Instance;
 
-        static AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
+        /// <summary>What the room placed itself (its default seating) before the test.</summary>
+        readonly AssetLibraryObject[] roomPlaced;
+
+        public AssetLibraryTests()
+        {
+            roomPlaced = Object.FindObjectsOfType<AssetLibraryObject>();
+        }
+
+        static AssetLibraryObject[] AllPlaced => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
+
+        AssetLibraryObject[] Placed => AllPlaced.Except(roomPlaced).ToArray();
 
         internal static void Open(string tab)
         {
@@ -27,7 +37,7 @@ namespace Miveno.Tests
             Do("click " + asset + "_Preview");
             Do("hover Floor " + at);
             Do("key Mouse0");
-            return Placed.LastOrDefault();
+            return AllPlaced.LastOrDefault();
         }
 
         /// <summary>The mouse on a placed object, then a key.</summary>
@@ -58,7 +68,7 @@ namespace Miveno.Tests
             Open("RaumdesignObjekteButton");
             Do("click Tisch_Preview");
             Do("hover Floor 2 0 1");
-            var test = Object.FindObjectsOfType<AssetLibraryObject>().Single();
+            var test = Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced).Single();
             Assert.False(test.isPlaced);
             Assert.Equal(new Vector3(2, 0, 1), test.transform.position);
 
@@ -78,7 +88,7 @@ namespace Miveno.Tests
             Assert.Single(Placed);
             Do("key Escape");
             Assert.False(Library.isPlacingPrefab);
-            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>());
+            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced));
         }
 
         [Fact]
