@@ -68,6 +68,7 @@ namespace Miveno.Example
             room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
+            room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);
