@@ -58,6 +58,7 @@ namespace MivenoServers
             builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
             builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
             app = builder.Build();
+            MapSpeech(app);
             MapBackend(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             app.StartAsync().GetAwaiter().GetResult();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Miveno.Chatbots.UI
@@ -7,10 +8,24 @@ namespace Miveno.Chatbots.UI
     /// Sits on a transcript's viewport and pans <see cref="scrollRect"/> while the user drags;
     /// <see cref="ChatTranscriptView"/> reads <see cref="IsDragging"/> to pause auto-follow.
     /// </summary>
-    public class ChatDragScroll : MonoBehaviour
+    public class ChatDragScroll : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         public ScrollRect scrollRect;
 
         public bool IsDragging { get; private set; }
+
+        public void OnBeginDrag(PointerEventData eventData) { IsDragging = true; }
+
+        /// <summary>The content follows the pointer: dragging up by the scrollable range scrolls from top to bottom.</summary>
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (scrollRect == null || scrollRect.content == null)
+                return;
+            RectTransform viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform)scrollRect.transform;
+            float range = Mathf.Max(1f, scrollRect.content.rect.height - viewport.rect.height);
+            scrollRect.verticalNormalizedPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition - eventData.delta.y / range);
+        }
+
+        public void OnEndDrag(PointerEventData eventData) { IsDragging = false; }
     }
 }
