@@ -1,5 +1,6 @@
 using _Miveno;
 using _Miveno.Scripts.Chatbots.Tts;
+using KIAssistent;
 using Miveno.Chatbots.UI;
 using TMPro;
 using UnityEngine;
@@ -36,6 +37,8 @@ namespace Miveno.Example
             Set(tts, "elevenLabsBaseUrl", server);
             Set(tts, "elevenLabsApiKey", SpeechKey);
             managers.AddComponent<PRINOLORConnectionManager>();
+            // The chatbot settings asset, already pointed at the start's --server by the lobby's token check.
+            Set(managers.AddComponent<KIAssistentClient>(), "config", Resources.Load<KIAssistentConfig>("KIAssistentConfig"));
 
             BuildChatWindow();
             BuildCredentials();

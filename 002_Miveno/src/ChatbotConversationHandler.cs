@@ -198,6 +198,7 @@ public class ChatbotConversationHandler : UIWindow
         }
         if(sendButton != null) sendButton.onClick.AddListener(SendMessage);
         if(finishConversationButton != null) finishConversationButton.onClick.AddListener(FinishConversation);
+        if(animationsButton != null) animationsButton.onClick.AddListener(OpenAvatarMenu);
         if (closeButtons != null)
         {
             foreach (var closeButton in closeButtons)
@@ -228,6 +229,16 @@ public class ChatbotConversationHandler : UIWindow
             }
         }
         if(animationsButton != null) animationsButton.onClick.RemoveAllListeners();
+    }
+
+    /// <summary>
+    /// Opens the partner's avatar menu, from which its gesture menu opens.
+    /// </summary>
+    void OpenAvatarMenu()
+    {
+        if (conversationPartner == null) return;
+        AvatarMenuOptionsUI.Instance.SetAvatar(conversationPartner);
+        AvatarMenuOptionsUI.Instance.ToggleAvatarMenuOptionsUI();
     }
 
     void Update()
@@ -525,6 +536,9 @@ public class ChatbotConversationHandler : UIWindow
         waitingForReply = true;
         _isStreaming = true;
         sendButton.interactable = false;
+        // The previous reply's voice, caption reveal and gestures end here, so they cannot run on
+        // the new bubble or speak over the new reply.
+        StopAvatarSpeech();
 
         // Create user chat message (colored bubble, right-aligned)
         if (_transcript != null)
@@ -545,7 +559,10 @@ public class ChatbotConversationHandler : UIWindow
             GameObject aiMessageObj = CreateChatMessageAndReturn("▌", MessageAlignment.LEFT, aiOwnerName);
             // Without a ChatTranscriptView, the streaming target is the child TMP_Text named
             // "Message", falling back to a TMP_Text on the bubble root.
-            foreach (var text in aiMessageObj.GetComponentsInChildren<TMP_Text>())
+            // The search starts empty, so a reply never streams into the previous bubble.
+            _currentStreamingText = null;
+            var texts = aiMessageObj != null ? aiMessageObj.GetComponentsInChildren<TMP_Text>() : new TMP_Text[0];
+            foreach (var text in texts)
             {
                 if (text.gameObject.name == "Message")
                 {
@@ -553,7 +570,7 @@ public class ChatbotConversationHandler : UIWindow
                     break;
                 }
             }
-            if (_currentStreamingText == null)
+            if (_currentStreamingText == null && aiMessageObj != null)
             {
                 _currentStreamingText = aiMessageObj.GetComponent<TMP_Text>();
             }
@@ -619,7 +636,7 @@ public class ChatbotConversationHandler : UIWindow
         if (conversationPartner != null)
         {
              var config = conversationPartner.GetComponent<AvatarConfiguration>();
-             if (config != null && !string.IsNullOrEmpty(config.openAiVoiceId))
+             if (config != null && !string.IsNullOrEmpty(config.openAiVoiceId) && TtsService.Instance.IsConfigured())
              {
                  hasTts = true;
              }
@@ -1366,6 +1383,8 @@ public class ChatbotConversationHandler : UIWindow
     public void ClearChatHistory()
     {
         ClearMessages();
+        // With a transcript the bubbles are its children, not in chatMessageList.
+        if (_transcript != null) _transcript.Clear();
         try { LayoutRebuild(); ScrollToBottomIfPossible(); } catch { }
     }
     

@@ -1,8 +1,12 @@
-// Stand-in of the chatbot service (the KI-Assistent API): the token check. Its characters and
-// teams live in the data file ("characters", "teams"), each with the tokens it accepts.
+// Stand-in of the chatbot service (the KI-Assistent API): the token check and a character's chat
+// stream. Its characters and teams live in the data file ("characters", "teams"), each with the
+// tokens it accepts. The replies come from a plain stand-in of the language model that builds
+// them from the character and the message; sessions live in memory.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -15,6 +19,80 @@ namespace MivenoServers
         {
             app.MapGet("/v1/characters/{id}/validate", ctx => Validate(ctx, "characters", "character_id"));
             app.MapGet("/v1/teams/{id}/validate", ctx => Validate(ctx, "teams", "team_id"));
+            app.MapPost("/v1/characters/{id}/chat/stream", CharacterChat);
+        }
+
+        /// <summary>Session id → the topics talked about so far (the service's own ids).</summary>
+        private readonly Dictionary<string, List<string>> chatSessions = new Dictionary<string, List<string>>();
+
+        /// <summary>
+        /// POST {message, session_id} with an accepted Bearer token: server-sent events, a "chunk" per
+        /// word, then "done" with the full text (gesture tags in [brackets]) and the token usage. An
+        /// unknown session_id starts a new session under an id of the service's, sent in X-Session-Id.
+        /// </summary>
+        private async Task CharacterChat(HttpContext ctx)
+        {
+            JsonObject character = ChatbotEntry("characters", "character_id", ctx.Request.RouteValues["id"] as string);
+            JsonObject body = await ReadBody(ctx.Request);
+            string message = (Str(body, "message") ?? "").Trim();
+            if (!Accepts(ctx, character) || message.Length == 0)
+            {
+                await Write(ctx, message.Length == 0 ? 400 : 401, new JsonObject { ["detail"] = message.Length == 0 ? "Empty message" : "Invalid API key" });
+                return;
+            }
+            string session = Str(body, "session_id");
+            List<string> topics;
+            lock (chatSessions)
+            {
+                if (session == null || !chatSessions.ContainsKey(session))
+                {
+                    session = "sess_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+                    chatSessions[session] = new List<string>();
+                }
+                topics = chatSessions[session];
+            }
+            string topic = Regex.Matches(message, @"\b\p{Lu}[\p{L}-]{3,}").Skip(1).Select(m => m.Value).LastOrDefault()
+                           ?? message.Split(' ', StringSplitOptions.RemoveEmptyEntries).OrderBy(w => -w.Length).First().Trim('?', '!', '.', ',');
+            string reply = Reply(character, message, topic, topics.LastOrDefault());
+            topics.Add(topic);
+
+            ctx.Response.ContentType = "text/event-stream";
+            ctx.Response.Headers["X-Session-Id"] = session;
+            foreach (Match word in Regex.Matches(reply, @"\S+\s*"))
+            {
+                await ctx.Response.WriteAsync("data: " + new JsonObject { ["type"] = "chunk", ["text"] = word.Value }.ToJsonString(JsonOptions) + "\n\n");
+                await ctx.Response.Body.FlushAsync();
+                await Task.Delay(15);
+            }
+            int input = topics.Count * 40 + message.Split(' ').Length, output = reply.Split(' ').Length;
+            JsonObject usage = new JsonObject
+            {
+                ["provider"] = "miveno-stand-in", ["model"] = "plain-lm",
+                ["input_tokens"] = input, ["output_tokens"] = output, ["total_tokens"] = input + output
+            };
+            await ctx.Response.WriteAsync("data: " + new JsonObject { ["type"] = "done", ["full_text"] = reply, ["token_usage"] = usage }.ToJsonString(JsonOptions) + "\n\n");
+        }
+
+        /// <summary>
+        /// The language model's stand-in: greets back, takes up a question or a statement about its
+        /// topic in the character's role, and names the gesture fitting each part.
+        /// </summary>
+        private static string Reply(JsonObject character, string message, string topic, string earlierTopic)
+        {
+            string name = Str(character, "name");
+            string description = Str(character, "description") ?? "";
+            string role = description.Split(',')[0];
+            if (Regex.IsMatch(message, @"^(hallo|hi|hey|moin|servus|guten (morgen|tag|abend))\b", RegexOptions.IgnoreCase))
+            {
+                return "[Winken] Hallo, ich bin " + name + ", " + description + ". Worüber möchtest du sprechen?";
+            }
+            string earlier = earlierTopic != null && earlierTopic != topic ? " Eben ging es um " + earlierTopic + ", jetzt also um " + topic + "." : "";
+            if (message.EndsWith("?"))
+            {
+                return "[Nachdenken] Du fragst: „" + message + "“" + earlier + " Als " + role + " gehe ich das mit dir Schritt für Schritt an. "
+                       + "[Zeigen] Was weißt du schon über " + topic + "?";
+            }
+            return "[Nicken] „" + message + "“, verstehe." + earlier + " Als " + role + " finde ich " + topic + " spannend. Erzähl mir mehr darüber!";
         }
 
         /// <summary>GET .../{id}/validate: 200 when the Bearer token is one that character or team accepts.</summary>

@@ -1,11 +1,19 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Text;
+using Miveno.Chatbots.Team.Core;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace KIAssistent
 {
     /// <summary>
     /// Client of the KI-Assistent chat API for a single character: one streamed reply per message.
-    /// Callbacks run on the main thread. The requests themselves are a later job.
+    /// POST {apiBaseUrl}/v1/characters/{id}/chat/stream with the player's Bearer token answers
+    /// with server-sent events ("chunk" text, then "done" with the full text and token usage, or
+    /// "error"); the session the service keeps the conversation under comes in X-Session-Id.
+    /// Callbacks run on the main thread.
     /// </summary>
     public class KIAssistentClient : MonoBehaviour
     {
@@ -28,6 +36,102 @@ namespace KIAssistent
         public void SendMessageStreaming(string characterId, string message, string sessionId,
             Action<string> onChunk, Action<string, TokenUsage, string> onComplete, Action<string> onError)
         {
+            StartCoroutine(Stream(characterId, message, sessionId, onChunk, onComplete, onError));
+        }
+
+        private IEnumerator Stream(string characterId, string message, string sessionId,
+            Action<string> onChunk, Action<string, TokenUsage, string> onComplete, Action<string> onError)
+        {
+            TeamSSEEvent done = null;
+            string failure = null;
+            var events = new EventStream(evt =>
+            {
+                if (evt.type == "chunk")
+                    onChunk?.Invoke(evt.text);
+                else if (evt.type == "done")
+                    done = evt;
+                else if (evt.type == "error")
+                    failure = evt.message;
+            });
+            byte[] body = Encoding.UTF8.GetBytes(JsonUtility.ToJson(new ChatRequest { message = message, session_id = sessionId }));
+            using (var request = new UnityWebRequest(config.apiBaseUrl + "/v1/characters/" + Uri.EscapeDataString(characterId) + "/chat/stream",
+                       UnityWebRequest.kHttpVerbPOST, events, new UploadHandlerRaw(body)))
+            {
+                request.SetRequestHeader("Content-Type", "application/json");
+                request.SetRequestHeader("Accept", "text/event-stream");
+                request.SetRequestHeader("Authorization", "Bearer " + PlayerTokenStore.Default.CurrentToken);
+                yield return request.SendWebRequest();
+
+                if (request.result != UnityWebRequest.Result.Success)
+                    onError?.Invoke(Detail(request, events.Text));
+                else if (failure != null || done == null)
+                    onError?.Invoke(failure ?? "Die Antwort brach ab.");
+                else
+                    onComplete?.Invoke(done.full_text, Usage(done.token_usage), request.GetResponseHeader("X-Session-Id"));
+            }
+        }
+
+        /// <summary>The service's "detail" with the status, e.g. "Invalid API key (HTTP 401)", else the request's error.</summary>
+        private static string Detail(UnityWebRequest request, string answer)
+        {
+            try
+            {
+                var error = JsonUtility.FromJson<ErrorAnswer>(answer);
+                if (error != null && !string.IsNullOrEmpty(error.detail))
+                    return error.detail + " (HTTP " + request.responseCode + ")";
+            }
+            catch (ArgumentException)
+            {
+            }
+            return request.error;
+        }
+
+        private static TokenUsage Usage(TeamTokenUsage usage) => usage == null ? null : new TokenUsage
+        {
+            provider = usage.provider, input_tokens = usage.input_tokens, output_tokens = usage.output_tokens,
+            total_tokens = usage.total_tokens, model = usage.model
+        };
+
+        /// <summary>Splits the streamed body into lines and hands each event line on as it arrives.</summary>
+        private class EventStream : DownloadHandlerScript
+        {
+            private readonly Action<TeamSSEEvent> _onEvent;
+            private readonly MemoryStream _all = new MemoryStream();
+            private readonly MemoryStream _line = new MemoryStream();
+
+            public EventStream(Action<TeamSSEEvent> onEvent) { _onEvent = onEvent; }
+
+            public string Text => Encoding.UTF8.GetString(_all.ToArray());
+
+            protected override bool ReceiveData(byte[] data, int dataLength)
+            {
+                _all.Write(data, 0, dataLength);
+                for (int i = 0; i < dataLength; i++)
+                {
+                    if (data[i] != (byte)'\n')
+                    {
+                        _line.WriteByte(data[i]);
+                        continue;
+                    }
+                    if (TeamStreamParser.TryParseEventLine(Encoding.UTF8.GetString(_line.ToArray()).TrimEnd('\r'), out TeamSSEEvent evt))
+                        _onEvent(evt);
+                    _line.SetLength(0);
+                }
+                return true;
+            }
+        }
+
+        [Serializable]
+        private class ChatRequest
+        {
+            public string message;
+            public string session_id;
+        }
+
+        [Serializable]
+        private class ErrorAnswer
+        {
+            public string detail;
         }
     }
 }

@@ -654,10 +654,23 @@ namespace UnityStandIn
                 {
                     // A skinned model below it (an avatar) is named by its mesh.
                     string[] models = go.GetComponentsInChildren<SkinnedMeshRenderer>().Select(r => r.sharedMesh != null ? r.sharedMesh.name : r.name).ToArray();
-                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : ""));
+                    sb.AppendLine("  " + go.name + " at " + Position(go.transform) + (models.Length > 0 ? ", model " + string.Join(", ", models) : "") + Sound(go));
                 }
             }
             return sb.Length == 0 ? "(no visible UI)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>What an object's playing AudioSource gives out: its clip and position, or the sound its filters make.</summary>
+        static string Sound(GameObject go)
+        {
+            AudioSource source = go.GetComponent<AudioSource>();
+            if (source == null || !source.isPlaying)
+            {
+                return "";
+            }
+            return source.clip != null
+                ? string.Format(CultureInfo.InvariantCulture, ", plays {0} {1:0.0}/{2:0.0} s", source.clip.name, source.time, source.clip.length)
+                : ", plays a stream";
         }
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
@@ -743,7 +756,9 @@ namespace UnityStandIn
                 || ownerDd != null && (ownerDd.captionText == text || ownerDd.itemText == text);
             if (text != null && text.enabled && text.text.Length > 0 && !inner)
             {
-                parts.Add(Quote(text.GetParsedText()));
+                // Only the characters shown so far (a caption revealed in step).
+                string shown = text.GetParsedText();
+                parts.Add(Quote(shown.Substring(0, Math.Min(shown.Length, Math.Max(0, text.maxVisibleCharacters)))));
             }
             return parts.Count == 0 ? null : string.Join(" ", parts);
         }
