@@ -256,7 +256,7 @@ namespace MivenoServers
 
         private static Task Send(WebSocket socket, JsonObject message)
         {
-            return socket.SendAsync(Encoding.UTF8.GetBytes(message.ToJsonString()), WebSocketMessageType.Text, true, CancellationToken.None);
+            return socket.SendAsync(Encoding.UTF8.GetBytes(message.ToJsonString(JsonOptions)), WebSocketMessageType.Text, true, CancellationToken.None);
         }
     }
 }

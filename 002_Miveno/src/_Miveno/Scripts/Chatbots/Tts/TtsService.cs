@@ -175,7 +175,7 @@ namespace _Miveno.Scripts.Chatbots.Tts
 
         /// <summary>
         /// ElevenLabs' stream-input WebSocket: the chunks go out as text messages and the PCM comes
-        /// back in frames ({"audio": base64, "isFinal"}) on the socket's thread.
+        /// back in frames ({"audio": base64, "isFinal"}) on the socket's thread until the service closes it.
         /// </summary>
         private void StreamElevenLabs(List<string> chunks, string voice, PcmStreamBuffer buffer, Action<string> fail)
         {
@@ -197,12 +197,12 @@ namespace _Miveno.Scripts.Chatbots.Tts
                     WritePcm(buffer, Convert.FromBase64String(frame.audio));
                 if (!string.IsNullOrEmpty(frame.error))
                     _mainThread.Enqueue(() => fail("ElevenLabs: " + frame.message));
-                if (frame.isFinal)
-                    socket.CloseAsync();
             };
             socket.OnError += (s, e) => _mainThread.Enqueue(() => fail("ElevenLabs: " + e.Message));
             socket.OnClose += (s, e) => buffer.Complete();
-            socket.ConnectAsync();
+            // Connect blocks until the socket is open (and sends from OnOpen), so it runs off the main thread;
+            // the service closes the socket after the final frame.
+            System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
         /// <summary>The request for the chosen provider's speech in "mp3" or raw "pcm".</summary>
