@@ -60,12 +60,9 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
-<<<<<<< HEAD
             room.BuildChatbots();
-=======
             room.BuildBrowsers();
             room.BuildEmotes();
->>>>>>> main
             room.BuildHud();
             TokenPrompt.Build(canvas);
             ConsolePlayer.Commands["peer"] = new ConsoleCommand("peer [name]               another user joins the room (and sends the name)", Peer);
