@@ -84,7 +84,7 @@ namespace MivenoServers
             string role = description.Split(',')[0];
             if (Regex.IsMatch(message, @"^(hallo|hi|hey|moin|servus|guten (morgen|tag|abend))\b", RegexOptions.IgnoreCase))
             {
-                return "[Winken] Hallo, ich bin " + name + ", " + description + ". Worüber möchtest du sprechen?";
+                return "[Freuen] Hallo, ich bin " + name + ", " + description + ". Worüber möchtest du sprechen?";
             }
             string earlier = earlierTopic != null && earlierTopic != topic ? " Eben ging es um " + earlierTopic + ", jetzt also um " + topic + "." : "";
             if (message.EndsWith("?"))
