@@ -31,6 +31,8 @@ namespace Miveno.Example
             public string CharacterId;
             public bool ChildSize;
             public bool TeamAvatar;
+            /// <summary>An AI character's ElevenLabs voice (else it speaks with OpenAI's default voice).</summary>
+            public string ElevenLabsVoiceId = "";
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
         }
@@ -47,7 +49,8 @@ namespace Miveno.Example
             new Entry { Name = "Lia", DisplayName = "Lia", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.7f, 0.4f),
                 Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
             new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
-                Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+                Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true,
+                ElevenLabsVoiceId = "Leon-jung" },
         };
 
         public static readonly List<PresetTeam> Teams = new List<PresetTeam>();
@@ -58,6 +61,14 @@ namespace Miveno.Example
         {
             "sit_trigger", "happy_trigger", "frustrated_trigger", "raise_hand_trigger", "thinking_trigger", "nod_trigger",
             "start_sit_trigger", "unsure_trigger", "stand_trigger", "adult_point_trigger", "adult_explaining_trigger"
+        };
+
+        /// <summary>The AI avatars' gestures: the names the chat and the gesture menu use, and their triggers.</summary>
+        static readonly string[] GestureNames = { "Freuen", "Frustriert", "Melden", "Nachdenken", "Nicken", "Unsicher", "Zeigen", "Reden" };
+        static readonly string[] GestureTriggers =
+        {
+            "happy_trigger", "frustrated_trigger", "raise_hand_trigger", "thinking_trigger", "nod_trigger", "unsure_trigger",
+            "adult_point_trigger", "adult_explaining_trigger"
         };
 
         /// <summary>Builds the prefabs under <paramref name="prefabs"/> (an inactive holder, as assets
@@ -118,6 +129,11 @@ namespace Miveno.Example
                 Set(animated, "m_animator", animator);
                 var avatar = go.AddComponent<AvatarConfiguration>();
                 avatar.childSizeAvatar = entry.ChildSize;
+                avatar.elevenLabsVoiceId = entry.ElevenLabsVoiceId;
+                var gestures = go.AddComponent<AvatarAnimationConfiguration>();
+                Set(gestures, "animator", animator);
+                Set(gestures, "animationTriggers", GestureTriggers);
+                Set(gestures, "animationDisplayNames", GestureNames);
                 Set(avatar, "avatarName", entry.DisplayName);
             }
             return asset;

@@ -1,4 +1,5 @@
 using _Miveno;
+using _Miveno.Scripts.AssetLibrary;
 using _Miveno.Scripts.Chatbots.Tts;
 using KIAssistent;
 using Miveno.Chatbots.UI;
@@ -29,6 +30,8 @@ namespace Miveno.Example
         void BuildChatbots()
         {
             GameObject managers = Root.transform.Find("RoomManagers").gameObject;
+            // Outside build mode the mouse also finds the library's objects: AI characters to talk to.
+            managers.GetComponent<AssetLibraryRaycaster>().defaultLayerMask |= 1 << LayerMask.NameToLayer(AssetCatalog.LayerName);
             // The speech providers are on the same server stand-in as the backend.
             string server = Config.Instance.NetworkSettings.url;
             var tts = managers.AddComponent<TtsService>();
