@@ -536,9 +536,10 @@ public class ChatbotConversationHandler : UIWindow
         waitingForReply = true;
         _isStreaming = true;
         sendButton.interactable = false;
-        // The previous reply's voice, caption reveal and gestures end here, so they cannot run on
-        // the new bubble or speak over the new reply.
+        // The previous reply's voice and caption reveal end here, so they cannot run on the new
+        // bubble or speak over the new reply; its caption shows in full.
         StopAvatarSpeech();
+        if (_currentStreamingText != null) _currentStreamingText.maxVisibleCharacters = int.MaxValue;
 
         // Create user chat message (colored bubble, right-aligned)
         if (_transcript != null)

@@ -51,7 +51,7 @@ namespace MivenoServers
                 }
                 topics = chatSessions[session];
             }
-            string topic = Regex.Matches(message, @"\b\p{Lu}[\p{L}-]{3,}").Skip(1).Select(m => m.Value).LastOrDefault()
+            string topic = Regex.Matches(message, @"\b\p{Lu}[\p{L}-]{2,}").Where(m => m.Index > 0).Select(m => m.Value).LastOrDefault()
                            ?? message.Split(' ', StringSplitOptions.RemoveEmptyEntries).OrderBy(w => -w.Length).First().Trim('?', '!', '.', ',');
             string reply = Reply(character, message, topic, topics.LastOrDefault());
             topics.Add(topic);

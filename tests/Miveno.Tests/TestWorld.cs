@@ -19,7 +19,7 @@ namespace Miveno.Tests
         protected TestWorld()
         {
             Engine.Reset();
-            Debug.Quiet = true;
+            Debug.Quiet = System.Environment.GetEnvironmentVariable("MIVENO_LOG") == null;
             PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "miveno-test-" + Guid.NewGuid().ToString("N") + ".json");
         }
 
