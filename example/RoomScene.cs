@@ -60,6 +60,8 @@ namespace Miveno.Example
             // Each area's builder is called here, before the HUD that opens its windows.
             room.BuildTextChat();
             room.BuildTutorial();
+            room.BuildWhiteboards();
+            room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildChatbots();
             room.BuildBrowsers();

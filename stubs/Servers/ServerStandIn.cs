@@ -60,6 +60,7 @@ namespace MivenoServers
             app = builder.Build();
             MapSpeech(app);
             MapBackend(app);
+            MapMedia(app);
             MapChatbot(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             app.StartAsync().GetAwaiter().GetResult();
