@@ -1,7 +1,9 @@
 using _Miveno;
 using _Miveno.Scripts.AssetLibrary;
+using _Miveno.Scripts.Chatbots;
 using _Miveno.Scripts.Chatbots.Tts;
 using KIAssistent;
+using Miveno.MarkerBoard;
 using Miveno.Chatbots.UI;
 using TMPro;
 using UnityEngine;
@@ -26,6 +28,8 @@ namespace Miveno.Example
         public ChatModePickerUI ModePicker;
         public AvatarMenuOptionsUI AvatarMenu;
         public AvatarAnimationsUI GestureMenu;
+        /// <summary>The AI character standing at the marker board, whom its markers ask.</summary>
+        public AssetLibraryObject Lumi;
 
         void BuildChatbots()
         {
@@ -39,6 +43,9 @@ namespace Miveno.Example
             Set(tts, "openAiApiKey", SpeechKey);
             Set(tts, "elevenLabsBaseUrl", server);
             Set(tts, "elevenLabsApiKey", SpeechKey);
+            var speechToText = managers.AddComponent<OpenAIAudioClient>();
+            Set(speechToText, "baseUrl", server);
+            Set(speechToText, "apiKey", SpeechKey);
             managers.AddComponent<PRINOLORConnectionManager>();
             // The chatbot settings asset, already pointed at the start's --server by the lobby's token check.
             Set(managers.AddComponent<KIAssistentClient>(), "config", Resources.Load<KIAssistentConfig>("KIAssistentConfig"));
@@ -48,6 +55,39 @@ namespace Miveno.Example
             BuildInterruptDialog();
             BuildModePicker();
             BuildAvatarMenus();
+            BuildMarkers();
+        }
+
+        /// <summary>
+        /// Lumi, the chatbot service's default character, placed in the scene beside the marker
+        /// board (an instance of the library's avatar prefab with her own values), and the board's
+        /// markers asking her about their topics.
+        /// </summary>
+        void BuildMarkers()
+        {
+            AssetLibraryObject avatar = AssetLibrary.AssetLibrary.Assets.Find(a => a.name == "Lia");
+            Lumi = Object.Instantiate(avatar, new Vector3(8.5f, 0, -2.5f), Quaternion.Euler(0, -90, 0), Root.transform);
+            Lumi.name = "Lumi";
+            Set(Lumi, "characterId", "lumi");
+            Set(Lumi, "displayName", "Lumi");
+            Set(Lumi, "description", "Lernbegleiterin für alle Fächer.");
+            Set(Lumi.GetComponent<AvatarConfiguration>(), "avatarName", "Lumi");
+
+            Transform board = Root.transform.Find("Whiteboards/MarkerBoard");
+            string[] topics = { "Photosynthese", "Brüche" };
+            string[] prompts = { "Wie funktioniert die Photosynthese?", "Wie rechnet man mit Brüchen?" };
+            for (int i = 0; i < topics.Length; i++)
+            {
+                var marker = new GameObject("Marker" + topics[i]);
+                marker.transform.SetParent(board, false);
+                marker.transform.localPosition = new Vector3(-0.1f, 0.4f - 0.5f * i, 0);
+                marker.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.3f, 0.3f);
+                new GameObject("Cap", typeof(MeshRenderer)).transform.SetParent(marker.transform, false);
+                var ask = marker.AddComponent<WhiteboardMarker>();
+                Set(ask, "target", Lumi);
+                Set(ask, "hoverLabel", topics[i]);
+                Set(ask, "prompt", prompts[i]);
+            }
         }
 
         /// <summary>The chat window: transcript, input with send, finish, close and gesture buttons.</summary>

@@ -126,6 +126,12 @@ public class ChatbotConversationHandler : UIWindow
         }
     }
 
+    /// <summary>The static event outlives the window: a destroyed window leaves it.</summary>
+    private void OnDestroy()
+    {
+        PRINOLORInterruptConversationUI.OnInterruptConversation -= FinishConversation;
+    }
+
     public void ToggleChatbotConversationHandlerWindow()
     {
         if (Active) { CloseWindow(); return; }

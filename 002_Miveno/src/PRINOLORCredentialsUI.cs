@@ -50,6 +50,12 @@ public class PRINOLORCredentialsUI : UIWindow
         InitializeUI();
     }
 
+    /// <summary>The static event outlives the window: a destroyed window leaves it.</summary>
+    private void OnDestroy()
+    {
+        PRINOLORConnectionManager.OnConnectionFailed -= OnConnectionFailed;
+    }
+
     private void InitializeSingleton()
     {
         if (Instance == null)

@@ -134,8 +134,7 @@ namespace Miveno.Tests
             Assert.Equal(int.MaxValue, caption.maxVisibleCharacters);
             Assert.True(Engine.RunUntil(() => Bubbles.Count == 4 && voice.isPlaying, 10));
             Assert.True(Bubbles[3].maxVisibleCharacters < Bubbles[3].text.Length);
-            Assert.True(Engine.RunUntil(() => !voice.isPlaying, 30));
-            Assert.Equal(int.MaxValue, Bubbles[3].maxVisibleCharacters);
+            Assert.True(Engine.RunUntil(() => !voice.isPlaying && Bubbles[3].maxVisibleCharacters == int.MaxValue, 30));
         }
 
         [Fact]
@@ -219,6 +218,26 @@ namespace Miveno.Tests
             Send("Hallo");
             Assert.True(Answered(2));
             Assert.StartsWith("Hallo, ich bin Leon", Bubbles[1].text);
+        }
+
+        [Fact]
+        public void AMarkersPromptStartsAConversationWithItsCharacterAndThenGoesToTheOpenOne()
+        {
+            SpeechOff();
+            Do("hover MarkerPhotosynthese");
+            Assert.Contains("Label \"💬 Photosynthese\"", ConsolePlayer.Show());
+            Do("key Mouse0");
+            Assert.Contains("ModePickerTitle \"Lumi\"", ConsolePlayer.Show());
+            Do("click LocalChatButton");
+            Assert.True(Answered(2));
+            Assert.Equal("Wie funktioniert die Photosynthese?", Bubbles[0].text);
+            Assert.True(Room.Lumi.IsInActiveConversation);
+
+            Do("hover MarkerBrüche");
+            Do("key Mouse0");
+            Assert.True(Answered(4));
+            Assert.Equal("Wie rechnet man mit Brüchen?", Bubbles[2].text);
+            Assert.False(Room.ModePicker.Active);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Miveno.Tests
         protected TestWorld()
         {
             Engine.Reset();
-            Debug.Quiet = System.Environment.GetEnvironmentVariable("MIVENO_LOG") == null;
+            Debug.Quiet = true;
             PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "miveno-test-" + Guid.NewGuid().ToString("N") + ".json");
         }
 

@@ -23,6 +23,11 @@ namespace UnityEngine
             Write("\r\n");
         }
 
+        public void AddField(string fieldName, string value)
+        {
+            Write("--" + m_boundary + "\r\nContent-Disposition: form-data; name=\"" + fieldName + "\"\r\n\r\n" + value + "\r\n");
+        }
+
         public Dictionary<string, string> headers =>
             new Dictionary<string, string> { ["Content-Type"] = "multipart/form-data; boundary=" + m_boundary };
 
