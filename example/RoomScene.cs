@@ -65,6 +65,7 @@ namespace Miveno.Example
             room.BuildAssetLibrary();
             room.BuildChatbots();
             room.BuildBrowsers();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();
             room.BuildVoiceChat();

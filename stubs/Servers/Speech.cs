@@ -27,7 +27,7 @@ namespace MivenoServers
 
         private void MapSpeech(WebApplication app)
         {
-            app.UseWebSockets();
+            // WebSockets are on for the relay (MapRelay).
             app.MapPost("/v1/audio/speech", OpenAiSpeech);
             app.MapPost("/v1/text-to-speech/{voice}", ElevenLabsSpeech);
             app.Map("/v1/text-to-speech/{voice}/stream-input", ElevenLabsStream);

@@ -32,7 +32,7 @@ namespace Miveno.Tests
             // A folder of its own: uploads go to the "media" folder beside the data file.
             ServerDataFile = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N"))).FullName, "data.json");
             File.WriteAllText(ServerDataFile, data.ToString());
-            Server = new ServerStandIn(0, ServerDataFile);
+            Server = new ServerStandIn(0, ServerDataFile) { RelayPort = 0 };
             Server.Start();
             return Server.Url;
         }
