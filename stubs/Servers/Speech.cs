@@ -140,7 +140,7 @@ namespace MivenoServers
                     energy += (double)samples[i] * samples[i];
                 }
                 bool loud = Math.Sqrt(energy / window) > 1000;
-                words += loud && quiet >= 6 ? 1 : 0;
+                words += loud && quiet >= 2 ? 1 : 0;
                 quiet = loud ? 0 : quiet + 1;
             }
             string text = words == 0 ? "" : string.Format(System.Globalization.CultureInfo.GetCultureInfo("de-DE"),

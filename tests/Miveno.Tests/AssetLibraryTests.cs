@@ -58,7 +58,8 @@ namespace Miveno.Tests
             Open("RaumdesignObjekteButton");
             Do("click Tisch_Preview");
             Do("hover Floor 2 0 1");
-            var test = Object.FindObjectsOfType<AssetLibraryObject>().Single();
+            // The library's objects are clones (the scene's own AI character aside).
+            var test = Object.FindObjectsOfType<AssetLibraryObject>().Single(a => a.name.EndsWith("(Clone)"));
             Assert.False(test.isPlaced);
             Assert.Equal(new Vector3(2, 0, 1), test.transform.position);
 
@@ -78,7 +79,7 @@ namespace Miveno.Tests
             Assert.Single(Placed);
             Do("key Escape");
             Assert.False(Library.isPlacingPrefab);
-            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>());
+            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.name.EndsWith("(Clone)")));
         }
 
         [Fact]
