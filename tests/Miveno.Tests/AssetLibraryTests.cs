@@ -79,7 +79,7 @@ namespace Miveno.Tests
             Assert.Single(Placed);
             Do("key Escape");
             Assert.False(Library.isPlacingPrefab);
-            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.name.EndsWith("(Clone)")));
+            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>(), a => a.name.EndsWith("(Clone)"));
         }
 
         [Fact]
