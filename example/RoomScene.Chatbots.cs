@@ -65,7 +65,7 @@ namespace Miveno.Example
         /// </summary>
         void BuildMarkers()
         {
-            AssetLibraryObject avatar = AssetLibrary.AssetLibrary.Assets.Find(a => a.name == "Lia");
+            AssetLibraryObject avatar = AssetLibrary.AssetLibrary.Assets.Find(a => a != null && a.name == "Lia");
             Lumi = Object.Instantiate(avatar, new Vector3(8.5f, 0, -2.5f), Quaternion.Euler(0, -90, 0), Root.transform);
             Lumi.name = "Lumi";
             Set(Lumi, "characterId", "lumi");

@@ -64,7 +64,9 @@ namespace Miveno.Example
             room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildChatbots();
+            room.BuildSeating();
             room.BuildBrowsers();
+            room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildHud();

@@ -13,21 +13,31 @@ namespace Miveno.Tests
     {
         static AssetLibraryManager Library => AssetLibraryManager.Instance;
 
-        static AssetLibraryObject[] Placed => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
+        /// <summary>What the room placed itself (its default seating) before the test.</summary>
+        readonly AssetLibraryObject[] roomPlaced;
 
-        static void Open(string tab)
+        public AssetLibraryTests()
+        {
+            roomPlaced = Object.FindObjectsOfType<AssetLibraryObject>();
+        }
+
+        static AssetLibraryObject[] AllPlaced => Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).ToArray();
+
+        AssetLibraryObject[] Placed => AllPlaced.Except(roomPlaced).ToArray();
+
+        internal static void Open(string tab)
         {
             Do("click AssetLibraryButton");
             Do("click " + tab);
         }
 
         /// <summary>A card click, the mouse on the floor at that point, a left click.</summary>
-        static AssetLibraryObject Place(string asset, string at)
+        internal static AssetLibraryObject Place(string asset, string at)
         {
             Do("click " + asset + "_Preview");
             Do("hover Floor " + at);
             Do("key Mouse0");
-            return Placed.LastOrDefault();
+            return AllPlaced.LastOrDefault();
         }
 
         /// <summary>The mouse on a placed object, then a key.</summary>
@@ -58,8 +68,7 @@ namespace Miveno.Tests
             Open("RaumdesignObjekteButton");
             Do("click Tisch_Preview");
             Do("hover Floor 2 0 1");
-            // The library's objects are clones (the scene's own AI character aside).
-            var test = Object.FindObjectsOfType<AssetLibraryObject>().Single(a => a.name.EndsWith("(Clone)"));
+            var test = Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced).Single();
             Assert.False(test.isPlaced);
             Assert.Equal(new Vector3(2, 0, 1), test.transform.position);
 
@@ -79,7 +88,7 @@ namespace Miveno.Tests
             Assert.Single(Placed);
             Do("key Escape");
             Assert.False(Library.isPlacingPrefab);
-            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>(), a => a.name.EndsWith("(Clone)"));
+            Assert.Single(Object.FindObjectsOfType<AssetLibraryObject>().Except(roomPlaced));
         }
 
         [Fact]
