@@ -52,10 +52,13 @@ namespace Miveno.Tests
         {
             Assert.Equal(new[] { ContentType.Image, ContentType.Audio, ContentType.Video, ContentType.Document, ContentType.File },
                 Boards.Select(b => b.loadedContentType));
-            Sprite image = Boards[0].imageController.GetComponent<Image>().sprite;
-            Assert.Equal((64, 48), (image.texture.width, image.texture.height));
+            // The picture and the document's page load after their type is known.
+            Image image = Boards[0].imageController.GetComponent<Image>();
+            var pdf = Boards[3].pdfController.GetComponent<WebBrowserUIBasic>().browserClient;
+            Assert.True(Engine.RunUntil(() => image.sprite != null && pdf.Url != null, 5));
+            Assert.Equal((64, 48), (image.sprite.texture.width, image.sprite.texture.height));
             Assert.True(Boards[0].imageController.activeSelf);
-            Assert.Equal(Boards[3].contentUrl, Boards[3].pdfController.GetComponent<WebBrowserUIBasic>().browserClient.Url);
+            Assert.Equal(Boards[3].contentUrl, pdf.Url);
             Assert.True(Boards[2].videoController.GetComponent<UnityEngine.Video.VideoPlayer>().isPlaying);
         }
 
