@@ -21,6 +21,9 @@ namespace Miveno.Tests
             UnityStandIn.Engine.RunFor(3.1f);
         }
 
+        /// <summary>The viewer page, handed the relay's address of the settings.</summary>
+        private string ViewerPage => "streaming-assets://index.html?relay=" + Server.RelayUrl;
+
         private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
 
         private static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
@@ -70,7 +73,7 @@ namespace Miveno.Tests
             var anna = Peer("anna").identity.GetComponent<BrowserShareController>();
             Command(anna, "CmdStartSharing", 0, null);
             Do("wait 0.5");
-            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.Equal(ViewerPage, WebView(0).Url);
             Assert.True(File.Exists(Path.Combine(Application.streamingAssetsPath, "index.html")));
             Assert.False(GameObject.Find("FirstBrowserStopShareButton"));
             Assert.False(GameObject.Find("FirstBrowserShareButton"));
@@ -111,7 +114,7 @@ namespace Miveno.Tests
         {
             Do("click FirstBrowserOnButton");
             Do("click BrowserAnsehenButton");
-            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.Equal(ViewerPage, WebView(0).Url);
             Assert.Equal("eye", GameObject.Find("BrowserAnsehenButton").GetComponent<Image>().sprite.name);
             Do("click BrowserAnsehenButton");
             Assert.Equal("https://courses.example/projects/Biografie/G1/", WebView(0).Url);
@@ -137,7 +140,7 @@ namespace Miveno.Tests
             Command(anna, "CmdStartSharing");
             Do("wait 0.5");
             Assert.False(sender.enabled);
-            Assert.Equal("streaming-assets://index.html", viewer.Url);
+            Assert.Equal(ViewerPage, viewer.Url);
             Assert.False(GameObject.Find("BrowserShareButton"));
             Command(anna, "CmdStopSharing");
             Do("wait 0.5");
