@@ -222,7 +222,8 @@ public class LoadURLforAll : NetworkBehaviour
 
 
     /// <summary>
-    /// Runs on each client when the room relay arrives; a private URL reaches only the sender's client.
+    /// Runs on each client when the room relay arrives, for a private URL on the sender's client
+    /// alone; isPrivate picks the private whiteboard path over the shared browser.
     /// </summary>
     public void OnTargetLoadUrl(string url, bool isPrivate)
     {
@@ -230,7 +231,17 @@ public class LoadURLforAll : NetworkBehaviour
     
         if (isPrivate)
         {
-            // The sender's own browser, already on, loads it.
+            if (whiteboardUIPanel == null)
+            {
+                // The cached panel may have been null in Start if the singleton was not up yet, so
+                // it is looked up again here.
+                whiteboardUIPanel = WhiteboardUIPanel.Instance;
+            }
+
+            if (whiteboardUIPanel == null)
+            {
+                Debug.LogError("WhiteboardUIPanel.Instance is null! Cannot load URL to private browser.");
+            }
             StartCoroutine(WaitAndLoadUrl(url));
         }
         else
