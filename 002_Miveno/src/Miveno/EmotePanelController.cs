@@ -26,6 +26,7 @@ namespace Miveno
             // through it.
             Instance = this;
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+            EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.CloseUIWindow, OnCloseUIWindow);
             // The close button toggles rather than closes, so it only closes while the panel is
             // active.
@@ -35,6 +36,8 @@ namespace Miveno
         private void OnDestroy()
         {
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed,
+                OnLocalPlayerObjectDestroyed);
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.CloseUIWindow, OnCloseUIWindow);
         }
 
