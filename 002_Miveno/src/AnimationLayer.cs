@@ -100,13 +100,8 @@ public class AnimationLayer
                 // Inverse range goes from 1 to 0 over the last fadeInTime, e.g. length 2, fade
                 // 0.25: timer 1.875 gives 0.5.
                 var fadeOutCurveValue = Mathf.InverseLerp(animationLength, blendDuration, timer);
-                // The layer returns to its resting weight, and a blend tree on it to full weight.
+                // The layer returns to its resting weight.
                 parentLayerMixer.SetInputWeight(layerInputIndex, Mathf.Lerp(TargetWeight, 1, fadeOutCurveValue));
-                if (blendTreeInputIndex >= 0)
-                {
-                    OutputMixer.SetInputWeight(newPlayableIndex, fadeOutCurveValue);
-                    OutputMixer.SetInputWeight(blendTreeInputIndex, 1 - fadeOutCurveValue);
-                }
             }
 
             // Time advances by a frame after the yield, so the loop can end up to a frame past the
