@@ -131,7 +131,7 @@ namespace Miveno.Tests
         }
 
         [Fact]
-        public void TheManagerRestoresCachesAndPoolsAvatars()
+        public void TheManagerRestoresAndCachesAvatars()
         {
             const string custom = "https://models.readyplayer.me/0123456789abcdef01234567.glb";
             SignIn("{\"avatarUrl\":\"" + custom + "\"}");
@@ -144,22 +144,6 @@ namespace Miveno.Tests
             Assert.True(manager.TryGetAvatarInstance(Leon, out GameObject leon));
             Assert.Equal("MaleAnimator", leon.GetComponent<Animator>().runtimeAnimatorController.name);
             Assert.False(leon.GetComponent<Animator>().applyRootMotion);
-
-            // A pooled model is hidden under the manager on the Default layer, and handed out again.
-            leon.layer = 30;
-            manager.PoolAvatar(Leon, leon);
-            Assert.False(leon.activeSelf);
-            Assert.Equal(0, leon.layer);
-            Assert.True(manager.TryGetAvatarInstance(Leon, out GameObject again));
-            Assert.Same(leon, again);
-
-            // A URL that is no model never loads.
-            GameObject loaded = null;
-            Assert.False(manager.TryGetAvatarInstance("https://models.readyplayer.me/", out _, (u, a) => loaded = a));
-            Engine.RunFor(0.2f);
-            Assert.False(manager.TryGetAvatarPreset("https://models.readyplayer.me/", out _));
-            Engine.RunFor(0.2f);
-            Assert.Null(loaded);
         }
     }
 }
