@@ -64,7 +64,8 @@ namespace Miveno.Tests
             Do("click SecBrowserOnButton");
             Do("type BrowserInputField https://example.org/");
             Do("click BrowserGoButton");
-            Room.Browsers.AddComponent<VuplexCacheClearer>();
+            // The scene's clearer runs again, as it does when the room starts.
+            Room.Browsers.GetComponent<VuplexCacheClearer>().StartCoroutine("ClearAndLoadBrowsers");
             Engine.RunFor(2.1f);
             Assert.Equal("about:blank", Url(1));
             Engine.RunFor(1f);
