@@ -1,5 +1,4 @@
 using System.Reflection;
-using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
@@ -18,9 +17,7 @@ namespace Miveno.Tests
             Engine.RunFor(3.1f);
         }
 
-        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
-
-        private static string Url(int i) => Panel(i).LivePrefab.WebView.Url;
+        private static string Url(int i) => WebView(i).Url;
 
         private Vector3 Position => Player.transform.position;
 

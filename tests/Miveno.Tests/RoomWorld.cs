@@ -4,6 +4,7 @@ using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
+using Vuplex.WebView;
 using Xunit;
 
 namespace Miveno.Tests
@@ -43,6 +44,12 @@ namespace Miveno.Tests
             Do("click StartGameButton");
             Assert.True(Engine.RunUntil(() => Player != null && Room.Hud.Active, 5));
         }
+
+        /// <summary>The room's browser panel of that index (0 is the first).</summary>
+        protected static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
+
+        /// <summary>That panel's web view, while its browser is on.</summary>
+        protected static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
 
         /// <summary>A console command, then the time a user takes; returns the command's report.</summary>
         protected static string Do(string command)

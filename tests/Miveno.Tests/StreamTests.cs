@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net.WebSockets;
 using System.Threading;
-using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,10 +22,6 @@ namespace Miveno.Tests
 
         /// <summary>The viewer page, handed the relay's address of the settings.</summary>
         private string ViewerPage => "streaming-assets://index.html?relay=" + Server.RelayUrl;
-
-        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
-
-        private static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
 
         private static WebSocketTest Sender(int i) => Panel(i).LivePrefab.GetComponentInChildren<WebSocketTest>(true);
 
