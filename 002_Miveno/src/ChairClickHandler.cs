@@ -42,9 +42,6 @@ public class ChairClickHandler : MonoBehaviour
 
     public void DisplayMouseTooltip(bool show)
     {
-        // Without a MouseTooltipManager instance nothing is shown or hidden.
-        if (MouseTooltipManager.Instance == null)
-            return;
         if (show)
             MouseTooltipManager.Instance.Show(transform);
         else

@@ -55,12 +55,7 @@ namespace _Miveno.Scripts.AssetLibrary
         private void OnSpawnPlacementTestPrefab(object prefab)
         {
             GameObject go = prefab as GameObject;
-            int assetId = go != null ? assetLibrary.Assets.FindIndex(a => a != null && a.gameObject == go) : -1;
-            if (assetId < 0)
-            {
-                Debug.LogWarning("AssetLibraryManager: " + go + " is not in the asset library.");
-                return;
-            }
+            int assetId = assetLibrary.Assets.FindIndex(a => a != null && a.gameObject == go);
             CancelPlacement();
             StartPlacement(assetId, go.transform.position, go.transform.rotation);
         }
@@ -170,11 +165,6 @@ namespace _Miveno.Scripts.AssetLibrary
         [Command(requiresAuthority = false)]
         private void CmdSpawnPrefab(Vector3 position, Quaternion rotation, int assetId, string spawner, GameObject chair)
         {
-            if (assetId < 0 || assetId >= assetLibrary.Assets.Count || assetLibrary.Assets[assetId] == null)
-            {
-                Debug.LogWarning("AssetLibraryManager: no asset " + assetId + " to spawn.");
-                return;
-            }
             AssetLibraryObject placed = Instantiate(assetLibrary.Assets[assetId], position, rotation);
             placed.AssignSpawnerUsername(spawner);
             placed.assetID = assetId;
