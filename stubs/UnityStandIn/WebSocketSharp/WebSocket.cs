@@ -95,7 +95,10 @@ namespace WebSocketSharp
             SocketsHttpHandler handler = new SocketsHttpHandler();
             handler.SslOptions.EnabledSslProtocols = SslConfiguration.EnabledSslProtocols;
             handler.SslOptions.RemoteCertificateValidationCallback = SslConfiguration.ServerCertificateValidationCallback;
-            m_connect = m_socket.ConnectAsync(m_uri, new HttpMessageInvoker(handler), CancellationToken.None);
+            // As the web request stand-in, it reaches only the hosts WebTransport allows (this machine).
+            m_connect = UnityEngine.Networking.WebTransport.HostAllowed(m_uri)
+                ? m_socket.ConnectAsync(m_uri, new HttpMessageInvoker(handler), CancellationToken.None)
+                : Task.FromException(new WebSocketException("Cannot connect to destination host (the stand-in reaches only 127.0.0.1)"));
             Task.Run(Run);
         }
 
