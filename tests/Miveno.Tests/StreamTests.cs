@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net.WebSockets;
 using System.Threading;
-using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,9 +20,8 @@ namespace Miveno.Tests
             UnityStandIn.Engine.RunFor(3.1f);
         }
 
-        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
-
-        private static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
+        /// <summary>The viewer page, handed the relay's address of the settings.</summary>
+        private string ViewerPage => "streaming-assets://index.html?relay=" + Server.RelayUrl;
 
         private static WebSocketTest Sender(int i) => Panel(i).LivePrefab.GetComponentInChildren<WebSocketTest>(true);
 
@@ -70,7 +68,7 @@ namespace Miveno.Tests
             var anna = Peer("anna").identity.GetComponent<BrowserShareController>();
             Command(anna, "CmdStartSharing", 0, null);
             Do("wait 0.5");
-            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.Equal(ViewerPage, WebView(0).Url);
             Assert.True(File.Exists(Path.Combine(Application.streamingAssetsPath, "index.html")));
             Assert.False(GameObject.Find("FirstBrowserStopShareButton"));
             Assert.False(GameObject.Find("FirstBrowserShareButton"));
@@ -111,7 +109,7 @@ namespace Miveno.Tests
         {
             Do("click FirstBrowserOnButton");
             Do("click BrowserAnsehenButton");
-            Assert.Equal("streaming-assets://index.html", WebView(0).Url);
+            Assert.Equal(ViewerPage, WebView(0).Url);
             Assert.Equal("eye", GameObject.Find("BrowserAnsehenButton").GetComponent<Image>().sprite.name);
             Do("click BrowserAnsehenButton");
             Assert.Equal("https://courses.example/projects/Biografie/G1/", WebView(0).Url);
@@ -137,7 +135,7 @@ namespace Miveno.Tests
             Command(anna, "CmdStartSharing");
             Do("wait 0.5");
             Assert.False(sender.enabled);
-            Assert.Equal("streaming-assets://index.html", viewer.Url);
+            Assert.Equal(ViewerPage, viewer.Url);
             Assert.False(GameObject.Find("BrowserShareButton"));
             Command(anna, "CmdStopSharing");
             Do("wait 0.5");
