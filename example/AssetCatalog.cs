@@ -31,17 +31,24 @@ namespace Miveno.Example
             public string CharacterId;
             public bool ChildSize;
             public bool TeamAvatar;
+            /// <summary>An AI character's ElevenLabs voice (else it speaks with OpenAI's default voice).</summary>
+            public string ElevenLabsVoiceId = "";
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
+            /// <summary>Its colourable meshes by part name; without them it cannot be coloured.</summary>
+            public ObjectMeshPartName[] Parts;
             /// <summary>A fixed asset id the code names; the ids skipped before it hold no asset.</summary>
             public int Id = -1;
         }
 
         public static readonly List<Entry> Entries = new List<Entry>
         {
-            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f) },
-            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f) },
-            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f) },
+            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f),
+                Parts = new[] { ObjectMeshPartName.Sitz, ObjectMeshPartName.Lehne, ObjectMeshPartName.Gestell } },
+            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f),
+                Parts = new[] { ObjectMeshPartName.Tischplatte, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein } },
+            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f),
+                Parts = new[] { ObjectMeshPartName.Topf } },
             new Entry { Name = "RundeWand", DisplayName = "Runde Wand", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(3f, 2f, 0.3f),
                 EditID = EditableObjectID.RoundedWall },
             new Entry { Name = "Buecherstapel", DisplayName = "Bücherstapel", Category = AssetLibraryCategory.Materialien_Objekte, Size = new Vector3(0.3f, 0.3f, 0.2f) },
@@ -49,7 +56,8 @@ namespace Miveno.Example
             new Entry { Name = "Lia", DisplayName = "Lia", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.7f, 0.4f),
                 Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
             new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
-                Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+                Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true,
+                ElevenLabsVoiceId = "Leon-jung" },
             // The seating planner's marker: placed, it spawns the planner's board (asset 38) above it.
             new Entry { Name = "Sitzplaner", DisplayName = "Sitzplaner", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.6f, 0.05f, 0.6f) },
             new Entry { Name = "SitzplanerTafel", DisplayName = "Sitzplaner-Tafel", Category = AssetLibraryCategory.Raumdesign_Objekte, Id = 38 },
@@ -63,6 +71,14 @@ namespace Miveno.Example
         {
             "sit_trigger", "happy_trigger", "frustrated_trigger", "raise_hand_trigger", "thinking_trigger", "nod_trigger",
             "start_sit_trigger", "unsure_trigger", "stand_trigger", "adult_point_trigger", "adult_explaining_trigger"
+        };
+
+        /// <summary>The AI avatars' gestures: the names the chat and the gesture menu use, and their triggers.</summary>
+        static readonly string[] GestureNames = { "Freuen", "Frustriert", "Melden", "Nachdenken", "Nicken", "Unsicher", "Zeigen", "Reden" };
+        static readonly string[] GestureTriggers =
+        {
+            "happy_trigger", "frustrated_trigger", "raise_hand_trigger", "thinking_trigger", "nod_trigger", "unsure_trigger",
+            "adult_point_trigger", "adult_explaining_trigger"
         };
 
         /// <summary>Builds the prefabs under <paramref name="prefabs"/> (an inactive holder, as assets
@@ -110,6 +126,19 @@ namespace Miveno.Example
             asset.assetLibraryCategory = entry.Category;
             Set(asset, "displayName", entry.DisplayName);
             Set(asset, "description", entry.Description);
+            Set(asset, "isNotColorable", entry.Parts == null);
+            if (entry.Parts != null)
+            {
+                go.AddComponent<ColorableObject>();
+                foreach (ObjectMeshPartName name in entry.Parts)
+                {
+                    var mesh = new GameObject(name.ToString(), typeof(MeshRenderer));
+                    mesh.transform.SetParent(go.transform, false);
+                    var part = mesh.AddComponent<ColorablePart>();
+                    part.partName = name;
+                    Set(part, "standardColor", Color.white);
+                }
+            }
             if (entry.EditID.HasValue)
             {
                 Set(asset, "isEditable", true);
@@ -127,6 +156,11 @@ namespace Miveno.Example
                 Set(animated, "m_animator", animator);
                 var avatar = go.AddComponent<AvatarConfiguration>();
                 avatar.childSizeAvatar = entry.ChildSize;
+                avatar.elevenLabsVoiceId = entry.ElevenLabsVoiceId;
+                var gestures = go.AddComponent<AvatarAnimationConfiguration>();
+                Set(gestures, "animator", animator);
+                Set(gestures, "animationTriggers", GestureTriggers);
+                Set(gestures, "animationDisplayNames", GestureNames);
                 Set(avatar, "avatarName", entry.DisplayName);
             }
             return asset;

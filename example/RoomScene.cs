@@ -63,12 +63,14 @@ namespace Miveno.Example
             room.BuildWhiteboards();
             room.BuildScreenshot();
             room.BuildAssetLibrary();
+            room.BuildChatbots();
             room.BuildSeating();
             room.BuildBrowsers();
             room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildPresentation();
+            room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);

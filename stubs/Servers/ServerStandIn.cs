@@ -62,6 +62,7 @@ namespace MivenoServers
                 o.Listen(IPAddress.Loopback, RelayPort, l => l.UseHttps(LocalCertificateAuthority.IssueFor127001()));
             });
             app = builder.Build();
+            MapSpeech(app);
             MapRelay(app);
             MapBackend(app);
             MapMedia(app);

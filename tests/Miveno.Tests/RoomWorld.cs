@@ -1,8 +1,10 @@
 using System.Linq;
+using System.Reflection;
 using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
+using Vuplex.WebView;
 using Xunit;
 
 namespace Miveno.Tests
@@ -43,12 +45,24 @@ namespace Miveno.Tests
             Assert.True(Engine.RunUntil(() => Player != null && Room.Hud.Active, 5));
         }
 
+        /// <summary>The room's browser panel of that index (0 is the first).</summary>
+        protected static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
+
+        /// <summary>That panel's web view, while its browser is on.</summary>
+        protected static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
+
         /// <summary>A console command, then the time a user takes; returns the command's report.</summary>
         protected static string Do(string command)
         {
             string report = ConsolePlayer.Execute(command);
             Engine.RunFor(0.3f);
             return report;
+        }
+
+        /// <summary>A command another user's client sends from this behaviour (of its player, or of a scene object).</summary>
+        protected static void Command(NetworkBehaviour behaviour, string name, params object[] args)
+        {
+            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(behaviour, args);
         }
 
         /// <summary>Another user's client joins and sends its name (the console's peer).</summary>
