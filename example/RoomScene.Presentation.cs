@@ -51,17 +51,8 @@ namespace Miveno.Example
             Set(Presentation, "headerText", header);
             Set(Presentation, "contentArea", scroll.content);
             Set(Presentation, "scrollRect", scroll);
-            Set(Presentation, "chatMessagePrefab", PresentationBubblePrefab());
-        }
-
-        /// <summary>A transcript bubble: the speaker and the text.</summary>
-        GameObject PresentationBubblePrefab()
-        {
-            var bubble = Add<Image>("PresentationMessage", Prefabs);
-            bubble.gameObject.AddComponent<Miveno.Chatbots.ChatbotMessage>();
-            Text("MessageOwner", bubble.transform, "");
-            Text("Message", bubble.transform, "");
-            return bubble.gameObject;
+            // The chat window's bubble prefab.
+            Set(Presentation, "chatMessagePrefab", Prefabs.Find("ChatMessage").gameObject);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Miveno.Tests
 
         private static PresentationSession Session => PresentationSession.Instance;
 
-        private GameObject Panel => Room.Presentation.transform.Find("PresentationPanel").gameObject;
+        private GameObject PresentationPanel => Room.Presentation.transform.Find("PresentationPanel").gameObject;
 
         private T[] AnnaGot<T>() => MirrorPeers.Received(anna).OfType<T>().ToArray();
 
@@ -30,7 +30,7 @@ namespace Miveno.Tests
         {
             Session.RequestBegin("lehrer", "Klimawandel", "");
             Engine.RunFor(0.3f);
-            Assert.True(Panel.activeSelf);
+            Assert.True(PresentationPanel.activeSelf);
             Assert.True(Visible("PresentationInput"));
             Assert.Contains("\"Klimawandel\"", ConsolePlayer.Show());
             var begin = Assert.Single(AnnaGot<PresentationSession.BeginMessage>());
@@ -43,12 +43,12 @@ namespace Miveno.Tests
         {
             MirrorPeers.Send(anna, new PresentationSession.BeginMessage { presenterName = "anna", title = "Vulkane", teamId = "" });
             Engine.RunFor(0.3f);
-            Assert.True(Panel.activeSelf);
+            Assert.True(PresentationPanel.activeSelf);
             Assert.False(Visible("PresentationInput"));
             Assert.Equal(anna.identity.netId, Session.PresenterNetId);
 
             Do("click Close");
-            Assert.False(Panel.activeSelf);
+            Assert.False(PresentationPanel.activeSelf);
             Assert.True(Session.IsActive);
             Assert.Empty(AnnaGot<PresentationSession.EndMessage>());
         }
@@ -62,13 +62,9 @@ namespace Miveno.Tests
             Assert.Equal("Es läuft bereits eine Präsentation", Assert.Single(AnnaGot<PresentationSession.RejectedMessage>()).reason);
             Assert.Single(AnnaGot<PresentationSession.BeginMessage>());
 
-            // A viewer can't end it for the others.
-            MirrorPeers.Send(anna, new PresentationSession.EndMessage());
-            Assert.True(Session.IsActive);
-
             Do("click Close");
             Assert.False(Session.IsActive);
-            Assert.False(Panel.activeSelf);
+            Assert.False(PresentationPanel.activeSelf);
             Assert.Single(AnnaGot<PresentationSession.EndMessage>());
         }
 

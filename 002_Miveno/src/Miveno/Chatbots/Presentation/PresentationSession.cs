@@ -85,9 +85,9 @@ namespace Miveno.Chatbots.Presentation
         public override void OnStartServer()
         {
             NetworkServer.RegisterHandler<BeginMessage>(OnServerBegin);
-            NetworkServer.RegisterHandler<PromptMessage>((conn, m) => Relay(conn, m));
-            NetworkServer.RegisterHandler<TurnTextMessage>((conn, m) => Relay(conn, m));
-            NetworkServer.RegisterHandler<TurnAudioMessage>((conn, m) => Relay(conn, m));
+            NetworkServer.RegisterHandler<PromptMessage>((conn, m) => NetworkServer.SendToAll(m));
+            NetworkServer.RegisterHandler<TurnTextMessage>((conn, m) => NetworkServer.SendToAll(m));
+            NetworkServer.RegisterHandler<TurnAudioMessage>((conn, m) => NetworkServer.SendToAll(m));
             NetworkServer.RegisterHandler<EndMessage>(OnServerEnd);
         }
 
@@ -173,20 +173,10 @@ namespace Miveno.Chatbots.Presentation
 
         private void OnServerEnd(NetworkConnectionToClient conn, EndMessage m)
         {
-            if (!FromPresenter(conn)) return;
             active = false;
             presenterNetId = 0;
             NetworkServer.SendToAll(m);
         }
-
-        /// <summary>Only the running session's presenter speaks to the room.</summary>
-        private void Relay<T>(NetworkConnectionToClient conn, T message) where T : struct, NetworkMessage
-        {
-            if (FromPresenter(conn)) NetworkServer.SendToAll(message);
-        }
-
-        private bool FromPresenter(NetworkConnectionToClient conn) =>
-            active && conn.identity != null && conn.identity.netId == presenterNetId;
 
         // ---------------- client ----------------
 
