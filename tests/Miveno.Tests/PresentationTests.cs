@@ -1,5 +1,6 @@
 using System.Linq;
 using Miveno.Chatbots.Presentation;
+using Miveno.Chatbots.Team.Core;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
@@ -10,10 +11,11 @@ namespace Miveno.Tests
     /// <summary>The presentation: one user asks in front of everyone, each client shows the panel and plays the turns.</summary>
     public class PresentationTests : RoomWorld
     {
-        private NetworkConnectionToClient anna;
+        private readonly NetworkConnectionToClient anna;
 
         public PresentationTests()
         {
+            PlayerTokenStore.Default.Save("kb_sk_gast");
             anna = Peer("anna");
         }
 
@@ -25,24 +27,43 @@ namespace Miveno.Tests
 
         private static bool Visible(string name) => GameObject.Find(name) != null;
 
-        [Fact]
-        public void BeginningShowsThePanelEverywhereWithTheInputRowOnlyForThePresenter()
+        /// <summary>Clicks the character and chooses to present it to everyone.</summary>
+        private static void Present(string character)
         {
-            Session.RequestBegin("lehrer", "Klimawandel", "");
+            Do("hover " + character);
+            Do("key Mouse0");
+            Do("click PresentationButton");
+        }
+
+        private static void Ask(string question)
+        {
+            Do("type PresentationInput " + question);
+            Do("submit PresentationInput");
+        }
+
+        /// <summary>Anna's client presents: its begin goes to the server.</summary>
+        private void AnnaPresents()
+        {
+            MirrorPeers.Send(anna, new PresentationSession.BeginMessage { presenterName = "anna", title = "Vulkane", teamId = "" });
             Engine.RunFor(0.3f);
+        }
+
+        [Fact]
+        public void BeginningFromThePickerShowsThePanelToAllWithTheInputRowForThePresenter()
+        {
+            Present("Lumi");
             Assert.True(PresentationPanel.activeSelf);
             Assert.True(Visible("PresentationInput"));
-            Assert.Contains("\"Klimawandel\"", ConsolePlayer.Show());
+            Assert.Contains("Title \"Lumi\"", ConsolePlayer.Show());
             var begin = Assert.Single(AnnaGot<PresentationSession.BeginMessage>());
             Assert.Equal(Player.GetComponent<NetworkIdentity>().netId, begin.presenterNetId);
-            Assert.Equal("lehrer", begin.presenterName);
+            Assert.Equal(("lehrer", "Lumi"), (begin.presenterName, begin.title));
         }
 
         [Fact]
         public void AViewerSeesNoInputRowAndItsCloseOnlyHidesThePanel()
         {
-            MirrorPeers.Send(anna, new PresentationSession.BeginMessage { presenterName = "anna", title = "Vulkane", teamId = "" });
-            Engine.RunFor(0.3f);
+            AnnaPresents();
             Assert.True(PresentationPanel.activeSelf);
             Assert.False(Visible("PresentationInput"));
             Assert.Equal(anna.identity.netId, Session.PresenterNetId);
@@ -54,12 +75,38 @@ namespace Miveno.Tests
         }
 
         [Fact]
-        public void ASecondBeginIsRejectedAndThePresentersCloseEndsItForAll()
+        public void AnAnswerReachesTheSecondClientWithItsMp3SplitAndSpeaksOnTheAvatar()
         {
-            Session.RequestBegin("lehrer", "Klimawandel", "");
-            Engine.RunFor(0.3f);
-            MirrorPeers.Send(anna, new PresentationSession.BeginMessage { presenterName = "anna", title = "Vulkane", teamId = "" });
+            Present("Lumi");
+            Ask("Was ist Photosynthese?");
+            Assert.Equal("Was ist Photosynthese?", Assert.Single(AnnaGot<PresentationSession.PromptMessage>()).text);
+            Assert.True(Engine.RunUntil(() => AnnaGot<PresentationSession.TurnAudioMessage>().Length > 0, 15));
+            var turn = Assert.Single(AnnaGot<PresentationSession.TurnTextMessage>());
+            Assert.Equal(("lumi", "Lumi", true), (turn.characterId, turn.speaker, turn.audioExpected));
+            Assert.Equal(Room.Lumi.netId, turn.avatarNetId);
+
+            var parts = AnnaGot<PresentationSession.TurnAudioMessage>();
+            Assert.True(parts.Length > 1);
+            Assert.All(parts, p => Assert.True(p.turnId == turn.turnId && p.count == parts.Length && p.chunk.Length <= PresentationSession.MaxAudioChunkBytes));
+            Assert.Equal(Enumerable.Range(0, parts.Length), parts.Select(p => p.index));
+
+            Assert.True(Engine.RunUntil(() => Room.Lumi.GetComponent<AudioSource>()?.isPlaying == true, 5));
+            Assert.Contains("Photosynthese", ConsolePlayer.Show());
+        }
+
+        [Fact]
+        public void ASecondBeginIsRejectedAndThePresenterStillEndsItForAll()
+        {
+            Present("Lumi");
+            AnnaPresents();
             Assert.Equal("Es läuft bereits eine Präsentation", Assert.Single(AnnaGot<PresentationSession.RejectedMessage>()).reason);
+            Assert.Single(AnnaGot<PresentationSession.BeginMessage>());
+
+            // The presenter asks for a second presentation: the picker tells one runs, the request is refused.
+            Do("hover Lumi");
+            Do("key Mouse0");
+            Assert.True(Visible("PresentationRunning"));
+            Do("click PresentationButton");
             Assert.Single(AnnaGot<PresentationSession.BeginMessage>());
 
             Do("click Close");
@@ -71,12 +118,11 @@ namespace Miveno.Tests
         [Fact]
         public void MinimisingShowsThePillWithTheUnreadTurns()
         {
-            Session.RequestBegin("lehrer", "Klimawandel", "");
-            Engine.RunFor(0.3f);
+            AnnaPresents();
             Do("click Minimize");
             Assert.False(Visible("PresentationTitle"));
-            Session.SendTurnText(1, "c1", "Ada", "Erstens.", false, 0);
-            Session.SendTurnText(2, "c1", "Ada", "Zweitens.", false, 0);
+            MirrorPeers.Send(anna, new PresentationSession.TurnTextMessage { turnId = 1, characterId = "x", speaker = "Ada", rawText = "Erstens." });
+            MirrorPeers.Send(anna, new PresentationSession.TurnTextMessage { turnId = 2, characterId = "x", speaker = "Ada", rawText = "Zweitens." });
             Engine.RunFor(0.3f);
             Assert.Contains("2 neu", ConsolePlayer.Show());
             Do("click MinimizedPill");
