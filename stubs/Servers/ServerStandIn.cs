@@ -60,6 +60,7 @@ namespace MivenoServers
             app = builder.Build();
             MapBackend(app);
             MapChatbot(app);
+            MapChatbotTeams(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             app.StartAsync().GetAwaiter().GetResult();
             Url = app.Urls.First();
