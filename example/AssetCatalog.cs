@@ -31,6 +31,8 @@ namespace Miveno.Example
             public string CharacterId;
             public bool ChildSize;
             public bool TeamAvatar;
+            /// <summary>What moves an AI character's mouth while it speaks.</summary>
+            public Type MouthDriver = typeof(AvatarBlendshapeLipSync);
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
         }
@@ -48,9 +50,19 @@ namespace Miveno.Example
                 Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
             new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
                 Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+            new Entry { Name = "Humboldt", DisplayName = "Alexander von Humboldt", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.8f, 0.4f),
+                CharacterId = "humboldt", TeamAvatar = true, MouthDriver = typeof(ULipSyncAutoBinder) },
+            new Entry { Name = "Curie", DisplayName = "Marie Curie", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.65f, 0.4f),
+                CharacterId = "curie", TeamAvatar = true, MouthDriver = typeof(VisemeMouthDriver) },
+            new Entry { Name = "Sokrates", DisplayName = "Sokrates", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.75f, 0.4f),
+                CharacterId = "sokrates", TeamAvatar = true },
         };
 
-        public static readonly List<PresetTeam> Teams = new List<PresetTeam>();
+        public static readonly List<PresetTeam> Teams = new List<PresetTeam>
+        {
+            new PresetTeam { teamId = "forschungsteam", displayName = "Forschungsteam" },
+            new PresetTeam { teamId = "debattierclub", displayName = "Debattierclub" },
+        };
 
         /// <summary>The triggers of the AI avatars' animator controller (sitting, and the gestures
         /// TestAvatarController fires).</summary>
@@ -119,8 +131,28 @@ namespace Miveno.Example
                 var avatar = go.AddComponent<AvatarConfiguration>();
                 avatar.childSizeAvatar = entry.ChildSize;
                 Set(avatar, "avatarName", entry.DisplayName);
+                Face(go, entry.MouthDriver);
             }
             return asset;
+        }
+
+        /// <summary>An AI avatar's head bone, which nods while it speaks, and its face: a skinned
+        /// mesh with the viseme blend shapes its mouth driver moves.</summary>
+        static void Face(GameObject avatar, Type mouthDriver)
+        {
+            var head = new GameObject("DEF-spine.006");
+            head.transform.SetParent(avatar.transform, false);
+            head.transform.localPosition = new Vector3(0, 0.9f, 0);
+            var mesh = new Mesh { name = "FaceVisemes" };
+            foreach (string viseme in new[] { "aa", "E", "ih", "oh", "ou" })
+                mesh.AddBlendShapeFrame(viseme, 100f, null, null, null);
+            var face = new GameObject("Face", typeof(SkinnedMeshRenderer));
+            face.transform.SetParent(head.transform, false);
+            face.GetComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
+            avatar.AddComponent<AvatarLipSync>();
+            if (mouthDriver == typeof(ULipSyncAutoBinder))
+                avatar.AddComponent<uLipSync.uLipSync>().profile = ScriptableObject.CreateInstance<uLipSync.Profile>();
+            avatar.AddComponent(mouthDriver);
         }
 
         /// <summary>The layer of that name, naming the first free user layer if none has it (the

@@ -63,6 +63,7 @@ namespace Miveno.Example
             room.BuildAssetLibrary();
             room.BuildBrowsers();
             room.BuildEmotes();
+            room.BuildTeams();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);

@@ -1,27 +1,135 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Text;
+using KIAssistent;
 using Miveno.Chatbots.Team.Core;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Miveno.Chatbots.Team
 {
     /// <summary>
-    /// Client of the chatbot team API (team info, streamed team turns), sending the player's token.
-    /// Callbacks run on the main thread. The requests themselves are a later job.
+    /// Client of the chatbot team API (team info, streamed team turns), sending the player's token:
+    /// GET {apiBaseUrl}/v1/teams/{id} answers the team, POST {apiBaseUrl}/v1/teams/{id}/chat/stream
+    /// with a <see cref="TeamQueryRequest"/> answers server-sent events. Callbacks run on the main
+    /// thread; an HTTP error reaches onError as "HTTP status: body".
     /// </summary>
     public class KITeamClient : MonoBehaviour, IKITeamClient
     {
         public static KITeamClient Instance;
 
+        [SerializeField] private KIAssistentConfig config;
+
         private void Awake() { Instance = this; }
 
-        public bool IsConfigured() => false;
+        public bool IsConfigured() => config != null && !string.IsNullOrEmpty(config.apiBaseUrl);
 
         public string GenerateSessionId() => Guid.NewGuid().ToString();
 
-        public void GetTeamInfo(string teamId, Action<TeamInfo> onSuccess, Action<string> onError) { }
+        public void GetTeamInfo(string teamId, Action<TeamInfo> onSuccess, Action<string> onError)
+        {
+            StartCoroutine(FetchTeam(teamId, onSuccess, onError));
+        }
 
         public void SendTeamQueryStreaming(string teamId, string sessionId, string message,
             Action<TeamSSEEvent> onTurnStart, Action<TeamSSEEvent> onTurnChunk, Action<TeamSSEEvent> onTurnEnd,
-            Action<TeamTokenUsage> onAllDone, Action<string> onError) { }
+            Action<TeamTokenUsage> onAllDone, Action<string> onError)
+        {
+            StartCoroutine(Query(teamId, sessionId, message, onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError));
+        }
+
+        private IEnumerator FetchTeam(string teamId, Action<TeamInfo> onSuccess, Action<string> onError)
+        {
+            using (UnityWebRequest request = UnityWebRequest.Get(TeamUrl(teamId)))
+            {
+                request.SetRequestHeader("Authorization", "Bearer " + PlayerTokenStore.Default.CurrentToken);
+                yield return request.SendWebRequest();
+
+                TeamInfo info = request.result == UnityWebRequest.Result.Success ? TeamStreamParser.ParseTeamInfo(request.downloadHandler.text) : null;
+                if (info != null)
+                    onSuccess?.Invoke(info);
+                else
+                    onError?.Invoke(request.result == UnityWebRequest.Result.Success ? "Ungültige Team-Antwort." : Describe(request, request.downloadHandler.text));
+            }
+        }
+
+        private IEnumerator Query(string teamId, string sessionId, string message,
+            Action<TeamSSEEvent> onTurnStart, Action<TeamSSEEvent> onTurnChunk, Action<TeamSSEEvent> onTurnEnd,
+            Action<TeamTokenUsage> onAllDone, Action<string> onError)
+        {
+            bool ended = false;
+            var events = new EventLines(line =>
+                ended |= Dispatch(line, onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError));
+            var query = new TeamQueryRequest { team_id = teamId, message = message, session_id = sessionId };
+            byte[] body = Encoding.UTF8.GetBytes(JsonUtility.ToJson(query));
+            using (var request = new UnityWebRequest(TeamUrl(teamId) + "/chat/stream", UnityWebRequest.kHttpVerbPOST, events, new UploadHandlerRaw(body)))
+            {
+                request.SetRequestHeader("Content-Type", "application/json");
+                request.SetRequestHeader("Accept", "text/event-stream");
+                request.SetRequestHeader("Authorization", "Bearer " + PlayerTokenStore.Default.CurrentToken);
+                yield return request.SendWebRequest();
+
+                if (request.result != UnityWebRequest.Result.Success)
+                    onError?.Invoke(Describe(request, events.Text));
+                else if (!ended)
+                    onError?.Invoke("Die Antwort brach ab.");
+            }
+        }
+
+        /// <summary>
+        /// Hands one stream line, if it is an event, to the callback of its type; true once the
+        /// stream is over (all_done or error). Shared with <see cref="ReplayKITeamClient"/>.
+        /// </summary>
+        public static bool Dispatch(string line,
+            Action<TeamSSEEvent> onTurnStart, Action<TeamSSEEvent> onTurnChunk, Action<TeamSSEEvent> onTurnEnd,
+            Action<TeamTokenUsage> onAllDone, Action<string> onError)
+        {
+            if (!TeamStreamParser.TryParseEventLine(line, out TeamSSEEvent evt))
+                return false;
+            switch (evt.type)
+            {
+                case "turn_start": onTurnStart?.Invoke(evt); return false;
+                case "chunk": onTurnChunk?.Invoke(evt); return false;
+                case "turn_end": onTurnEnd?.Invoke(evt); return false;
+                case "all_done": onAllDone?.Invoke(evt.token_usage); return true;
+                case "error": onError?.Invoke(evt.message); return true;
+                default: return false;
+            }
+        }
+
+        private string TeamUrl(string teamId) => config.apiBaseUrl + "/v1/teams/" + Uri.EscapeDataString(teamId);
+
+        /// <summary>"HTTP 401: {"detail":"Invalid API key"}", or the request's error when no answer came.</summary>
+        private static string Describe(UnityWebRequest request, string body) =>
+            request.responseCode > 0 ? "HTTP " + request.responseCode + ": " + body : request.error;
+
+        /// <summary>Splits the streamed body into lines and hands each on as it arrives.</summary>
+        private class EventLines : DownloadHandlerScript
+        {
+            private readonly Action<string> _onLine;
+            private readonly MemoryStream _all = new MemoryStream();
+            private readonly MemoryStream _line = new MemoryStream();
+
+            public EventLines(Action<string> onLine) { _onLine = onLine; }
+
+            public string Text => Encoding.UTF8.GetString(_all.ToArray());
+
+            protected override bool ReceiveData(byte[] data, int dataLength)
+            {
+                _all.Write(data, 0, dataLength);
+                for (int i = 0; i < dataLength; i++)
+                {
+                    if (data[i] != (byte)'\n')
+                    {
+                        _line.WriteByte(data[i]);
+                        continue;
+                    }
+                    _onLine(Encoding.UTF8.GetString(_line.ToArray()));
+                    _line.SetLength(0);
+                }
+                return true;
+            }
+        }
     }
 }

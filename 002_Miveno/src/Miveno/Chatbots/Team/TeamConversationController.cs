@@ -349,8 +349,8 @@ namespace Miveno.Chatbots.Team
                         transcript.BeginReveal(captionText);
 
                     speech.Speak(turn.full_text, captionText, () => done = true);
-                    // The coroutine waits for the speech callback; if Speak never calls it, the
-                    // queue stalls and _busy never clears.
+                    // The coroutine waits for the speech callback, which also comes when the line is
+                    // stopped (a presentation silencing all avatars).
                     while (!done)
                     {
                         // Caption changes are detected by polling each frame, comparing to the

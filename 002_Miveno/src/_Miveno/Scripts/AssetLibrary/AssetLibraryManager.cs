@@ -44,6 +44,13 @@ namespace _Miveno.Scripts.AssetLibrary
 
         private AssetLibraryObject testObject;
         private int testAssetId;
+        /// <summary>The team being placed (null when none), its members still to place and the status
+        /// receiver of <see cref="StartTeamPlacement"/>.</summary>
+        private string placingTeamId;
+        private ResolvedTeamMember placingMember;
+        private readonly Queue<ResolvedTeamMember> teamMembersToPlace = new Queue<ResolvedTeamMember>();
+        private int teamSize;
+        private Action<string> teamStatus;
         private GameObject repositionedObject;
 
         private void Awake()
@@ -90,6 +97,11 @@ namespace _Miveno.Scripts.AssetLibrary
         private void CancelPlacement()
         {
             EndPlacement();
+            if (placingTeamId != null)
+            {
+                teamStatus?.Invoke("Team-Platzierung abgebrochen.");
+                placingTeamId = null;
+            }
             isRepositioningDatabaseFile = reattachDbFileFlag = placeAvatarOnChair = false;
             repositionObjectDatabaseFile = null;
             intendedAvatarChair = null;
@@ -136,6 +148,10 @@ namespace _Miveno.Scripts.AssetLibrary
             // The object placed again takes its file back when it is next hovered (AssetLibraryObject).
             reattachDbFileFlag = isRepositioningDatabaseFile;
             EndPlacement();
+            if (placingTeamId != null)
+            {
+                PlaceNextTeamMember();
+            }
         }
 
         /// <summary>The billboard prefab shown for a database file of this kind.</summary>
@@ -164,11 +180,13 @@ namespace _Miveno.Scripts.AssetLibrary
         public void RequestSpawnPrefab(Vector3 position, Quaternion rotation, int assetId)
         {
             CmdSpawnPrefab(position, rotation, assetId, MainManager.Instance.UserProfileSettings.username,
-                placeAvatarOnChair ? intendedAvatarChair : null);
+                placeAvatarOnChair ? intendedAvatarChair : null, placingTeamId, placingTeamId != null ? placingMember.CharacterId : null);
         }
 
+        /// <summary>Spawns the asset; a team member is bound to its team and character.</summary>
         [Command(requiresAuthority = false)]
-        private void CmdSpawnPrefab(Vector3 position, Quaternion rotation, int assetId, string spawner, GameObject chair)
+        private void CmdSpawnPrefab(Vector3 position, Quaternion rotation, int assetId, string spawner, GameObject chair,
+            string teamId, string characterId)
         {
             if (assetId < 0 || assetId >= assetLibrary.Assets.Count || assetLibrary.Assets[assetId] == null)
             {
@@ -181,6 +199,10 @@ namespace _Miveno.Scripts.AssetLibrary
             placed.isPlaced = true;
             placed.placeAvatarOnChair = chair != null;
             placed.chair = chair;
+            if (teamId != null)
+            {
+                placed.ServerBindToTeam(teamId, characterId ?? "");
+            }
             NetworkServer.Spawn(placed.gameObject);
         }
 
@@ -199,7 +221,33 @@ namespace _Miveno.Scripts.AssetLibrary
             }
         }
 
-        /// <summary>Places the resolved avatars of a team; <paramref name="status"/> receives progress texts.</summary>
-        public void StartTeamPlacement(string teamId, List<ResolvedTeamMember> members, Action<string> status) { }
+        /// <summary>
+        /// Places the resolved avatars of a team one after another, in roster order, as a card's asset is
+        /// placed; each is bound to the team and its member's character. <paramref name="status"/>
+        /// receives progress texts.
+        /// </summary>
+        public void StartTeamPlacement(string teamId, List<ResolvedTeamMember> members, Action<string> status)
+        {
+            CancelPlacement();
+            teamMembersToPlace.Clear();
+            members.ForEach(teamMembersToPlace.Enqueue);
+            teamSize = members.Count;
+            teamStatus = status;
+            placingTeamId = teamId;
+            PlaceNextTeamMember();
+        }
+
+        private void PlaceNextTeamMember()
+        {
+            if (teamMembersToPlace.Count == 0)
+            {
+                placingTeamId = null;
+                teamStatus?.Invoke("Team platziert: " + teamSize + " Mitglieder.");
+                return;
+            }
+            placingMember = teamMembersToPlace.Dequeue();
+            teamStatus?.Invoke("Platziere Mitglied " + (teamSize - teamMembersToPlace.Count) + " von " + teamSize + " (" + placingMember.CharacterId + "): klicke in den Raum.");
+            StartPlacement(placingMember.AssetIndex, Vector3.zero, Quaternion.identity);
+        }
     }
 }
