@@ -49,6 +49,7 @@ namespace UnityStandIn
             ["hold"] = new ConsoleCommand("hold <KeyCode>            press a key and keep it down", a => Key(a, true, false)),
             ["release"] = new ConsoleCommand("release <KeyCode>         let a held key go", a => Key(a, false, true)),
             ["hover"] = new ConsoleCommand("hover <name|path> [x y z] move the mouse over it, at that world point (hover none: away)", Hover),
+            ["pick"] = new ConsoleCommand("pick <path>               the next file dialog answers with this file or folder", Pick),
             ["mic"] = new ConsoleCommand("mic <wav>                 the microphone hears that file (mic alone: silence); plugs one in", Mic),
             ["mouse"] = new ConsoleCommand("mouse <dx> <dy>           move the mouse by that much (hold Mouse1 to look around)", a => Mouse(a, false)),
             ["scroll"] = new ConsoleCommand("scroll <dy>               turn the mouse wheel (zoom)", a => Mouse("0 " + a, true)),
@@ -180,6 +181,17 @@ namespace UnityStandIn
             }
             WaitSeconds(s);
             return "waited " + s.ToString(CultureInfo.InvariantCulture) + " s";
+        }
+
+        static string Pick(string a)
+        {
+            string path = a.Trim().Trim('"');
+            if (path.Length == 0 || !File.Exists(path) && !Directory.Exists(path))
+            {
+                return "pick: no file or folder '" + path + "'";
+            }
+            SimpleFileBrowser.FileBrowser.QueueAnswer(Path.GetFullPath(path));
+            return "the next file dialog answers with " + Path.GetFullPath(path);
         }
 
         static string Mic(string a)
@@ -763,6 +775,11 @@ namespace UnityStandIn
                     + sl.minValue.ToString("0.##", CultureInfo.InvariantCulture) + ".." + sl.maxValue.ToString("0.##", CultureInfo.InvariantCulture)
                     + (sl.IsInteractable() ? "" : ", not interactable") + "]");
             }
+            RawImage raw = go.GetComponent<RawImage>();
+            if (raw != null && raw.enabled && raw.texture != null)
+            {
+                parts.Add("[image " + raw.texture.width + "x" + raw.texture.height + "]");
+            }
             Button b = go.GetComponent<Button>();
             if (b != null && b.enabled)
             {
@@ -776,7 +793,7 @@ namespace UnityStandIn
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
             {
-                parts.Add("[image " + Quote(image.sprite.name) + "]");
+                parts.Add("[image " + Quote(image.sprite.name) + (image.sprite.texture != null ? " " + image.sprite.texture.width + "x" + image.sprite.texture.height : "") + "]");
             }
             TMP_Text text = go.GetComponent<TMP_Text>();
             TMP_InputField owner = go.GetComponentInParent<TMP_InputField>();
