@@ -64,6 +64,8 @@ namespace Miveno.Example
             room.BuildScreenshot();
             room.BuildAssetLibrary();
             room.BuildBrowsers();
+            room.BuildFiles();
+            room.BuildStream();
             room.BuildEmotes();
             room.BuildTeams();
             room.BuildHud();

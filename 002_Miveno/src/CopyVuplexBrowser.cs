@@ -24,13 +24,13 @@ public class CopyVuplexBrowser : NetworkBehaviour
     private string currentRoomName;
     /// <summary>
     /// This cache is static, so it is shared by every instance. The first prefab found for each
-    /// canvas index is kept for all later lookups.
+    /// canvas index is kept for later lookups until it is destroyed.
     /// </summary>
     private static Dictionary<int, CanvasWebViewPrefab> _webViewCache = new Dictionary<int, CanvasWebViewPrefab>();
 
     private CanvasWebViewPrefab GetCachedWebViewPrefab(int index)
     {
-        if (_webViewCache.TryGetValue(index, out var result))
+        if (_webViewCache.TryGetValue(index, out var result) && result != null)
         {
             return result;
         }
@@ -252,8 +252,8 @@ IEnumerator WaitAndLoadHtml(string htmlContent)
     
     private string GenerateEmbeddedHtml(int browserIndex)
     {
-        // Literal braces are doubled because this is an interpolated string. Only browserIndex is
-        // substituted, and IsEmbeddedStreamHtml depends on that.
+        // Literal braces are doubled because this is an interpolated string. Only the relay of the
+        // settings and browserIndex are substituted, and IsEmbeddedStreamHtml depends on that.
         return $@"
 <!DOCTYPE html>
 <html lang='en'>
@@ -292,7 +292,7 @@ IEnumerator WaitAndLoadHtml(string htmlContent)
       }}
       const token = generateJWT(userId, secretKey);
       const encodedToken = encodeURIComponent(token);
-      const webSocketURL = `wss://stream-host.example:5300/ws/ws{browserIndex}?token=${{encodedToken}}`;
+      const webSocketURL = `{Config.Instance.NetworkSettings.streamRelayUrl}ws{browserIndex}?token=${{encodedToken}}`;
       const signalingServer = new WebSocket(webSocketURL);
       signalingServer.binaryType = 'blob';
       signalingServer.onmessage = (message) => {{
