@@ -35,13 +35,20 @@ namespace Miveno.Example
             public Type MouthDriver = typeof(AvatarBlendshapeLipSync);
             /// <summary>Set for an object with an editing menu.</summary>
             public EditableObjectID? EditID;
+            /// <summary>Its colourable meshes by part name; without them it cannot be coloured.</summary>
+            public ObjectMeshPartName[] Parts;
+            /// <summary>A fixed asset id the code names; the ids skipped before it hold no asset.</summary>
+            public int Id = -1;
         }
 
         public static readonly List<Entry> Entries = new List<Entry>
         {
-            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f) },
-            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f) },
-            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f) },
+            new Entry { Name = "Stuhl", DisplayName = "Stuhl", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.5f, 1f, 0.5f),
+                Parts = new[] { ObjectMeshPartName.Sitz, ObjectMeshPartName.Lehne, ObjectMeshPartName.Gestell } },
+            new Entry { Name = "Tisch", DisplayName = "Tisch", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(1.2f, 0.75f, 0.7f),
+                Parts = new[] { ObjectMeshPartName.Tischplatte, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein, ObjectMeshPartName.Tischbein } },
+            new Entry { Name = "Pflanze", DisplayName = "Pflanze", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.4f, 1.2f, 0.4f),
+                Parts = new[] { ObjectMeshPartName.Topf } },
             new Entry { Name = "RundeWand", DisplayName = "Runde Wand", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(3f, 2f, 0.3f),
                 EditID = EditableObjectID.RoundedWall },
             new Entry { Name = "Buecherstapel", DisplayName = "Bücherstapel", Category = AssetLibraryCategory.Materialien_Objekte, Size = new Vector3(0.3f, 0.3f, 0.2f) },
@@ -56,6 +63,9 @@ namespace Miveno.Example
                 CharacterId = "curie", TeamAvatar = true, MouthDriver = typeof(VisemeMouthDriver) },
             new Entry { Name = "Sokrates", DisplayName = "Sokrates", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.75f, 0.4f),
                 CharacterId = "sokrates", TeamAvatar = true },
+            // The seating planner's marker: placed, it spawns the planner's board (asset 38) above it.
+            new Entry { Name = "Sitzplaner", DisplayName = "Sitzplaner", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.6f, 0.05f, 0.6f) },
+            new Entry { Name = "SitzplanerTafel", DisplayName = "Sitzplaner-Tafel", Category = AssetLibraryCategory.Raumdesign_Objekte, Id = 38 },
         };
 
         public static readonly List<PresetTeam> Teams = new List<PresetTeam>
@@ -82,7 +92,11 @@ namespace Miveno.Example
             controller.parameters = Array.ConvertAll(AvatarTriggers,
                 t => new AnimatorControllerParameter { name = t, type = AnimatorControllerParameterType.Trigger });
             foreach (Entry entry in Entries)
+            {
+                while (data.Assets.Count < entry.Id)
+                    data.Assets.Add(null);
                 data.Assets.Add(Prefab(entry, prefabs, layer, controller));
+            }
             data.PresetTeams.AddRange(Teams);
             return data;
         }
@@ -113,6 +127,19 @@ namespace Miveno.Example
             asset.assetLibraryCategory = entry.Category;
             Set(asset, "displayName", entry.DisplayName);
             Set(asset, "description", entry.Description);
+            Set(asset, "isNotColorable", entry.Parts == null);
+            if (entry.Parts != null)
+            {
+                go.AddComponent<ColorableObject>();
+                foreach (ObjectMeshPartName name in entry.Parts)
+                {
+                    var mesh = new GameObject(name.ToString(), typeof(MeshRenderer));
+                    mesh.transform.SetParent(go.transform, false);
+                    var part = mesh.AddComponent<ColorablePart>();
+                    part.partName = name;
+                    Set(part, "standardColor", Color.white);
+                }
+            }
             if (entry.EditID.HasValue)
             {
                 Set(asset, "isEditable", true);

@@ -63,11 +63,13 @@ namespace Miveno.Example
             room.BuildWhiteboards();
             room.BuildScreenshot();
             room.BuildAssetLibrary();
+            room.BuildSeating();
             room.BuildBrowsers();
             room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
             room.BuildTeams();
+            room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
             TokenPrompt.Build(canvas);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.WebSockets;
-using System.Reflection;
 using System.Threading;
 using Miveno.Example;
 using Mirror;
@@ -27,12 +26,6 @@ namespace Miveno.Tests
         private static IWebView WebView(int i) => Panel(i).LivePrefab.WebView;
 
         private static WebSocketTest Sender(int i) => Panel(i).LivePrefab.GetComponentInChildren<WebSocketTest>(true);
-
-        /// <summary>A command the peer's client sends from this behaviour of its player (its name is taken twice there).</summary>
-        private static void Command(NetworkBehaviour behaviour, string name, params object[] args)
-        {
-            behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(behaviour, args);
-        }
 
         /// <summary>The next whole message a viewer on the relay gets, while the frames run.</summary>
         private static byte[] Receive(ClientWebSocket viewer)

@@ -709,10 +709,15 @@ namespace UnityStandIn
             return sb.ToString();
         }
 
-        /// <summary>What is shown on the object's children without a collider of their own: meshes by name, 3D texts by text (a linked file's billboard and label).</summary>
+        /// <summary>What is shown on the object's children without a collider of their own: meshes by name (with the colour of
+        /// a material of their own), 3D texts by text (a linked file's billboard and label).</summary>
         static string Shown(GameObject go) => string.Concat(go.GetComponentsInChildren<Transform>()
             .Where(t => t != go.transform && t.GetComponent<Collider>() == null && (t.GetComponent<MeshRenderer>() != null || t.GetComponent<TextMeshPro>() != null))
-            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name)));
+            .Select(t => ", showing " + (t.GetComponent<TextMeshPro>() is TextMeshPro label ? Quote(label.text) : t.name + Colour(t.GetComponent<MeshRenderer>()))));
+
+        /// <summary>" #RRGGBB", the colour of the renderer's own material; nothing without one.</summary>
+        static string Colour(MeshRenderer r) => r == null || r.sharedMaterial == null ? "" : string.Format(" #{0:X2}{1:X2}{2:X2}",
+            Mathf.RoundToInt(r.sharedMaterial.color.r * 255), Mathf.RoundToInt(r.sharedMaterial.color.g * 255), Mathf.RoundToInt(r.sharedMaterial.color.b * 255));
 
         static string Position(Transform t) => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", t.position.x, t.position.y, t.position.z);
 
@@ -810,6 +815,11 @@ namespace UnityStandIn
             if (text != null && text.enabled && text.text.Length > 0 && !inner)
             {
                 parts.Add(Quote(text.GetParsedText()));
+            }
+            Text legacy = go.GetComponent<Text>();
+            if (legacy != null && legacy.enabled && legacy.text.Length > 0)
+            {
+                parts.Add(Quote(legacy.text));
             }
             return parts.Count == 0 ? null : string.Join(" ", parts);
         }
