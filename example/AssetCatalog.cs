@@ -57,15 +57,15 @@ namespace Miveno.Example
                 Description = "Lehrerin für Mathematik und Physik.", CharacterId = "lia" },
             new Entry { Name = "Leon", DisplayName = "Leon", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.4f, 1.3f, 0.3f),
                 Description = "Schüler der fünften Klasse.", CharacterId = "leon", ChildSize = true },
+            // The seating planner's marker: placed, it spawns the planner's board (asset 38) above it.
+            new Entry { Name = "Sitzplaner", DisplayName = "Sitzplaner", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.6f, 0.05f, 0.6f) },
+            new Entry { Name = "SitzplanerTafel", DisplayName = "Sitzplaner-Tafel", Category = AssetLibraryCategory.Raumdesign_Objekte, Id = 38 },
             new Entry { Name = "Humboldt", DisplayName = "Alexander von Humboldt", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.8f, 0.4f),
                 CharacterId = "humboldt", TeamAvatar = true, MouthDriver = typeof(ULipSyncAutoBinder) },
             new Entry { Name = "Curie", DisplayName = "Marie Curie", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.65f, 0.4f),
                 CharacterId = "curie", TeamAvatar = true, MouthDriver = typeof(VisemeMouthDriver) },
             new Entry { Name = "Sokrates", DisplayName = "Sokrates", Category = AssetLibraryCategory.Didaktik_Charaktere, Size = new Vector3(0.5f, 1.75f, 0.4f),
                 CharacterId = "sokrates", TeamAvatar = true },
-            // The seating planner's marker: placed, it spawns the planner's board (asset 38) above it.
-            new Entry { Name = "Sitzplaner", DisplayName = "Sitzplaner", Category = AssetLibraryCategory.Raumdesign_Objekte, Size = new Vector3(0.6f, 0.05f, 0.6f) },
-            new Entry { Name = "SitzplanerTafel", DisplayName = "Sitzplaner-Tafel", Category = AssetLibraryCategory.Raumdesign_Objekte, Id = 38 },
         };
 
         public static readonly List<PresetTeam> Teams = new List<PresetTeam>

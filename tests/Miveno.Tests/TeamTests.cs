@@ -13,7 +13,7 @@ namespace Miveno.Tests
     public class TeamTests : RoomWorld
     {
         static AssetLibraryObject[] Placed =>
-            Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced).OrderBy(a => a.transform.position.x).ToArray();
+            Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && a.IsTeamMember()).OrderBy(a => a.transform.position.x).ToArray();
 
         /// <summary>Chooses the team in that row of the Teams tab and places its members from left to right.</summary>
         static void PlaceTeam(int row, string token = null)
@@ -40,7 +40,7 @@ namespace Miveno.Tests
             Assert.Equal(new[] { "Forschungsteam", "Debattierclub" },
                 Object.FindObjectsOfType<TeamEntryButton>().Select(e => e.GetComponentInChildren<TMP_Text>().text));
             // Humboldt and Curie have avatars of their own; Lumi has none and is played by the first character.
-            Assert.Equal(new[] { 8, 9, 6 }, Placed.Select(a => a.assetID));
+            Assert.Equal(new[] { 39, 40, 6 }, Placed.Select(a => a.assetID));
             Assert.Equal(new[] { "humboldt", "curie", "lumi" }, Placed.Select(a => a.GetCharacterId()));
             Assert.All(Placed, a => Assert.Equal("forschungsteam", a.GetTeamId()));
             Assert.Contains("TeamStatus \"Team platziert: 3 Mitglieder.\"", ConsolePlayer.Show());
