@@ -63,6 +63,7 @@ namespace Miveno.Example
             room.BuildWhiteboards();
             room.BuildScreenshot();
             room.BuildAssetLibrary();
+            room.BuildChatbots();
             room.BuildSeating();
             room.BuildBrowsers();
             room.BuildFiles();

@@ -126,6 +126,12 @@ public class ChatbotConversationHandler : UIWindow
         }
     }
 
+    /// <summary>The static event outlives the window: a destroyed window leaves it.</summary>
+    private void OnDestroy()
+    {
+        PRINOLORInterruptConversationUI.OnInterruptConversation -= FinishConversation;
+    }
+
     public void ToggleChatbotConversationHandlerWindow()
     {
         if (Active) { CloseWindow(); return; }
@@ -198,6 +204,7 @@ public class ChatbotConversationHandler : UIWindow
         }
         if(sendButton != null) sendButton.onClick.AddListener(SendMessage);
         if(finishConversationButton != null) finishConversationButton.onClick.AddListener(FinishConversation);
+        if(animationsButton != null) animationsButton.onClick.AddListener(OpenAvatarMenu);
         if (closeButtons != null)
         {
             foreach (var closeButton in closeButtons)
@@ -228,6 +235,16 @@ public class ChatbotConversationHandler : UIWindow
             }
         }
         if(animationsButton != null) animationsButton.onClick.RemoveAllListeners();
+    }
+
+    /// <summary>
+    /// Opens the partner's avatar menu, from which its gesture menu opens.
+    /// </summary>
+    void OpenAvatarMenu()
+    {
+        if (conversationPartner == null) return;
+        AvatarMenuOptionsUI.Instance.SetAvatar(conversationPartner);
+        AvatarMenuOptionsUI.Instance.ToggleAvatarMenuOptionsUI();
     }
 
     void Update()
@@ -525,6 +542,10 @@ public class ChatbotConversationHandler : UIWindow
         waitingForReply = true;
         _isStreaming = true;
         sendButton.interactable = false;
+        // The previous reply's voice and caption reveal end here, so they cannot run on the new
+        // bubble or speak over the new reply; its caption shows in full.
+        StopAvatarSpeech();
+        if (_currentStreamingText != null) _currentStreamingText.maxVisibleCharacters = int.MaxValue;
 
         // Create user chat message (colored bubble, right-aligned)
         if (_transcript != null)
@@ -545,7 +566,10 @@ public class ChatbotConversationHandler : UIWindow
             GameObject aiMessageObj = CreateChatMessageAndReturn("▌", MessageAlignment.LEFT, aiOwnerName);
             // Without a ChatTranscriptView, the streaming target is the child TMP_Text named
             // "Message", falling back to a TMP_Text on the bubble root.
-            foreach (var text in aiMessageObj.GetComponentsInChildren<TMP_Text>())
+            // The search starts empty, so a reply never streams into the previous bubble.
+            _currentStreamingText = null;
+            var texts = aiMessageObj != null ? aiMessageObj.GetComponentsInChildren<TMP_Text>() : new TMP_Text[0];
+            foreach (var text in texts)
             {
                 if (text.gameObject.name == "Message")
                 {
@@ -553,7 +577,7 @@ public class ChatbotConversationHandler : UIWindow
                     break;
                 }
             }
-            if (_currentStreamingText == null)
+            if (_currentStreamingText == null && aiMessageObj != null)
             {
                 _currentStreamingText = aiMessageObj.GetComponent<TMP_Text>();
             }
@@ -619,7 +643,7 @@ public class ChatbotConversationHandler : UIWindow
         if (conversationPartner != null)
         {
              var config = conversationPartner.GetComponent<AvatarConfiguration>();
-             if (config != null && !string.IsNullOrEmpty(config.openAiVoiceId))
+             if (config != null && !string.IsNullOrEmpty(config.openAiVoiceId) && TtsService.Instance.IsConfigured())
              {
                  hasTts = true;
              }
@@ -1366,6 +1390,8 @@ public class ChatbotConversationHandler : UIWindow
     public void ClearChatHistory()
     {
         ClearMessages();
+        // With a transcript the bubbles are its children, not in chatMessageList.
+        if (_transcript != null) _transcript.Clear();
         try { LayoutRebuild(); ScrollToBottomIfPossible(); } catch { }
     }
     

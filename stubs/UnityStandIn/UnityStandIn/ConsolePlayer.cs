@@ -814,7 +814,9 @@ namespace UnityStandIn
                 || ownerDd != null && (ownerDd.captionText == text || ownerDd.itemText == text);
             if (text != null && text.enabled && text.text.Length > 0 && !inner)
             {
-                parts.Add(Quote(text.GetParsedText()));
+                // Only the characters shown so far (a caption revealed in step).
+                string shown = text.GetParsedText();
+                parts.Add(Quote(shown.Substring(0, Math.Min(shown.Length, Math.Max(0, text.maxVisibleCharacters)))));
             }
             Text legacy = go.GetComponent<Text>();
             if (legacy != null && legacy.enabled && legacy.text.Length > 0)
