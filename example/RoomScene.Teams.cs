@@ -17,6 +17,7 @@ namespace Miveno.Example
     public partial class RoomScene
     {
         public TeamConversationController TeamChat;
+        public Transform TeamChatPanel;
 
         void BuildTeams()
         {
@@ -48,6 +49,7 @@ namespace Miveno.Example
         {
             TeamChat = Add<TeamConversationController>("TeamConversation", Canvas);
             GameObject panel = Node("TeamChatPanel", Canvas);
+            TeamChatPanel = panel.transform;
             Transform background = Node("Background", panel.transform).transform;
             Text("TeamChatTitle", background, "Team-Chat");
             var scroll = Add<ScrollRect>("Scroll View", background);
@@ -56,6 +58,7 @@ namespace Miveno.Example
             Set(TeamChat, "panelRoot", panel);
             Set(TeamChat, "contentArea", scroll.content);
             Set(TeamChat, "scrollRect", scroll);
+            Set(TeamChat, "chatMessagePrefab", Prefabs.Find("ChatMessage").gameObject);
             Set(TeamChat, "inputField", Input("TeamChatInput", background, "Frage an das Team …"));
             Set(TeamChat, "sendButton", Button("TeamSendButton", background, "Senden"));
             Set(TeamChat, "closeButton", Button("TeamCloseButton", background, "Schließen"));

@@ -2,6 +2,7 @@ using System.Linq;
 using _Miveno.Scripts.AssetLibrary;
 using Miveno.Chatbots.Team;
 using Miveno.Chatbots.Team.Core;
+using Miveno.Example;
 using TMPro;
 using UnityEngine;
 using UnityStandIn;
@@ -33,6 +34,21 @@ namespace Miveno.Tests
             }
         }
 
+        /// <summary>Leaves build mode and clicks the avatar: the mode picker, then the local conversation.</summary>
+        static void Talk(AssetLibraryObject avatar)
+        {
+            Do("key Escape");
+            Do("hover " + avatar.name);
+            Do("key Mouse0");
+            Do("click LocalChatButton");
+            Engine.RunFor(1f);
+        }
+
+        string[] Bubbles(string part) => Object.FindObjectsOfType<TMP_Text>()
+            .Where(t => t.name == part && t.transform.IsChildOf(Room.TeamChatPanel)).Select(t => t.text).ToArray();
+
+        static bool SendReady => ConsolePlayer.Find("TeamSendButton", out _).GetComponent<UnityEngine.UI.Button>().interactable;
+
         [Fact]
         public void TheTeamsTabListsThePresetsAndPlacesAChosenTeamMemberByMemberAfterTheToken()
         {
@@ -44,6 +60,72 @@ namespace Miveno.Tests
             Assert.Equal(new[] { "humboldt", "curie", "lumi" }, Placed.Select(a => a.GetCharacterId()));
             Assert.All(Placed, a => Assert.Equal("forschungsteam", a.GetTeamId()));
             Assert.Contains("TeamStatus \"Team platziert: 3 Mitglieder.\"", ConsolePlayer.Show());
+        }
+
+        [Fact]
+        public void AQuestionGetsATurnPerMemberInRosterOrderEachSpokenByItsAvatar()
+        {
+            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
+            PlaceTeam(1);
+            Talk(Placed[1]);
+            Assert.Equal("Team \"Forschungsteam\" (sequential) bereit. 3 Assistenten.", Bubbles("Message").Single());
+
+            Do("type TeamChatInput Warum ist der Himmel blau?");
+            Do("submit TeamChatInput");
+            Assert.False(SendReady);
+            Assert.True(Engine.RunUntil(() => SendReady, 120));
+            Assert.Equal(new[] { "Du", "Alexander von Humboldt", "Marie Curie", "Lumi" }, Bubbles("MessageOwner"));
+            Assert.All(Bubbles("Message").Skip(2), text => Assert.Contains("Himmel", text));
+            // Each avatar spoke its turn and made the gesture its tag names.
+            string[] gestures = { "thinking_trigger", "nod_trigger", "adult_point_trigger" };
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(Placed[i].GetComponent<AudioSource>().clip.length > 1f);
+                Assert.True(Placed[i].GetComponent<Animator>().GetBool(gestures[i]));
+            }
+        }
+
+        [Fact]
+        public void SpeechStoppedMidTurnAsAPresentationDoesLetsTheTurnsGoOn()
+        {
+            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
+            PlaceTeam(1);
+            Talk(Placed[0]);
+            Do("type TeamChatInput Wie entsteht ein Regenbogen?");
+            Do("submit TeamChatInput");
+            Assert.True(Engine.RunUntil(() => Placed[0].GetComponent<AvatarSpeechPlayer>()?.IsSpeaking == true, 30));
+            foreach (AvatarSpeechPlayer speech in Object.FindObjectsOfType<AvatarSpeechPlayer>())
+                speech.StopSpeaking();
+            Assert.True(Engine.RunUntil(() => SendReady, 120));
+            Assert.Equal(4, Bubbles("MessageOwner").Length);
+        }
+
+        [Fact]
+        public void ARejectedTokenIsClearedAndThePromptsNewTokenOpensTheTeam()
+        {
+            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
+            PlaceTeam(1);
+            // The debate team's token does not open the research team.
+            PlayerTokenStore.Default.Save("kb_sk_debatte");
+            Talk(Placed[0]);
+            Assert.False(PlayerTokenStore.Default.HasToken);
+            Assert.Equal("Dein KI-Assistenten-Token ist nicht mehr gültig. Bitte gib einen neuen ein.", Bubbles("Message").Single());
+            Assert.Contains("BearerTokenWindow", ConsolePlayer.Show());
+
+            Do("type TokenInput kb_sk_klasse7a");
+            Do("click Confirm Button");
+            Assert.True(Engine.RunUntil(() => Bubbles("Message").Length == 2, 5));
+            Assert.StartsWith("Team \"Forschungsteam\"", Bubbles("Message")[1]);
+        }
+
+        [Fact]
+        public void TheReplayClientPlaysTheRecordedStreamOfTheTeam()
+        {
+            SceneBuilder.Set(Room.TeamChat, "useReplayClient", true);
+            Room.TeamChat.AskTeam("forschungsteam", "Egal was");
+            Assert.True(Engine.RunUntil(() => SendReady, 60));
+            Assert.Equal(new[] { "Du", "Alexander von Humboldt", "Marie Curie", "Lumi" }, Bubbles("MessageOwner"));
+            Assert.Contains("Was macht eine gute Forscherin aus?", Bubbles("Message")[2]);
         }
 
         [Fact]
