@@ -1,5 +1,4 @@
 using System.Reflection;
-using Miveno.Example;
 using Mirror;
 using UnityEngine;
 using UnityStandIn;
@@ -18,9 +17,7 @@ namespace Miveno.Tests
             Engine.RunFor(3.1f);
         }
 
-        private static VuplexBrowserStartupStopper Panel(int i) => GameObject.Find(RoomScene.BrowserPrefixes[i] + "VuplexBrowserToBeShared").GetComponent<VuplexBrowserStartupStopper>();
-
-        private static string Url(int i) => Panel(i).LivePrefab.WebView.Url;
+        private static string Url(int i) => WebView(i).Url;
 
         private Vector3 Position => Player.transform.position;
 
@@ -64,7 +61,8 @@ namespace Miveno.Tests
             Do("click SecBrowserOnButton");
             Do("type BrowserInputField https://example.org/");
             Do("click BrowserGoButton");
-            Room.Browsers.AddComponent<VuplexCacheClearer>();
+            // The scene's clearer runs again, as it does when the room starts.
+            Room.Browsers.GetComponent<VuplexCacheClearer>().StartCoroutine("ClearAndLoadBrowsers");
             Engine.RunFor(2.1f);
             Assert.Equal("about:blank", Url(1));
             Engine.RunFor(1f);
