@@ -16,7 +16,7 @@ namespace Miveno.Tests
         static AssetLibraryObject[] Placed =>
             Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && a.IsTeamMember()).OrderBy(a => a.transform.position.x).ToArray();
 
-        /// <summary>Chooses the team in that row of the Teams tab and places its members from left to right.</summary>
+        /// <summary>Chooses the team in that row of the Teams tab and places its three members from left to right.</summary>
         static void PlaceTeam(int row, string token = null)
         {
             Do("click AssetLibraryButton");
@@ -27,8 +27,9 @@ namespace Miveno.Tests
                 Do("type TokenInput " + token);
                 Do("click Confirm Button");
             }
-            for (int x = -2; Engine.RunUntil(() => AssetLibraryManager.Instance.isPlacingPrefab, 5); x += 2)
+            for (int x = -2; x <= 2; x += 2)
             {
+                Assert.True(Engine.RunUntil(() => AssetLibraryManager.Instance.isPlacingPrefab, 5));
                 Do("hover Floor " + x + " 0 2");
                 Do("key Mouse0");
             }
