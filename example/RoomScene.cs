@@ -69,6 +69,7 @@ namespace Miveno.Example
             room.BuildFiles();
             room.BuildStream();
             room.BuildEmotes();
+            room.BuildTeams();
             room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
