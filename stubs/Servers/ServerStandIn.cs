@@ -67,6 +67,7 @@ namespace MivenoServers
             MapBackend(app);
             MapMedia(app);
             MapChatbot(app);
+            MapChatbotTeams(app);
             app.MapFallback(ctx => Write(ctx, 404, new JsonObject { ["message"] = "Not found." }));
             try
             {
