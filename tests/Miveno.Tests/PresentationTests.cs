@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using Miveno.Chatbots.Presentation;
+using Miveno.Chatbots.Team;
 using Miveno.Chatbots.Team.Core;
 using Mirror;
 using UnityEngine;
@@ -92,6 +94,33 @@ namespace Miveno.Tests
 
             Assert.True(Engine.RunUntil(() => Room.Lumi.GetComponent<AudioSource>()?.isPlaying == true, 5));
             Assert.Contains("Photosynthese", ConsolePlayer.Show());
+        }
+
+        [Fact]
+        public void ATeamsTurnsReachTheSecondClientInPartsAndPlayInOrderOnTheMembers()
+        {
+            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
+            TeamTests.PlaceTeam(1);
+            Do("key Escape");
+            Present("Curie(Clone)");
+            Ask("Warum ist der Himmel blau?");
+
+            // Who speaks, in order, with the clip put together from the parts every client got.
+            var spoken = new List<string>();
+            Assert.True(Engine.RunUntil(() =>
+            {
+                var speaking = Object.FindObjectsOfType<AvatarSpeechPlayer>().FirstOrDefault(p => p.GetComponent<AudioSource>()?.isPlaying == true);
+                string now = speaking != null ? speaking.name + " " + speaking.GetComponent<AudioSource>().clip.name : null;
+                if (now != null && spoken.LastOrDefault() != now) spoken.Add(now);
+                return spoken.Count == 3 && speaking == null;
+            }, 120));
+            Assert.Equal(new[] { "Humboldt(Clone) PresTurn_1", "Curie(Clone) PresTurn_2", "Lia(Clone) PresTurn_3" }, spoken);
+
+            var turns = AnnaGot<PresentationSession.TurnTextMessage>();
+            Assert.Equal(new[] { "Alexander von Humboldt", "Marie Curie", "Lumi" }, turns.Select(t => t.speaker));
+            var parts = AnnaGot<PresentationSession.TurnAudioMessage>();
+            Assert.All(turns, t => Assert.True(parts.Count(p => p.turnId == t.turnId) > 1));
+            Assert.All(parts, p => Assert.True(p.chunk.Length <= PresentationSession.MaxAudioChunkBytes));
         }
 
         [Fact]

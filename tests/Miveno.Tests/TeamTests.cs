@@ -17,7 +17,7 @@ namespace Miveno.Tests
             Object.FindObjectsOfType<AssetLibraryObject>().Where(a => a.isPlaced && a.IsTeamMember()).OrderBy(a => a.transform.position.x).ToArray();
 
         /// <summary>Chooses the team in that row of the Teams tab and places its three members from left to right.</summary>
-        static void PlaceTeam(int row, string token = null)
+        internal static void PlaceTeam(int row, string token = null)
         {
             Do("click AssetLibraryButton");
             Do("click DidaktikTeamsButton");
