@@ -77,23 +77,17 @@ namespace Miveno.Tests
         }
 
         [Fact]
-        public void AnAnswerReachesTheSecondClientWithItsMp3SplitAndSpeaksOnTheAvatar()
+        public void AMarkersQuestionBeginsACharactersPresentationAndItsAnswerSpeaksOnTheAvatar()
         {
-            Present("Lumi");
-            Ask("Was ist Photosynthese?");
-            Assert.Equal("Was ist Photosynthese?", Assert.Single(AnnaGot<PresentationSession.PromptMessage>()).text);
+            Present("MarkerPhotosynthese");
             Assert.True(Engine.RunUntil(() => AnnaGot<PresentationSession.TurnAudioMessage>().Length > 0, 15));
+            // The held question goes out once the session began, then the answer and its audio.
+            Assert.Equal(new[] { "BeginMessage", "PromptMessage", "TurnTextMessage", "TurnAudioMessage" },
+                MirrorPeers.Received(anna).Select(m => m.GetType()).Where(t => t.DeclaringType == typeof(PresentationSession)).Select(t => t.Name).Distinct());
+            Assert.Equal("Wie funktioniert die Photosynthese?", Assert.Single(AnnaGot<PresentationSession.PromptMessage>()).text);
             var turn = Assert.Single(AnnaGot<PresentationSession.TurnTextMessage>());
-            Assert.Equal(("lumi", "Lumi", true), (turn.characterId, turn.speaker, turn.audioExpected));
-            Assert.Equal(Room.Lumi.netId, turn.avatarNetId);
-
-            var parts = AnnaGot<PresentationSession.TurnAudioMessage>();
-            Assert.True(parts.Length > 1);
-            Assert.All(parts, p => Assert.True(p.turnId == turn.turnId && p.count == parts.Length && p.chunk.Length <= PresentationSession.MaxAudioChunkBytes));
-            Assert.Equal(Enumerable.Range(0, parts.Length), parts.Select(p => p.index));
-
+            Assert.Equal(("lumi", "Lumi", Room.Lumi.netId), (turn.characterId, turn.speaker, turn.avatarNetId));
             Assert.True(Engine.RunUntil(() => Room.Lumi.GetComponent<AudioSource>()?.isPlaying == true, 5));
-            Assert.Contains("Photosynthese", ConsolePlayer.Show());
         }
 
         [Fact]

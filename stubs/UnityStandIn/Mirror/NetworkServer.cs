@@ -42,7 +42,9 @@ namespace Mirror
                 Debug.LogWarning("NetworkServer.SendToAll: the server is not active.");
                 return;
             }
-            foreach (NetworkConnectionToClient conn in connections.Values.ToArray())
+            // The host's own client last: what its handler sends in turn reaches the others after this
+            // message, as Mirror's queued sends keep the order.
+            foreach (NetworkConnectionToClient conn in connections.Values.OrderBy(c => c == localConnection).ToArray())
             {
                 if (!sendToReadyOnly || conn.isReady)
                 {
