@@ -70,6 +70,7 @@ namespace Miveno.Example
             room.BuildStream();
             room.BuildEmotes();
             room.BuildTeams();
+            room.BuildPresentation();
             room.BuildColoring();
             room.BuildHud();
             room.BuildVoiceChat();
