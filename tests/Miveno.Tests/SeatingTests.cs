@@ -72,11 +72,12 @@ namespace Miveno.Tests
         [Fact]
         public void APlacedPlannerMarkerBringsItsBoardWhoseDeleteRemovesIt()
         {
-            AssetLibraryManager.Instance.RequestSpawnPrefab(new Vector3(-3, 0, -4), Quaternion.identity, 8);
-            Engine.RunFor(0.1f);
+            AssetLibraryTests.Open("RaumdesignObjekteButton");
+            AssetLibraryTests.Place("Sitzplaner", "-3 0 -4");
             AssetLibraryObject board = Placed("SitzplanerTafel").Single();
             Assert.Equal(new Vector3(-3, 1.698089f, -4), board.transform.position);
 
+            Do("click AssetLibraryButton");
             Do("click SitzplanerTafel(Clone)/Tafel");
             Do("click UForm");
             Do("click CreateButton");
