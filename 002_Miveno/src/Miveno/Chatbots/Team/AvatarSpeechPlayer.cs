@@ -15,8 +15,6 @@ namespace Miveno.Chatbots.Team
     public class AvatarSpeechPlayer : MonoBehaviour
     {
         private AudioSource _source;
-        /// <summary>The onDone of the line in progress, run when it ends or is stopped.</summary>
-        private Action _pendingDone;
 
         public bool IsSpeaking { get; private set; }
 
@@ -32,12 +30,11 @@ namespace Miveno.Chatbots.Team
             StartCoroutine(SpeakRoutine(rawText, caption, providedClip, onDone));
         }
 
-        /// <summary>Stop any line in progress; its onDone still runs, so a caller waiting for it goes on.</summary>
+        /// <summary>Stop any line in progress.</summary>
         public void StopSpeaking()
         {
-            // Stops the typewriter and animation coroutines too.
-            Action done = _pendingDone;
-            _pendingDone = null;
+            // Stops the typewriter and animation coroutines too, so onDone is never called for the
+            // stopped line.
             StopAllCoroutines();
             if (_source == null)
                 _source = GetComponent<AudioSource>();
@@ -47,7 +44,6 @@ namespace Miveno.Chatbots.Team
                 _source.clip = null;
             }
             IsSpeaking = false;
-            done?.Invoke();
         }
 
         private void OnDisable()
@@ -58,7 +54,6 @@ namespace Miveno.Chatbots.Team
         private IEnumerator SpeakRoutine(string rawText, TMP_Text caption, AudioClip providedClip, Action onDone)
         {
             IsSpeaking = true;
-            _pendingDone = onDone;
             if (string.IsNullOrEmpty(rawText))
                 rawText = string.Empty;
             rawText = rawText.TrimStart();
@@ -130,7 +125,6 @@ namespace Miveno.Chatbots.Team
             // are exactly in step.
             yield return new WaitForSeconds(duration);
             IsSpeaking = false;
-            _pendingDone = null;
             onDone?.Invoke();
         }
 

@@ -349,9 +349,9 @@ namespace Miveno.Chatbots.Team
                         transcript.BeginReveal(captionText);
 
                     speech.Speak(turn.full_text, captionText, () => done = true);
-                    // The coroutine waits for the speech callback, which also comes when the line is
-                    // stopped (a presentation silencing all avatars).
-                    while (!done)
+                    // The coroutine waits for the speech callback, or for the line to be stopped
+                    // (a stopped line never calls it).
+                    while (!done && speech.IsSpeaking)
                     {
                         // Caption changes are detected by polling each frame, comparing to the
                         // last seen text.
