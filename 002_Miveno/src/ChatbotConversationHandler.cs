@@ -568,8 +568,7 @@ public class ChatbotConversationHandler : UIWindow
             // "Message", falling back to a TMP_Text on the bubble root.
             // The search starts empty, so a reply never streams into the previous bubble.
             _currentStreamingText = null;
-            var texts = aiMessageObj != null ? aiMessageObj.GetComponentsInChildren<TMP_Text>() : new TMP_Text[0];
-            foreach (var text in texts)
+            foreach (var text in aiMessageObj.GetComponentsInChildren<TMP_Text>())
             {
                 if (text.gameObject.name == "Message")
                 {
@@ -577,7 +576,7 @@ public class ChatbotConversationHandler : UIWindow
                     break;
                 }
             }
-            if (_currentStreamingText == null && aiMessageObj != null)
+            if (_currentStreamingText == null)
             {
                 _currentStreamingText = aiMessageObj.GetComponent<TMP_Text>();
             }
