@@ -165,7 +165,14 @@ public class ColorablePart : NetworkBehaviour
         // the reset goes to standardColor over the network.
         if (isTempColored)
         {
-            ApplyColorLocally(currentColor);
+            if (isColored)
+            {
+                ApplyColorLocally(currentColor);
+            }
+            else
+            {
+                ApplyColorLocally(currentColor);
+            }
             isTempColored = false;
         }
         else
