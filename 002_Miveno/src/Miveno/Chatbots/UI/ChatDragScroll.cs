@@ -19,10 +19,7 @@ namespace Miveno.Chatbots.UI
         /// <summary>The content follows the pointer: dragging up by the scrollable range scrolls from top to bottom.</summary>
         public void OnDrag(PointerEventData eventData)
         {
-            if (scrollRect == null || scrollRect.content == null)
-                return;
-            RectTransform viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform)scrollRect.transform;
-            float range = Mathf.Max(1f, scrollRect.content.rect.height - viewport.rect.height);
+            float range = Mathf.Max(1f, scrollRect.content.rect.height - scrollRect.viewport.rect.height);
             scrollRect.verticalNormalizedPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition - eventData.delta.y / range);
         }
 

@@ -69,14 +69,7 @@ namespace _Miveno.Scripts.AssetLibrary
         [Server]
         private void ServerSpawnPrefab(int roomScenarioId, int assetId, Vector3 position, Quaternion rotation)
         {
-            List<AssetLibraryObject> assets = AssetLibraryManager.Instance.AssetLibrary.Assets;
-            if (assetId < 0 || assetId >= assets.Count || assets[assetId] == null)
-            {
-                Debug.LogWarning("RoomScenario: no asset " + assetId + " to spawn.");
-                return;
-            }
-
-            AssetLibraryObject placed = Instantiate(assets[assetId], position, rotation);
+            AssetLibraryObject placed = Instantiate(AssetLibraryManager.Instance.AssetLibrary.Assets[assetId], position, rotation);
             placed.assetID = assetId;
             placed.isPlaced = true;
             NetworkServer.Spawn(placed.gameObject);

@@ -25,8 +25,6 @@ namespace _Miveno.Scripts.UI
         /// </summary>
         public static void Show(Transform anchor, float yOffset, string label)
         {
-            if (anchor == null)
-                return;
             if (s_instance == null)
             {
                 var go = new GameObject("AvatarChatHintBadge", typeof(RectTransform));

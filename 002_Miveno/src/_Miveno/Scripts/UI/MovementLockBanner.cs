@@ -13,8 +13,6 @@ namespace _Miveno.Scripts.UI
 
         public static void Show(RectTransform chatBox)
         {
-            if (chatBox == null)
-                return;
             if (s_banner == null)
             {
                 s_banner = new GameObject("MovementLockBanner", typeof(RectTransform));

@@ -62,11 +62,6 @@ namespace _Miveno.Scripts.Chatbots.Tts
         public void StreamSpeech(string text, string elevenLabsVoiceId, string openAiVoiceId, AudioSource target,
             Action onStart, Action onPlaybackStart, Action<string> onError)
         {
-            if (target == null)
-            {
-                onError?.Invoke("Keine AudioSource für die Sprachausgabe.");
-                return;
-            }
             var output = target.GetComponent<TtsStreamOutput>() ?? target.gameObject.AddComponent<TtsStreamOutput>();
             var buffer = new PcmStreamBuffer(PcmRate);
             output.Begin(buffer);
