@@ -121,7 +121,7 @@ namespace Miveno.Chatbots.Presentation
 
         public void RequestBegin(string presenterName, string title, string teamId)
         {
-            NetworkClient.Send(new BeginMessage { presenterName = presenterName, title = title, teamId = teamId ?? "" });
+            NetworkClient.Send(new BeginMessage { presenterName = presenterName, title = title, teamId = teamId });
         }
 
         public void SendUserPrompt(string speaker, string text)
@@ -141,7 +141,6 @@ namespace Miveno.Chatbots.Presentation
         public void SendTurnAudio(int turnId, byte[] mp3)
         {
             var parts = AudioChunker.Split(mp3, MaxAudioChunkBytes);
-            if (parts.Count == 0) { SendTurnAudioFailed(turnId); return; }
             for (int i = 0; i < parts.Count; i++)
                 NetworkClient.Send(new TurnAudioMessage { turnId = turnId, index = i, count = parts.Count, chunk = parts[i] });
         }
