@@ -246,9 +246,8 @@ namespace Miveno.Tests
             SpeechOff();
             // The guest token is not Leon's: the connection fails and the credentials window says so.
             Choose(Place("Leon", 2));
-            Engine.RunFor(1f);
+            Assert.True(Engine.RunUntil(() => ConsolePlayer.Show().Contains("Verbindung nicht möglich"), 10));
             Assert.True(Room.Credentials.Active);
-            Assert.Contains("Verbindung nicht möglich", ConsolePlayer.Show());
             Assert.False(Room.Chatbot.Active);
             Do("click CredentialsCloseButton");
 

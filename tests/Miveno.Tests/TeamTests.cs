@@ -35,14 +35,14 @@ namespace Miveno.Tests
             }
         }
 
-        /// <summary>Leaves build mode and clicks the avatar: the mode picker, then the local conversation.</summary>
-        static void Talk(AssetLibraryObject avatar)
+        /// <summary>Leaves build mode and clicks the avatar: the mode picker, then the local conversation and the service's first answer.</summary>
+        void Talk(AssetLibraryObject avatar)
         {
             Do("key Escape");
             Do("hover " + avatar.name);
             Do("key Mouse0");
             Do("click LocalChatButton");
-            Engine.RunFor(1f);
+            Assert.True(Engine.RunUntil(() => Bubbles("Message").Length > 0, 10));
         }
 
         string[] Bubbles(string part) => Object.FindObjectsOfType<TMP_Text>()
