@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using _Miveno.Scripts.AssetLibrary;
 using _Miveno.Scripts.Chatbots.Tts;
@@ -24,6 +25,8 @@ namespace Miveno.Tests
 
         /// <summary>The chat window's caption texts, oldest first.</summary>
         private List<TMP_Text> Bubbles => Room.Chatbot.GetComponentsInChildren<TMP_Text>().Where(t => t.name == "Message").ToList();
+
+        private string SessionId => (string)typeof(ChatbotConversationHandler).GetField("sessionId", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Room.Chatbot);
 
         private TMP_Text Info => Room.Chatbot.transform.Find("Background/InfoMessage").GetComponent<TMP_Text>();
 
@@ -104,10 +107,12 @@ namespace Miveno.Tests
                 + "Schritt für Schritt an.  Was weißt du schon über Brüche?", reply.text);
             Assert.Equal("Lia", reply.transform.parent.Find("MessageOwner").GetComponent<TMP_Text>().text);
 
-            // The next message continues the session the service issued.
+            // The next message continues the session the service issued (for an unknown one it issues another).
+            string issued = SessionId;
+            Assert.StartsWith("sess_", issued);
             Send("Und was ist mit Prozenten?");
             Assert.True(Answered(4));
-            Assert.Contains("Eben ging es um Brüche, jetzt also um Prozenten.", Bubbles[3].text);
+            Assert.Equal(issued, SessionId);
         }
 
         [Fact]
