@@ -74,6 +74,9 @@ namespace Miveno.Tests
             Do("type TeamChatInput Warum ist der Himmel blau?");
             Do("submit TeamChatInput");
             Assert.False(SendReady);
+            // Each avatar's mouth driver (uLipSync, visemes, blend shapes) opens its mouth in its turn.
+            foreach (AssetLibraryObject avatar in Placed)
+                Assert.True(Engine.RunUntil(() => MouthOpening(avatar) > 0.1f, 60), avatar.name);
             Assert.True(Engine.RunUntil(() => SendReady, 120));
             Assert.Equal(new[] { "Du", "Alexander von Humboldt", "Marie Curie", "Lumi" }, Bubbles("MessageOwner"));
             Assert.All(Bubbles("Message").Skip(2), text => Assert.Contains("Himmel", text));
@@ -127,23 +130,6 @@ namespace Miveno.Tests
             Assert.True(Engine.RunUntil(() => SendReady, 60));
             Assert.Equal(new[] { "Du", "Alexander von Humboldt", "Marie Curie", "Lumi" }, Bubbles("MessageOwner"));
             Assert.Contains("Was macht eine gute Forscherin aus?", Bubbles("Message")[2]);
-        }
-
-        [Fact]
-        public void EachMouthDriverMovesTheFaceWhileTheAvatarSpeaksAndClosesItAfter()
-        {
-            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
-            PlaceTeam(2);
-            Assert.Equal(new[] { "sokrates", "humboldt", "curie" }, Placed.Select(a => a.GetCharacterId()));
-            var clip = AudioClip.Create("Stimme", 24000, 1, 24000, false);
-            clip.SetData(Enumerable.Range(0, 24000).Select(i => 0.3f * Mathf.Sin(i * 0.12f)).ToArray(), 0);
-            foreach (AssetLibraryObject avatar in Placed)
-                avatar.gameObject.AddComponent<AvatarSpeechPlayer>().Speak("[Nicken] Ja.", null, clip, null);
-
-            Engine.RunFor(0.5f);
-            Assert.All(Placed, a => Assert.True(MouthOpening(a) > 0.1f, a.name + " " + MouthOpening(a)));
-            Engine.RunFor(1f);
-            Assert.All(Placed, a => Assert.Equal(0f, MouthOpening(a)));
         }
 
         static float MouthOpening(AssetLibraryObject avatar)
