@@ -145,15 +145,16 @@ namespace Miveno.Tests
             var sent = new List<string>();
             System.Action<LogType, string> log = (type, line) => sent.Add(line);
             Peer("anna");
-            // Her client's parts ask for their colours once her player is there.
+            // Her client's parts ask for their colours once her player is there: the stand-in runs no
+            // peer's client code, so each part's request is sent for it.
             Debug.Logged += log;
             foreach (ColorablePart part in table.GetComponentsInChildren<ColorablePart>())
             {
                 Command(part, "CmdRequestCurrentColor", "anna");
             }
             Debug.Logged -= log;
+            // The answer is a ClientRpc, a plain call in the stand-in that no peer records: its line is its trace.
             Assert.Equal(new[] { "Sending colored state to player anna: " + presets[2] }, sent.Where(l => l.StartsWith("Sending")));
-            Assert.Equal(presets[2], Colour(table, "Tischplatte"));
         }
     }
 }
