@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Text;
 using Miveno.Chatbots.Team.Core;
 using UnityEngine;
@@ -44,8 +43,10 @@ namespace KIAssistent
         {
             TeamSSEEvent done = null;
             string failure = null;
-            var events = new EventStream(evt =>
+            var events = new EventLines(line =>
             {
+                if (!TeamStreamParser.TryParseEventLine(line, out TeamSSEEvent evt))
+                    return;
                 if (evt.type == "chunk")
                     onChunk?.Invoke(evt.text);
                 else if (evt.type == "done")
@@ -63,7 +64,7 @@ namespace KIAssistent
                 yield return request.SendWebRequest();
 
                 if (request.result != UnityWebRequest.Result.Success)
-                    onError?.Invoke(Detail(request, events.Text));
+                    onError?.Invoke(Detail(request, request.downloadHandler.text));
                 else if (failure != null || done == null)
                     onError?.Invoke(failure ?? "Die Antwort brach ab.");
                 else
@@ -91,35 +92,6 @@ namespace KIAssistent
             provider = usage.provider, input_tokens = usage.input_tokens, output_tokens = usage.output_tokens,
             total_tokens = usage.total_tokens, model = usage.model
         };
-
-        /// <summary>Splits the streamed body into lines and hands each event line on as it arrives.</summary>
-        private class EventStream : DownloadHandlerScript
-        {
-            private readonly Action<TeamSSEEvent> _onEvent;
-            private readonly MemoryStream _all = new MemoryStream();
-            private readonly MemoryStream _line = new MemoryStream();
-
-            public EventStream(Action<TeamSSEEvent> onEvent) { _onEvent = onEvent; }
-
-            public string Text => Encoding.UTF8.GetString(_all.ToArray());
-
-            protected override bool ReceiveData(byte[] data, int dataLength)
-            {
-                _all.Write(data, 0, dataLength);
-                for (int i = 0; i < dataLength; i++)
-                {
-                    if (data[i] != (byte)'\n')
-                    {
-                        _line.WriteByte(data[i]);
-                        continue;
-                    }
-                    if (TeamStreamParser.TryParseEventLine(Encoding.UTF8.GetString(_line.ToArray()).TrimEnd('\r'), out TeamSSEEvent evt))
-                        _onEvent(evt);
-                    _line.SetLength(0);
-                }
-                return true;
-            }
-        }
 
         [Serializable]
         private class ChatRequest

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Text;
+using _Miveno.Scripts.Chatbots.Tts;
 using KIAssistent;
 using Miveno.Chatbots.Team.Core;
 using UnityEngine;
@@ -50,7 +50,7 @@ namespace Miveno.Chatbots.Team
                 if (info != null)
                     onSuccess?.Invoke(info);
                 else
-                    onError?.Invoke(request.result == UnityWebRequest.Result.Success ? "Ungültige Team-Antwort." : Describe(request, request.downloadHandler.text));
+                    onError?.Invoke(request.result == UnityWebRequest.Result.Success ? "Ungültige Team-Antwort." : TtsService.Describe(request));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Miveno.Chatbots.Team
                 yield return request.SendWebRequest();
 
                 if (request.result != UnityWebRequest.Result.Success)
-                    onError?.Invoke(Describe(request, events.Text));
+                    onError?.Invoke(TtsService.Describe(request));
                 else if (!ended)
                     onError?.Invoke("Die Antwort brach ab.");
             }
@@ -99,37 +99,5 @@ namespace Miveno.Chatbots.Team
         }
 
         private string TeamUrl(string teamId) => config.apiBaseUrl + "/v1/teams/" + Uri.EscapeDataString(teamId);
-
-        /// <summary>"HTTP 401: {"detail":"Invalid API key"}", or the request's error when no answer came.</summary>
-        private static string Describe(UnityWebRequest request, string body) =>
-            request.responseCode > 0 ? "HTTP " + request.responseCode + ": " + body : request.error;
-
-        /// <summary>Splits the streamed body into lines and hands each on as it arrives.</summary>
-        private class EventLines : DownloadHandlerScript
-        {
-            private readonly Action<string> _onLine;
-            private readonly MemoryStream _all = new MemoryStream();
-            private readonly MemoryStream _line = new MemoryStream();
-
-            public EventLines(Action<string> onLine) { _onLine = onLine; }
-
-            public string Text => Encoding.UTF8.GetString(_all.ToArray());
-
-            protected override bool ReceiveData(byte[] data, int dataLength)
-            {
-                _all.Write(data, 0, dataLength);
-                for (int i = 0; i < dataLength; i++)
-                {
-                    if (data[i] != (byte)'\n')
-                    {
-                        _line.WriteByte(data[i]);
-                        continue;
-                    }
-                    _onLine(Encoding.UTF8.GetString(_line.ToArray()));
-                    _line.SetLength(0);
-                }
-                return true;
-            }
-        }
     }
 }

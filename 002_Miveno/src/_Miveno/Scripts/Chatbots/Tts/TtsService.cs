@@ -221,7 +221,8 @@ namespace _Miveno.Scripts.Chatbots.Tts
             return request;
         }
 
-        private static string Describe(UnityWebRequest request) =>
+        /// <summary>"HTTP 401: {"detail":"Invalid API key"}", or the request's error when no answer came.</summary>
+        public static string Describe(UnityWebRequest request) =>
             request.responseCode > 0 ? "HTTP " + request.responseCode + ": " + request.downloadHandler.text : request.error;
 
         /// <summary>Raw s16le PCM into the buffer as floats.</summary>
