@@ -51,8 +51,7 @@ namespace MivenoServers
                 }
                 topics = chatSessions[session];
             }
-            string topic = Regex.Matches(message, @"\b\p{Lu}[\p{L}-]{2,}").Where(m => m.Index > 0).Select(m => m.Value).LastOrDefault()
-                           ?? message.Split(' ', StringSplitOptions.RemoveEmptyEntries).OrderBy(w => -w.Length).First().Trim('?', '!', '.', ',');
+            string topic = Topic(message);
             string reply = Reply(character, message, topic, topics.LastOrDefault());
             topics.Add(topic);
 
@@ -60,17 +59,35 @@ namespace MivenoServers
             ctx.Response.Headers["X-Session-Id"] = session;
             foreach (Match word in Regex.Matches(reply, @"\S+\s*"))
             {
-                await ctx.Response.WriteAsync("data: " + new JsonObject { ["type"] = "chunk", ["text"] = word.Value }.ToJsonString(JsonOptions) + "\n\n");
-                await ctx.Response.Body.FlushAsync();
+                await SendEvent(ctx, new JsonObject { ["type"] = "chunk", ["text"] = word.Value });
                 await Task.Delay(15);
             }
             int input = topics.Count * 40 + message.Split(' ').Length, output = reply.Split(' ').Length;
-            JsonObject usage = new JsonObject
+            await SendEvent(ctx, new JsonObject { ["type"] = "done", ["full_text"] = reply, ["token_usage"] = Usage(input, output) });
+        }
+
+        /// <summary>What a message is about: its last capitalised word after the first, else its longest word.</summary>
+        private static string Topic(string message)
+        {
+            return Regex.Matches(message, @"\b\p{Lu}[\p{L}-]{2,}").Where(m => m.Index > 0).Select(m => m.Value).LastOrDefault()
+                   ?? message.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w.Trim('?', '!', '.', ',', '„', '“', '"')).OrderByDescending(w => w.Length).First();
+        }
+
+        /// <summary>One server-sent event, flushed at once.</summary>
+        private static async Task SendEvent(HttpContext ctx, JsonObject evt)
+        {
+            await ctx.Response.WriteAsync("data: " + evt.ToJsonString(JsonOptions) + "\n\n");
+            await ctx.Response.Body.FlushAsync();
+        }
+
+        /// <summary>The token usage of a reply, as the service reports it.</summary>
+        private static JsonObject Usage(long input, long output)
+        {
+            return new JsonObject
             {
                 ["provider"] = "miveno-stand-in", ["model"] = "plain-lm",
                 ["input_tokens"] = input, ["output_tokens"] = output, ["total_tokens"] = input + output
             };
-            await ctx.Response.WriteAsync("data: " + new JsonObject { ["type"] = "done", ["full_text"] = reply, ["token_usage"] = usage }.ToJsonString(JsonOptions) + "\n\n");
         }
 
         /// <summary>

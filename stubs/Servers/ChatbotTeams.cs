@@ -62,24 +62,24 @@ namespace MivenoServers
             foreach (JsonObject member in roster)
             {
                 string id = Str(member, "character_id"), name = Str(member, "name"), role = Str(member, "role");
-                await TeamEvent(ctx, new JsonObject { ["type"] = "turn_start", ["character_id"] = id, ["name"] = name, ["role"] = role, ["round"] = 1 });
+                await SendEvent(ctx, new JsonObject { ["type"] = "turn_start", ["character_id"] = id, ["name"] = name, ["role"] = role, ["round"] = 1 });
                 string text = TeamTurn(question, member, earlier, earlier.Count == roster.Count - 1);
                 foreach (Match word in Regex.Matches(text, @"\S+\s*"))
                 {
-                    await TeamEvent(ctx, new JsonObject { ["type"] = "chunk", ["character_id"] = id, ["text"] = word.Value });
+                    await SendEvent(ctx, new JsonObject { ["type"] = "chunk", ["character_id"] = id, ["text"] = word.Value });
                     await Task.Delay(10);
                 }
                 long turnInput = question.Split(' ').Length + earlier.Count * 30, turnOutput = text.Split(' ').Length;
                 input += turnInput;
                 output += turnOutput;
-                await TeamEvent(ctx, new JsonObject
+                await SendEvent(ctx, new JsonObject
                 {
                     ["type"] = "turn_end", ["character_id"] = id, ["name"] = name, ["role"] = role, ["round"] = 1,
-                    ["full_text"] = text, ["token_usage"] = TeamUsage(turnInput, turnOutput)
+                    ["full_text"] = text, ["token_usage"] = Usage(turnInput, turnOutput)
                 });
                 earlier.Add(member);
             }
-            await TeamEvent(ctx, new JsonObject { ["type"] = "all_done", ["token_usage"] = TeamUsage(input, output) });
+            await SendEvent(ctx, new JsonObject { ["type"] = "all_done", ["token_usage"] = Usage(input, output) });
             await ctx.Response.WriteAsync("data: [DONE]\n\n");
         }
 
@@ -90,8 +90,7 @@ namespace MivenoServers
         private static string TeamTurn(string question, JsonObject member, List<JsonObject> earlier, bool last)
         {
             string role = Str(member, "role");
-            string topic = question.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-                .Select(w => w.Trim('?', '!', '.', ',', '„', '“', '"')).OrderByDescending(w => w.Length).First();
+            string topic = Topic(question);
             if (earlier.Count == 0)
             {
                 return "[Nachdenken] Ich beginne in meiner Rolle „" + role + "“: Du fragst „" + question + "“. Bei " + topic
@@ -123,21 +122,6 @@ namespace MivenoServers
             return team == null
                 ? Write(ctx, 404, new JsonObject { ["message"] = "Team not found." })
                 : Write(ctx, 401, new JsonObject { ["detail"] = "Invalid API key" });
-        }
-
-        private static JsonObject TeamUsage(long input, long output)
-        {
-            return new JsonObject
-            {
-                ["provider"] = "miveno-stand-in", ["model"] = "plain-lm",
-                ["input_tokens"] = input, ["output_tokens"] = output, ["total_tokens"] = input + output
-            };
-        }
-
-        private static async Task TeamEvent(HttpContext ctx, JsonObject evt)
-        {
-            await ctx.Response.WriteAsync("data: " + evt.ToJsonString(JsonOptions) + "\n\n");
-            await ctx.Response.Body.FlushAsync();
         }
     }
 }
