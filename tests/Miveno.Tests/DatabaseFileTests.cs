@@ -82,7 +82,7 @@ namespace Miveno.Tests
             Do("hover " + table.name);
             Do("key Mouse0");
             Assert.False(table.IsDatabaseFileObject());
-            Assert.Empty(table.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Billboard") || t.name == "DbFileNameText"));
+            Assert.DoesNotContain(table.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Billboard") || t.name == "DbFileNameText");
             Assert.False(List.IsDeleteFileAssignmentActive());
         }
     }

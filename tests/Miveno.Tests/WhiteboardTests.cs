@@ -24,25 +24,25 @@ namespace Miveno.Tests
 
         private WhiteboardScene Whiteboards => Room.Whiteboards;
         private WhiteboardObject[] Boards => Whiteboards.Boards.ToArray();
-        private WhiteboardUIPanel Panel => Whiteboards.Panel;
+        private WhiteboardUIPanel BoardPanel => Whiteboards.Panel;
 
         private void Open(string board)
         {
             Do("hover " + board);
             Do("click " + board);
-            Assert.True(Panel.Active);
+            Assert.True(BoardPanel.Active);
         }
 
         [Fact]
         public void ClickingABoardOpensThePanelWithItsContentUntilClosed()
         {
             Open("Tafel1");
-            Assert.Same(Boards[0], Panel.currentWhiteboardObject);
-            Assert.Same(Panel.transform.Find("Screen"), Boards[0].browserWindow.parent);
+            Assert.Same(Boards[0], BoardPanel.currentWhiteboardObject);
+            Assert.Same(BoardPanel.transform.Find("Screen"), Boards[0].browserWindow.parent);
             Assert.False(Room.Hud.Active);
 
             Do("click CloseButton");
-            Assert.False(Panel.Active);
+            Assert.False(BoardPanel.Active);
             Assert.Same(Boards[0].worldScreenTransform, Boards[0].browserWindow.parent);
             Assert.True(Room.Hud.Active);
         }
@@ -66,7 +66,7 @@ namespace Miveno.Tests
         public void AudioPlaysPausesAndStopsWithTheTimeline()
         {
             AudioSource audio = Boards[1].audioSource;
-            RectTransform progress = Panel.transform.Find("MediaControls/Timeline/Progress").GetComponent<RectTransform>();
+            RectTransform progress = BoardPanel.transform.Find("MediaControls/Timeline/Progress").GetComponent<RectTransform>();
             Open("Tafel2");
             Assert.True(Engine.RunUntil(() => audio.clip != null, 5));
 
