@@ -62,11 +62,6 @@ namespace _Miveno.Scripts.Chatbots.Tts
         public void StreamSpeech(string text, string elevenLabsVoiceId, string openAiVoiceId, AudioSource target,
             Action onStart, Action onPlaybackStart, Action<string> onError)
         {
-            if (target == null)
-            {
-                onError?.Invoke("Keine AudioSource für die Sprachausgabe.");
-                return;
-            }
             var output = target.GetComponent<TtsStreamOutput>() ?? target.gameObject.AddComponent<TtsStreamOutput>();
             var buffer = new PcmStreamBuffer(PcmRate);
             output.Begin(buffer);
@@ -226,7 +221,8 @@ namespace _Miveno.Scripts.Chatbots.Tts
             return request;
         }
 
-        private static string Describe(UnityWebRequest request) =>
+        /// <summary>"HTTP 401: {"detail":"Invalid API key"}", or the request's error when no answer came.</summary>
+        public static string Describe(UnityWebRequest request) =>
             request.responseCode > 0 ? "HTTP " + request.responseCode + ": " + request.downloadHandler.text : request.error;
 
         /// <summary>Raw s16le PCM into the buffer as floats.</summary>
