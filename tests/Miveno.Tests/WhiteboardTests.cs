@@ -45,6 +45,11 @@ namespace Miveno.Tests
             Assert.False(BoardPanel.Active);
             Assert.Same(Boards[0].worldScreenTransform, Boards[0].browserWindow.parent);
             Assert.True(Room.Hud.Active);
+
+            // Another user's change after closing: the board, no longer heard by the panel, shows it.
+            MirrorPeers.Send(Peer("anna"), new WhiteboardMediaMessage { whiteboardName = "Tafel1", mediaId = Boards[2].mediaId });
+            Assert.True(Engine.RunUntil(() => Boards[0].loadedContentType == ContentType.Video, 5));
+            Assert.True(Boards[0].videoController.activeSelf);
         }
 
         [Fact]

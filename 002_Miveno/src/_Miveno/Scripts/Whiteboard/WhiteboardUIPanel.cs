@@ -78,8 +78,7 @@ namespace _Miveno.Scripts.Whiteboard
             if (parameter != null && parameter is WhiteboardObject whiteboardObject)
             {
                 currentWhiteboardObject = whiteboardObject;
-                // Each activation adds this handler again and OnDeactivate never removes it, so
-                // reopening the same board stacks subscriptions.
+                // Each activation adds this handler; OnDeactivate removes it.
                 currentWhiteboardObject.OnMediaContentChanged += OnMediaContentChanged;
                 WhiteboardCanvasToScreenSpace();
                 ToggleBrowserController();
@@ -133,6 +132,7 @@ namespace _Miveno.Scripts.Whiteboard
                 // Restores 3D positional audio at full volume after the panel set it to 2D at 0.7.
                 currentWhiteboardObject.audioSource.spatialBlend = 1f;
                 currentWhiteboardObject.audioSource.volume = 1f;
+                currentWhiteboardObject.OnMediaContentChanged -= OnMediaContentChanged;
                 currentWhiteboardObject = null;
                 WhiteboardController.Instance.RemoveCurrentWhiteboard();
                 uploadButton.onClick.RemoveAllListeners();
