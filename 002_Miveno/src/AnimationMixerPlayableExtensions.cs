@@ -10,8 +10,7 @@ public static class AnimationMixerPlayableExtensions
     /// Connects the playable to the first input whose playable is gone (destroyed or never set),
     /// else to a new input, at the given weight; returns the input index.
     /// </summary>
-    public static int AddToFreeInput<V>(this AnimationMixerPlayable mixer, V playable, int sourceOutputIndex, float weight)
-        where V : struct, IPlayable
+    public static int AddToFreeInput(this AnimationMixerPlayable mixer, AnimationClipPlayable playable, int sourceOutputIndex, float weight)
     {
         for (int i = 0; i < mixer.GetInputCount(); i++)
         {

@@ -126,7 +126,7 @@ public class BrowserButtonsController : MonoBehaviour
         if (pressed)
         {
             prevUrl = webBrowser.WebView.Url;
-            webBrowser.WebView.LoadUrl("streaming-assets://index.html?relay=" + Config.Instance.NetworkSettings.streamRelayUrl); 
+            webBrowser.WebView.LoadUrl(Config.Instance.NetworkSettings.StreamViewerUrl); 
             BrowserAnsehenButton.image.sprite = eyeImage;
             pressed = false; 
         }

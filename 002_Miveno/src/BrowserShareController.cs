@@ -397,8 +397,7 @@ public class BrowserShareController : NetworkBehaviour
         sharingBrowserIndex = browserIndex;
         // The same local page is shown to every participant. The sharer's screen arrives
         // separately through the stream enabled on the sharer's client.
-        currentUrl = "streaming-assets://index.html";
-        currentUrl += "?relay=" + Config.Instance.NetworkSettings.streamRelayUrl;
+        currentUrl = Config.Instance.NetworkSettings.StreamViewerUrl;
 
         // isSharing is set last among the SyncVars so the hook sees the index and URL already set
         // when they arrive in the same sync.

@@ -127,7 +127,7 @@ public class BrowserSharing : NetworkBehaviour
         sharingPlayer = netIdentity;  // Set the sharing player to the current player
         RpcLockClientBrowsers(true, sharingPlayer);
         RpcSetButtonsVisibility(true);
-        RpcUpdateUrl("streaming-assets://index.html?relay=" + Config.Instance.NetworkSettings.streamRelayUrl);
+        RpcUpdateUrl(Config.Instance.NetworkSettings.StreamViewerUrl);
         RpcActivateBrowserShareScript(true, sharingPlayer);
     }
 

@@ -16,7 +16,6 @@ public class ColorablePart : NetworkBehaviour
     Color temporaryColor; // Color the part should be during temporary coloring
     Color currentColor;   // Color the part should be (used for synced states)
 
-    bool isColored = false;
     bool isTempColored = false;
 
     void Awake()
@@ -143,9 +142,6 @@ public class ColorablePart : NetworkBehaviour
             meshRenderer.material.color = c;
         }
 
-        // Colours within 0.01 per channel count as standard, e.g. (0.995, 1, 1, 1) against white
-        // is not "colored".
-        isColored = !ColorsAreEqual(c, standardColor, 0.01f);
         // Any applied colour ends a preview, including the synced ones from RPCs, which can
         // therefore cancel a local preview.
         isTempColored = false;
@@ -165,14 +161,7 @@ public class ColorablePart : NetworkBehaviour
         // the reset goes to standardColor over the network.
         if (isTempColored)
         {
-            if (isColored)
-            {
-                ApplyColorLocally(currentColor);
-            }
-            else
-            {
-                ApplyColorLocally(currentColor);
-            }
+            ApplyColorLocally(currentColor);
             isTempColored = false;
         }
         else

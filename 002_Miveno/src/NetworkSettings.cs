@@ -14,4 +14,7 @@ public class NetworkSettings : ScriptableObject
     /// path ("ws1") follows it.
     /// </summary>
     public string streamRelayUrl;
+
+    /// <summary>The local viewer page of a shared stream, told the relay to connect to.</summary>
+    public string StreamViewerUrl => "streaming-assets://index.html?relay=" + streamRelayUrl;
 }

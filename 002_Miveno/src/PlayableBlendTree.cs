@@ -11,6 +11,7 @@ public class PlayableBlendTree
     public AnimationMixerPlayable Mixer;
     private readonly BlendTreeObject blendTree;
     private Vector2 blendPosition;
+    private readonly float[] weights;
 
     public PlayableBlendTree(BlendTreeObject blendTree, PlayableGraph graph)
     {
@@ -20,6 +21,7 @@ public class PlayableBlendTree
         {
             Mixer.AddInput(AnimationClipPlayable.Create(graph, entry.Clip), 0, 0f);
         }
+        weights = new float[blendTree.BlendTreeEntrys.Count];
         UpdateBlendTree(0, 0, 0, 0);
     }
 
@@ -32,14 +34,13 @@ public class PlayableBlendTree
     {
         blendPosition = Vector2.Lerp(blendPosition, new Vector2(x, y), Mathf.Clamp01(deltaTime * smoothing));
         var entries = blendTree.BlendTreeEntrys;
-        float[] weights = new float[entries.Count];
         float sum = 0;
         for (int i = 0; i < entries.Count; i++)
         {
             float sqrDistance = (entries[i].Position - blendPosition).sqrMagnitude;
             if (sqrDistance < 1e-6f)
             {
-                weights = new float[entries.Count];
+                System.Array.Clear(weights, 0, weights.Length);
                 weights[i] = sum = 1;
                 break;
             }

@@ -64,7 +64,7 @@ namespace KIAssistent
                 yield return request.SendWebRequest();
 
                 if (request.result != UnityWebRequest.Result.Success)
-                    onError?.Invoke(Detail(request, request.downloadHandler.text));
+                    onError?.Invoke(Detail(request));
                 else if (failure != null || done == null)
                     onError?.Invoke(failure ?? "Die Antwort brach ab.");
                 else
@@ -73,18 +73,10 @@ namespace KIAssistent
         }
 
         /// <summary>The service's "detail" with the status, e.g. "Invalid API key (HTTP 401)", else the request's error.</summary>
-        private static string Detail(UnityWebRequest request, string answer)
+        private static string Detail(UnityWebRequest request)
         {
-            try
-            {
-                var error = JsonUtility.FromJson<ErrorAnswer>(answer);
-                if (error != null && !string.IsNullOrEmpty(error.detail))
-                    return error.detail + " (HTTP " + request.responseCode + ")";
-            }
-            catch (ArgumentException)
-            {
-            }
-            return request.error;
+            string detail = Miveno.Chatbots.TokenValidator.Detail(request);
+            return detail != null ? detail + " (HTTP " + request.responseCode + ")" : request.error;
         }
 
         private static TokenUsage Usage(TeamTokenUsage usage) => usage == null ? null : new TokenUsage
@@ -98,12 +90,6 @@ namespace KIAssistent
         {
             public string message;
             public string session_id;
-        }
-
-        [Serializable]
-        private class ErrorAnswer
-        {
-            public string detail;
         }
     }
 }

@@ -39,12 +39,12 @@ namespace Miveno.Chatbots
                 if (request.result == UnityWebRequest.Result.Success)
                     onAccepted();
                 else
-                    onRejected(Detail(request));
+                    onRejected(Detail(request) ?? request.error);
             }
         }
 
-        /// <summary>The "detail" of an error answer such as {"detail":"Invalid API key"}, else the request's error.</summary>
-        private static string Detail(UnityWebRequest request)
+        /// <summary>The "detail" of an error answer such as {"detail":"Invalid API key"}, else null.</summary>
+        internal static string Detail(UnityWebRequest request)
         {
             try
             {
@@ -55,7 +55,7 @@ namespace Miveno.Chatbots
             catch (ArgumentException)
             {
             }
-            return request.error;
+            return null;
         }
 
         [Serializable]

@@ -60,7 +60,10 @@ namespace Miveno.Chatbots.Team
         {
             bool ended = false;
             var events = new EventLines(line =>
-                ended |= Dispatch(line, onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError));
+            {
+                if (TeamStreamParser.TryParseEventLine(line, out TeamSSEEvent evt))
+                    ended |= Dispatch(evt, onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError);
+            });
             var query = new TeamQueryRequest { team_id = teamId, message = message, session_id = sessionId };
             byte[] body = Encoding.UTF8.GetBytes(JsonUtility.ToJson(query));
             using (var request = new UnityWebRequest(TeamUrl(teamId) + "/chat/stream", UnityWebRequest.kHttpVerbPOST, events, new UploadHandlerRaw(body)))
@@ -78,15 +81,13 @@ namespace Miveno.Chatbots.Team
         }
 
         /// <summary>
-        /// Hands one stream line, if it is an event, to the callback of its type; true once the
-        /// stream is over (all_done or error). Shared with <see cref="ReplayKITeamClient"/>.
+        /// Hands one stream event to the callback of its type; true once the stream is over
+        /// (all_done or error). Shared with <see cref="ReplayKITeamClient"/>.
         /// </summary>
-        public static bool Dispatch(string line,
+        public static bool Dispatch(TeamSSEEvent evt,
             Action<TeamSSEEvent> onTurnStart, Action<TeamSSEEvent> onTurnChunk, Action<TeamSSEEvent> onTurnEnd,
             Action<TeamTokenUsage> onAllDone, Action<string> onError)
         {
-            if (!TeamStreamParser.TryParseEventLine(line, out TeamSSEEvent evt))
-                return false;
             switch (evt.type)
             {
                 case "turn_start": onTurnStart?.Invoke(evt); return false;

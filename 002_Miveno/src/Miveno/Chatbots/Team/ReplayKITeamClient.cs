@@ -47,10 +47,10 @@ namespace Miveno.Chatbots.Team
         {
             for (int i = 1; i < lines.Length; i++)
             {
-                if (!TeamStreamParser.TryParseEventLine(lines[i], out _))
+                if (!TeamStreamParser.TryParseEventLine(lines[i], out TeamSSEEvent evt))
                     continue;
                 yield return new WaitForSeconds(eventInterval);
-                if (KITeamClient.Dispatch(lines[i], onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError))
+                if (KITeamClient.Dispatch(evt, onTurnStart, onTurnChunk, onTurnEnd, onAllDone, onError))
                     yield break;
             }
             onError?.Invoke("Die Aufnahme brach ab.");

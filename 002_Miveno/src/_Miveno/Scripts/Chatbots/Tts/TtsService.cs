@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -40,16 +39,7 @@ namespace _Miveno.Scripts.Chatbots.Tts
         [SerializeField] private string elevenLabsModel = "eleven_multilingual_v2";
         [SerializeField] private string defaultElevenLabsVoice;
 
-        /// <summary>What the WebSocket threads hand to the main thread.</summary>
-        private readonly ConcurrentQueue<Action> _mainThread = new ConcurrentQueue<Action>();
-
         private void Awake() { Instance = this; }
-
-        private void Update()
-        {
-            while (_mainThread.TryDequeue(out Action action))
-                action();
-        }
 
         /// <summary>True once a provider can speak.</summary>
         public bool IsConfigured() => !string.IsNullOrEmpty(openAiApiKey) || !string.IsNullOrEmpty(elevenLabsApiKey);
@@ -191,22 +181,21 @@ namespace _Miveno.Scripts.Chatbots.Tts
                 if (!string.IsNullOrEmpty(frame.audio))
                     WritePcm(buffer, Convert.FromBase64String(frame.audio));
                 if (!string.IsNullOrEmpty(frame.error))
-                    _mainThread.Enqueue(() => fail("ElevenLabs: " + frame.message));
+                    fail("ElevenLabs: " + frame.message);
             };
-            socket.OnError += (s, e) => _mainThread.Enqueue(() => fail("ElevenLabs: " + e.Message));
+            socket.OnError += (s, e) => fail("ElevenLabs: " + e.Message);
             socket.OnClose += (s, e) => buffer.Complete();
             // Connect blocks until the socket is open (and sends from OnOpen), so it runs off the main thread;
             // the service closes the socket after the final frame.
             System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
-        /// <summary>The request for the chosen provider's speech in "mp3" or raw "pcm".</summary>
+        /// <summary>The request for the chosen provider's speech in "mp3" or raw "pcm" (OpenAI; ElevenLabs streams PCM over its WebSocket).</summary>
         private UnityWebRequest SpeechRequest(string text, string elevenVoice, string openAiVoice, string format)
         {
             bool eleven = TtsProviderSelector.Choose(!string.IsNullOrEmpty(elevenLabsApiKey), elevenVoice) == TtsProvider.ElevenLabs;
             string url = eleven
-                ? elevenLabsBaseUrl + "/v1/text-to-speech/" + Uri.EscapeDataString(elevenVoice) + "?output_format="
-                  + (format == "pcm" ? "pcm_" + PcmRate : "mp3_44100_128")
+                ? elevenLabsBaseUrl + "/v1/text-to-speech/" + Uri.EscapeDataString(elevenVoice) + "?output_format=mp3_44100_128"
                 : openAiBaseUrl + "/v1/audio/speech";
             string body = eleven
                 ? JsonUtility.ToJson(new ElevenLabsSpeech { text = text, model_id = elevenLabsModel })
@@ -261,7 +250,6 @@ namespace _Miveno.Scripts.Chatbots.Tts
         private class StreamFrame
         {
             public string audio;
-            public bool isFinal;
             public string error;
             public string message;
         }
