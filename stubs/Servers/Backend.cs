@@ -198,15 +198,26 @@ namespace MivenoServers
         /// <summary>The user id of the request's "Authorization: Bearer &lt;token&gt;", or null.</summary>
         private string TokenUser(HttpContext ctx)
         {
-            string header = ctx.Request.Headers["Authorization"];
-            if (header == null || !header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            string token = BearerToken(ctx);
+            if (token == null)
             {
                 return null;
             }
             lock (tokens)
             {
-                return tokens.TryGetValue(header.Substring(7).Trim(), out string userId) ? userId : null;
+                return tokens.TryGetValue(token, out string userId) ? userId : null;
             }
+        }
+
+        /// <summary>The token of the request's "Authorization: Bearer &lt;token&gt;", or null.</summary>
+        private static string BearerToken(HttpContext ctx)
+        {
+            string header = ctx.Request.Headers["Authorization"];
+            if (header == null || !header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+            return header.Substring(7).Trim();
         }
 
         /// <summary>The app's UserData keys of a stored user (never the password).</summary>

@@ -35,9 +35,14 @@ namespace MivenoServers
             JsonObject character = ChatbotEntry("characters", "character_id", ctx.Request.RouteValues["id"] as string);
             JsonObject body = await ReadBody(ctx.Request);
             string message = (Str(body, "message") ?? "").Trim();
-            if (!Accepts(ctx, character) || message.Length == 0)
+            if (message.Length == 0)
             {
-                await Write(ctx, message.Length == 0 ? 400 : 401, new JsonObject { ["detail"] = message.Length == 0 ? "Empty message" : "Invalid API key" });
+                await Write(ctx, 400, new JsonObject { ["detail"] = "Empty message" });
+                return;
+            }
+            if (!Accepts(ctx, character))
+            {
+                await Write(ctx, 401, new JsonObject { ["detail"] = "Invalid API key" });
                 return;
             }
             string session = Str(body, "session_id");
@@ -136,12 +141,11 @@ namespace MivenoServers
         /// <summary>True when the request's "Authorization: Bearer &lt;token&gt;" is among the entry's tokens.</summary>
         private static bool Accepts(HttpContext ctx, JsonObject entry)
         {
-            string header = ctx.Request.Headers["Authorization"];
-            if (entry == null || header == null || !header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            string token = BearerToken(ctx);
+            if (entry == null || token == null)
             {
                 return false;
             }
-            string token = header.Substring(7).Trim();
             return (entry["tokens"] as JsonArray)?.Any(t => t is JsonValue v && v.TryGetValue(out string s) && s == token) == true;
         }
     }

@@ -58,12 +58,13 @@ namespace MivenoServers
             await ctx.Response.WriteAsync(": ping\n\n");
             List<JsonObject> roster = (team["members"] as JsonArray)?.OfType<JsonObject>().ToList() ?? new List<JsonObject>();
             var earlier = new List<JsonObject>();
+            string topic = Topic(question);
             long input = 0, output = 0;
             foreach (JsonObject member in roster)
             {
                 string id = Str(member, "character_id"), name = Str(member, "name"), role = Str(member, "role");
                 await SendEvent(ctx, new JsonObject { ["type"] = "turn_start", ["character_id"] = id, ["name"] = name, ["role"] = role, ["round"] = 1 });
-                string text = TeamTurn(question, member, earlier, earlier.Count == roster.Count - 1);
+                string text = TeamTurn(question, topic, member, earlier, earlier.Count == roster.Count - 1);
                 foreach (Match word in Regex.Matches(text, @"\S+\s*"))
                 {
                     await SendEvent(ctx, new JsonObject { ["type"] = "chunk", ["character_id"] = id, ["text"] = word.Value });
@@ -87,10 +88,9 @@ namespace MivenoServers
         /// The language model's stand-in for one member: the first takes up the question in its role,
         /// each next one answers the one before, and the last of several sums the roles up.
         /// </summary>
-        private static string TeamTurn(string question, JsonObject member, List<JsonObject> earlier, bool last)
+        private static string TeamTurn(string question, string topic, JsonObject member, List<JsonObject> earlier, bool last)
         {
             string role = Str(member, "role");
-            string topic = Topic(question);
             if (earlier.Count == 0)
             {
                 return "[Nachdenken] Ich beginne in meiner Rolle „" + role + "“: Du fragst „" + question + "“. Bei " + topic
@@ -120,7 +120,7 @@ namespace MivenoServers
         private static Task TeamRefused(HttpContext ctx, JsonObject team)
         {
             return team == null
-                ? Write(ctx, 404, new JsonObject { ["message"] = "Team not found." })
+                ? Write(ctx, 404, Message("Team not found."))
                 : Write(ctx, 401, new JsonObject { ["detail"] = "Invalid API key" });
         }
     }

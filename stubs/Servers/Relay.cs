@@ -30,7 +30,7 @@ namespace MivenoServers
         private CancellationToken relayStopping;
 
         /// <summary>The relay's port, set before Start (0 picks a free one); the real port once started.</summary>
-        public int RelayPort { get; set; } = 5300;
+        public int RelayPort { get; set; }
 
         /// <summary>The address the app's stream setting takes: "wss://127.0.0.1:&lt;relay port&gt;/ws/".</summary>
         public string RelayUrl
@@ -56,13 +56,13 @@ namespace MivenoServers
             string path = (string)ctx.Request.RouteValues["path"];
             if (ctx.Connection.LocalPort != RelayPort || !ctx.WebSockets.IsWebSocketRequest || !RelayPath.IsMatch(path))
             {
-                await Write(ctx, 400, new JsonObject { ["message"] = "WebSocket on /ws/ws{N} of the relay only." });
+                await Write(ctx, 400, Message("WebSocket on /ws/ws{N} of the relay only."));
                 return;
             }
             string user = TokenUserId(ctx.Request.Query["token"]);
             if (user == null)
             {
-                await Write(ctx, 401, new JsonObject { ["message"] = "A token with a userId claim is required." });
+                await Write(ctx, 401, Message("A token with a userId claim is required."));
                 return;
             }
             ConcurrentDictionary<WebSocket, SemaphoreSlim> peers =

@@ -41,8 +41,7 @@ namespace MivenoServers
             string input = Str(body, "input");
             if (!HasBearer(ctx) || string.IsNullOrWhiteSpace(input))
             {
-                await Write(ctx, HasBearer(ctx) ? 400 : 401, new JsonObject { ["error"] = new JsonObject {
-                    ["message"] = HasBearer(ctx) ? "'input' is required." : "Incorrect API key provided." } });
+                await OpenAiRefused(ctx, "'input' is required.");
                 return;
             }
             await WriteAudio(ctx, Speak(input, Str(body, "voice")), Str(body, "response_format") ?? "mp3");
@@ -120,8 +119,7 @@ namespace MivenoServers
             IFormFile file = ctx.Request.HasFormContentType ? (await ctx.Request.ReadFormAsync()).Files["file"] : null;
             if (!HasBearer(ctx) || file == null)
             {
-                await Write(ctx, HasBearer(ctx) ? 400 : 401, new JsonObject { ["error"] = new JsonObject {
-                    ["message"] = HasBearer(ctx) ? "'file' is required." : "Incorrect API key provided." } });
+                await OpenAiRefused(ctx, "'file' is required.");
                 return;
             }
             byte[] wav;
@@ -150,8 +148,15 @@ namespace MivenoServers
 
         private static bool HasBearer(HttpContext ctx)
         {
-            string header = ctx.Request.Headers["Authorization"];
-            return header != null && header.StartsWith("Bearer ") && header.Length > 7;
+            return !string.IsNullOrEmpty(BearerToken(ctx));
+        }
+
+        /// <summary>OpenAI's refusal: 401 without a key, else 400 with what is missing.</summary>
+        private static Task OpenAiRefused(HttpContext ctx, string missing)
+        {
+            bool keyed = HasBearer(ctx);
+            return Write(ctx, keyed ? 400 : 401, new JsonObject { ["error"] = new JsonObject {
+                ["message"] = keyed ? missing : "Incorrect API key provided." } });
         }
 
         /// <summary>The text spoken in German by espeak-ng, as WAV (22.05 kHz, 16 bit, mono).</summary>
