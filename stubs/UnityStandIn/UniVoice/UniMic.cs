@@ -36,7 +36,14 @@ namespace Adrenak.UniMic
         public int CurrentDeviceIndex { get; private set; } = -1;
 
         /// <summary>The chosen device, or null for the default one.</summary>
-        public string CurrentDeviceName => CurrentDeviceIndex >= 0 && CurrentDeviceIndex < Devices.Count ? Devices[CurrentDeviceIndex] : null;
+        public string CurrentDeviceName
+        {
+            get
+            {
+                List<string> devices = Devices;
+                return CurrentDeviceIndex >= 0 && CurrentDeviceIndex < devices.Count ? devices[CurrentDeviceIndex] : null;
+            }
+        }
 
         public bool IsRecording { get; private set; }
 

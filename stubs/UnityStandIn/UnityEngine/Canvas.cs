@@ -52,6 +52,26 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
+
+        /// <summary>False when an enabled group from t up has the flag off, up to a group that ignores its parents.</summary>
+        internal static bool Allows(Transform t, System.Func<CanvasGroup, bool> flag)
+        {
+            for (; t != null; t = t.parent)
+            {
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (g.enabled && !flag(g))
+                    {
+                        return false;
+                    }
+                    if (g.enabled && g.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return true;
+        }
     }
 
     public partial class Camera : Behaviour

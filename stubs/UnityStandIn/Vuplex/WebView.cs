@@ -74,8 +74,8 @@ namespace Vuplex.WebView
 
     /// <summary>
     /// A web view without a browser engine: it keeps the URL and the back/forward history and raises UrlChanged
-    /// (next frame) when the URL changes. Pages are not loaded: scripts given to ExecuteJavaScript are recorded, and a
-    /// page's message comes from EmitMessage (a test stands in for the page's postMessage).
+    /// (next frame) when the URL changes. Pages are not loaded: scripts given to ExecuteJavaScript are recorded, and
+    /// no message is emitted.
     /// </summary>
     public partial class StandInWebView : IWebView
     {
@@ -153,15 +153,6 @@ namespace Vuplex.WebView
                 ExecutedScripts.Add(javaScript);
             }
             return Task.FromResult<string>(null);
-        }
-
-        /// <summary>The page posts a message (window.vuplex.postMessage): MessageEmitted is raised.</summary>
-        public void EmitMessage(string message)
-        {
-            if (!IsDisposed)
-            {
-                MessageEmitted?.Invoke(this, new EventArgs<string>(message));
-            }
         }
 
         public void SetFocused(bool focused)

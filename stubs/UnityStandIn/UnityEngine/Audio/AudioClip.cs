@@ -30,7 +30,7 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             Create(name, lengthSamples, channels, frequency, stream, null);
 
-        /// <summary>A streamed clip with a reader is pulled from it while it plays; otherwise the reader fills the clip now.</summary>
+        /// <summary>A streamed clip with a reader is pulled from it while it plays.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
         {
             AudioClip clip = new AudioClip
@@ -46,12 +46,6 @@ namespace UnityEngine
                 return clip;
             }
             clip.m_data = new float[clip.samples * clip.channels];
-            for (int at = 0; pcmreadercallback != null && at < clip.m_data.Length; at += 4096)
-            {
-                float[] chunk = new float[Math.Min(4096, clip.m_data.Length - at)];
-                pcmreadercallback(chunk);
-                Array.Copy(chunk, 0, clip.m_data, at, chunk.Length);
-            }
             return clip;
         }
 

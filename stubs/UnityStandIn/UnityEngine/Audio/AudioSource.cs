@@ -19,7 +19,7 @@ namespace UnityEngine
     public partial class AudioSource : Behaviour
     {
         /// <summary>The output format when no clip plays (OnAudioFilterRead alone makes the sound).</summary>
-        const int OutputRate = 48000, OutputChannels = 2, KeptFrames = 8192;
+        const int OutputChannels = 2, KeptFrames = 8192;
 
         static readonly List<AudioSource> s_playing = new List<AudioSource>();
         static readonly Dictionary<Type, MethodInfo> s_filters = new Dictionary<Type, MethodInfo>();
@@ -125,7 +125,7 @@ namespace UnityEngine
         void PlayFor(float seconds)
         {
             int channels = clip != null ? clip.channels : OutputChannels;
-            m_due += seconds * (clip != null ? clip.frequency : OutputRate);
+            m_due += seconds * (clip != null ? clip.frequency : AudioSettings.outputSampleRate);
             int frames = (int)m_due;
             m_due -= frames;
             float[] buffer = new float[frames * channels];

@@ -215,21 +215,7 @@ namespace UnityEngine.EventSystems
             {
                 return false;
             }
-            for (Transform x = t.transform; x != null; x = x.parent)
-            {
-                foreach (CanvasGroup g in x.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.blocksRaycasts)
-                    {
-                        return false;
-                    }
-                    if (g.enabled && g.ignoreParentGroups)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return true;
+            return CanvasGroup.Allows(t.transform, g => g.blocksRaycasts);
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)

@@ -89,12 +89,5 @@ namespace UnityEngine.Networking
     /// <summary>A handler the project derives from to receive the body as it streams in (ReceiveData per chunk).</summary>
     public partial class DownloadHandlerScript : DownloadHandler
     {
-        public DownloadHandlerScript()
-        {
-        }
-
-        public DownloadHandlerScript(byte[] preallocatedBuffer)
-        {
-        }
     }
 }

@@ -87,25 +87,7 @@ namespace UnityEngine.UI
         /// <summary>interactable, and no parent CanvasGroup (up to one with ignoreParentGroups) forbids it.</summary>
         public virtual bool IsInteractable()
         {
-            if (!m_Interactable)
-            {
-                return false;
-            }
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.interactable)
-                    {
-                        return false;
-                    }
-                    if (g.enabled && g.ignoreParentGroups)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return true;
+            return m_Interactable && CanvasGroup.Allows(transform, g => g.interactable);
         }
 
         public virtual void Select()
