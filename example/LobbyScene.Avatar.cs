@@ -34,8 +34,9 @@ namespace Miveno.Example
             prefabs.SetActive(false);
             foreach (string name in PresetAvatars)
             {
-                Placeholders.AvatarModel(name).transform.SetParent(prefabs.transform, false);
-                Assets.Register("Avatars/" + name, prefabs.transform.Find(name).gameObject);
+                GameObject model = Placeholders.AvatarModel(name);
+                model.transform.SetParent(prefabs.transform, false);
+                Assets.Register("Avatars/" + name, model);
                 Assets.Register("Avatars/" + name, Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f)));
             }
 

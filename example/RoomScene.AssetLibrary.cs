@@ -40,7 +40,10 @@ namespace Miveno.Example
             Set(AssetLibrary, "assetLibrary", AssetCatalog.Build(Prefabs));
             Set(AssetLibrary, "billboardSprites", AssetCatalog.Billboards(Prefabs));
             Set(AssetLibrary, "placementLayerMask", (LayerMask)~(1 << layer));
-            Root.GetComponentInChildren<AssetLibraryRaycaster>(true).assetLibraryLayerMask = 1 << layer;
+            var raycaster = Root.GetComponentInChildren<AssetLibraryRaycaster>(true);
+            raycaster.assetLibraryLayerMask = 1 << layer;
+            // Outside build mode the mouse also finds the library's objects: AI characters to talk to, linked files to open.
+            raycaster.defaultLayerMask |= 1 << layer;
             managers.gameObject.AddComponent<EditableObjectsMenuCoordinator>();
             foreach (GameObject chair in Chairs)
             {
@@ -91,8 +94,7 @@ namespace Miveno.Example
                 Set(ui, name + "Tooltip", tip);
             }
 
-            Add<Image>("PreviewCard", Prefabs);
-            Set(ui, "previewPrefab", Prefabs.Find("PreviewCard").gameObject);
+            Set(ui, "previewPrefab", Add<Image>("PreviewCard", Prefabs).gameObject);
             Set(ui, "characterDisplayPrefab", CharacterCard(Prefabs));
             Set(ui, "characterDisplays", new GameObject[0]);
 

@@ -34,8 +34,6 @@ namespace Miveno.Example
         void BuildChatbots()
         {
             GameObject managers = Root.transform.Find("RoomManagers").gameObject;
-            // Outside build mode the mouse also finds the library's objects: AI characters to talk to.
-            managers.GetComponent<AssetLibraryRaycaster>().defaultLayerMask |= 1 << LayerMask.NameToLayer(AssetCatalog.LayerName);
             // The speech providers are on the same server stand-in as the backend.
             string server = Config.Instance.NetworkSettings.url;
             var tts = managers.AddComponent<TtsService>();
@@ -65,7 +63,7 @@ namespace Miveno.Example
         /// </summary>
         void BuildMarkers()
         {
-            AssetLibraryObject avatar = AssetLibrary.AssetLibrary.Assets.Find(a => a != null && a.name == "Lia");
+            AssetLibraryObject avatar = LibraryPrefab("Lia").GetComponent<AssetLibraryObject>();
             Lumi = Object.Instantiate(avatar, new Vector3(8.5f, 0, -2.5f), Quaternion.Euler(0, -90, 0), Root.transform);
             Lumi.name = "Lumi";
             Set(Lumi, "characterId", "lumi");
@@ -78,9 +76,7 @@ namespace Miveno.Example
             string[] prompts = { "Wie funktioniert die Photosynthese?", "Wie rechnet man mit Brüchen?" };
             for (int i = 0; i < topics.Length; i++)
             {
-                var marker = new GameObject("Marker" + topics[i]);
-                marker.transform.SetParent(board, false);
-                marker.transform.localPosition = new Vector3(-0.1f, 0.4f - 0.5f * i, 0);
+                GameObject marker = Thing("Marker" + topics[i], board, new Vector3(-0.1f, 0.4f - 0.5f * i, 0));
                 marker.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.3f, 0.3f);
                 new GameObject("Cap", typeof(MeshRenderer)).transform.SetParent(marker.transform, false);
                 var ask = marker.AddComponent<WhiteboardMarker>();
@@ -95,9 +91,7 @@ namespace Miveno.Example
         {
             Chatbot = Canvas.Find("ChatbotConversation").GetComponent<ChatbotConversationHandler>();
             Transform background = Node("Background", Chatbot.transform).transform;
-            var scroll = Add<ScrollRect>("Scroll View", background);
-            scroll.viewport = (RectTransform)Node("Viewport", scroll.transform).transform;
-            scroll.content = (RectTransform)Node("Content", scroll.viewport).transform;
+            ScrollRect scroll = ChatScroll(background);
             Set(Chatbot, "contentArea", scroll.content);
             Set(Chatbot, "messagePrefab", MessagePrefab());
             TMP_InputField input = Input("ChatbotInput", background, "");

@@ -25,8 +25,6 @@ namespace Miveno.Example
             Set(list, "fileListContent", Node("Files", list.transform).transform);
             Set(list, "deleteFileAssignmentToggle", WithLabel(Add<Toggle>("DeleteFileAssignmentToggle", list.transform), "Verknüpfung entfernen"));
             Set(list, "databaseFilePrefab", FileRow(Prefabs));
-
-            Root.GetComponentInChildren<AssetLibraryRaycaster>(true).defaultLayerMask |= 1 << AssetCatalog.NamedLayer(AssetCatalog.LayerName);
         }
 
         /// <summary>The row prefab: its button on a black background, id, name and extension, and the hidden warning of an unsupported type.</summary>

@@ -32,9 +32,7 @@ namespace Miveno.Example
             Button close = Button("PresentationCloseButton", Node("Close Buttons", background).transform, "×");
             TextMeshProUGUI header = Text("PresentationTitle", background, "Präsentation");
 
-            var scroll = Add<ScrollRect>("Scroll View", background);
-            scroll.viewport = (RectTransform)Node("Viewport", scroll.transform).transform;
-            scroll.content = (RectTransform)Node("Content", scroll.viewport).transform;
+            ScrollRect scroll = ChatScroll(background);
             Add<Scrollbar>("Scrollbar", scroll.transform);
 
             GameObject inputRow = Node("User Input", background);

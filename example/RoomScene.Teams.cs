@@ -52,9 +52,7 @@ namespace Miveno.Example
             TeamChatPanel = panel.transform;
             Transform background = Node("Background", panel.transform).transform;
             Text("TeamChatTitle", background, "Team-Chat");
-            var scroll = Add<ScrollRect>("Scroll View", background);
-            scroll.viewport = (RectTransform)Node("Viewport", scroll.transform).transform;
-            scroll.content = (RectTransform)Node("Content", scroll.viewport).transform;
+            ScrollRect scroll = ChatScroll(background);
             Set(TeamChat, "panelRoot", panel);
             Set(TeamChat, "contentArea", scroll.content);
             Set(TeamChat, "scrollRect", scroll);

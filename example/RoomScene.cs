@@ -36,11 +36,8 @@ namespace Miveno.Example
         public TextChatManager TextChat;
         public TutorialUIWindow Tutorial;
         public TutorialUIManager FirstLoginWindow;
-        /// <summary>
-        /// Windows the HUD's buttons open: the area that builds one sets it before BuildHud; until
-        /// then it is a blank window.
-        /// </summary>
-        public UIWindow AssetLibraryWindow, EmotePanelWindow, ScreenshotWindow, BrowserWindow;
+        /// <summary>Windows the HUD's buttons open: the area that builds one sets it before BuildHud.</summary>
+        public UIWindow AssetLibraryWindow, EmotePanelWindow, ScreenshotWindow;
         /// <summary>Panels an area builds (opened by PanelID); the lobby hands them to its panel manager.</summary>
         public List<UIPanel> Panels = new List<UIPanel>();
 
@@ -258,10 +255,19 @@ namespace Miveno.Example
             Set(Hud, "OptionsPanel", Lobby.OptionsMenu);
             Set(Hud, "TutorialWindow", Tutorial);
             Set(Hud, "FirstLoginWindow", FirstLoginWindow);
-            Set(Hud, "AssetLibraryWindow", AssetLibraryWindow = AssetLibraryWindow ?? Add<UIWindow>("AssetLibraryWindow", Canvas));
-            Set(Hud, "EmotePanelWindow", EmotePanelWindow = EmotePanelWindow ?? Add<UIWindow>("EmotePanel", Canvas));
-            Set(Hud, "ScreenshotWindow", ScreenshotWindow = ScreenshotWindow ?? Add<UIWindow>("ScreenshotWindow", Canvas));
-            Set(Hud, "BrowserWindow", BrowserWindow = BrowserWindow ?? Add<UIWindow>("BrowserWindow", Canvas));
+            Set(Hud, "AssetLibraryWindow", AssetLibraryWindow);
+            Set(Hud, "EmotePanelWindow", EmotePanelWindow);
+            Set(Hud, "ScreenshotWindow", ScreenshotWindow);
+            Set(Hud, "BrowserWindow", Add<UIWindow>("BrowserWindow", Canvas));
+        }
+
+        /// <summary>A chat's "Scroll View" with its Viewport and the Content the messages go into.</summary>
+        static ScrollRect ChatScroll(Transform parent)
+        {
+            var scroll = Add<ScrollRect>("Scroll View", parent);
+            scroll.viewport = (RectTransform)Node("Viewport", scroll.transform).transform;
+            scroll.content = (RectTransform)Node("Content", scroll.viewport).transform;
+            return scroll;
         }
 
         static GameObject Thing(string name, Transform parent, Vector3 localPosition)
