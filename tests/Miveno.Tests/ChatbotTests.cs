@@ -39,11 +39,8 @@ namespace Miveno.Tests
         /// <summary>Places the library's character at x in front of the player.</summary>
         private static AssetLibraryObject Place(string name, float x)
         {
-            Do("click AssetLibraryButton");
-            Do("click DidaktikCharaktereButton");
-            Do("click " + name + "_Preview");
-            Do("hover Floor " + x + " 0 3");
-            Do("key Mouse0");
+            AssetLibraryTests.Open("DidaktikCharaktereButton");
+            AssetLibraryTests.Place(name, x + " 0 3");
             Do("click AssetLibraryButton");
             return GameObject.Find(name + "(Clone)").GetComponent<AssetLibraryObject>();
         }

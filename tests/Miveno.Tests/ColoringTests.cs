@@ -15,8 +15,7 @@ namespace Miveno.Tests
 
         public ColoringTests()
         {
-            Do("click AssetLibraryButton");
-            Do("click RaumdesignObjekteButton");
+            AssetLibraryTests.Open("RaumdesignObjekteButton");
             table = Place("Tisch", "2 0 1");
             chair = Place("Stuhl", "-2 0 1");
             Do("click RaumdesignFarbeButton");
@@ -24,9 +23,7 @@ namespace Miveno.Tests
 
         private static GameObject Place(string asset, string at)
         {
-            Do("click " + asset + "_Preview");
-            Do("hover Floor " + at);
-            Do("key Mouse0");
+            AssetLibraryTests.Place(asset, at);
             return GameObject.Find(asset + "(Clone)");
         }
 

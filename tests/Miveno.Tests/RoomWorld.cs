@@ -21,12 +21,7 @@ namespace Miveno.Tests
         protected RoomWorld(bool join = true, params string[] microphones)
         {
             Microphone.SetDevices(microphones);
-            Scene = LobbyScene.Build(StartServer());
-            Assert.True(Engine.RunUntil(() => Scene.LoginPanel.Active, 10));
-            Do("type Email lehrer@miveno.test");
-            Do("type Password miveno");
-            Do("click LoginButton");
-            Assert.True(Engine.RunUntil(() => Scene.MainMenu.Active, 10));
+            Scene = SignIn();
             if (join)
             {
                 Join();

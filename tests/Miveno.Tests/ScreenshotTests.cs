@@ -10,7 +10,7 @@ namespace Miveno.Tests
     /// <summary>Screenshot mode from the HUD: open, pick a folder, take a picture without the UI, close.</summary>
     public class ScreenshotTests : RoomWorld
     {
-        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-shots-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string folder = TempFolder("miveno-shots-");
 
         private ScreenshotController Window => (ScreenshotController)Room.ScreenshotWindow;
 

@@ -19,8 +19,7 @@ namespace Miveno.Tests
         /// <summary>Chooses the team in that row of the Teams tab and places its three members from left to right.</summary>
         internal static void PlaceTeam(int row, string token = null)
         {
-            Do("click AssetLibraryButton");
-            Do("click DidaktikTeamsButton");
+            AssetLibraryTests.Open("DidaktikTeamsButton");
             Do("click TeamEntry(Clone)#" + row);
             if (token != null)
             {

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using Miveno.Example;
 using MivenoServers;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityStandIn;
+using Xunit;
 
 namespace Miveno.Tests
 {
@@ -30,11 +32,31 @@ namespace Miveno.Tests
             data["version"] = Application.version;
             edit?.Invoke(data);
             // A folder of its own: uploads go to the "media" folder beside the data file.
-            ServerDataFile = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-data-" + Guid.NewGuid().ToString("N"))).FullName, "data.json");
+            ServerDataFile = Path.Combine(TempFolder("miveno-data-"), "data.json");
             File.WriteAllText(ServerDataFile, data.ToString());
             Server = new ServerStandIn(0, ServerDataFile) { RelayPort = 0 };
             Server.Start();
             return Server.Url;
+        }
+
+        /// <summary>Starts the server and the lobby and signs in as the data file's professor.</summary>
+        protected LobbyScene SignIn()
+        {
+            LobbyScene scene = LobbyScene.Build(StartServer());
+            Assert.True(Engine.RunUntil(() => scene.LoginPanel.Active, 10));
+            foreach (string command in new[] { "type Email lehrer@miveno.test", "type Password miveno", "click LoginButton" })
+            {
+                ConsolePlayer.Execute(command);
+                Engine.RunFor(0.3f);
+            }
+            Assert.True(Engine.RunUntil(() => scene.MainMenu.Active, 10));
+            return scene;
+        }
+
+        /// <summary>A new folder of its own under the temp folder.</summary>
+        protected static string TempFolder(string prefix)
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"))).FullName;
         }
 
         public virtual void Dispose()

@@ -22,12 +22,7 @@ namespace Miveno.Tests
         /// <summary>Signs in and opens the options menu's token tab.</summary>
         private void OpenTokenTab()
         {
-            LobbyScene scene = LobbyScene.Build(StartServer());
-            Engine.RunUntil(() => scene.LoginPanel.Active, 10);
-            Do("type Email lehrer@miveno.test");
-            Do("type Password miveno");
-            Do("click LoginButton");
-            Assert.True(Engine.RunUntil(() => scene.MainMenu.Active, 10));
+            SignIn();
             Do("click OptionsButton");
             Do("click BearerTab");
             Assert.Equal("Noch kein Token gespeichert.", Status("TokenStatus"));

@@ -15,7 +15,7 @@ namespace Miveno.Tests
     /// <summary>The room's whiteboards: open one, see and play its media, upload and download.</summary>
     public class WhiteboardTests : RoomWorld
     {
-        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "miveno-board-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string folder = TempFolder("miveno-board-");
 
         public WhiteboardTests()
         {
