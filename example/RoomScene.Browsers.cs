@@ -1,5 +1,6 @@
 using Mirror;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using VoltstroStudios.UnityWebBrowser;
@@ -10,7 +11,8 @@ namespace Miveno.Example
 {
     /// <summary>
     /// The room's web browsers as the scene and the panel prefab would hold them: six course panels switched on
-    /// and off per user (each with its toolbar, number, on/off buttons and LoadURL button), the confirm dialog of
+    /// and off per user (each with its toolbar, number, on/off buttons, the on button also wired to the panel's
+    /// BrowserPanelButtonController in the inspector, and LoadURL button), the confirm dialog of
     /// LoadURL, the brainstorming browser whose URL and scroll are mirrored, and two UnityWebBrowser screens.
     /// </summary>
     public partial class RoomScene
@@ -68,6 +70,7 @@ namespace Miveno.Example
                 var buttons = Add<BrowserPanelButtonController>("PanelButtons", prefab.transform);
                 Set(buttons, "browserOnButton", on.gameObject);
                 Set(buttons, "browserOffButton", off.gameObject);
+                UnityEventTools.AddPersistentListener(on.onClick, buttons.OnBrowserOnButton);
                 var load = Button("LoadURL", buttons.transform, "URL für alle laden").gameObject.AddComponent<LoadURLforAll>();
                 load.confirmationDialog = dialog;
                 load.mainUICanvas = mainUICanvas;

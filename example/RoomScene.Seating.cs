@@ -29,6 +29,10 @@ namespace Miveno.Example
             BuildPoster();
             BuildPlanners(LibraryPrefab("Stuhl"), LibraryPrefab("Tisch"));
             BuildRoundedWall(LibraryPrefab("RundeWand"));
+            // The chairs (tag Chair) are enabled after the boards and planners, whose hover handlers hide
+            // the cursor tooltip on any hit that is not theirs, so a chair's handler shows its tooltip last.
+            foreach (GameObject chair in Chairs)
+                chair.transform.SetAsLastSibling();
         }
 
         /// <summary>

@@ -38,9 +38,14 @@ namespace Miveno.Example
             GameObject root = new GameObject("Whiteboards");
             root.transform.SetParent(parent, false);
             scene.Controller = root.AddComponent<WhiteboardController>();
-            // Media ids 1-5: the server's sample image, audio, video, PDF and text.
+            // Media ids 1-5: the server's sample image, audio, video, PDF and text. A board's hover handler
+            // hides the cursor tooltip on another board's hit, so of the boards only the one enabled last
+            // shows its own: the first board, placed last.
             for (int i = 1; i <= 5; i++)
+            {
                 scene.Boards.Add(BuildBoard("Tafel" + i, i, new Vector3(4f * i - 12f, 1.5f, -9.8f), root.transform));
+                scene.Boards[i - 1].transform.SetAsFirstSibling();
+            }
             BuildMarkerBoard(root.transform);
             scene.Panel = BuildPanel(canvas);
             return scene;
@@ -52,7 +57,8 @@ namespace Miveno.Example
             go.transform.SetParent(parent, false);
             go.transform.position = position;
             go.transform.localScale = new Vector3(3f, 2f, 0.1f);
-            go.tag = "Whiteboard";
+            // The tag the planners' hover handlers leave to the object's own handler.
+            go.tag = "Clickable";
             go.AddComponent<BoxCollider>();
             var board = go.AddComponent<WhiteboardObject>();
             board.mediaId = mediaId;

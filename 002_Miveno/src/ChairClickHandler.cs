@@ -20,14 +20,14 @@ public class ChairClickHandler : MonoBehaviour
 
     private void HandleOnObjectHit(GameObject hitObject)
     {
-        // A hit on something other than a chair hides the tooltip; another chair handles its own.
-        if (!hitObject.CompareTag("Chair"))
+        // A hit on another object hides the tooltip only where this chair showed it; that object's
+        // own handler shows its own.
+        if (hitObject != gameObject)
         {
-            DisplayMouseTooltip(false);
+            if (MouseTooltipManager.Instance.IsShownAt(transform))
+                DisplayMouseTooltip(false);
             return;
         }
-        if (hitObject != gameObject)
-            return;
 
         DisplayMouseTooltip(true);
 

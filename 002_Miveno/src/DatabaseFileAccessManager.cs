@@ -5,8 +5,8 @@ using UnityEngine.Networking;
 using Vuplex.WebView;
 
 /// <summary>
-/// Loads the backend's media files into the file list when the local player spawns, finds them by
-/// id, and holds the shared web browser that linked files open in.
+/// Loads the backend's media files into the file list when the local player spawns and each time the
+/// list opens, finds them by id, and holds the shared web browser that linked files open in.
 /// </summary>
 public class DatabaseFileAccessManager : MonoBehaviour
 {
@@ -17,7 +17,13 @@ public class DatabaseFileAccessManager : MonoBehaviour
     private void Awake()
     {
         Instance = this;
-        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, player => StartCoroutine(LoadMediaList()));
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, player => ReloadMediaList());
+    }
+
+    /// <summary>Loads the list anew, so it shows what the backend holds now (also a peer's upload).</summary>
+    public void ReloadMediaList()
+    {
+        StartCoroutine(LoadMediaList());
     }
 
     /// <summary>GET /api/media: the hydra list of the media objects, a row each in the file list.</summary>

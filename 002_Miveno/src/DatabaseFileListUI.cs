@@ -38,29 +38,26 @@ public class DatabaseFileListUI : UIWindow
         });
     }
 
-    /// <summary>Replaces the rows with one per media object of the backend at baseUrl.</summary>
+    /// <summary>Adds a row for each media object of the backend at baseUrl that is not listed yet, so a
+    /// reload keeps the rows and the selection there are.</summary>
     public void ShowFiles(string baseUrl, List<MediaObject> media)
     {
-        foreach (DatabaseFile entry in fileEntries)
-        {
-            if (entry != null)
-            {
-                Destroy(entry.gameObject);
-            }
-        }
-        fileEntries.Clear();
-        SetActiveId(-1);
         foreach (MediaObject item in media)
         {
+            int id = int.Parse(Path.GetFileName(item.id));
+            if (GetDatabaseFile(id) != null)
+            {
+                continue;
+            }
             DatabaseFile row = Instantiate(databaseFilePrefab, fileListContent);
             row.name = Path.GetFileName(item.contentUrl);
-            row.SetValues(int.Parse(Path.GetFileName(item.id)), baseUrl + "/" + item.contentUrl,
+            row.SetValues(id, baseUrl + "/" + item.contentUrl,
                 Path.GetFileNameWithoutExtension(item.contentUrl), Path.GetExtension(item.contentUrl).TrimStart('.'), false);
             fileEntries.Add(row);
         }
     }
 
-    /// <summary>Opens the list, or closes it and ends the selection and the delete mode.</summary>
+    /// <summary>Opens the list with the backend's files of now, or closes it and ends the selection and the delete mode.</summary>
     public void ToggleDatabaseFileListUI()
     {
         if (Active)
@@ -72,6 +69,7 @@ public class DatabaseFileListUI : UIWindow
         else
         {
             Activate();
+            DatabaseFileAccessManager.Instance.ReloadMediaList();
         }
     }
 

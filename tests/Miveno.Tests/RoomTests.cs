@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using _Miveno.Scripts;
+using _Miveno.Scripts.AssetLibrary;
 using _Miveno.Scripts.UI;
 using _Miveno.Scripts.UniNet;
 using Mirror;
@@ -71,6 +72,9 @@ namespace Miveno.Tests
         {
             var events = new List<NetworkEventType>();
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.NetworkEvent, e => events.Add(((NetworkEventArgs)e).networkEventType));
+            AssetLibraryTests.Open("RaumdesignObjekteButton");
+            AssetLibraryTests.Place("Tisch", "2 0 1");
+            Do("click AssetLibraryButton");
             Do("click MenuButton");
             Assert.True(Scene.MainMenu.Active);
 
@@ -83,7 +87,9 @@ namespace Miveno.Tests
             Assert.True(Scene.MainMenu.transform.Find("StartGameButton").gameObject.activeSelf);
             Assert.Equal("Beenden", Scene.MainMenu.transform.Find("QuitButton").GetComponentInChildren<TMP_Text>().text);
 
+            // Entered again, the room holds nothing placed on the first visit.
             Join();
+            Assert.DoesNotContain(Object.FindObjectsOfType<AssetLibraryObject>(), a => a.name == "Tisch(Clone)");
             Do("click MenuButton");
             Do("click DisconnectButton");
             Assert.True(Scene.LoginPanel.Active);
@@ -128,6 +134,7 @@ namespace Miveno.Tests
             var animator = Player.GetComponent<MivenoNetworkAnimator>();
             var sitOnChair = Player.GetComponent<SitOnChair>();
             Do("hover Chair2");
+            Assert.Contains("MouseTooltip", ConsolePlayer.Show());
             Do("click Chair2");
             Assert.True(sitOnChair.chairClicked);
             Assert.Same(Room.Chairs[1], sitOnChair.clickedChair);

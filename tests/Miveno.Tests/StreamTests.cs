@@ -94,9 +94,11 @@ namespace Miveno.Tests
             Assert.Null(destination.Html);
             Assert.Equal("https://courses.example/projects/Geografie/G1/", destination.Url);
 
-            // The destination shows its on button again. Both panels' browsers are made anew: the
-            // buttons find the new destination.
-            foreach (string button in new[] { "SecBrowserOnButton", "SecBrowserOffButton", "SecBrowserOnButton", "FirstBrowserOffButton", "FirstBrowserOnButton" })
+            // The destination shows its on button again, which shows its view again. Both panels' browsers
+            // are made anew: the buttons find the new destination.
+            Assert.StartsWith("clicked", Do("click SecBrowserOnButton"));
+            Assert.True(Panel(1).LivePrefab.transform.Find("CanvasWebViewPrefabView").gameObject.activeInHierarchy);
+            foreach (string button in new[] { "SecBrowserOffButton", "SecBrowserOnButton", "FirstBrowserOffButton", "FirstBrowserOnButton" })
             {
                 Assert.StartsWith("clicked", Do("click " + button));
             }

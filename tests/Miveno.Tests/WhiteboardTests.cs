@@ -36,6 +36,8 @@ namespace Miveno.Tests
         [Fact]
         public void ClickingABoardOpensThePanelWithItsContentUntilClosed()
         {
+            Do("hover Tafel1");
+            Assert.Contains("MouseTooltip", ConsolePlayer.Show());
             Open("Tafel1");
             Assert.Same(Boards[0], BoardPanel.currentWhiteboardObject);
             Assert.Same(BoardPanel.transform.Find("Screen"), Boards[0].browserWindow.parent);
@@ -109,6 +111,11 @@ namespace Miveno.Tests
             Assert.Equal("Aufgabe 5", File.ReadAllText(Path.Combine(Path.GetDirectoryName(ServerDataFile), "media", "aufgabe.txt")));
             Assert.Contains(MirrorPeers.Received(peer).OfType<WhiteboardMediaMessage>(), m => m.whiteboardName == "Tafel1" && m.mediaId == (int)item["id"]);
             Assert.Contains("Datei aufgabe.txt hochgeladen.", ConsolePlayer.Show());
+
+            // The library's Dokumente tab lists it at once.
+            Do("click CloseButton");
+            AssetLibraryTests.Open("MaterialienDokumenteButton");
+            Assert.True(Engine.RunUntil(() => DatabaseFileListUI.Instance.GetDatabaseFile((int)item["id"]) != null, 5));
         }
 
         [Fact]

@@ -15,6 +15,9 @@ namespace Mirror
         /// <summary>A scene object disabled until the server spawned it; it is disabled again when the server stops.</summary>
         [NonSerialized] internal bool m_disabledInScene;
 
+        /// <summary>An object of the scene (spawned when the server started): reset, not destroyed, when the server stops.</summary>
+        [NonSerialized] internal bool m_sceneObject;
+
         /// <summary>The owner's connection on the server (null for scene objects).</summary>
         [field: NonSerialized]
         public NetworkConnectionToClient connectionToClient { get; internal set; }

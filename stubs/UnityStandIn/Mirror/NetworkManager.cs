@@ -81,6 +81,7 @@ namespace Mirror
                 || !i.gameObject.activeSelf && (i.transform.parent == null || i.transform.parent.gameObject.activeInHierarchy))).ToArray())
             {
                 id.m_disabledInScene = !id.gameObject.activeSelf;
+                id.m_sceneObject = true;
                 NetworkServer.Spawn(id.gameObject);
             }
         }

@@ -161,13 +161,18 @@ namespace Mirror
             }
         }
 
-        /// <summary>Ends the server: connections, spawned objects and handlers are dropped.</summary>
+        /// <summary>Ends the server: connections and handlers are dropped, the spawned objects the scene
+        /// holds are reset, the others (spawned from prefabs) destroyed.</summary>
         public static void Shutdown()
         {
             foreach (NetworkIdentity id in spawned.Values.ToArray())
             {
                 HostMode.Unspawn(id);
-                if (id.m_disabledInScene)
+                if (!id.m_sceneObject)
+                {
+                    Object.Destroy(id.gameObject);
+                }
+                else if (id.m_disabledInScene)
                 {
                     id.gameObject.SetActive(false);
                 }

@@ -42,13 +42,18 @@ namespace UnityEngine.Events
             }
         }
 
-        /// <summary>Calls every listener; an exception in one is logged and the others still run.</summary>
+        /// <summary>Calls every listener but those whose target object was destroyed; an exception in one is logged
+        /// and the others still run.</summary>
         protected void Fire(Action<Delegate> call)
         {
             List<Delegate> all = new List<Delegate>(m_persistent);
             all.AddRange(m_listeners);
             foreach (Delegate d in all)
             {
+                if (d.Target is Object target && target == null)
+                {
+                    continue;
+                }
                 try
                 {
                     call(d);

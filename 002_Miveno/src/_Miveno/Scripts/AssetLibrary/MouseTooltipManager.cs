@@ -12,6 +12,8 @@ namespace _Miveno.Scripts.AssetLibrary
         [Tooltip("World-space tooltip moved to the hovered object's anchor.")]
         [SerializeField] private GameObject tooltip;
 
+        private Transform shownAnchor;
+
         private void Awake()
         {
             Instance = this;
@@ -20,6 +22,7 @@ namespace _Miveno.Scripts.AssetLibrary
 
         public void Show(Transform anchor)
         {
+            shownAnchor = anchor;
             tooltip.transform.SetPositionAndRotation(anchor.position, anchor.rotation);
             tooltip.SetActive(true);
         }
@@ -27,6 +30,12 @@ namespace _Miveno.Scripts.AssetLibrary
         public void Hide()
         {
             tooltip.SetActive(false);
+        }
+
+        /// <summary>True while the tooltip is shown at that anchor.</summary>
+        public bool IsShownAt(Transform anchor)
+        {
+            return tooltip.activeSelf && shownAnchor == anchor;
         }
     }
 }
