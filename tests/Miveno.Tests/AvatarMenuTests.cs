@@ -131,6 +131,26 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void AnAvatarWhoseDownloadFailedIsDownloadedAgainWhenAskedFor()
+        {
+            // Not a model URL: each download of it fails.
+            const string broken = "https://models.readyplayer.me/0123456789abcdef01234567";
+            int failures = 0;
+            System.Action<LogType, string> count = (type, text) => failures += text == "Failed to Load Avatar: " + broken ? 1 : 0;
+            Debug.Logged += count;
+            try
+            {
+                // The download at start fails; the preview shown after sign-in asks for it again.
+                SignIn("{\"avatarUrl\":\"" + broken + "\"}");
+                Assert.True(Engine.RunUntil(() => failures == 2, 2));
+            }
+            finally
+            {
+                Debug.Logged -= count;
+            }
+        }
+
+        [Fact]
         public void TheManagerRestoresAndCachesAvatars()
         {
             const string custom = "https://models.readyplayer.me/0123456789abcdef01234567.glb";

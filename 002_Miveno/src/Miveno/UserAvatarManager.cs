@@ -71,8 +71,8 @@ namespace Miveno
 		private Dictionary<string, List<System.Action<string, GameObject>>> AvatarDownloadLoadCallbacks = new();
 		private Dictionary<string, List<System.Action<string, AvatarPreset>>> AvatarPresetDownloadLoadCallbacks = new();
 		/// <summary>
-		/// Downloads in progress, one per URL. An entry is removed only on success; after a failure
-		/// it stays, and DownloadAvatar starts no new download for that URL.
+		/// Downloads in progress, one per URL. An entry is removed when its download ends, so a later
+		/// request for a URL that failed downloads it again.
 		/// </summary>
 		private Dictionary<string, AvatarDownloadWrapper> DownloadWrappers = new();
 
@@ -259,6 +259,10 @@ namespace Miveno
 		private void OnAvatarPresetLoadFailed(string url, string error)
 		{
 			Debug.LogError($"Failed to Load Avatar: " + url);
+			// Nothing was loaded for the waiting callers; they ask again, and a new download starts.
+			AvatarDownloadLoadCallbacks.Remove(url);
+			AvatarPresetDownloadLoadCallbacks.Remove(url);
+			DownloadWrappers.Remove(url);
 		}
 	}
 }
