@@ -122,6 +122,17 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void AnErrorThatIsNoAuthFailureKeepsTheToken()
+        {
+            PlayerTokenStore.Default.Save("kb_sk_klasse7a");
+            SceneBuilder.Set(Room.TeamChat, "useReplayClient", true);
+            // No recording of this room's team: the error names it, digits and all.
+            Room.TeamChat.OpenTeam("raum401");
+            Assert.True(PlayerTokenStore.Default.HasToken);
+            Assert.Equal("Team konnte nicht geladen werden: Keine Aufnahme für das Team raum401.", Bubbles("Message").Single());
+        }
+
+        [Fact]
         public void TheReplayClientPlaysTheRecordedStreamOfTheTeam()
         {
             SceneBuilder.Set(Room.TeamChat, "useReplayClient", true);

@@ -182,10 +182,10 @@ namespace Miveno.Chatbots.Team
         private bool TryRepromptForInvalidToken(string err, Action retry)
         {
             string e = string.IsNullOrEmpty(err) ? "" : err.ToLowerInvariant();
-            // Matching is a case-insensitive substring test, so any error text containing "401",
-            // "forbidden" or a JSON "detail" key counts as an auth failure.
+            // Matching is case-insensitive: an HTTP 401 answer ("HTTP 401: body"), or an error text
+            // containing "invalid api key", "unauthorized" or "forbidden", counts as an auth failure.
             bool looksAuthy = e.Contains("invalid api key")
-                            || e.Contains("\"detail\"") || e.Contains("401") || e.Contains("unauthorized") || e.Contains("forbidden");
+                            || e.StartsWith("http 401") || e.Contains("unauthorized") || e.Contains("forbidden");
             if (!looksAuthy) return false;
             // The token is cleared even when no prompt UI exists, in which case false is returned
             // and the caller shows the raw error.
