@@ -19,7 +19,7 @@ public class UICharacterDisplay : MonoBehaviour
     [Header("Character")]
     [SerializeField] private GameObject assetLibraryPrefab;
 
-    private Vector3 previewPosition = new Vector3(-215f, 0f, 0f);
+    private Vector3 previewPosition = Vector3.zero;
     private Vector2 previewSize = new Vector2(90f, 90f);
     private Vector2 previewAnchorAndPivot = new Vector2(0.5f, 0.5f);
 

@@ -89,6 +89,17 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void ACharacterCardShowsItsPreviewInsideItsPreviewBox()
+        {
+            AssetLibraryTests.Open("DidaktikCharaktereButton");
+            var preview = (RectTransform)GameObject.Find("Lia_Preview").transform;
+            Rect box = ((RectTransform)preview.parent).rect;
+            var shown = new Rect((Vector2)preview.localPosition + preview.rect.min, preview.rect.size);
+            Assert.True(box.xMin <= shown.xMin && shown.xMax <= box.xMax && box.yMin <= shown.yMin && shown.yMax <= box.yMax,
+                "preview " + shown + " in box " + box);
+        }
+
+        [Fact]
         public void ASentMessageStreamsIntoAnAiBubbleAndCompletesWithTheCleanTextInTheServicesSession()
         {
             SpeechOff();
