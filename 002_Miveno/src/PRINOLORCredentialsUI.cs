@@ -38,8 +38,8 @@ public class PRINOLORCredentialsUI : UIWindow
     {
         base.Awake();
         InitializeSingleton();
-        // The failure handler is attached in Awake and never detached here, so errors arrive even
-        // while the window is closed.
+        // The failure handler is attached in Awake and detached only in OnDestroy, so errors arrive
+        // even while the window is closed.
         SubscribeToEvents();
     }
 

@@ -208,6 +208,21 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void DestroyedChatWindowsLeaveTheStaticEventsTheyJoined()
+        {
+            // A second copy of the credentials window destroys itself; then the scene's windows go as on unloading.
+            Object.Instantiate(Room.Credentials.gameObject, Room.Credentials.transform.parent);
+            Engine.Step();
+            Object.Destroy(Room.Chatbot.gameObject);
+            Object.Destroy(Room.Credentials.gameObject);
+            Engine.Step();
+
+            // An interrupt and a failed connection reach no destroyed window.
+            Assert.Null(typeof(PRINOLORInterruptConversationUI).GetField("OnInterruptConversation", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+            Assert.Null(typeof(PRINOLORConnectionManager).GetField("OnConnectionFailed", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+        }
+
+        [Fact]
         public void ClickingAnotherCharacterWhileOneTalksAsksAndInterruptingSwitchesThePartner()
         {
             SpeechOff();
