@@ -344,7 +344,8 @@ namespace Miveno.Chatbots.Presentation
                 _currentBubble = caption != null ? caption.GetComponentInParent<ChatbotMessage>() : null;
                 if (avatar != null)
                 {
-                    var player = avatar.GetComponent<AvatarSpeechPlayer>() ?? avatar.gameObject.AddComponent<AvatarSpeechPlayer>();
+                    var player = avatar.GetComponent<AvatarSpeechPlayer>();
+                    if (player == null) player = avatar.gameObject.AddComponent<AvatarSpeechPlayer>();
                     AudioClip clip = null;
                     if (t.Item5)
                     {
@@ -379,6 +380,7 @@ namespace Miveno.Chatbots.Presentation
                     // A ended/restarted session must not fall through into the bookkeeping below.
                     if (gen != _playGen) yield break;
                     transcript?.NotifyStreamingCaptionChanged(_currentBubble, _currentCaption);
+                    if (clip != null) Destroy(clip); // played: its decoded samples go too
                     _clipsByTurn.Remove(t.Item1);
                     _audioFailedTurns.Remove(t.Item1); // keep both lookups bounded
                 }
