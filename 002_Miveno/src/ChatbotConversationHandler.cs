@@ -169,6 +169,14 @@ public class ChatbotConversationHandler : UIWindow
         // A queued prompt is dropped on close so it is not auto-sent the next time the window
         // opens.
         _pendingPrompt = null;
+        // A recording still running when the window closes is dropped, not transcribed.
+        if (_isRecording)
+        {
+            _isRecording = false;
+            Microphone.End(null);
+            if (inputField != null) inputField.interactable = true;
+            if (inputText != null) inputText.text = "";
+        }
         if (clearChatOnClose)
         {
             ClearMessages();

@@ -103,8 +103,8 @@ namespace Miveno
         {
             Debug.Log("OnCustomAvatarPresetLoaded");
             // Keeps the callback from adding a second entry under an existing key, where
-            // Dictionary.Add would throw.
-            if (!avatarPresetLookup.ContainsKey(avatarURL))
+            // Dictionary.Add would throw, or a button for a custom avatar replaced while it downloaded.
+            if (avatarURL == customAvatarUrl && !avatarPresetLookup.ContainsKey(avatarURL))
             {
                 InstantiatePresetButton(avatarURL, avatarPreset);
                 // Selects it only if it is still the user's avatar; the avatar may have changed
