@@ -89,6 +89,17 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void ACharacterCardShowsItsPreviewInsideItsPreviewBox()
+        {
+            AssetLibraryTests.Open("DidaktikCharaktereButton");
+            var preview = (RectTransform)GameObject.Find("Lia_Preview").transform;
+            Rect box = ((RectTransform)preview.parent).rect;
+            var shown = new Rect((Vector2)preview.localPosition + preview.rect.min, preview.rect.size);
+            Assert.True(box.xMin <= shown.xMin && shown.xMax <= box.xMax && box.yMin <= shown.yMin && shown.yMax <= box.yMax,
+                "preview " + shown + " in box " + box);
+        }
+
+        [Fact]
         public void ASentMessageStreamsIntoAnAiBubbleAndCompletesWithTheCleanTextInTheServicesSession()
         {
             SpeechOff();
@@ -194,6 +205,21 @@ namespace Miveno.Tests
             Assert.False(Room.Chatbot.ActiveConversation);
             Assert.False(lia.IsInActiveConversation);
             Assert.Empty(Bubbles);
+        }
+
+        [Fact]
+        public void DestroyedChatWindowsLeaveTheStaticEventsTheyJoined()
+        {
+            // A second copy of the credentials window destroys itself; then the scene's windows go as on unloading.
+            Object.Instantiate(Room.Credentials.gameObject, Room.Credentials.transform.parent);
+            Engine.Step();
+            Object.Destroy(Room.Chatbot.gameObject);
+            Object.Destroy(Room.Credentials.gameObject);
+            Engine.Step();
+
+            // An interrupt and a failed connection reach no destroyed window.
+            Assert.Null(typeof(PRINOLORInterruptConversationUI).GetField("OnInterruptConversation", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+            Assert.Null(typeof(PRINOLORConnectionManager).GetField("OnConnectionFailed", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
         }
 
         [Fact]
