@@ -141,8 +141,16 @@ public class PlayerComponent : NetworkBehaviour
     [Command]
     public void CmdRelayLoadUrlToRoom(string url, int canvasIndexNumber, bool isPrivate)
     {
-        // Broadcast to all clients in the room
-        RpcRequestLoadUrlForRoom(url, canvasIndexNumber, isPrivate);
+        // Only https addresses are relayed, as the LoadURL button offers them
+        if (Uri.TryCreate(url, UriKind.Absolute, out Uri uriResult) && uriResult.Scheme == Uri.UriSchemeHttps)
+        {
+            // Broadcast to all clients in the room
+            RpcRequestLoadUrlForRoom(url, canvasIndexNumber, isPrivate);
+        }
+        else
+        {
+            Debug.LogWarning("Invalid URL received: " + url);
+        }
     }
     
 

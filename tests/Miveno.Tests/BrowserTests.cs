@@ -109,6 +109,10 @@ namespace Miveno.Tests
             MirrorPeers.Command(peer, "CmdRelayLoadUrlToRoom", "https://example.org/anna", 1, false);
             Engine.RunFor(0.1f);
             Assert.Equal("https://example.org/anna", Url(0));
+            // The server relays https addresses only, as the LoadURL button offers them.
+            MirrorPeers.Command(peer, "CmdRelayLoadUrlToRoom", "http://example.org/insecure", 1, false);
+            Engine.RunFor(0.1f);
+            Assert.Equal("https://example.org/anna", Url(0));
             MirrorPeers.Command(peer, "CmdRelayLoadUrlToRoom", "https://example.org/private", 1, true);
             Engine.RunFor(0.1f);
             Assert.Equal("https://example.org/anna", Url(0));
