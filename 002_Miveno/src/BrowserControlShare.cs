@@ -52,9 +52,10 @@ public class BrowserControlShare : NetworkBehaviour
         webViewPrefab.enabled = true;
         Debug.Log("WebViewPrefab enabled in Awake.");
 
-        // GameObject.Find only returns active objects. The stop button starts inactive, so it is
-        // looked up through FindInactiveObjectByName instead.
-        shareButton = GameObject.Find("StartBrainstorminngButton");
+        // GameObject.Find only returns active objects. The stop button starts inactive and the share
+        // button is hidden while someone shares, so both are looked up through
+        // FindInactiveObjectByName instead.
+        shareButton = FindInactiveObjectByName("StartBrainstorminngButton");
         stopButton = FindInactiveObjectByName("StopBrainstorminngButton");
 
         if (shareButton == null || stopButton == null)
@@ -69,18 +70,24 @@ public class BrowserControlShare : NetworkBehaviour
         shareButton.GetComponent<Button>().onClick.AddListener(StartSharing);
         stopButton.GetComponent<Button>().onClick.AddListener(StopSharing);
 
-        shareButton.SetActive(true);
-        stopButton.SetActive(false);
+        // The scene's browser and buttons are set up once per client, by its own player: a player
+        // joining later leaves the page and the buttons shared so far as they are.
+        if (isLocalPlayer)
+        {
+            shareButton.SetActive(true);
+            stopButton.SetActive(false);
 
-        StartCoroutine(findWebViewWhileActive());
+            StartCoroutine(findWebViewWhileActive());
+        }
     }
 
     System.Collections.IEnumerator findWebViewWhileActive()
     {
         // Yielding the assignment enables the prefab and waits one frame; the extra second gives
-        // the prefab time to create its WebView before WebView is touched.
+        // the prefab time to create its WebView, and WebView is touched only once it exists.
         yield return webViewPrefab.enabled = true; 
         yield return new WaitForSeconds(1);
+        yield return new WaitUntil(() => webViewPrefab.WebView != null);
 
         if (webViewPrefab != null)
         {

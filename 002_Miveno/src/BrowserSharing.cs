@@ -65,7 +65,7 @@ public class BrowserSharing : NetworkBehaviour
         webViewPrefab.enabled = true;
 
         // Find the ShareButton and StopButton under the specified Canvas directly
-        shareButton = GameObject.Find("BrowserShareButton");
+        shareButton = FindInactiveObjectByName("BrowserShareButton");
         stopButton = FindInactiveObjectByName("BrowserStopShareButton");
 
         if (shareButton == null || stopButton == null)
@@ -78,16 +78,20 @@ public class BrowserSharing : NetworkBehaviour
         shareButton.GetComponent<Button>().onClick.AddListener(StartSharing);
         stopButton.GetComponent<Button>().onClick.AddListener(StopSharing);
 
-        // Initially hide the StopButton
-        shareButton.SetActive(true);
-        stopButton.SetActive(false);
+        // Initially hide the StopButton, once per client by its own player: a player joining later
+        // leaves the buttons of a running share as they are
+        if (isLocalPlayer)
+        {
+            shareButton.SetActive(true);
+            stopButton.SetActive(false);
+        }
     }
 
     private GameObject FindInactiveObjectByName(string name)
     {
-        // GameObject.Find skips inactive objects, and the stop button starts hidden, so this
-        // searches every loaded Transform instead. The hideFlags check drops hidden internal
-        // objects.
+        // GameObject.Find skips inactive objects, and the stop button starts hidden (the share button
+        // while someone shares), so this searches every loaded Transform instead. The hideFlags
+        // check drops hidden internal objects.
         Transform[] allTransforms = Resources.FindObjectsOfTypeAll<Transform>();
         foreach (Transform transform in allTransforms)
         {

@@ -126,13 +126,19 @@ namespace Miveno.Tests
         [Fact]
         public void TheSharersUrlAndScrollReachTheOthersLockedBrowser()
         {
-            var sharer = Peer("anna").identity.GetComponent<BrowserControlShare>();
-            Engine.RunFor(1f);
             var view = (StandInWebView)GameObject.Find("VuplexBrowserToBeShared").GetComponentInChildren<CanvasWebViewPrefab>().WebView;
+            Do("type VuplexBrowserToBeShared/CanvasWebViewPrefab/Toolbar/BrowserInputField https://example.org/notes");
+            Do("click VuplexBrowserToBeShared/CanvasWebViewPrefab/Toolbar/BrowserGoButton");
+            // Another user joining leaves the page browsed so far.
+            var sharer = Peer("anna").identity.GetComponent<BrowserControlShare>();
+            Engine.RunFor(1.5f);
+            Assert.Equal("https://example.org/notes", view.Url);
 
             Command(sharer, "CmdStartSharing");
             Command(sharer, "CmdUpdateUrl", "https://example.org/");
             Command(sharer, "CmdUpdateScroll", "scroll", 0f, 500f);
+            // One joining meanwhile leaves the buttons as they are, and may share later.
+            var later = Peer("ben").identity.GetComponent<BrowserControlShare>();
             Assert.Equal("https://example.org/", view.Url);
             Assert.Equal("window.scrollTo(0, 500);", view.ExecutedScripts[view.ExecutedScripts.Count - 1]);
             Assert.False(view.IsFocused);
@@ -142,6 +148,8 @@ namespace Miveno.Tests
             Assert.Equal("https://example.org/", view.Url);
             Command(sharer, "CmdStopSharing");
             Assert.True(view.IsFocused);
+            Command(later, "CmdStartSharing");
+            Assert.False(GameObject.Find("StartBrainstorminngButton"));
         }
 
         [Fact]

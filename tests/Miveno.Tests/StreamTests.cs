@@ -128,11 +128,12 @@ namespace Miveno.Tests
             var sender = GameObject.Find("VuplexBrowserToBeShared").GetComponentInChildren<WebSocketTest>(true);
             Do("click BrowserShareButton");
             Assert.True(sender.enabled);
+            // Another user joining meanwhile leaves the sharer its stop button, and may share later.
+            var anna = Peer("anna").identity.GetComponent<BrowserSharing>();
             Do("click BrowserStopShareButton");
             Assert.False(sender.enabled);
             Assert.True(GameObject.Find("BrowserShareButton"));
 
-            var anna = Peer("anna").identity.GetComponent<BrowserSharing>();
             IWebView viewer = GameObject.Find("VuplexStreamViewer").GetComponentInChildren<CanvasWebViewPrefab>().WebView;
             Command(anna, "CmdStartSharing");
             Do("wait 0.5");
