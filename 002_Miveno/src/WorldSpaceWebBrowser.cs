@@ -35,6 +35,7 @@ public class WorldSpaceWebBrowser : MonoBehaviour
         {
             engine = engineConfig,
             communicationLayer = comms,
+            Resolution = new VoltstroStudios.UnityWebBrowser.Shared.Resolution((uint)browserResolution.x, (uint)browserResolution.y),
         };
 
         browser.OnClientConnected += OnBrowserReady;

@@ -173,6 +173,8 @@ namespace Miveno.Tests
             Do("click WorldSpaceWebBrowser");
             Do("type WorldSpaceWebBrowser hallo");
             Assert.Contains("click 512,512 Left Down", client.Sent);
+            // The screen's centre is the page's centre.
+            Assert.Contains("click " + client.Resolution.Width / 2 + "," + client.Resolution.Height / 2 + " Left Down", client.Sent);
             Assert.Contains("click 512,512 Left Up", client.Sent);
             Assert.Contains("chars hallo", client.Sent);
             Assert.DoesNotContain("chars vorher", client.Sent);

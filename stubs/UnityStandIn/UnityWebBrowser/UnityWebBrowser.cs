@@ -1,4 +1,4 @@
-// Stand-in of VoltstroStudios UnityWebBrowser: client, client managers, engine/communication/input settings, input enums.
+// Stand-in of VoltstroStudios UnityWebBrowser: client, client managers, engine/communication/input settings, resolution, input enums.
 // No browser engine is started: Init connects the client on the next frame with a blank page texture, and what the
 // client is told to load or send (URL, mouse, keys) is recorded.
 using System;
@@ -21,6 +21,9 @@ namespace VoltstroStudios.UnityWebBrowser.Core
 
         public CommunicationLayer communicationLayer;
 
+        /// <summary>The size of the browser's page, in pixels.</summary>
+        public Shared.Resolution Resolution = new Shared.Resolution(1920, 1080);
+
         public WebBrowserClient()
         {
         }
@@ -37,7 +40,7 @@ namespace VoltstroStudios.UnityWebBrowser.Core
 
         public bool IsConnected { get; private set; }
 
-        /// <summary>The page image (blank); null until connected.</summary>
+        /// <summary>The page image (blank, of the resolution's size); null until connected.</summary>
         public Texture2D BrowserTexture { get; private set; }
 
         /// <summary>The URL last loaded.</summary>
@@ -51,7 +54,7 @@ namespace VoltstroStudios.UnityWebBrowser.Core
         {
             Engine.Post(() =>
             {
-                BrowserTexture = new Texture2D(1920, 1080);
+                BrowserTexture = new Texture2D((int)Resolution.Width, (int)Resolution.Height);
                 IsConnected = true;
                 OnClientConnected?.Invoke();
             });
@@ -151,6 +154,21 @@ namespace VoltstroStudios.UnityWebBrowser.Input
 
 namespace VoltstroStudios.UnityWebBrowser.Shared
 {
+    /// <summary>A browser's size in pixels.</summary>
+    [Serializable]
+    public struct Resolution
+    {
+        public uint Width;
+
+        public uint Height;
+
+        public Resolution(uint width, uint height)
+        {
+            Width = width;
+            Height = height;
+        }
+    }
+
     /// <summary>Windows virtual key codes (the project sends none).</summary>
     public enum WindowsKey
     {
