@@ -52,7 +52,8 @@ public class BrowserMovementBlocker : MonoBehaviour, IPointerDownHandler
 
         foreach (RaycastResult result in raycastResults)
         {
-            if (result.gameObject.GetComponent<BrowserMovementBlocker>() != null)
+            // A hit on a child graphic of a blocker counts, as its pointer-down reaches the blocker.
+            if (result.gameObject.GetComponentInParent<BrowserMovementBlocker>() != null)
             {
                 return true;
             }
