@@ -235,7 +235,9 @@ IEnumerator WaitAndLoadHtml(string htmlContent)
     // Gives the activation RPC sent just before this a head start, so the destination view is
     // enabled on clients before the page arrives.
     yield return new WaitForSeconds(2.5f);
-    CmdLoadHtmlForAllClients(htmlContent);
+    // Sharing stopped during the wait loads nothing.
+    if (isSharing)
+        CmdLoadHtmlForAllClients(htmlContent);
 }
 
     private int ExtractBrowserIndex(string fullWebSocketURL)

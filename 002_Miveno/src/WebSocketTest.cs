@@ -105,7 +105,11 @@ public class WebSocketTest : MonoBehaviour
 
         ws.OnClose += (sender, e) => {
             Debug.Log($"[WebSocketTest] Closed on '{name}'. code={e.Code} reason='{e.Reason}' wasClean={e.WasClean}");
-            isConnected = false;
+            // A socket already replaced by a newer one leaves the flag to that one.
+            if (ws == null || sender == ws)
+            {
+                isConnected = false;
+            }
         };
 
         ws.ConnectAsync();
