@@ -110,10 +110,12 @@ public class PodiumControlManager : NetworkBehaviour
         else if (PodiumActive)
         {
             ActivatePodiumObjects();
+            DeactivateBoardObjects();
         }
         else if (BoardsActive)
         {
             ActivateBoardObjects();
+            DeactivatePodiumObjects();
         }
         else
         {
@@ -212,18 +214,23 @@ public class PodiumControlManager : NetworkBehaviour
     [Command(requiresAuthority = false)]
     private void CmdTogglePodiumAndBoards(bool activate)
     {
+        // The server sets the SyncVars here, as the ClientRpc does not run on a dedicated server.
+        PodiumActive = activate;
+        BoardsActive = activate;
         RpcTogglePodiumAndBoards(activate);
     }
 
     [Command(requiresAuthority = false)]
     private void CmdTogglePodium(bool activate)
     {
+        PodiumActive = activate;
         RpcTogglePodium(activate);
     }
 
     [Command(requiresAuthority = false)]
     private void CmdToggleBoards(bool activate)
     {
+        BoardsActive = activate;
         RpcToggleBoards(activate);
     }
 
@@ -329,7 +336,8 @@ public class PodiumControlManager : NetworkBehaviour
     [ClientRpc]
     private void RpcToggleSpecificGameObject(string gameObjectName, bool activate)
     {
-        GameObject gameObject = GameObject.Find(gameObjectName);
+        // Inactive objects are searched too, so an object deactivated here can be activated again.
+        GameObject gameObject = System.Array.Find(FindObjectsOfType<GameObject>(true), g => g.name == gameObjectName);
         if (gameObject != null)
         {
             if (activate)

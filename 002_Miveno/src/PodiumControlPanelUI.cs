@@ -68,6 +68,12 @@ public class PodiumControlPanelUI : MonoBehaviour
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerDestroyed);
     }
 
+    private void OnDestroy()
+    {
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerSpawned);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerDestroyed);
+    }
+
     private void OnLocalPlayerSpawned(object obj)
     {
         SetUserPermissionStatus();

@@ -146,6 +146,24 @@ namespace Miveno.Tests
             Engine.RunFor(0.1f);
             Do("click TogglePodiumAndBoardButton");
             Assert.True(Room.Podium.BoardsActive && Room.Podium.transform.Find("InfoBoardLeft").gameObject.activeSelf);
+
+            // A part switched off for everyone can be switched on again.
+            GameObject stehpult = Room.Podium.transform.Find("Stehpult").gameObject;
+            Room.Podium.ToggleGameObjectForAllClients(stehpult);
+            Assert.False(stehpult.activeSelf);
+            Room.Podium.ToggleGameObjectForAllClients(stehpult);
+            Assert.True(stehpult.activeSelf);
+        }
+
+        [Fact]
+        public void ARemovedPanelIsNotSetUpWhenThePlayerSpawns()
+        {
+            TMPro.TMP_Text label = PodiumButton("TogglePodiumButton").GetComponentInChildren<TMPro.TMP_Text>();
+            Object.Destroy(Room.PodiumPanel.gameObject);
+            Engine.RunFor(0.1f);
+
+            Join();
+            Assert.Equal("", label.text);
         }
 
         [Fact]
