@@ -34,8 +34,12 @@ public class DoorController : NetworkBehaviour, IDoor
         // The closed pose is the pose in the scene at Start; open is computed relative to it.
         closedPosition = transform.position;
         closedRotation = transform.rotation;
-        this.targetPosition = this.closedPosition;
-        this.targetRotation = this.closedRotation;
+        // A client keeps the targets the server synced, so one joining while the door is open sees it open.
+        if (isServer || !isClient)
+        {
+            this.targetPosition = this.closedPosition;
+            this.targetRotation = this.closedRotation;
+        }
     }
 
     private void Update()
