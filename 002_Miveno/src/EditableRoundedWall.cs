@@ -36,7 +36,7 @@ public class EditableRoundedWall : NetworkBehaviour
     public void SendButtonUpdate()
     {
         // Tell the clients there was a change
-        RpcUpdateButtonStates();
+        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
     }
     
     public void ToggleLeftRightStand()
@@ -129,9 +129,9 @@ public class EditableRoundedWall : NetworkBehaviour
                 currentlyLeftSideStand = false;
                 RpcDeactivateLeftSideStand();
                 RpcActivateRightSideStand();
+                RpcDeactivateCushionsLeft();
                 
-                // The cushions on the new side follow cushionsActive. The cushions on the old side
-                // are not hidden here.
+                // The cushions on the new side follow cushionsActive; the old side's are hidden.
                 if (cushionsActive)
                 {
                     RpcActivateCushionsRight();
@@ -146,6 +146,7 @@ public class EditableRoundedWall : NetworkBehaviour
                 currentlyLeftSideStand = true;
                 RpcDeactivateRightSideStand();
                 RpcActivateLeftSideStand();
+                RpcDeactivateCushionsRight();
                 
                 if (cushionsActive)
                 {
@@ -160,7 +161,7 @@ public class EditableRoundedWall : NetworkBehaviour
         
         // The buttons are refreshed even when nothing changed, so a rejected toggle still shows
         // the real state again.
-        RpcUpdateButtonStates();
+        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
     }
     
     
@@ -174,6 +175,10 @@ public class EditableRoundedWall : NetworkBehaviour
             RpcDeactivateLeftSideStand();
             // Both sides are hidden, so the result does not depend on which side was shown.
             RpcDeactivateRightSideStand();
+            // The cushions go with the stand.
+            RpcDeactivateCushionsLeft();
+            RpcDeactivateCushionsRight();
+            cushionsActive = false;
         
             // Update the SyncVar for the state of the bar on the server
             standActive = false;
@@ -197,7 +202,7 @@ public class EditableRoundedWall : NetworkBehaviour
             standActive = true;
             // Flipping the side first lets ToggleLeftRightStandServer flip it back, so the stand
             // reappears on the side it had before it was hidden. Example: left was last used, this
-            // sets right, the call restores left and shows the left stand and cushions.
+            // sets right, the call restores left and shows the left stand.
             currentlyLeftSideStand = !currentlyLeftSideStand;
             // This runs after standActive is set, because ToggleLeftRightStandServer does nothing
             // to the stand unless standActive is true.
@@ -206,7 +211,7 @@ public class EditableRoundedWall : NetworkBehaviour
         }
         
         // Refresh the button states on all clients
-        RpcUpdateButtonStates();
+        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
     }
     
     [Server]
@@ -241,7 +246,7 @@ public class EditableRoundedWall : NetworkBehaviour
         }
         
         // Refresh the button states on all clients
-        RpcUpdateButtonStates();
+        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
     }
     
     [Server]
@@ -277,7 +282,7 @@ public class EditableRoundedWall : NetworkBehaviour
             }
         }
         
-        RpcUpdateButtonStates();
+        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
     }
     
     [ClientRpc]
@@ -379,11 +384,10 @@ public class EditableRoundedWall : NetworkBehaviour
 
     
     /// <summary>
-    /// This reads the SyncVars on each client. Their values may not have arrived before this RPC
-    /// runs, so the buttons can show old state until the next refresh.
+    /// The server's values come with the call, as the SyncVars may reach a client after this RPC.
     /// </summary>
     [ClientRpc]
-    private void RpcUpdateButtonStates()
+    private void RpcUpdateButtonStates(bool standActive, bool screenActive, bool currentlyLeftSideStand, bool cushionsActive)
     {
         // Update the button states on clients
         EO_RoundedWallUIManager.Instance.UpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
@@ -401,16 +405,19 @@ public class EditableRoundedWall : NetworkBehaviour
     }
 
     /// <summary>
-    /// The wall meshes and colliders are not set here. They keep whatever the scene has until a
-    /// later RPC changes them.
+    /// The short wall and its collider show while shortWallActive, the tall wall and its collider
+    /// otherwise.
     /// </summary>
     private void SyncInitialState()
     {
+        shortWall.SetActive(shortWallActive);
+        shortWallCollider.enabled = shortWallActive;
+        tallWall.SetActive(!shortWallActive);
+        tallWallCollider.enabled = !shortWallActive;
         leftSideStand.SetActive(standActive && currentlyLeftSideStand);
         rightSideStand.SetActive(standActive && !currentlyLeftSideStand);
         screen.SetActive(screenActive);
-        // Cushions show only on the current side. They can show without a stand if cushionsActive
-        // was left true after the stand was turned off.
+        // Cushions show only on the current side.
         cushionsLeftSide.SetActive(cushionsActive && currentlyLeftSideStand);
         cushionsRightSide.SetActive(cushionsActive && !currentlyLeftSideStand);
     }

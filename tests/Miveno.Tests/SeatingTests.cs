@@ -111,6 +111,14 @@ namespace Miveno.Tests
             Assert.False(wall.transform.Find("Screen").gameObject.activeSelf);
             Assert.True(wall.transform.Find("RightBar").gameObject.activeSelf && wall.transform.Find("ShortWall").gameObject.activeSelf);
             Assert.True(EO_RoundedWallUIManager.Instance.transform.Find("CushionsButton").GetComponent<Button>().interactable);
+
+            // The cushions follow the bar to its other side, and go with it when the screen returns.
+            Do("click CushionsButton");
+            Do("click SideButton");
+            Assert.True(wall.transform.Find("CushionsLeft").gameObject.activeSelf);
+            Assert.False(wall.transform.Find("CushionsRight").gameObject.activeSelf);
+            Do("click ScreenButton");
+            Assert.False(wall.transform.Find("CushionsLeft").gameObject.activeSelf);
         }
     }
 
