@@ -23,6 +23,7 @@ public class SitzClickableGameobject : MonoBehaviour
     private void OnDisable()
     {
         AssetLibraryRaycaster.OnObjectHit -= HandleOnObjectHit;
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
     }
 
     private void HanldeOpenUIPanelEvent(object args)

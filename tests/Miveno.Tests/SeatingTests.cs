@@ -67,6 +67,13 @@ namespace Miveno.Tests
             Do("click MenuButton");
             Assert.False(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
             Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+
+            // A board that was switched off no longer hears a panel open; its form closes by its own buttons.
+            Do("click CloseMenuButton");
+            Do("click SeatingPlanBoard");
+            Room.Root.transform.Find("SeatingLayout/SeatingPlanBoard").gameObject.SetActive(false);
+            Do("click MenuButton");
+            Assert.True(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
         }
 
         [Fact]
