@@ -30,6 +30,12 @@ public class ColorablePart : NetworkBehaviour
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
     }
 
+    void OnDestroy()
+    {
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.FinishColoring, OnColoringFinished);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+    }
+
     void OnColoringFinished(object obj)
     {
         // Only a pending preview gets committed; finishing without a preview leaves the synced
@@ -88,9 +94,8 @@ public class ColorablePart : NetworkBehaviour
     [ClientRpc]
     void RpcSendColorToClient(Color color, string targetPlayerUsername)
     {
-        // Takes the first PlayerComponent found; if that one is not the local player, the colour
-        // is dropped even when the username matches.
-        PlayerComponent localPlayer = FindObjectOfType<PlayerComponent>();
+        // This client's own player, whose name the request carried.
+        PlayerComponent localPlayer = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<PlayerComponent>() : null;
 
         if (localPlayer != null && localPlayer.isLocalPlayer && localPlayer.username == targetPlayerUsername)
         {

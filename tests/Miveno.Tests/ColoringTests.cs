@@ -136,6 +136,21 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void PartsGoneWithTheRoomAskForNoColourWhenThePlayerSpawnsAgain()
+        {
+            Do("click AssetLibraryButton");
+            Do("click MenuButton");
+            Do("click QuitButton");
+            var asked = new List<string>();
+            System.Action<LogType, string> log = (type, line) => asked.Add(line);
+            Debug.Logged += log;
+            Join();
+            Debug.Logged -= log;
+            // The room's parts now are the server's own, which ask nothing.
+            Assert.DoesNotContain(asked, l => l.StartsWith("Requesting current color"));
+        }
+
+        [Fact]
         public void ALateJoinersClientIsSentTheColoursThatAreNotStandard()
         {
             Command(Part(table, "Tischplatte"), "CmdSetColor", presets[2]);
