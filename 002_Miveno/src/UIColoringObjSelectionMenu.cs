@@ -79,7 +79,7 @@ public class UIColoringObjSelectionMenu : UIWindow
     private void OpenUIColoringObjSelectionMenu()
     {
         Activate(null, null, 0f);
-        // Listeners are added on every opening; only clear and finish are removed elsewhere.
+        // Listeners are added on every opening and removed on every closing.
         AddButtonListeners();
         
         // Always return to the selection view when opening.
@@ -92,6 +92,7 @@ public class UIColoringObjSelectionMenu : UIWindow
     private void CloseUIColoringObjSelectionMenu()
     {
         CloseColoringUIManager();
+        RemoveButtonListeners();
         
         ColoringObjSelectionManager.Instance.SetSelectionModeActive(false);
         // Entries are removed before telling the manager the menu closed.
@@ -106,6 +107,7 @@ public class UIColoringObjSelectionMenu : UIWindow
     public void CloseToGameplayHUD()
     {
         CloseColoringUIManager();
+        RemoveButtonListeners();
         
         ColoringObjSelectionManager.Instance.SetSelectionModeActive(false);
         RemoveAllEntriesFromItemList();
@@ -156,6 +158,7 @@ public class UIColoringObjSelectionMenu : UIWindow
     private void RemoveButtonListeners()
     {
         clearSelectionButton.onClick.RemoveListener(ClearSelection);
+        deleteEntryButton.onClick.RemoveListener(DeleteSelectedEntry);
         finishSelectionButton.onClick.RemoveListener(FinishSelection);
     }
     

@@ -55,6 +55,16 @@ namespace Miveno.Tests
             (user.username, user.role) = ("schueler", "ROLE_USER");
             Pick(table);
             Assert.Contains("\"Anzahl: 1\"", ConsolePlayer.Show());
+
+            // Opened again (after another tab), the menu's button clears once per click: its log line is its trace.
+            Do("click RaumdesignObjekteButton");
+            Do("click RaumdesignFarbeButton");
+            var cleared = new List<string>();
+            System.Action<LogType, string> log = (type, line) => cleared.Add(line);
+            Debug.Logged += log;
+            Do("click ClearSelectionButton");
+            Debug.Logged -= log;
+            Assert.Single(cleared, "DEBUG: Called ClearSelectedItemsList");
         }
 
         [Fact]
