@@ -55,6 +55,16 @@ namespace Miveno.Tests
             (user.username, user.role) = ("schueler", "ROLE_USER");
             Pick(table);
             Assert.Contains("\"Anzahl: 1\"", ConsolePlayer.Show());
+
+            // Opened again (after another tab), the menu's button clears once per click: its log line is its trace.
+            Do("click RaumdesignObjekteButton");
+            Do("click RaumdesignFarbeButton");
+            var cleared = new List<string>();
+            System.Action<LogType, string> log = (type, line) => cleared.Add(line);
+            Debug.Logged += log;
+            Do("click ClearSelectionButton");
+            Debug.Logged -= log;
+            Assert.Single(cleared, "DEBUG: Called ClearSelectedItemsList");
         }
 
         [Fact]
@@ -133,6 +143,21 @@ namespace Miveno.Tests
             Do("click ResetButton");
             Assert.Equal(Color.white, Colour(chair, "Sitz"));
             Assert.Equal(Color.white, Colour(chair, "Gestell"));
+        }
+
+        [Fact]
+        public void PartsGoneWithTheRoomAskForNoColourWhenThePlayerSpawnsAgain()
+        {
+            Do("click AssetLibraryButton");
+            Do("click MenuButton");
+            Do("click QuitButton");
+            var asked = new List<string>();
+            System.Action<LogType, string> log = (type, line) => asked.Add(line);
+            Debug.Logged += log;
+            Join();
+            Debug.Logged -= log;
+            // The room's parts now are the server's own, which ask nothing.
+            Assert.DoesNotContain(asked, l => l.StartsWith("Requesting current color"));
         }
 
         [Fact]

@@ -67,6 +67,13 @@ namespace Miveno.Tests
             Do("click MenuButton");
             Assert.False(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
             Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+
+            // A board that was switched off no longer hears a panel open; its form closes by its own buttons.
+            Do("click CloseMenuButton");
+            Do("click SeatingPlanBoard");
+            Room.Root.transform.Find("SeatingLayout/SeatingPlanBoard").gameObject.SetActive(false);
+            Do("click MenuButton");
+            Assert.True(Room.Root.transform.Find("SeatingLayout/LiveCamera").gameObject.activeSelf);
         }
 
         [Fact]
@@ -111,6 +118,14 @@ namespace Miveno.Tests
             Assert.False(wall.transform.Find("Screen").gameObject.activeSelf);
             Assert.True(wall.transform.Find("RightBar").gameObject.activeSelf && wall.transform.Find("ShortWall").gameObject.activeSelf);
             Assert.True(EO_RoundedWallUIManager.Instance.transform.Find("CushionsButton").GetComponent<Button>().interactable);
+
+            // The cushions follow the bar to its other side, and go with it when the screen returns.
+            Do("click CushionsButton");
+            Do("click SideButton");
+            Assert.True(wall.transform.Find("CushionsLeft").gameObject.activeSelf);
+            Assert.False(wall.transform.Find("CushionsRight").gameObject.activeSelf);
+            Do("click ScreenButton");
+            Assert.False(wall.transform.Find("CushionsLeft").gameObject.activeSelf);
         }
     }
 
@@ -146,6 +161,24 @@ namespace Miveno.Tests
             Engine.RunFor(0.1f);
             Do("click TogglePodiumAndBoardButton");
             Assert.True(Room.Podium.BoardsActive && Room.Podium.transform.Find("InfoBoardLeft").gameObject.activeSelf);
+
+            // A part switched off for everyone can be switched on again.
+            GameObject stehpult = Room.Podium.transform.Find("Stehpult").gameObject;
+            Room.Podium.ToggleGameObjectForAllClients(stehpult);
+            Assert.False(stehpult.activeSelf);
+            Room.Podium.ToggleGameObjectForAllClients(stehpult);
+            Assert.True(stehpult.activeSelf);
+        }
+
+        [Fact]
+        public void ARemovedPanelIsNotSetUpWhenThePlayerSpawns()
+        {
+            TMPro.TMP_Text label = PodiumButton("TogglePodiumButton").GetComponentInChildren<TMPro.TMP_Text>();
+            Object.Destroy(Room.PodiumPanel.gameObject);
+            Engine.RunFor(0.1f);
+
+            Join();
+            Assert.Equal("", label.text);
         }
 
         [Fact]
