@@ -308,9 +308,9 @@ public class SimplePlayerMovement : NetworkBehaviour
     public void BlockMovement(bool block)
     {
         moveBlocked = block;
-        // Halves the current input rather than zeroing it; since MovementInput ignores events
-        // while blocked, the remaining value persists until unblocked.
-        _moveInput = Vector2.Lerp(_moveInput, Vector2.zero, 0.5f);
+        // Clears the current input, as MovementInput ignores events while blocked (a key released
+        // meanwhile would leave the player walking).
+        _moveInput = Vector2.zero;
     }
 
     public void LookInput(InputAction.CallbackContext context)

@@ -90,6 +90,12 @@ namespace Miveno.Tests
             Engine.RunFor(1f);
             Assert.Equal(idle, Strongest(Animator));
 
+            // W released while the chat is open leaves no walking behind that would stand the player up again.
+            Do("hold W");
+            Do("key Return");
+            Do("release W");
+            Do("key Return");
+
             Do("hover Chair2");
             Do("click Chair2");
             Assert.True(Engine.RunUntil(() => Animator.issitting, 6));
