@@ -338,9 +338,8 @@ public class SimplePlayerMovement : NetworkBehaviour
 
     public void SetRunModifier(InputAction.CallbackContext context)
     {
-        // Toggles on every callback regardless of phase, so the action binding decides whether
-        // this acts as hold or toggle.
-        runModifierPressed = !runModifierPressed;
+        // Follows the button's state, so every phase of a callback leaves it as the key is.
+        runModifierPressed = context.ReadValueAsButton();
     }
 
     public void MovementInput(InputAction.CallbackContext context)

@@ -78,6 +78,12 @@ namespace Miveno.Tests
         public void LocomotionBlendsIdleWalkRunAndTheSeatedPose()
         {
             const int idle = 0, walk = 1, run = 2, sit = 6;
+            // Shift held while entering the room again leaves no running behind once released.
+            Do("click MenuButton");
+            Do("click QuitButton");
+            Do("hold LeftShift");
+            Join();
+            Do("release LeftShift");
             Assert.Equal(idle, Strongest(Animator));
             Do("hold W");
             Engine.RunFor(1f);
