@@ -63,6 +63,12 @@ public class MivenoNetworkAnimator : NetworkBehaviour
         Networkissitting = false;
     }
 
+    private void OnDestroy()
+    {
+        // The graph is not freed with the object, so it goes when the player does.
+        if (playableGraph.IsValid()) playableGraph.Destroy();
+    }
+
     private void Update()
     {
         // Stays null until SetupAnimator has built a graph with a FullBody mask, so movement is

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Mirror;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityStandIn;
@@ -62,7 +63,8 @@ namespace Miveno.Tests
         [Fact]
         public void TheRemoteCopyOfAPlayerPlaysTheEmoteItsClientSends()
         {
-            var anna = Peer("anna").identity.GetComponent<MivenoNetworkAnimator>();
+            NetworkConnectionToClient peer = Peer("anna");
+            var anna = peer.identity.GetComponent<MivenoNetworkAnimator>();
             Engine.RunFor(0.1f);
 
             // The value anna's client writes reaches the host's copy, whose hook plays the clip (2.5 s).
@@ -72,6 +74,13 @@ namespace Miveno.Tests
             Assert.True(Engine.RunUntil(() => !anna.MovementBlocked(), 3));
             // Only the owner's client puts the SyncVar back to None.
             Assert.Equal(EAnimationID.Clap, anna.NetworkLastFullBodyAnimation);
+
+            // When anna leaves, the graph of her copy goes with it.
+            var graph = (PlayableGraph)typeof(MivenoNetworkAnimator).GetField("playableGraph", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(anna);
+            Assert.True(graph.IsValid());
+            MirrorPeers.Disconnect(peer);
+            Engine.Step();
+            Assert.False(graph.IsValid());
         }
 
         [Fact]
