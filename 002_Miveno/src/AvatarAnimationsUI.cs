@@ -141,6 +141,7 @@ public class AvatarAnimationsUI : UIWindow, IPointerEnterHandler, IPointerExitHa
 
 			avatarAnimationConfig = avatarAnimationConfiguration;
 			avatarAnimator = avatarAnimationConfig.GetAnimator();
+			ClearContentArea();
 			SetupAnimationButtons();	
 		}
 		else

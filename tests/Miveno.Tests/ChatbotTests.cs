@@ -154,6 +154,16 @@ namespace Miveno.Tests
             Assert.Contains("GestureMenuHeader \"Lia\"", ConsolePlayer.Show());
             Do("click GestureButton(Clone)#4");
             Assert.True(animator.GetBool("thinking_trigger"));
+
+            // Closed and opened again from Lia's menu, the panel lists each gesture once.
+            Transform gestures = Room.GestureMenu.transform.Find("Scroll View/Gestures");
+            int count = gestures.childCount;
+            foreach (string command in new[] { "click ChatbotGesturesButton", "click AvatarGesturesButton", "click ChatbotGesturesButton", "click AvatarGesturesButton" })
+            {
+                Do(command);
+            }
+            Assert.True(Room.GestureMenu.Active);
+            Assert.Equal(count, gestures.childCount);
         }
 
         [Fact]
