@@ -78,8 +78,8 @@ public class AnimationLayer
         float layerStartWeight = parentLayerMixer.GetInputWeight(layerInputIndex);
         while (timer < animationLength)
         {
-            // Fade in if the time has not passed yet
-            if (timer <= fadeInTime)
+            // Fade in until the first frame at or past the fade time, which sets the final weights
+            if (timer - Time.deltaTime < fadeInTime)
             {
                 var fadeInCurveValue = Mathf.InverseLerp(0, fadeInTime, timer);
                 parentLayerMixer.SetInputWeight(layerInputIndex, Mathf.Lerp(layerStartWeight, 1, fadeInCurveValue));
