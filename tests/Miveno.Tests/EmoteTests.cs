@@ -58,6 +58,12 @@ namespace Miveno.Tests
             Do("click WheelEmoteNod");
             Assert.False(Room.EmoteWheel.Active);
             Assert.Equal(EAnimationID.Nod, Animator.NetworkLastFullBodyAnimation);
+
+            // Once destroyed, the panel and the wheel no longer answer the hub's events.
+            Object.Destroy(Room.EmotePanelWindow.gameObject);
+            Object.Destroy(Room.EmoteWheel.gameObject);
+            Engine.Step();
+            EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.CloseUIWindow, null);
         }
 
         [Fact]
