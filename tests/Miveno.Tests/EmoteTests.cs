@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Mirror;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityStandIn;
@@ -57,12 +58,19 @@ namespace Miveno.Tests
             Do("click WheelEmoteNod");
             Assert.False(Room.EmoteWheel.Active);
             Assert.Equal(EAnimationID.Nod, Animator.NetworkLastFullBodyAnimation);
+
+            // Once destroyed, the panel and the wheel no longer answer the hub's events.
+            Object.Destroy(Room.EmotePanelWindow.gameObject);
+            Object.Destroy(Room.EmoteWheel.gameObject);
+            Engine.Step();
+            EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.CloseUIWindow, null);
         }
 
         [Fact]
         public void TheRemoteCopyOfAPlayerPlaysTheEmoteItsClientSends()
         {
-            var anna = Peer("anna").identity.GetComponent<MivenoNetworkAnimator>();
+            NetworkConnectionToClient peer = Peer("anna");
+            var anna = peer.identity.GetComponent<MivenoNetworkAnimator>();
             Engine.RunFor(0.1f);
 
             // The value anna's client writes reaches the host's copy, whose hook plays the clip (2.5 s).
@@ -72,12 +80,25 @@ namespace Miveno.Tests
             Assert.True(Engine.RunUntil(() => !anna.MovementBlocked(), 3));
             // Only the owner's client puts the SyncVar back to None.
             Assert.Equal(EAnimationID.Clap, anna.NetworkLastFullBodyAnimation);
+
+            // When anna leaves, the graph of her copy goes with it.
+            var graph = (PlayableGraph)typeof(MivenoNetworkAnimator).GetField("playableGraph", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(anna);
+            Assert.True(graph.IsValid());
+            MirrorPeers.Disconnect(peer);
+            Engine.Step();
+            Assert.False(graph.IsValid());
         }
 
         [Fact]
         public void LocomotionBlendsIdleWalkRunAndTheSeatedPose()
         {
             const int idle = 0, walk = 1, run = 2, sit = 6;
+            // Shift held while entering the room again leaves no running behind once released.
+            Do("click MenuButton");
+            Do("click QuitButton");
+            Do("hold LeftShift");
+            Join();
+            Do("release LeftShift");
             Assert.Equal(idle, Strongest(Animator));
             Do("hold W");
             Engine.RunFor(1f);
@@ -89,6 +110,12 @@ namespace Miveno.Tests
             Do("release W");
             Engine.RunFor(1f);
             Assert.Equal(idle, Strongest(Animator));
+
+            // W released while the chat is open leaves no walking behind that would stand the player up again.
+            Do("hold W");
+            Do("key Return");
+            Do("release W");
+            Do("key Return");
 
             Do("hover Chair2");
             Do("click Chair2");
