@@ -244,13 +244,13 @@ public class ScreenshotController : UIWindow
     }
 
     /// <summary>
-    /// Unlike CloseScreenshotUI, this close does not dispatch GameState.Normal.
+    /// Closes like the toggle does, GameState.Normal included, but only while the window is shown.
     /// </summary>
     private void OnClickDeactivate()
     {
         if (Active)
         {
-            Deactivate();
+            CloseScreenshotUI();
         }
     }
 }

@@ -15,13 +15,18 @@ namespace Miveno.Tests
         private ScreenshotController Window => (ScreenshotController)Room.ScreenshotWindow;
 
         [Fact]
-        public void OpeningSwitchesToScreenshotModeAndEscapeBackToNormal()
+        public void OpeningSwitchesToScreenshotModeAndEscapeOrBackToNormal()
         {
             Do("click ScreenshotButton");
             Assert.True(Window.Active);
             Assert.Equal(GameState.ScreenShotMode, GameStateManager.Instance.CurrentState);
 
             Do("key Escape");
+            Assert.False(Window.Active);
+            Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
+
+            Do("click ScreenshotButton");
+            Do("click BackButton");
             Assert.False(Window.Active);
             Assert.Equal(GameState.Normal, GameStateManager.Instance.CurrentState);
         }
