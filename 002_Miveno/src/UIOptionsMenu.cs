@@ -113,12 +113,10 @@ public class UIOptionsMenu : UIPanel
     /// </summary>
     private void Start()
     {
-        // Checked once at start; the mic subscription is only made when a device exists at this
-        // moment, so a mic plugged in later gets the toggle shown by the refresh but no
-        // MicStateChanged subscription.
+        // Checked once at start; the mute toggle is wired and follows MicStateChanged even without a
+        // device, so a mic plugged in later works once the refresh shows the toggle.
         micAvailable = Microphone.devices.Length > 0;
 
-        if (micAvailable)
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.MicStateChanged, OnMicStateChanged);
 
         SetupSlider();
@@ -314,15 +312,15 @@ public class UIOptionsMenu : UIPanel
 
     private void SetupToggles()
     {
+        muteMicrophoneToggle.onValueChanged.RemoveAllListeners();
+        muteMicrophoneToggle.onValueChanged.AddListener((a) =>
+        {
+            UpdateMuteMicrophoneSetting();
+        });
+
         if (micAvailable)
         {
             muteMicrophoneToggle.gameObject.SetActive(true);
-            muteMicrophoneToggle.onValueChanged.RemoveAllListeners();
-            muteMicrophoneToggle.onValueChanged.AddListener((a) =>
-            {
-                UpdateMuteMicrophoneSetting();
-            });
-
             micUnavailableWarning.SetActive(false);
         }
         else

@@ -56,7 +56,7 @@ public class UserProfileSettings
             this.userId = settings.userId;
             this.mouseSensivityX = settings.mouseSensivityX;
             this.mouseSensivityY = settings.mouseSensivityY;
-            // muteMicrophone is not copied here, so after loading it keeps its current value.
+            this.muteMicrophone = settings.muteMicrophone;
             this.pushToTalkEnabled = settings.pushToTalkEnabled;
             this.sfxVolume = settings.sfxVolume;
             this.chatVolume = settings.chatVolume;

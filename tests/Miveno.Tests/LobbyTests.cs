@@ -97,6 +97,26 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void AMicrophonePluggedInLaterIsUnmutedInTheOptionsAndStaysSoAfterARestart()
+        {
+            LogIn();
+            Engine.RunUntil(() => scene.MainMenu.Active, 10);
+            Do("click OptionsButton");
+            Assert.Contains("Kein Mikrofon gefunden.", ConsolePlayer.Show());
+            Do("click BackButton");
+
+            Microphone.SetDevices("Mikrofon");
+            Do("click OptionsButton");
+            Do("click MuteMicrophone");
+            Assert.False(MainManager.Instance.UserProfileSettings.muteMicrophone);
+
+            Engine.Reset();
+            LobbyScene.Build(Server.Url);
+            Engine.Step();
+            Assert.False(MainManager.Instance.UserProfileSettings.muteMicrophone);
+        }
+
+        [Fact]
         public void MainMenuNavigatesToOptionsAndAboutAndBack()
         {
             LogIn();
