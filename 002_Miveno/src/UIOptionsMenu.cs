@@ -143,8 +143,8 @@ public class UIOptionsMenu : UIPanel
     }
 
     /// <summary>
-    /// With no profile the sliders keep their scene values, yet UpdateChatVolume and
-    /// UpdateSFXVolume still read MainManager.Instance.UserProfileSettings directly.
+    /// With no profile the sliders and mixers keep their scene values, since UpdateChatVolume and
+    /// UpdateSFXVolume save to the profile.
     /// </summary>
     private void GetPlayerOptions()
     {
@@ -157,9 +157,9 @@ public class UIOptionsMenu : UIPanel
             muteMicrophoneToggle.isOn = profileSettings.muteMicrophone;
             mouseSensitivitySliderX.value = profileSettings.mouseSensivityX;
             mouseSensitivitySliderY.value = profileSettings.mouseSensivityY;
+            UpdateChatVolume();
+            UpdateSFXVolume();
         }
-        UpdateChatVolume();
-        UpdateSFXVolume();
     }
 
     /// <summary>
@@ -359,12 +359,11 @@ public class UIOptionsMenu : UIPanel
         // Labels and their order must match the cases in OnResolutionChange.
         resolutionDropdown.ClearOptions();
         resolutionDropdown.AddOptions(new List<string>{"4K", "FHD", "HD"});
-        resolutionDropdown.value = 0;
-        currentResolution = new Vector2Int(3840, 2160);
+        // Shows the screen's resolution, as the player kept it from before, without applying one
+        // (4K when the width is none of these).
+        resolutionDropdown.value = Mathf.Max(0, new List<int>{3840, 1920, 1280}.IndexOf(Screen.width));
+        currentResolution = new Vector2Int(Screen.width, Screen.height);
         resolutionDropdown.RefreshShownValue();
-        // Runs the handler directly, so opening the options screen always sets 3840x2160 whatever
-        // was chosen before; the choice is not saved.
-        OnResolutionChange(resolutionDropdown.value);
         resolutionDropdown.onValueChanged.RemoveAllListeners();
         resolutionDropdown.onValueChanged.AddListener(OnResolutionChange);
 

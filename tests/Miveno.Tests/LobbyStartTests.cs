@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Miveno.Example;
+using UnityEngine;
 using UnityStandIn;
 using Xunit;
 
@@ -14,6 +15,10 @@ namespace Miveno.Tests
             var scene = LobbyScene.Build(StartServer());
             Assert.True(Engine.RunUntil(() => scene.LoginPanel.Active, 10));
             Assert.False(scene.VersionUpdatePanel.Active);
+
+            // The options, started with the lobby, show the screen's resolution and leave it as it is.
+            Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+            Assert.Equal("FHD", scene.OptionsMenu.transform.Find("SettingsWindow/Resolution").GetComponent<TMPro.TMP_Dropdown>().captionText.text);
         }
 
         [Fact]
