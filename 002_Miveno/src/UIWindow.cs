@@ -68,11 +68,12 @@ public class UIWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Every window starts hidden; the direct writes cover the inactive or edit-mode case where the
-    /// setter did not.
+    /// Every window starts hidden: the alpha is zeroed first, so the setter's fade has nothing left
+    /// to fade; the direct writes cover the inactive or edit-mode case where the setter did not.
     /// </summary>
     protected virtual void Awake()
     {
+        CanvasGroup.alpha = 0;
         Active = false;
         CanvasGroup.interactable = Active;
         CanvasGroup.blocksRaycasts = Active;
@@ -134,13 +135,19 @@ public class UIWindow : MonoBehaviour
 
     protected virtual void OnActivate(UIPanel previousPanel = null, object parameter = null)
     {
-        // Subscribed while shown and removed in OnDeactivate; each Activate adds a handler even
-        // when already active, so repeated opens add duplicates.
+        // Subscribed while shown and removed in OnDeactivate or OnDestroy; removed first, so
+        // repeated opens keep one handler.
+        LocalizationSettings.Instance.OnSelectedLocaleChanged -= OnLocalizationChanged;
         LocalizationSettings.Instance.OnSelectedLocaleChanged += OnLocalizationChanged;
         UpdateUI();
     }
 
     protected virtual void OnDeactivate()
+    {
+        LocalizationSettings.Instance.OnSelectedLocaleChanged -= OnLocalizationChanged;
+    }
+
+    protected virtual void OnDestroy()
     {
         LocalizationSettings.Instance.OnSelectedLocaleChanged -= OnLocalizationChanged;
     }

@@ -13,6 +13,8 @@ namespace Miveno.Tests
         public void MatchingServerVersionOpensTheLoginPanel()
         {
             var scene = LobbyScene.Build(StartServer());
+            Engine.Step();
+            Assert.Equal(0f, scene.VersionUpdatePanel.GetComponent<CanvasGroup>().alpha);
             Assert.True(Engine.RunUntil(() => scene.LoginPanel.Active, 10));
             Assert.False(scene.VersionUpdatePanel.Active);
 
