@@ -71,6 +71,18 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void ADestroyedHudNoLongerFollowsTheMicrophone()
+        {
+            Image icon = Room.Hud.transform.Find("PlayerInteractionButtons/MicrophoneButton/Icon").GetComponent<Image>();
+            Object.Destroy(Room.Hud.gameObject);
+            Engine.Step();
+
+            Do("hold V");
+            Assert.False(Voice.GetOwnMuteStatus());
+            Assert.Equal("Mikrofon aus", icon.sprite.name);
+        }
+
+        [Fact]
         public void AMutedPeerIsNotPlayed()
         {
             Voice.SetMuteStatusForID(AnnaID, true);

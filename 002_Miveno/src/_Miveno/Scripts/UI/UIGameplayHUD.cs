@@ -70,8 +70,8 @@ namespace _Miveno.Scripts.UI
             // Runs the UIWindow setup before subscribing, so the base state exists when events
             // start arriving.
             base.Awake(); // Call base class's Awake
-            // The global event subscriptions below are never removed in this class, so they
-            // outlive each spawn/destroy cycle.
+            // The global event subscriptions below outlive each spawn/destroy cycle; they are
+            // removed in OnDestroy.
             Instance = this; // Initialize singleton instance
 
             // Subscribe to global events
@@ -79,6 +79,16 @@ namespace _Miveno.Scripts.UI
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerDestroyed);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.MicStateChanged, OnMicStateChanged);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.AnnouncementStateChanged, OnAnnouncementStateChanged);
+        }
+
+        private void OnDestroy()
+        {
+            base.OnDestroy();
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerSpawned);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerDestroyed);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.MicStateChanged, OnMicStateChanged);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.AnnouncementStateChanged, OnAnnouncementStateChanged);
+            RemoveStateChangedDelegates();
         }
 
         /// <summary>
