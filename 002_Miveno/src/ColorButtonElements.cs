@@ -30,6 +30,12 @@ public class ColorButtonElements : MonoBehaviour, IPointerEnterHandler, IPointer
 
     }
 
+    void OnDestroy()
+    {
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, OnOpenUIPanel);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.CloseUIPanel, OnCloseUIPanel);
+    }
+
     private void OnOpenUIPanel(object obj)
     {
         if (obj is OpenPanelEventArgs args)

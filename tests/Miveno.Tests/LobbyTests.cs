@@ -136,6 +136,21 @@ namespace Miveno.Tests
             Assert.True(scene.MainMenu.Active);
         }
 
+        [Fact]
+        public void ADestroyedMenuButtonNoLongerFollowsItsPanel()
+        {
+            LogIn();
+            Engine.RunUntil(() => scene.MainMenu.Active, 10);
+            Transform about = scene.MainMenu.transform.Find("AboutButton");
+            UnityEngine.UI.Image outline = about.Find("Outline").GetComponent<UnityEngine.UI.Image>();
+            Object.Destroy(about.gameObject);
+            Engine.Step();
+
+            EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.OpenUIPanel, new OpenPanelEventArgs(PanelID.AboutApp, null, false));
+            Assert.True(scene.AboutApp.Active);
+            Assert.Equal(0f, outline.color.a);
+        }
+
         private string UserSettingsOnServer()
         {
             return (string)JObject.Parse(File.ReadAllText(ServerDataFile))["users"][0]["userSettings"];
