@@ -85,9 +85,9 @@ public class UIPanelManager : MonoBehaviour
         {
             if (p.PanelID == panelID && !openPanels.Contains(p))
             {
-                lastOpenedPanel = p;
-                // lastOpenedPanel was just set to p, so the panel gets itself as previousPanel.
+                // The panel gets the one opened before it as previousPanel.
                 p.Activate(lastOpenedPanel, parameter);
+                lastOpenedPanel = p;
                 openPanels.Add(p);
             }   
             else if (openPanels.Contains(p) & closeAllOtherOpenPanels)
