@@ -110,7 +110,7 @@ public class AnimatedLoadingSymbols : MonoBehaviour
         StopCurrentSequence();
 
         loadingSequence = DOTween.Sequence()
-            .SetId(LOADING_SEQUENCE_ID)
+            .SetId(LOADING_SEQUENCE_ID + GetInstanceID())
             .OnStart(() => Debug.Log("Loading animation started"))
             .OnComplete(() => Debug.Log("Loading animation completed"))
             .OnKill(() => Debug.Log("Loading animation killed"));
@@ -145,8 +145,9 @@ public class AnimatedLoadingSymbols : MonoBehaviour
             loadingSequence = null;
         }
 
-        // Kills by id as well, which also catches a sequence whose reference was already lost.
-        DOTween.Kill(LOADING_SEQUENCE_ID);
+        // Kills by this instance's id as well, which also catches a sequence whose reference was
+        // already lost, and leaves other indicators running.
+        DOTween.Kill(LOADING_SEQUENCE_ID + GetInstanceID());
     }
 
     private void ResetLoadingBarsState()

@@ -8,8 +8,9 @@ public class UINavigationButton : Button {
 
     public override void OnPointerClick(PointerEventData eventData) { 
         // The base call runs the Button's onClick listeners before the panel-open event is
-        // dispatched.
+        // dispatched; the event follows only a click the Button took (left, active, interactable).
         base.OnPointerClick(eventData);
-        EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.OpenUIPanel,new OpenPanelEventArgs(OpenPanelOnClick, null, CloseOpenWindows));
+        if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+            EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.OpenUIPanel,new OpenPanelEventArgs(OpenPanelOnClick, null, CloseOpenWindows));
     }
 }

@@ -20,13 +20,19 @@ namespace _Miveno.Scripts.UI
             }
             else
             {
-                // A second manager destroys itself but still subscribes below, so its handlers
-                // stay registered on the hub.
+                // A second manager destroys itself without subscribing.
                 Destroy(gameObject);
+                return;
             }
 
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.GameStateChanged, OnGameStateChanged);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+        }
+
+        private void OnDestroy()
+        {
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.GameStateChanged, OnGameStateChanged);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
         }
 
         private void OnLocalPlayerObjectSpawned(object obj)

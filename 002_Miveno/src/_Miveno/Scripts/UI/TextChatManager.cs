@@ -180,6 +180,12 @@ namespace _Miveno.Scripts.UI
         {
             localPlayerSpawned = false;
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.ChatMessageReceived, OnChatMessageReceived);
+            // Input left open ends with the player, so the next one is not blocked.
+            if (chatActive)
+            {
+                chatActive = false;
+                HotkeyController.Instance.BlockHotkeys(false);
+            }
         }
 
         private void StartFadeChat()
@@ -203,6 +209,8 @@ namespace _Miveno.Scripts.UI
             // becomes visible.
             if (_suppressed) return;
             timer = timeToFade;
+            // A fade-out still running would take the fresh alpha down again.
+            chatFieldCanvasGroup.DOKill();
             chatFieldCanvasGroup.alpha = 1;
         }   
 
