@@ -97,6 +97,26 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void AMicrophonePluggedInLaterIsUnmutedInTheOptionsAndStaysSoAfterARestart()
+        {
+            LogIn();
+            Engine.RunUntil(() => scene.MainMenu.Active, 10);
+            Do("click OptionsButton");
+            Assert.Contains("Kein Mikrofon gefunden.", ConsolePlayer.Show());
+            Do("click BackButton");
+
+            Microphone.SetDevices("Mikrofon");
+            Do("click OptionsButton");
+            Do("click MuteMicrophone");
+            Assert.False(MainManager.Instance.UserProfileSettings.muteMicrophone);
+
+            Engine.Reset();
+            LobbyScene.Build(Server.Url);
+            Engine.Step();
+            Assert.False(MainManager.Instance.UserProfileSettings.muteMicrophone);
+        }
+
+        [Fact]
         public void MainMenuNavigatesToOptionsAndAboutAndBack()
         {
             LogIn();
@@ -114,6 +134,21 @@ namespace Miveno.Tests
             Do("click CloseButton");
             Assert.False(scene.AboutApp.Active);
             Assert.True(scene.MainMenu.Active);
+        }
+
+        [Fact]
+        public void ADestroyedMenuButtonNoLongerFollowsItsPanel()
+        {
+            LogIn();
+            Engine.RunUntil(() => scene.MainMenu.Active, 10);
+            Transform about = scene.MainMenu.transform.Find("AboutButton");
+            UnityEngine.UI.Image outline = about.Find("Outline").GetComponent<UnityEngine.UI.Image>();
+            Object.Destroy(about.gameObject);
+            Engine.Step();
+
+            EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.OpenUIPanel, new OpenPanelEventArgs(PanelID.AboutApp, null, false));
+            Assert.True(scene.AboutApp.Active);
+            Assert.Equal(0f, outline.color.a);
         }
 
         private string UserSettingsOnServer()
