@@ -60,17 +60,18 @@ public class BrowserShareController : NetworkBehaviour
 
         Debug.Log($"[BrowserShare] OnStartClient called. netId={netId} isLocalPlayer={isLocalPlayer} hasAuthority={hasAuthority}");
 
+        // Share and on buttons are hidden while a panel is shared or on, when a player may join,
+        // and GameObject.Find skips inactive objects, so all buttons need the search over all
+        // loaded transforms.
         shareButtons = new GameObject[] {
-            GameObject.Find("FirstBrowserShareButton"),
-            GameObject.Find("SecBrowserShareButton"),
-            GameObject.Find("ThirdBrowserShareButton"),
-            GameObject.Find("FourthBrowserShareButton"),
-            GameObject.Find("FifthBrowserShareButton"),
-            GameObject.Find("SixthBrowserShareButton")
+            FindInactiveObjectByName("FirstBrowserShareButton"),
+            FindInactiveObjectByName("SecBrowserShareButton"),
+            FindInactiveObjectByName("ThirdBrowserShareButton"),
+            FindInactiveObjectByName("FourthBrowserShareButton"),
+            FindInactiveObjectByName("FifthBrowserShareButton"),
+            FindInactiveObjectByName("SixthBrowserShareButton")
         };
 
-        // Stop and off buttons start hidden, and GameObject.Find skips inactive objects, so they
-        // need the search over all loaded transforms.
         stopButtons = new GameObject[] {
             FindInactiveObjectByName("FirstBrowserStopShareButton"),
             FindInactiveObjectByName("SecBrowserStopShareButton"),
@@ -81,12 +82,12 @@ public class BrowserShareController : NetworkBehaviour
         };
 
         onButtons = new GameObject[] {
-            GameObject.Find("FirstBrowserOnButton"),
-            GameObject.Find("SecBrowserOnButton"),
-            GameObject.Find("ThirdBrowserOnButton"),
-            GameObject.Find("FourthBrowserOnButton"),
-            GameObject.Find("FifthBrowserOnButton"),
-            GameObject.Find("SixthBrowserOnButton")
+            FindInactiveObjectByName("FirstBrowserOnButton"),
+            FindInactiveObjectByName("SecBrowserOnButton"),
+            FindInactiveObjectByName("ThirdBrowserOnButton"),
+            FindInactiveObjectByName("FourthBrowserOnButton"),
+            FindInactiveObjectByName("FifthBrowserOnButton"),
+            FindInactiveObjectByName("SixthBrowserOnButton")
         };
 
         offButtons = new GameObject[] {

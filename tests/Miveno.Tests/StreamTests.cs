@@ -72,11 +72,16 @@ namespace Miveno.Tests
             Assert.True(File.Exists(Path.Combine(Application.streamingAssetsPath, "index.html")));
             Assert.False(GameObject.Find("FirstBrowserStopShareButton"));
             Assert.False(GameObject.Find("FirstBrowserShareButton"));
+            // One joining meanwhile, its share buttons hidden, hides them for everyone when it shares later.
+            var ben = Peer("ben").identity.GetComponent<BrowserShareController>();
 
             Command(anna, "CmdStopSharing", 0, null);
             Do("wait 0.5");
             Assert.Equal("https://courses.example/projects/Biografie/G1/", WebView(0).Url);
             Assert.True(GameObject.Find("FirstBrowserShareButton"));
+            Command(ben, "CmdStartSharing", 1, null);
+            Do("wait 0.5");
+            Assert.False(GameObject.Find("FirstBrowserShareButton"));
         }
 
         [Fact]
