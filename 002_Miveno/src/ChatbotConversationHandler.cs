@@ -129,6 +129,7 @@ public class ChatbotConversationHandler : UIWindow
     /// <summary>The static event outlives the window: a destroyed window leaves it.</summary>
     private void OnDestroy()
     {
+        base.OnDestroy();
         PRINOLORInterruptConversationUI.OnInterruptConversation -= FinishConversation;
     }
 

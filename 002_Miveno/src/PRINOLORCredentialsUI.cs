@@ -53,6 +53,7 @@ public class PRINOLORCredentialsUI : UIWindow
     /// <summary>The static event outlives the window: a destroyed window leaves it.</summary>
     private void OnDestroy()
     {
+        base.OnDestroy();
         PRINOLORConnectionManager.OnConnectionFailed -= OnConnectionFailed;
     }
 

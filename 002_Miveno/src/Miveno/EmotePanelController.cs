@@ -35,6 +35,7 @@ namespace Miveno
 
         private void OnDestroy()
         {
+            base.OnDestroy();
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed,
                 OnLocalPlayerObjectDestroyed);

@@ -32,6 +32,7 @@ namespace Miveno
 
         private void OnDestroy()
         {
+            base.OnDestroy();
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
             EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed,
                 OnLocalPlayerObjectDestroyed);
