@@ -109,6 +109,20 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void OnlyAnAdminOrAProfessorBindsAnAvatarToATeam()
+        {
+            Open("DidaktikCharaktereButton");
+            AssetLibraryObject lia = Place("Lia", "2 0 -2");
+            var anna = Peer("anna");
+            MirrorPeers.Command(anna, "CmdSetRole", "ROLE_USER");
+            MirrorPeers.Command(anna, lia.netIdentity, "CmdBindToTeam", "forschungsteam", "lumi");
+            Assert.False(lia.IsTeamMember());
+
+            lia.CmdBindToTeam("forschungsteam", "lumi");
+            Assert.Equal("forschungsteam", lia.GetTeamId());
+        }
+
+        [Fact]
         public void RMovesAPlacedObject()
         {
             Open("MaterialienObjekteButton");

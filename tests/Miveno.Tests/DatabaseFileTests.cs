@@ -61,6 +61,21 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void AnotherUsersClientNeitherRelinksNorUnlinksTheProfessorsObject()
+        {
+            AssetLibraryObject table = TableLinkedTo("tafelbild.png");
+            var anna = Peer("anna");
+            MirrorPeers.Command(anna, "CmdSetRole", "ROLE_USER");
+            MirrorPeers.Command(anna, table.netIdentity, "CmdAttachDatabaseFileToObject", 2);
+            Engine.RunFor(0.3f);
+            Assert.Equal(1, table.GetDatabaseFile().GetMediaId());
+
+            MirrorPeers.Command(anna, table.netIdentity, "CmdDeleteFileAssignment");
+            Engine.RunFor(0.3f);
+            Assert.True(table.IsDatabaseFileObject());
+        }
+
+        [Fact]
         public void ALinkedObjectClickedInNormalModeOpensTheFileInTheSharedBrowserBeforeTheUser()
         {
             AssetLibraryObject table = TableLinkedTo("skript.pdf");

@@ -1318,10 +1318,15 @@ namespace _Miveno.Scripts.AssetLibrary
         }
 
         // Admin command: sets (or clears) a dropped-in avatar's team membership, replicated to all clients via SyncVars.
-        // Empty/empty clears.
+        // Empty/empty clears. Calls from users who are neither admin nor professor are ignored.
         [Command(requiresAuthority = false)]
-        public void CmdBindToTeam(string newTeamId, string newCharacterId)
+        public void CmdBindToTeam(string newTeamId, string newCharacterId, NetworkConnectionToClient sender = null)
         {
+            PlayerComponent caller = GetCaller(sender);
+            if (caller.role != "ROLE_ADMIN" && caller.role != "ROLE_PROFESSOR")
+            {
+                return;
+            }
             syncTeamId = newTeamId;
             syncCharacterId = newCharacterId;
         }
@@ -1342,17 +1347,32 @@ namespace _Miveno.Scripts.AssetLibrary
         
         // ============ DATABASE FILE LOGIC ============
         [Command(requiresAuthority = false)]
-        private void CmdAttachDatabaseFileToObject(int dbFileId)
+        private void CmdAttachDatabaseFileToObject(int dbFileId, NetworkConnectionToClient sender = null)
         {
             Debug.Log($"[COMMAND] CmdAttachDatabaseFileToObject: old={databaseFileId}, new={dbFileId}, isServer={isServer}, isClient={isClient}");
+            if (!CallerCanEditObject(sender)) return;
             databaseFileId = dbFileId; // Triggering hook
         }
 
         
         [Command(requiresAuthority = false)]
-        private void CmdDeleteFileAssignment()
+        private void CmdDeleteFileAssignment(NetworkConnectionToClient sender = null)
         {
+            if (!CallerCanEditObject(sender)) return;
             databaseFileId = -1; // Triggering hook
+        }
+
+        // The synced player of a command's caller; the host's own calls come without a sender
+        private static PlayerComponent GetCaller(NetworkConnectionToClient sender)
+        {
+            return (sender ?? NetworkServer.localConnection).identity.GetComponent<PlayerComponent>();
+        }
+
+        // The clients' rule for linking and unlinking files, checked on the server for the caller
+        private bool CallerCanEditObject(NetworkConnectionToClient sender)
+        {
+            PlayerComponent caller = GetCaller(sender);
+            return spawnerUsername == caller.username || caller.role == "ROLE_ADMIN" || caller.role == "ROLE_PROFESSOR";
         }
         
     }
