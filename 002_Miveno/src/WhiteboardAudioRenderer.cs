@@ -14,6 +14,12 @@ public class WhiteboardAudioRenderer : MonoBehaviour
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
     }
 
+    private void OnDestroy()
+    {
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
+    }
+
     private void OnLocalPlayerObjectSpawned(object obj)
     {
         // The handler is added each time the spawn event arrives, so repeated spawns without a

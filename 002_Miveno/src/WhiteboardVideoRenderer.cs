@@ -18,6 +18,12 @@ public class WhiteboardVideoRenderer : MonoBehaviour
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
     }
 
+    private void OnDestroy()
+    {
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerObjectDestroyed);
+    }
+
     private void OnLocalPlayerObjectSpawned(object obj)
     {
         whiteboardObject = GetComponent<WhiteboardObject>();
@@ -39,6 +45,7 @@ public class WhiteboardVideoRenderer : MonoBehaviour
         {
             videoPlayer.Stop();
         }
+        whiteboardObject.OnMediaContentChanged -= HandleOnMediaContentChanged;
     }
 
     private void HandleOnMediaContentChanged(ContentType contentType, string contentUrl)

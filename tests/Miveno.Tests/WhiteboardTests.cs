@@ -55,6 +55,22 @@ namespace Miveno.Tests
         }
 
         [Fact]
+        public void EnteredAgainABoardHearsItsMediaOnceAndADestroyedBoardNoMore()
+        {
+            WhiteboardObject video = Boards[2], gone = Boards[4];
+            int handlers = video.OnMediaContentChanged.GetInvocationList().Length;
+            Do("click MenuButton");
+            Do("click QuitButton");
+            UnityEngine.Object.Destroy(gone.gameObject);
+            Engine.RunFor(0.1f);
+            int goneHandlers = gone.OnMediaContentChanged.GetInvocationList().Length;
+
+            Join();
+            Assert.Equal(handlers, video.OnMediaContentChanged.GetInvocationList().Length);
+            Assert.Equal(goneHandlers, gone.OnMediaContentChanged.GetInvocationList().Length);
+        }
+
+        [Fact]
         public void EachBoardShowsItsMediaByType()
         {
             Assert.Equal(new[] { ContentType.Image, ContentType.Audio, ContentType.Video, ContentType.Document, ContentType.File },
