@@ -38,14 +38,9 @@ namespace Miveno.Example
             GameObject root = new GameObject("Whiteboards");
             root.transform.SetParent(parent, false);
             scene.Controller = root.AddComponent<WhiteboardController>();
-            // Media ids 1-5: the server's sample image, audio, video, PDF and text. A board's hover handler
-            // hides the cursor tooltip on another board's hit, so of the boards only the one enabled last
-            // shows its own: the first board, placed last.
+            // Media ids 1-5: the server's sample image, audio, video, PDF and text.
             for (int i = 1; i <= 5; i++)
-            {
                 scene.Boards.Add(BuildBoard("Tafel" + i, i, new Vector3(4f * i - 12f, 1.5f, -9.8f), root.transform));
-                scene.Boards[i - 1].transform.SetAsFirstSibling();
-            }
             BuildMarkerBoard(root.transform);
             scene.Panel = BuildPanel(canvas);
             return scene;

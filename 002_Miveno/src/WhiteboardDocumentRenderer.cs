@@ -94,15 +94,19 @@ public class WhiteboardDocumentRenderer : MonoBehaviour
                 if (renderer.inPort == inPort)
                 {
                     // Steps by 2 so in and out ports stay apart, for example 5555/5556 become
-                    // 5557/5558. Each other board is checked once, so a port moved onto a board
-                    // already checked can still collide. Boards tagged "Whiteboard" without this
+                    // 5557/5558. The check starts again after each move, so a port moved onto a
+                    // board already checked moves on. Boards tagged "Whiteboard" without this
                     // component give null and throw.
                     inPort += 2;
+                    CheckPort();
+                    return;
                 }
 
                 if (renderer.outPort == outPort)
                 {
                     outPort += 2;
+                    CheckPort();
+                    return;
                 }
             }
         }

@@ -196,8 +196,8 @@ namespace _Miveno.Scripts.Whiteboard
         }
 
         /// <summary>
-        /// Every whiteboard receives every hit, so a hit on one board also reaches all the others,
-        /// which then hide the shared tooltip.
+        /// Every whiteboard receives every hit; a hit on another board is left to that board, which
+        /// shows the shared tooltip.
         /// </summary>
         private void HandleOnObjectHit(GameObject hitObject)
         {
@@ -206,7 +206,7 @@ namespace _Miveno.Scripts.Whiteboard
                 AssetLibraryUIManager.Instance.ResetTooltips();
                 DisplayMouseTooltip(false , hitObject);
             }
-            else
+            else if (IsMyID(hitObject))
             {
                 DisplayMouseTooltip(true ,hitObject);
                 HandleObjectClick(hitObject);
