@@ -152,7 +152,10 @@ namespace _Miveno.Scripts.AssetLibrary
                 isDatabaseFileObject = false;
                 Destroy(billboardMesh);
                 billboardMesh = null;
-                Destroy(hoverText.gameObject);
+                if (hoverText != null)
+                {
+                    Destroy(hoverText.gameObject);
+                }
                 hoverText = null;
             } else if (newId == -2)
             {
@@ -929,10 +932,8 @@ namespace _Miveno.Scripts.AssetLibrary
                 if (previousDatabaseFile == null)
                 {
                     Debug.LogError("Database file is null during repositioning.");
-                    return;
                 }
-                    
-                if (previousDatabaseFile.IsValidDatabaseFile())
+                else if (previousDatabaseFile.IsValidDatabaseFile())
                 {
                     Debug.Log("Attaching database file to object: " + this.gameObject.name);
                     databaseFileId = -1;

@@ -89,7 +89,8 @@ namespace _Miveno.Scripts.Whiteboard
             // default of 0 it asks for media id 0.
             string url = $"{Config.Instance.NetworkSettings.url}/api/media/{mediaId}";
 
-            UnityWebRequest webRequest = UnityWebRequest.Get(url);
+            // Disposed when the coroutine ends, on success or failure.
+            using UnityWebRequest webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
             
             if (webRequest.result != UnityWebRequest.Result.Success)
