@@ -89,7 +89,8 @@ namespace _Miveno.Scripts.Whiteboard
             // default of 0 it asks for media id 0.
             string url = $"{Config.Instance.NetworkSettings.url}/api/media/{mediaId}";
 
-            UnityWebRequest webRequest = UnityWebRequest.Get(url);
+            // Disposed when the coroutine ends, on success or failure.
+            using UnityWebRequest webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
             
             if (webRequest.result != UnityWebRequest.Result.Success)
@@ -196,8 +197,8 @@ namespace _Miveno.Scripts.Whiteboard
         }
 
         /// <summary>
-        /// Every whiteboard receives every hit, so a hit on one board also reaches all the others,
-        /// which then hide the shared tooltip.
+        /// Every whiteboard receives every hit; a hit on another board is left to that board, which
+        /// shows the shared tooltip.
         /// </summary>
         private void HandleOnObjectHit(GameObject hitObject)
         {
@@ -206,7 +207,7 @@ namespace _Miveno.Scripts.Whiteboard
                 AssetLibraryUIManager.Instance.ResetTooltips();
                 DisplayMouseTooltip(false , hitObject);
             }
-            else
+            else if (IsMyID(hitObject))
             {
                 DisplayMouseTooltip(true ,hitObject);
                 HandleObjectClick(hitObject);
