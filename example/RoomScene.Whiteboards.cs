@@ -40,7 +40,9 @@ namespace Miveno.Example
             scene.Controller = root.AddComponent<WhiteboardController>();
             // Media ids 1-5: the server's sample image, audio, video, PDF and text.
             for (int i = 1; i <= 5; i++)
+            {
                 scene.Boards.Add(BuildBoard("Tafel" + i, i, new Vector3(4f * i - 12f, 1.5f, -9.8f), root.transform));
+            }
             BuildMarkerBoard(root.transform);
             scene.Panel = BuildPanel(canvas);
             return scene;
