@@ -132,9 +132,9 @@ public class ScreenshotController : UIWindow
     {
         // Get the current date and time
         System.DateTime now = System.DateTime.Now;
-        // Dashes replace colons so the name is valid on Windows. Two captures within the same
-        // second get the same name.
-        string dateTimeString = now.ToString("yyyy-MM-dd_HH-mm-ss");
+        // Dashes replace colons so the name is valid on Windows. The milliseconds keep two
+        // captures within the same second apart.
+        string dateTimeString = now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
 
         // Generate a unique filename using the date and time
         string uniqueFileName = "Screenshot_" + dateTimeString + ".png";

@@ -45,10 +45,13 @@ namespace Miveno.Tests
             Do("click TakeScreenshotButton");
 
             string shot = Assert.Single(Directory.GetFiles(folder));
-            Assert.Matches(@"Screenshot_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.png$", shot);
+            Assert.Matches(@"Screenshot_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d-\d{3}\.png$", shot);
             Assert.Equal(0f, hudAlphaAtShot);
             Assert.Equal(1f, hud.alpha);
             Assert.Contains("Screenshot unter " + folder + " gespeichert", ConsolePlayer.Show());
+            // A second shot right after keeps the first.
+            Do("click TakeScreenshotButton");
+            Assert.Equal(2, Directory.GetFiles(folder).Length);
         }
 
         [Fact]
