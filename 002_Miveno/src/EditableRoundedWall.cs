@@ -161,7 +161,7 @@ public class EditableRoundedWall : NetworkBehaviour
         
         // The buttons are refreshed even when nothing changed, so a rejected toggle still shows
         // the real state again.
-        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
+        SendButtonUpdate();
     }
     
     
@@ -211,7 +211,7 @@ public class EditableRoundedWall : NetworkBehaviour
         }
         
         // Refresh the button states on all clients
-        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
+        SendButtonUpdate();
     }
     
     [Server]
@@ -246,7 +246,7 @@ public class EditableRoundedWall : NetworkBehaviour
         }
         
         // Refresh the button states on all clients
-        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
+        SendButtonUpdate();
     }
     
     [Server]
@@ -282,7 +282,7 @@ public class EditableRoundedWall : NetworkBehaviour
             }
         }
         
-        RpcUpdateButtonStates(standActive, screenActive, currentlyLeftSideStand, cushionsActive);
+        SendButtonUpdate();
     }
     
     [ClientRpc]
