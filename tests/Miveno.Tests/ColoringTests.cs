@@ -27,6 +27,23 @@ namespace Miveno.Tests
             return GameObject.Find(asset + "(Clone)");
         }
 
+        /// <summary>The log lines written while the action runs.</summary>
+        private static List<string> LogsDuring(System.Action action)
+        {
+            var lines = new List<string>();
+            System.Action<LogType, string> log = (type, line) => lines.Add(line);
+            Debug.Logged += log;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Debug.Logged -= log;
+            }
+            return lines;
+        }
+
         /// <summary>The mouse on the object in the room, a left click.</summary>
         private static void Pick(GameObject placed)
         {
@@ -59,12 +76,7 @@ namespace Miveno.Tests
             // Opened again (after another tab), the menu's button clears once per click: its log line is its trace.
             Do("click RaumdesignObjekteButton");
             Do("click RaumdesignFarbeButton");
-            var cleared = new List<string>();
-            System.Action<LogType, string> log = (type, line) => cleared.Add(line);
-            Debug.Logged += log;
-            Do("click ClearSelectionButton");
-            Debug.Logged -= log;
-            Assert.Single(cleared, "DEBUG: Called ClearSelectedItemsList");
+            Assert.Single(LogsDuring(() => Do("click ClearSelectionButton")), "DEBUG: Called ClearSelectedItemsList");
         }
 
         [Fact]
@@ -151,30 +163,24 @@ namespace Miveno.Tests
             Do("click AssetLibraryButton");
             Do("click MenuButton");
             Do("click QuitButton");
-            var asked = new List<string>();
-            System.Action<LogType, string> log = (type, line) => asked.Add(line);
-            Debug.Logged += log;
-            Join();
-            Debug.Logged -= log;
             // The room's parts now are the server's own, which ask nothing.
-            Assert.DoesNotContain(asked, l => l.StartsWith("Requesting current color"));
+            Assert.DoesNotContain(LogsDuring(Join), l => l.StartsWith("Requesting current color"));
         }
 
         [Fact]
         public void ALateJoinersClientIsSentTheColoursThatAreNotStandard()
         {
             Command(Part(table, "Tischplatte"), "CmdSetColor", presets[2]);
-            var sent = new List<string>();
-            System.Action<LogType, string> log = (type, line) => sent.Add(line);
             Peer("anna");
             // Her client's parts ask for their colours once her player is there: the stand-in runs no
             // peer's client code, so each part's request is sent for it.
-            Debug.Logged += log;
-            foreach (ColorablePart part in table.GetComponentsInChildren<ColorablePart>())
+            List<string> sent = LogsDuring(() =>
             {
-                Command(part, "CmdRequestCurrentColor", "anna");
-            }
-            Debug.Logged -= log;
+                foreach (ColorablePart part in table.GetComponentsInChildren<ColorablePart>())
+                {
+                    Command(part, "CmdRequestCurrentColor", "anna");
+                }
+            });
             // The answer is a ClientRpc, a plain call in the stand-in that no peer records: its line is its trace.
             Assert.Equal(new[] { "Sending colored state to player anna: " + presets[2] }, sent.Where(l => l.StartsWith("Sending")));
         }
