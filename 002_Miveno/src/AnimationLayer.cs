@@ -96,10 +96,10 @@ public class AnimationLayer
             // Fade out if remaining play time is shorter than the blend time
             else if (timer > animationLength - fadeInTime)
             {
-                var blendDuration = animationLength - fadeInTime;
+                var fadeOutStartTime = animationLength - fadeInTime;
                 // Inverse range goes from 1 to 0 over the last fadeInTime, e.g. length 2, fade
                 // 0.25: timer 1.875 gives 0.5.
-                var fadeOutCurveValue = Mathf.InverseLerp(animationLength, blendDuration, timer);
+                var fadeOutCurveValue = Mathf.InverseLerp(animationLength, fadeOutStartTime, timer);
                 // The layer returns to its resting weight.
                 parentLayerMixer.SetInputWeight(layerInputIndex, Mathf.Lerp(TargetWeight, 1, fadeOutCurveValue));
             }
@@ -117,9 +117,7 @@ public class AnimationLayer
         for (int i = 0; i < OutputMixer.GetInputCount(); i++)
         {
             var input    = OutputMixer.GetInput(i);
-            var isValid  = input.IsValid();
-
-            if (isValid && i != blendTreeInputIndex)
+            if (input.IsValid() && i != blendTreeInputIndex)
             {
                 // Destroy inputs that might be leftover from old layer
                 input.Destroy();
@@ -141,7 +139,7 @@ public class AnimationLayer
     /// <returns>Returns the created playable blend tree </returns>
     public PlayableBlendTree AddBlendTree(BlendTreeObject blendTree)
     {
-        var blendPlayable = blendTree.InitizalizeBlendTree(parentGraph);
+        var blendPlayable = blendTree.InitializeBlendTree(parentGraph);
         // Added at full weight, so locomotion plays on this layer until a clip crossfade lowers
         // it; kept when a clip ends.
         blendTreeInputIndex = OutputMixer.AddInput(blendPlayable.Mixer, 0, 1f);

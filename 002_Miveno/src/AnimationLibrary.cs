@@ -7,8 +7,7 @@ public class AnimationLibrary : ScriptableObject
     public SerializedDictionary<EAnimationID, AnimationClip> AnimationLookup;
     public bool TryGetAnimationByID(EAnimationID ID, out AnimationClip clip)
     {
-        var contains  = AnimationLookup.ContainsKey(ID);
-        if (contains)
+        if (AnimationLookup.ContainsKey(ID))
         {
             clip = AnimationLookup[ID];
             return true;

@@ -20,7 +20,7 @@ public class BlendTreeObject : ScriptableObject
     /// </summary>
     /// <param name="playableGraph">The playable graph to use for the blend tree</param>
     /// <returns>The initialized playable blend tree instance</returns>
-    public PlayableBlendTree InitizalizeBlendTree(PlayableGraph playableGraph)
+    public PlayableBlendTree InitializeBlendTree(PlayableGraph playableGraph)
     {
         return new PlayableBlendTree(this, playableGraph);
     }

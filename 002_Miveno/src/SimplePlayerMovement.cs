@@ -235,8 +235,7 @@ public class SimplePlayerMovement : NetworkBehaviour
 
             // offset is at least sitThreshold long here, so LookRotation never receives a zero
             // vector.
-            var lookDirection = offset;
-            var targetRotation = Quaternion.LookRotation(lookDirection);
+            var targetRotation = Quaternion.LookRotation(offset);
             transform.rotation =
                 Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * smoothSitSpeed);
         }
