@@ -84,11 +84,11 @@ public class BrowserCanvasCameraAssigner : NetworkBehaviour
             {
                 // Inactive children are included so that panels hidden at start still report
                 // clicks.
-                var wvp = c.GetComponentInChildren<CanvasWebViewPrefab>(true);
-                if (wvp != null)
+                var webViewPrefab = c.GetComponentInChildren<CanvasWebViewPrefab>(true);
+                if (webViewPrefab != null)
                 {
-                    webViewPrefabs.Add(wvp);
-                    wvp.Clicked += OnVuplexClicked;
+                    webViewPrefabs.Add(webViewPrefab);
+                    webViewPrefab.Clicked += OnVuplexClicked;
                 }
             }
         }
@@ -148,11 +148,11 @@ public class BrowserCanvasCameraAssigner : NetworkBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        foreach (var wvp in webViewPrefabs)
+        foreach (var webViewPrefab in webViewPrefabs)
         {
-            if (wvp != null)
+            if (webViewPrefab != null)
             {
-                wvp.Clicked -= OnVuplexClicked;
+                webViewPrefab.Clicked -= OnVuplexClicked;
             }
         }
     }

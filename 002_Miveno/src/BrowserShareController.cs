@@ -291,12 +291,12 @@ public class BrowserShareController : NetworkBehaviour
         webViewPrefabs[browserIndex] = prefab;
         if (prefab == null) yield break;
 
-        Transform webSocket = prefab.transform.Find("CanvasWebViewPrefabView");
-        if (webSocket != null)
+        Transform webViewView = prefab.transform.Find("CanvasWebViewPrefabView");
+        if (webViewView != null)
         {
-            WebSocketTest test = webSocket.GetComponent<WebSocketTest>();
-            if (test == null) test = webSocket.gameObject.AddComponent<WebSocketTest>();
-            test.sourceImage = webSocket.GetComponent<RawImage>();
+            WebSocketTest test = webViewView.GetComponent<WebSocketTest>();
+            if (test == null) test = webViewView.gameObject.AddComponent<WebSocketTest>();
+            test.sourceImage = webViewView.GetComponent<RawImage>();
             test.webSocketBaseURL = Config.Instance.NetworkSettings.streamRelayUrl;
             test.wsPath = "ws1";
             // Streaming stays off here; only the sharer turns it on through
@@ -379,7 +379,7 @@ public class BrowserShareController : NetworkBehaviour
             // A hideFlags value of zero excludes editor-hidden and internal objects, which
             // Resources.FindObjectsOfTypeAll also returns. The first match by name wins if names
             // repeat.
-            if (trans.hideFlags == 0 && trans.name == name)
+            if (trans.hideFlags == HideFlags.None && trans.name == name)
             {
                 return trans.gameObject;
             }
@@ -482,15 +482,15 @@ public class BrowserShareController : NetworkBehaviour
 
         // The index arrives from the client's own command unchecked; a value outside 0..5 throws
         // here on the sharer's client.
-        GameObject GO = GameObject.Find(browserNames[browserIndex]);
-        Debug.Log($"[BrowserShare][CLIENT] GameObject.Find('{browserNames[browserIndex]}') = {(GO != null ? GO.name : "NULL")}");
+        GameObject browserGO = GameObject.Find(browserNames[browserIndex]);
+        Debug.Log($"[BrowserShare][CLIENT] GameObject.Find('{browserNames[browserIndex]}') = {(browserGO != null ? browserGO.name : "NULL")}");
 
-        if (GO != null)
+        if (browserGO != null)
         {
             // This path looks up a child named "CanvasWebViewPrefab" directly under the browser
             // object, while activation reaches the view through the stopper's live prefab. The
             // component is found only if both resolve to the same object.
-            Transform prefabTransform = GO.transform.Find("CanvasWebViewPrefab");
+            Transform prefabTransform = browserGO.transform.Find("CanvasWebViewPrefab");
             if (prefabTransform != null)
             {
                 Transform webViewView = prefabTransform.transform.Find("CanvasWebViewPrefabView");
@@ -528,11 +528,11 @@ public class BrowserShareController : NetworkBehaviour
     {
         Debug.Log($"[BrowserShare][CLIENT] TargetDeactivateWebSocketTest RECEIVED. browserIndex={browserIndex}");
 
-        GameObject GO = GameObject.Find(browserNames[browserIndex]);
+        GameObject browserGO = GameObject.Find(browserNames[browserIndex]);
 
-        if (GO != null)
+        if (browserGO != null)
         {
-            Transform prefabTransform = GO.transform.Find("CanvasWebViewPrefab");
+            Transform prefabTransform = browserGO.transform.Find("CanvasWebViewPrefab");
             if (prefabTransform != null)
             {
                 Transform webViewView = prefabTransform.transform.Find("CanvasWebViewPrefabView");

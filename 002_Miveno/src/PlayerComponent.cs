@@ -171,14 +171,14 @@ public class PlayerComponent : NetworkBehaviour
                 if (player.isLocalPlayer && (!isPrivate || isLocalPlayer))
                 {
                     Debug.Log($"[RpcRequestLoadUrlForRoom] MATCH: Executing load for {player.username} (netId={identity.netId})");
-                    player.RpcLocalLoadUrl(url, canvasIndexNumber, isPrivate);
+                    player.LocalLoadUrl(url, canvasIndexNumber, isPrivate);
                 }
             }
         }
     }
     
     /// <summary>Runs on this client alone (called from the room relay above).</summary>
-    public void RpcLocalLoadUrl(string url, int canvasIndexNumber, bool isPrivate)
+    public void LocalLoadUrl(string url, int canvasIndexNumber, bool isPrivate)
     {
         VuplexGroupInfo[] vuplexGroups = FindObjectsOfType<VuplexGroupInfo>();
         foreach (var group in vuplexGroups)
