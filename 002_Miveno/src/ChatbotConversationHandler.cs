@@ -121,8 +121,8 @@ public class ChatbotConversationHandler : UIWindow
 
         if (inputField != null && inputField.placeholder != null)
         {
-            var ph = inputField.placeholder.GetComponent<TextMeshProUGUI>();
-            if (ph != null) ph.text = "Nachricht eingeben... (oder 'T' halten zum Sprechen)";
+            var placeholderText = inputField.placeholder.GetComponent<TextMeshProUGUI>();
+            if (placeholderText != null) placeholderText.text = "Nachricht eingeben... (oder 'T' halten zum Sprechen)";
         }
     }
 
@@ -457,10 +457,10 @@ public class ChatbotConversationHandler : UIWindow
         var cleaned = raw.Replace("(Clone)", "").Trim();
 
         // Prefer AssetLibraryObject DisplayName if available for better naming
-        var obj = identity.GetComponent<AssetLibraryObject>() ?? identity.GetComponentInChildren<AssetLibraryObject>();
-        if (obj != null && !string.IsNullOrEmpty(obj.DisplayName))
+        var assetLibraryObject = identity.GetComponent<AssetLibraryObject>() ?? identity.GetComponentInChildren<AssetLibraryObject>();
+        if (assetLibraryObject != null && !string.IsNullOrEmpty(assetLibraryObject.DisplayName))
         {
-            aiOwnerName = obj.DisplayName;
+            aiOwnerName = assetLibraryObject.DisplayName;
         }
         else
         {
@@ -816,11 +816,6 @@ public class ChatbotConversationHandler : UIWindow
             // No TTS: Set full text generally
             if (_currentStreamingText != null)
             {
-                // Remove cursor
-                string current = _currentStreamingText.text;
-                if (current.EndsWith("▌"))
-                    current = current.Substring(0, current.Length - 1);
-                    
                 _currentStreamingText.text = cleanText;
 
                 // Resize bubble now that the text has its final value.
@@ -906,7 +901,7 @@ public class ChatbotConversationHandler : UIWindow
             float percentage = 0f;
             if (totalTextLength > 0)
             {
-                percentage = (float)charIndex / (float)totalTextLength;
+                percentage = (float)charIndex / totalTextLength;
             }
             
             float targetTime = percentage * totalDuration;

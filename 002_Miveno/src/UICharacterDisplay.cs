@@ -189,18 +189,18 @@ public class UICharacterDisplay : MonoBehaviour
 
         // Expects the hierarchy card > text box > header/description stack > header text. Any
         // missing level skips the layout.
-        RectTransform headerRect = headerText.rectTransform.parent as RectTransform;
-        RectTransform textBox = headerRect != null ? headerRect.parent as RectTransform : null;
+        RectTransform stackRect = headerText.rectTransform.parent as RectTransform;
+        RectTransform textBox = stackRect != null ? stackRect.parent as RectTransform : null;
         RectTransform card = textBox != null ? textBox.parent as RectTransform : null;
         RectTransform cardSelf = transform as RectTransform;
 
-        if (headerRect == null || textBox == null || card == null || cardSelf == null)
+        if (stackRect == null || textBox == null || card == null || cardSelf == null)
         {
             return;
         }
 
         // The text stack is positioned by hand below, so its layout group is turned off.
-        VerticalLayoutGroup vertical = headerRect.GetComponent<VerticalLayoutGroup>();
+        VerticalLayoutGroup vertical = stackRect.GetComponent<VerticalLayoutGroup>();
         if (vertical != null)
         {
             vertical.enabled = false;
@@ -257,16 +257,14 @@ public class UICharacterDisplay : MonoBehaviour
 
         // Stack header and description in known spots instead of relying on a
         // layout group.
-        RectTransform boxRect = textBox;
-        boxRect.anchorMax = new Vector2(0f, 1f);
-        boxRect.anchorMin = new Vector2(0f, 1f);
-        boxRect.pivot = new Vector2(0.5f, 0.5f);
-        boxRect.sizeDelta = new Vector2(BoxWidth, boxHeight);
+        textBox.anchorMax = new Vector2(0f, 1f);
+        textBox.anchorMin = new Vector2(0f, 1f);
+        textBox.pivot = new Vector2(0.5f, 0.5f);
+        textBox.sizeDelta = new Vector2(BoxWidth, boxHeight);
         // The box centre sits 320 from the left edge. With a width of 440 it spans 100 to 540,
         // directly after the preview area and out to the 540 card width.
-        boxRect.anchoredPosition = new Vector2(320f, -cardHeight * 0.5f);
+        textBox.anchoredPosition = new Vector2(320f, -cardHeight * 0.5f);
 
-        RectTransform stackRect = headerRect;
         stackRect.anchorMax = new Vector2(0.5f, 0.5f);
         stackRect.anchorMin = new Vector2(0.5f, 0.5f);
         stackRect.pivot = new Vector2(0.5f, 0.5f);
