@@ -24,7 +24,7 @@ public class ColorButtonElements : MonoBehaviour, IPointerEnterHandler, IPointer
     {
         button = GetComponent<Button>();
         // Hide the OutlineImage at the beginning
-        buttonOutlineImage.color = new Color(0, 0, 0, 0);
+        buttonOutlineImage.color = Color.clear;
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, OnOpenUIPanel);
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.CloseUIPanel, OnCloseUIPanel);
 
@@ -69,7 +69,7 @@ public class ColorButtonElements : MonoBehaviour, IPointerEnterHandler, IPointer
                 isSelected = false;
                 ChangeIconAndTextColor(Color.black);
                 // Alpha 0 hides the outline without disabling its Image.
-                buttonOutlineImage.color = new Color(0, 0, 0, 0);
+                buttonOutlineImage.color = Color.clear;
             }
         }
     }
@@ -94,7 +94,7 @@ public class ColorButtonElements : MonoBehaviour, IPointerEnterHandler, IPointer
             // Change the Color of Icon and Text back to Black
             ChangeIconAndTextColor(Color.black);
             // Hide the OutlineImage
-            buttonOutlineImage.color = new Color(0, 0, 0, 0);
+            buttonOutlineImage.color = Color.clear;
         }
     }
     /// <summary>
@@ -126,7 +126,7 @@ public class ColorButtonElements : MonoBehaviour, IPointerEnterHandler, IPointer
     {
         isSelected = false;
         ChangeIconAndTextColor(Color.black);
-        buttonOutlineImage.color = new Color(0, 0, 0, 0);
+        buttonOutlineImage.color = Color.clear;
         // Clears the EventSystem selection so the Button's own selected tint does not linger.
         if (EventSystem.current != null)
             EventSystem.current.SetSelectedGameObject(null);

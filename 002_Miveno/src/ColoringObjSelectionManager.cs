@@ -77,7 +77,7 @@ public class ColoringObjSelectionManager : MonoBehaviour
         // Keys are copied first because RemoveObjFromSelectedItems removes from selectedItems
         // while the loop runs.
         List<int> keys = new List<int>(selectedItems.Keys);
-        foreach (int key in keys.ToArray())
+        foreach (int key in keys)
         {
             RemoveObjFromSelectedItems(key);
         }
@@ -101,15 +101,15 @@ public class ColoringObjSelectionManager : MonoBehaviour
     {
         if (outlinedObjects.ContainsKey(id))
         {
-            GameObject obj = outlinedObjects[id];
-            var enabledOutlines = obj.GetComponentsInChildren<Outline>();
+            GameObject outlinedObject = outlinedObjects[id];
+            var enabledOutlines = outlinedObject.GetComponentsInChildren<Outline>();
             foreach (Outline outline in enabledOutlines)
             {
                 Destroy(outline);
             }
 
             // Every outlined object must carry an AssetLibraryObject, or this throws.
-            obj.GetComponent<AssetLibraryObject>().ResetAllColoringAndOutlineParameters();
+            outlinedObject.GetComponent<AssetLibraryObject>().ResetAllColoringAndOutlineParameters();
 
             outlinedObjects.Remove(id);
         }
@@ -119,14 +119,14 @@ public class ColoringObjSelectionManager : MonoBehaviour
     {
         foreach (KeyValuePair<int, GameObject> entry in outlinedObjects)
         {
-            GameObject obj = entry.Value;
-            var enabledOutlines = obj.GetComponentsInChildren<Outline>();
+            GameObject outlinedObject = entry.Value;
+            var enabledOutlines = outlinedObject.GetComponentsInChildren<Outline>();
             foreach (Outline outline in enabledOutlines)
             {
                 Destroy(outline);
             }
 
-            obj.GetComponent<AssetLibraryObject>().ResetAllColoringAndOutlineParameters();
+            outlinedObject.GetComponent<AssetLibraryObject>().ResetAllColoringAndOutlineParameters();
         }
 
         // Clearing after the loop avoids changing the dictionary while it is being enumerated.
@@ -141,12 +141,12 @@ public class ColoringObjSelectionManager : MonoBehaviour
     {
         foreach (KeyValuePair<int,GameObject> entry in outlinedObjects)
         {
-            GameObject obj = entry.Value;
+            GameObject outlinedObject = entry.Value;
 
-            AssetLibraryObject libObj = obj.GetComponent<AssetLibraryObject>();
+            AssetLibraryObject libObj = outlinedObject.GetComponent<AssetLibraryObject>();
             if (libObj.GetIsOutlined())
             {
-                var enabledOutlines = obj.GetComponentsInChildren<Outline>();
+                var enabledOutlines = outlinedObject.GetComponentsInChildren<Outline>();
                 foreach (Outline outline in enabledOutlines)
                 {
                     outline.enabled = false;
@@ -202,8 +202,7 @@ public class ColoringObjSelectionManager : MonoBehaviour
         CanvasGroup content = obj.GetComponent<CanvasGroup>();
         if (content != null)
         {
-            float alpha = state ? 1f : 0f;
-            content.alpha = alpha;
+            content.alpha = state ? 1f : 0f;
             content.interactable = state;
             content.blocksRaycasts = state;
         }

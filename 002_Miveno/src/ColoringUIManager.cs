@@ -289,8 +289,7 @@ public class ColoringUIManager : UIColorableItem
         CanvasGroup content = obj.GetComponent<CanvasGroup>();
         if (content != null)
         {
-            float alpha = state ? 1f : 0f;
-            content.alpha = alpha;
+            content.alpha = state ? 1f : 0f;
             content.interactable = state;
             content.blocksRaycasts = state;
         }
@@ -304,8 +303,7 @@ public class ColoringUIManager : UIColorableItem
     {
             if (canvas != null)
             {
-                float alpha = state ? 1f : 0f;
-                canvas.alpha = alpha;
+                canvas.alpha = state ? 1f : 0f;
                 canvas.interactable = state;
                 canvas.blocksRaycasts = state;
             }

@@ -397,17 +397,17 @@ public class UIColorableObject : UIColorableItem
         detailUpArrow.SetActive(detailedViewActive);
         detailDownArrow.SetActive(!detailedViewActive);
         
-        foreach (var colorableObject in UIColorableParts)
+        foreach (var part in UIColorableParts)
         {
-            if (colorableObject != null)
+            if (part != null)
             {
                 // A collection's member rows are not listed, so an expanded collection is collapsed
                 // first to hide them too.
-                if (!detailedViewActive && colorableObject.TryGetComponent(out UIColorablePartCollection collection))
+                if (!detailedViewActive && part.TryGetComponent(out UIColorablePartCollection collection))
                 {
                     collection.CollapseDetailedView();
                 }
-                colorableObject.SetActive(detailedViewActive);
+                part.SetActive(detailedViewActive);
             }
             else
             {

@@ -38,10 +38,10 @@ public class UIColorablePart : UIColorableItem
         ColorItem(Color.white, true);
     }
 
-    public void InitializeUIColorabePart(ColorablePart obj)
+    public void InitializeUIColorabePart(ColorablePart colorablePart)
     {
-        selectedItem = obj.gameObject;
-        partNameText.text = obj.GetPartName();
+        selectedItem = colorablePart.gameObject;
+        partNameText.text = colorablePart.GetPartName();
         // Rows start hidden until the detailed view of their owner is opened.
         gameObject.SetActive(false);
     }

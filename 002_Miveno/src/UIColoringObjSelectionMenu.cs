@@ -300,7 +300,7 @@ public class UIColoringObjSelectionMenu : UIWindow
                                 .SetEase(Ease.InQuad);
                         }
                     }
-                    seq.Append(image.DOFade(0.5f, 0.25f)
+                    seq.Append(image.DOFade(0.5f, duration)
                         .SetEase(Ease.OutQuad));
                     selectedEntry = id;
                 }
@@ -322,7 +322,7 @@ public class UIColoringObjSelectionMenu : UIWindow
                 if (outline != null)
                 {
                     outline.DOKill();
-                    var seq = DOTween.Sequence()
+                    DOTween.Sequence()
                         .Append(DOTween.To(() => outline.OutlineWidth, x => outline.OutlineWidth = x, 20, .25f)
                             .SetEase(Ease.OutQuad))
                         .Append(DOTween.To(() => outline.OutlineWidth, x => outline.OutlineWidth = x, 3, .25f)
@@ -347,15 +347,14 @@ public class UIColoringObjSelectionMenu : UIWindow
     /// </summary>
     private void SetCanvasGroup(GameObject obj, bool state)
     {
-        CanvasGroup tmpCanvasGroup = obj.GetComponent<CanvasGroup>();
-        if (tmpCanvasGroup != null)
+        CanvasGroup canvasGroup = obj.GetComponent<CanvasGroup>();
+        if (canvasGroup != null)
         {
             // Hidden groups also stop taking input and raycasts, so the unseen view cannot be
             // clicked.
-            float alpha = state ? 1 :  0;
-            tmpCanvasGroup.alpha = alpha;
-            tmpCanvasGroup.interactable = state;
-            tmpCanvasGroup.blocksRaycasts = state;
+            canvasGroup.alpha = state ? 1 : 0;
+            canvasGroup.interactable = state;
+            canvasGroup.blocksRaycasts = state;
         }
         else
         {
@@ -367,8 +366,7 @@ public class UIColoringObjSelectionMenu : UIWindow
     {
         if (canvas != null)
         {
-            float alpha = state ? 1 :  0;
-            canvas.alpha = alpha;
+            canvas.alpha = state ? 1 : 0;
             canvas.interactable = state;
             canvas.blocksRaycasts = state;
         }
