@@ -36,25 +36,25 @@ public class CircleRS : MonoBehaviour
         RoomScenarioID = id;
     }
 
-    public void CreateCircleRoomScenario(int num = 0)
+    public void CreateCircleRoomScenario(int count = 0)
     {
         DestroyCurrentScenario();
 
-        // num is capped at maxAmount but not checked for zero; with 0 the loop does not run and
+        // count is capped at maxAmount but not checked for zero; with 0 the loop does not run and
         // angleStep is infinity, unused.
-        if (num > maxAmount) num = maxAmount;
+        if (count > maxAmount) count = maxAmount;
 
         // Berechne den Winkel zwischen den Tischen
-        var angleStep = 360f / num;
+        var angleStep = 360f / count;
         // Radius grows with the count so spacing stays roughly constant; 10 tables give a radius
         // of 4.2, 10 chairs alone 3.0.
-        var radius = chairsOnly ? num * 0.3f : num * 0.42f;
+        var radius = chairsOnly ? count * 0.3f : count * 0.42f;
 
         // Position für den ersten Tisch
         float angle = 90;
 
         // Schleife für die Positionierung der Tische
-        for (var i = 0; i < num; i++)
+        for (var i = 0; i < count; i++)
         {
             // Berechne die Position des aktuellen Tisches
             var x = Mathf.Cos(angle * Mathf.Deg2Rad);

@@ -56,12 +56,9 @@ public class DoorController : NetworkBehaviour, IDoor
         if (!isServer)
             return;
 
-        Vector3 nextPosition =  closedPosition + openPositionOffset;
+        this.targetPosition = closedPosition + openPositionOffset;
         // The open rotation is applied on top of the closed rotation, in local terms.
-        Quaternion nextRotation = closedRotation * Quaternion.Euler(openRotationEulerAngles);
-
-        this.targetPosition = nextPosition;
-        this.targetRotation = nextRotation;
+        this.targetRotation = closedRotation * Quaternion.Euler(openRotationEulerAngles);
 
         RpcSetTargetState(this.targetPosition, this.targetRotation);
     }

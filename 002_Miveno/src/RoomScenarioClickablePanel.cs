@@ -16,17 +16,17 @@ public class RoomScenarioClickablePanel : MonoBehaviour
     private void OnEnable()
     {
         AssetLibraryRaycaster.OnObjectHit += HandleOnObjectHit;
-        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HandleOpenUIPanelEvent);
     }
 
     private void OnDisable()
     {
         AssetLibraryRaycaster.OnObjectHit -= HandleOnObjectHit;
         if (EventHub.Instance != null)
-            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HandleOpenUIPanelEvent);
     }
 
-    private void HanldeOpenUIPanelEvent(object args)
+    private void HandleOpenUIPanelEvent(object args)
     {
         // Any real panel opening hides the tooltip; PanelID.None means a panel closed.
         if (((OpenPanelEventArgs)args).PanelID != PanelID.None) DisplayMouseTooltip(false);

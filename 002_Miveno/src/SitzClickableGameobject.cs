@@ -17,16 +17,16 @@ public class SitzClickableGameobject : MonoBehaviour
     {
 
         AssetLibraryRaycaster.OnObjectHit += HandleOnObjectHit;
-        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HandleOpenUIPanelEvent);
     }
 
     private void OnDisable()
     {
         AssetLibraryRaycaster.OnObjectHit -= HandleOnObjectHit;
-        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
+        EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HandleOpenUIPanelEvent);
     }
 
-    private void HanldeOpenUIPanelEvent(object args)
+    private void HandleOpenUIPanelEvent(object args)
     {
         // args must be an OpenPanelEventArgs, otherwise the cast throws.
         OpenPanelEventArgs ev_args = (OpenPanelEventArgs)args;

@@ -113,13 +113,13 @@ public class StandardRowsRS : MonoBehaviour
             {
                 for (int f = 0; f < column; f++)
                 {
-                    Quaternion pos1 = transform.rotation;  
+                    Quaternion chairRotation = transform.rotation;  
 
                     if (chairsOnly)
                     {
                         Rotationpoint.transform.localPosition = new Vector3(i * chairOnlyOffset.x, 0, -f * chairOnlyOffset.z);
                         Vector3 spawnpos = Rotationpoint.transform.position;
-                        RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, spawnpos, pos1);
+                        RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, spawnpos, chairRotation);
 
                     }
                     else
@@ -129,9 +129,9 @@ public class StandardRowsRS : MonoBehaviour
                         RoomScenario.Instance.SpawnPrefab(RoomScenarioID, TischAssetID, pos, rotOffset);
                         // The chair goes behind its desk. Offset (1,0,0) turned by -90° about y is
                         // (0,0,1), so the chair lands one unit toward -z from the desk.
-                        Vector3 position = Quaternion.Euler(0, -90, 0) * chairtableOffset;
-                        Vector3 extraPos = pos - position;
-                        RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, extraPos, pos1);
+                        Vector3 chairOffset = Quaternion.Euler(0, -90, 0) * chairtableOffset;
+                        Vector3 chairPos = pos - chairOffset;
+                        RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, chairPos, chairRotation);
 
                     }       
 
@@ -152,20 +152,20 @@ public class StandardRowsRS : MonoBehaviour
         {
             for (int f = 0; f < column; f++)
             {
-                Quaternion pos1 = transform.rotation ;  
+                Quaternion chairRotation = transform.rotation ;  
                 if (chairsOnly)
                 {
                     Vector3 pos = new Vector3(f * chairOnlyOffset.x, 0, -i * chairOnlyOffset.z) + transform.position;                    
-                    RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, pos, pos1);
+                    RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, pos, chairRotation);
                 }
                 else
                 {
                     Vector3 pos = new Vector3(f * deskOffset.x, 0, -i * deskOffset.z) + transform.position;
                     Quaternion rotOffset = transform.rotation * Quaternion.Euler(tablerotationOffset);
                     RoomScenario.Instance.SpawnPrefab(RoomScenarioID, TischAssetID, pos, rotOffset);
-                    Vector3 position = Quaternion.Euler(0, -90, 0) * chairtableOffset;
-                    Vector3 extraPos = pos - position;                    
-                    RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, extraPos, pos1);
+                    Vector3 chairOffset = Quaternion.Euler(0, -90, 0) * chairtableOffset;
+                    Vector3 chairPos = pos - chairOffset;                    
+                    RoomScenario.Instance.SpawnPrefab(RoomScenarioID, StuhlAssetID, chairPos, chairRotation);
 
                 }
 

@@ -30,7 +30,7 @@ public class UIPanelManager : MonoBehaviour
     {
         Instance = this;
 
-        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HanldeOpenUIPanelEvent);
+        EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, HandleOpenUIPanelEvent);
         EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.CloseUIPanel, HandleCloseUIPanelEvent);
     }
 
@@ -59,7 +59,7 @@ public class UIPanelManager : MonoBehaviour
         OpenPanel(startPanel);
     }
 
-    private void HanldeOpenUIPanelEvent(object args)
+    private void HandleOpenUIPanelEvent(object args)
     {
         OpenPanelEventArgs openArgs = (OpenPanelEventArgs)args;
 

@@ -162,7 +162,7 @@ public class UIRoomScenarioFormSelect : MonoBehaviour
     // updates the colors of the toggle texts
     private void setTextColor()
     {
-        Color32 activeColor = new Color32((byte)137, (byte)186, (byte)22, (byte)255); //#89BA16
+        Color32 activeColor = new Color32(137, 186, 22, 255); //#89BA16
      
         // säulenreihe Toggle text color
         Reihe.GetComponentInChildren<Text>().color = 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public class sitzPlanerController : MonoBehaviour
@@ -33,9 +32,9 @@ public class sitzPlanerController : MonoBehaviour
     /// </summary>
     private void AddListeners()
     {
-        ((UnityEvent)createNewCircleButton.onClick).AddListener(new UnityAction(CreatNew));
-        ((UnityEvent)fertigButton.onClick).AddListener(new UnityAction(closePanel));
-        ((UnityEvent<bool>)chairsOnlyToggle.onValueChanged).AddListener(new UnityAction<bool>(ToggleWithTable));
+        createNewCircleButton.onClick.AddListener(CreatNew);
+        fertigButton.onClick.AddListener(closePanel);
+        chairsOnlyToggle.onValueChanged.AddListener(ToggleWithTable);
         // Applies the toggle's starting value once, because onValueChanged fires only on later
         // changes.
         ToggleWithTable(chairsOnlyToggle.isOn);
@@ -46,8 +45,8 @@ public class sitzPlanerController : MonoBehaviour
     /// </summary>
     private void RemoveListeners()
     {
-        ((UnityEventBase)createNewCircleButton.onClick).RemoveAllListeners();
-        ((UnityEventBase)chairsOnlyToggle.onValueChanged).RemoveAllListeners();
+        createNewCircleButton.onClick.RemoveAllListeners();
+        chairsOnlyToggle.onValueChanged.RemoveAllListeners();
     }
     #region Methoden
     private void CreatNew()
