@@ -188,7 +188,6 @@ public class DatabaseFile : MonoBehaviour
     }
     private void SetTextColor(TMP_Text text, Color newColor)
     {
-        color = text.color;
         color = newColor;
         // Alpha is forced to 1, overriding any fade that SetAlpha applied.
         color.a = 1;
@@ -246,15 +245,15 @@ public class DatabaseFile : MonoBehaviour
     {
         fileExtension = extension;
         UIFileExtension.text = fileExtension;
-        billboardSpriteType = SetBillboardSpriteType(fileExtension);
+        billboardSpriteType = BillboardSpriteTypeFor(fileExtension);
     }
     /// <summary>
     /// Case-sensitive: only the listed spellings match; anything else, including null, gives
     /// defaultFile.
     /// </summary>
-    private BillboardSpriteType SetBillboardSpriteType(string type)
+    private BillboardSpriteType BillboardSpriteTypeFor(string extension)
     {
-        switch (type)
+        switch (extension)
         {
             case "mp4":
                 return BillboardSpriteType.video;

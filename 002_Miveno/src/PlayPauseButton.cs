@@ -26,10 +26,10 @@ public class PlayPauseButton : MonoBehaviour
 
     private void OnOpenUIPanel(object obj)
     {
-        var panelID = (OpenPanelEventArgs)obj;
-        if (panelID.PanelID == PanelID.WhiteboardPanel)
+        var args = (OpenPanelEventArgs)obj;
+        if (args.PanelID == PanelID.WhiteboardPanel)
         {
-            whiteboardObject = (WhiteboardObject)panelID.Parameter;
+            whiteboardObject = (WhiteboardObject)args.Parameter;
             SetupAudioVideoSource(whiteboardObject.loadedContentType);
             whiteboardObject.OnMediaContentChanged += HandleOnMediaContentChanged;
         }
@@ -37,8 +37,8 @@ public class PlayPauseButton : MonoBehaviour
 
     private void OnCloseUIPanel(object obj)
     {
-        var panelID = (ClosePanelEventArgs)obj;
-        if (panelID.PanelID == PanelID.WhiteboardPanel)
+        var args = (ClosePanelEventArgs)obj;
+        if (args.PanelID == PanelID.WhiteboardPanel)
         {
             // Detaches from the whiteboard object subscribed to on open; the panel may have cleared
             // its own reference already.

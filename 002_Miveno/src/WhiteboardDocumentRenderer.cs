@@ -85,12 +85,12 @@ public class WhiteboardDocumentRenderer : MonoBehaviour
 
     private void CheckPort()
     {
-        GameObject[] airtableDocumentRenderers = GameObject.FindGameObjectsWithTag("Whiteboard");
-        foreach (GameObject lthis in airtableDocumentRenderers)
+        GameObject[] whiteboards = GameObject.FindGameObjectsWithTag("Whiteboard");
+        foreach (GameObject whiteboard in whiteboards)
         {
-            if (gameObject != lthis)
+            if (gameObject != whiteboard)
             {
-                WhiteboardDocumentRenderer renderer = lthis.GetComponent<WhiteboardDocumentRenderer>();
+                WhiteboardDocumentRenderer renderer = whiteboard.GetComponent<WhiteboardDocumentRenderer>();
                 if (renderer.inPort == inPort)
                 {
                     // Steps by 2 so in and out ports stay apart, for example 5555/5556 become

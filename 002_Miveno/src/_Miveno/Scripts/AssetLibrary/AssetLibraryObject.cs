@@ -235,8 +235,7 @@ namespace _Miveno.Scripts.AssetLibrary
                 Debug.LogError("Billboard mesh is null. Please check the AssetLibraryManager for the correct billboard sprite.");
                 return;
             }
-            Vector3 newPos = CalculateBillboardPosition();
-            billboardMesh.transform.localPosition = newPos;
+            billboardMesh.transform.localPosition = CalculateBillboardPosition();
             billboardMesh.SetActive(false);
         }
         
@@ -264,7 +263,7 @@ namespace _Miveno.Scripts.AssetLibrary
                 // Create component to handle placement of test spawn objects except when object is already added
                 isTestSpawnObject = true;
                 Rigidbody existingRb = gameObject.GetComponent<Rigidbody>();
-                testRigidbody = existingRb != null ? existingRb : gameObject.AddComponent<Rigidbody>();;
+                testRigidbody = existingRb != null ? existingRb : gameObject.AddComponent<Rigidbody>();
                 testRigidbody.useGravity = false;
                 testRigidbody.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePosition;
             }
@@ -419,7 +418,6 @@ namespace _Miveno.Scripts.AssetLibrary
             }
 
             AssetLibraryObject hitObjRef = hitObject.GetComponent<AssetLibraryObject>();
-            UserProfileSettings myProfile = MainManager.Instance.UserProfileSettings;
 
             //what functions are performed, if the GameObject is not an AssetLibraryObject
             if (!hitObjRef)
@@ -799,9 +797,9 @@ namespace _Miveno.Scripts.AssetLibrary
         // Removes Outline from the library object, given they are already outlined
         protected void RemoveOutlineFromChildren()
         {
-            foreach (var previousO in outlines)
+            foreach (var outline in outlines)
             {
-                Destroy(previousO);
+                Destroy(outline);
             }
 
             if (billboardMesh != null)
@@ -1078,8 +1076,7 @@ namespace _Miveno.Scripts.AssetLibrary
             if (uProfile.role is "ROLE_ADMIN" or "ROLE_PROFESSOR" ||
                 uProfile.role == "ROLE_USER" && uProfile.username == spawnerUsername)
             {
-                string instructionString = "Drücke Entf um das Objekt zu entfernen!";
-                DisplayRemovalInstructions(instructionString);
+                DisplayRemovalInstructions("Drücke Entf um das Objekt zu entfernen!");
 
                 if (Input.GetKeyDown(KeyCode.Delete))
                 {
@@ -1088,8 +1085,7 @@ namespace _Miveno.Scripts.AssetLibrary
             }
             else
             {
-                string instructionString = "Du kannst dieses Objekt nicht entfernen!";
-                DisplayRemovalInstructions(instructionString);
+                DisplayRemovalInstructions("Du kannst dieses Objekt nicht entfernen!");
             }
         }
 
@@ -1209,10 +1205,10 @@ namespace _Miveno.Scripts.AssetLibrary
             if (!isEditable) return;
 
             UserProfileSettings uProfile = MainManager.Instance.UserProfileSettings;
-            bool role_it = spawnerUsername == uProfile.username || uProfile.role == "ROLE_ADMIN" ||
+            bool userCanEditObject = spawnerUsername == uProfile.username || uProfile.role == "ROLE_ADMIN" ||
                            uProfile.role == "ROLE_PROFESSOR";
 
-            if (role_it)
+            if (userCanEditObject)
             {
                 // Activate Tooltip
                 AssetLibraryUIManager.Instance.editTooltip.ToggleTooltip(true);

@@ -71,16 +71,14 @@ namespace _Miveno.Scripts.Whiteboard
             // read currentWhiteboardObject, which is only set while it is open.
             if(UIPanelManager.Instance.openPanels.Contains(WhiteboardUIPanel.Instance)) 
             {
-                var panel = WhiteboardUIPanel.Instance;
-                panel.ToggleContentTypeDependentControls();
+                WhiteboardUIPanel.Instance.ToggleContentTypeDependentControls();
             }
         }
 
         private string ExtractFileNameFromUrl(string url)
         {
             Debug.Log("Extracting File Name from URL: " + url);
-            string fileName = Path.GetFileName(url);
-            return fileName;
+            return Path.GetFileName(url);
         }
 
         public IEnumerator LoadMediaURL()
@@ -257,8 +255,7 @@ namespace _Miveno.Scripts.Whiteboard
             string[] urlParts = url.Split('.');
             // With no dot in the URL this is the whole URL, which then takes the default File
             // branch.
-            string fileExtension = urlParts[urlParts.Length - 1].ToLower();
-            return fileExtension;
+            return urlParts[urlParts.Length - 1].ToLower();
         }
 
         #endregion

@@ -108,7 +108,7 @@ namespace _Miveno.Scripts.Whiteboard
             UIGameplayHUD.Instance.Deactivate(0f);
         }
 
-        private void OnMediaContentChanged(ContentType arg1, string arg2)
+        private void OnMediaContentChanged(ContentType contentType, string contentUrl)
         {
             ToggleBrowserController();
         }
@@ -245,8 +245,7 @@ namespace _Miveno.Scripts.Whiteboard
 
         private void WhiteboardCanvasToWorldSpace()
         {
-            RectTransform ws = currentWhiteboardObject.worldScreenTransform;
-            currentWhiteboardObject.browserWindow.SetParent(ws);
+            currentWhiteboardObject.browserWindow.SetParent(currentWhiteboardObject.worldScreenTransform);
             currentWhiteboardObject.browserWindow.SetOffsetToZero();
             currentWhiteboardObject.browserWindow.ZeroOutTransform();
         }
@@ -270,11 +269,11 @@ namespace _Miveno.Scripts.Whiteboard
         private void UpdateVideoTimeline()
         {
 
-            VideoPlayer vp =
+            VideoPlayer videoPlayer =
                 currentWhiteboardObject.videoController.GetComponent<VideoPlayer>();
             // Example: time 30 s of length 120 s gives 0.25, so the bar is a quarter of the
             // background width; a length of 0 gives NaN.
-            float ratio = (float)(vp.time / vp.length);
+            float ratio = (float)(videoPlayer.time / videoPlayer.length);
             timelineProgress.rectTransform.sizeDelta = new Vector2(
                 timelineBackground.rectTransform.sizeDelta.x * ratio,
                 timelineProgress.rectTransform.sizeDelta.y);
@@ -288,7 +287,7 @@ namespace _Miveno.Scripts.Whiteboard
             // ratio of 0.25.
             if (audioSource.clip == null)
                 return;
-            float ratio = (float)(audioSource.time / audioSource.clip.length);
+            float ratio = audioSource.time / audioSource.clip.length;
             timelineProgress.rectTransform.sizeDelta = new Vector2(
                 timelineBackground.rectTransform.sizeDelta.x * ratio,
                 timelineProgress.rectTransform.sizeDelta.y);
