@@ -19,10 +19,10 @@ public class Config : ScriptableObject
                 // Takes the first Config asset found under any Resources folder; if there are
                 // several, which one is chosen depends on load order, and with none it stays null
                 // and the search runs on every access.
-                var _instance = Resources.LoadAll("", typeof(Config));
-                foreach (var i in _instance)
+                var configs = Resources.LoadAll("", typeof(Config));
+                foreach (var config in configs)
                 {
-                    instance = i as Config;
+                    instance = config as Config;
                     break;
                 }
             }

@@ -136,9 +136,7 @@ public class UIOptionsMenu : UIPanel
     /// </summary>
     private void OnMicStateChanged(object obj)
     {
-        bool enableState = (bool)obj;
-
-        muteMicrophoneToggle.isOn = enableState;
+        muteMicrophoneToggle.isOn = (bool)obj;
 
     }
 

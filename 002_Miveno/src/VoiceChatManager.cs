@@ -240,9 +240,7 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
     /// <param name="args">The network event arguments.</param>
     private void OnNetworkEvent(NetworkEventArgs args)
     {
-        NetworkEventType networkEvent = args.networkEventType;
-
-        switch (networkEvent)
+        switch (args.networkEventType)
         {
             case NetworkEventType.OnServerAddPlayer:
                 // The local player's own join is skipped, so no output is set up for it, and so is a
@@ -323,7 +321,7 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
     {
         // Copies the network message into the agent's segment type; the recipient is left out
         // because this client is the recipient.
-        ChatroomAudioSegment me = new ChatroomAudioSegment
+        ChatroomAudioSegment segment = new ChatroomAudioSegment
         {
             segmentIndex = args.segmentIndex,
             frequency = args.frequency,
@@ -335,7 +333,7 @@ public class VoiceChatManager : MonoBehaviour, IChatroomNetwork
         GetAudioSourceObjectForID(args.sender).spatialBlend = args.SpatialAudio ? 1 : 0;
 
         // Trigger audioRecieved event
-        OnAudioReceived?.Invoke(args.sender, me);
+        OnAudioReceived?.Invoke(args.sender, segment);
     }
 
     #endregion

@@ -215,10 +215,10 @@ namespace _Miveno.Scripts.UI
 
             // The fixed 40x40 slot reserves space for the key so the face can move inside it
             // without the layout shifting.
-            var keyarea = new GameObject("KeyCapSlot", typeof(RectTransform), typeof(LayoutElement));
-            var keySlotRt = (RectTransform)keyarea.transform;
+            var keySlot = new GameObject("KeyCapSlot", typeof(RectTransform), typeof(LayoutElement));
+            var keySlotRt = (RectTransform)keySlot.transform;
             keySlotRt.SetParent(_pillRt, false);
-            var keyLayout = keyarea.GetComponent<LayoutElement>();
+            var keyLayout = keySlot.GetComponent<LayoutElement>();
             keyLayout.preferredWidth = 40f;
             keyLayout.preferredHeight = 40f;
 

@@ -146,8 +146,7 @@ namespace _Miveno.Scripts.UI
 
         private bool IsMouseOverRect(RectTransform rectTransform)
         {
-            Vector2 mousePosition = Input.mousePosition;
-            return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, mousePosition);
+            return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition);
         }
 
         private void OnChatMessageReceived(object obj)
@@ -245,8 +244,7 @@ namespace _Miveno.Scripts.UI
         {
             if (inputField.text != string.Empty)
             {
-                string messageEntered = inputField.text;
-                EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.ChatMessageEntered, messageEntered);
+                EventHub.Instance.DispatchGlobalEvent(EGlobalEvent.ChatMessageEntered, inputField.text);
                 DeactivateChatInput();
             }
         }

@@ -18,16 +18,16 @@ namespace _Miveno.Scripts.UI
         /// </summary>
         public void ToggleTooltip(bool state)
         {
-            CanvasGroup canvas = GetComponent<CanvasGroup>();
+            CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
             if (state)
             {
-                canvas.alpha = 1;
-                canvas.interactable = true;
+                canvasGroup.alpha = 1;
+                canvasGroup.interactable = true;
             }
             else
             {
-                canvas.alpha = 0;
-                canvas.interactable = false;
+                canvasGroup.alpha = 0;
+                canvasGroup.interactable = false;
             }
         }
     }

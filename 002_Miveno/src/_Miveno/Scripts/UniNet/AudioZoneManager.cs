@@ -78,14 +78,14 @@ namespace _Miveno.Scripts.UniNet
         }
 
 
-        private void OnAudioZoneAudienceChanged(AudioZone arg1, List<short> arg2)
+        private void OnAudioZoneAudienceChanged(AudioZone audioZone, List<short> audience)
         {
             // Upserts, so an audience change from a zone that was never registered is still
             // tracked.
-            if (!audioZoneAudienceList.ContainsKey(arg1))
-                audioZoneAudienceList.Add(arg1, arg2);
+            if (!audioZoneAudienceList.ContainsKey(audioZone))
+                audioZoneAudienceList.Add(audioZone, audience);
             else
-                audioZoneAudienceList[arg1] = arg2;
+                audioZoneAudienceList[audioZone] = audience;
             
             UpdateMuteStatusForAudiences(audioZoneAudienceList, !VoiceChatManager.Instance.SpatialAudio, (short)NetworkClient.localPlayer.netId, VoiceChatManager.Instance.PeerIDs);
             Debug.Log("OnAudioZoneAudienceChanged called!");
