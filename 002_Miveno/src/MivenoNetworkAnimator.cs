@@ -168,7 +168,7 @@ public class MivenoNetworkAnimator : NetworkBehaviour
         if (newValue != EAnimationID.None && !isLocalPlayer) PlayAnimation(newValue);
     }
 
-    private void SetisSitting(bool oldValou, bool newValue)
+    private void SetisSitting(bool oldValue, bool newValue)
     {
         Debug.Log("isSitting value" + newValue);
         // Assigns the same value again, so the setter sees no change.

@@ -67,7 +67,7 @@ namespace Miveno.Chatbots.Presentation
         private bool _busy;
 
         // ---------------- playback queue ----------------
-        private readonly Queue<(int, string, string, string, bool, uint)> _queue = new();
+        private readonly Queue<(int TurnId, string CharacterId, string Speaker, string RawText, bool AudioExpected, uint AvatarNetId)> _queue = new();
         private const float AudioGraceSeconds = 12f; // bytes arrive within ~2s normally
         private bool _playing;
         private int _playGen; // bumps on session end → detached yield-return loops bail
@@ -337,8 +337,8 @@ namespace Miveno.Chatbots.Presentation
                 // Resolve at POP time: a player joining mid-stream may not have spawned this
                 // avatar when HandleTurnText ran. avatarNetId is authoritative when valid.
                 var t = _queue.Dequeue();
-                var avatar = ResolveByNetId(t.Item6) ?? ResolveAvatar(t.Item2);
-                string speaker = !string.IsNullOrEmpty(t.Item3) ? t.Item3 : avatar != null ? avatar.DisplayName : "Assistant";
+                var avatar = ResolveByNetId(t.AvatarNetId) ?? ResolveAvatar(t.CharacterId);
+                string speaker = !string.IsNullOrEmpty(t.Speaker) ? t.Speaker : avatar != null ? avatar.DisplayName : "Assistant";
                 TMP_Text caption = transcript != null ? transcript.AddAiBubble(speaker) : null;
                 _currentCaption = caption;
                 _currentBubble = caption != null ? caption.GetComponentInParent<ChatbotMessage>() : null;
@@ -347,24 +347,24 @@ namespace Miveno.Chatbots.Presentation
                     var player = avatar.GetComponent<AvatarSpeechPlayer>();
                     if (player == null) player = avatar.gameObject.AddComponent<AvatarSpeechPlayer>();
                     AudioClip clip = null;
-                    if (t.Item5)
+                    if (t.AudioExpected)
                     {
                         if (caption != null) caption.text = "<i>...</i>";
                         float waited = 0f;
                         while (waited < AudioGraceSeconds && gen == _playGen
-                               && !_clipsByTurn.ContainsKey(t.Item1) && !_audioFailedTurns.Contains(t.Item1))
+                               && !_clipsByTurn.ContainsKey(t.TurnId) && !_audioFailedTurns.Contains(t.TurnId))
                         { waited += Time.deltaTime; yield return null; }
                         if (gen != _playGen) yield break;
-                        _clipsByTurn.TryGetValue(t.Item1, out clip);
-                        if (clip == null && !_audioFailedTurns.Contains(t.Item1))
-                            Debug.LogWarning($"[Presentation] Broadcast audio for turn {t.Item1} never arrived " +
+                        _clipsByTurn.TryGetValue(t.TurnId, out clip);
+                        if (clip == null && !_audioFailedTurns.Contains(t.TurnId))
+                            Debug.LogWarning($"[Presentation] Broadcast audio for turn {t.TurnId} never arrived " +
                                 $"(waited {AudioGraceSeconds:0}s) — falling back to local TTS. " +
                                 "If this repeats, check that ALL clients + server run the same build.");
                     }
                     bool done = false;
                     string lastCaptionText = _currentCaption != null ? _currentCaption.text : null;
                     transcript?.BeginReveal(caption);
-                    player.Speak(t.Item4, caption, clip, () => done = true);
+                    player.Speak(t.RawText, caption, clip, () => done = true);
                     while (!done)
                     {
                         if (gen != _playGen) break; // session ended → stop polling
@@ -381,20 +381,20 @@ namespace Miveno.Chatbots.Presentation
                     if (gen != _playGen) yield break;
                     transcript?.NotifyStreamingCaptionChanged(_currentBubble, _currentCaption);
                     if (clip != null) Destroy(clip); // played: its decoded samples go too
-                    _clipsByTurn.Remove(t.Item1);
-                    _audioFailedTurns.Remove(t.Item1); // keep both lookups bounded
+                    _clipsByTurn.Remove(t.TurnId);
+                    _audioFailedTurns.Remove(t.TurnId); // keep both lookups bounded
                 }
                 else
                 {
-                    string clean = Regex.Replace(t.Item4, @"\[(.*?)\]", "").Trim();
+                    string clean = Regex.Replace(t.RawText, @"\[(.*?)\]", "").Trim();
                     float dur = Mathf.Max(1f, clean.Length / 15f);
                     transcript?.BeginReveal(caption);
                     if (caption != null) yield return TypewriteCaption(caption, clean, dur);
                     else yield return new WaitForSeconds(dur);
                     transcript?.EndReveal();
-                    Debug.LogWarning($"[Presentation] No avatar for character_id '{t.Item2}'");
-                    _clipsByTurn.Remove(t.Item1);
-                    _audioFailedTurns.Remove(t.Item1);
+                    Debug.LogWarning($"[Presentation] No avatar for character_id '{t.CharacterId}'");
+                    _clipsByTurn.Remove(t.TurnId);
+                    _audioFailedTurns.Remove(t.TurnId);
                 }
             }
             if (gen == _playGen) _playing = false;
@@ -622,9 +622,9 @@ namespace Miveno.Chatbots.Presentation
         {
             int id = ++_turnId;
             var avatar = ResolveAvatar(characterId);
-            var tl = avatar != null ? avatar.GetComponent<AvatarConfiguration>() : null;
-            string voice = tl != null ? tl.openAiVoiceId : null;
-            string elVoice = tl != null ? tl.GetElevenLabsVoiceId() : null;
+            var configuration = avatar != null ? avatar.GetComponent<AvatarConfiguration>() : null;
+            string voice = configuration != null ? configuration.openAiVoiceId : null;
+            string elVoice = configuration != null ? configuration.GetElevenLabsVoiceId() : null;
             string clean = Regex.Replace(rawText ?? "", @"\[(.*?)\]", "").Trim();
             bool expectAudio = avatar != null && !string.IsNullOrEmpty(clean) && TtsService.Instance.IsConfigured();
             Session.SendTurnText(id, characterId, speaker, rawText, expectAudio, avatar != null ? avatar.netId : (uint)0);

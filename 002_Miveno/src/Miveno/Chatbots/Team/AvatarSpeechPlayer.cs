@@ -161,7 +161,6 @@ namespace Miveno.Chatbots.Team
                 string talkTrigger = ResolveDefaultTalkTrigger(animConfig);
                 if (string.IsNullOrEmpty(talkTrigger))
                     yield break;
-                var anim = animator;
                 // Example: a 10s line rounds to 3 shots, spaced 3.33s apart; very short or very
                 // long lines are held to 1..6.
                 int shots = totalDuration > 0f
@@ -169,7 +168,7 @@ namespace Miveno.Chatbots.Team
                     : 1;
                 for (int s = 0; s < shots; s++)
                 {
-                    anim.SetTrigger(talkTrigger);
+                    animator.SetTrigger(talkTrigger);
                     yield return new WaitForSeconds(totalDuration / shots);
                 }
                 yield break;

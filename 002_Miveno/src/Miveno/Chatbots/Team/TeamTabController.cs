@@ -106,11 +106,11 @@ namespace Miveno.Chatbots.Team
             Dictionary<string, int> characterToAssetIndex = BuildCharacterLookup();
 
             // Breadcrumb: the registered bindings and how each roster member maps onto them.
-            var assets0 = AssetLibraryManager.Instance.AssetLibrary.Assets;
+            var assets = AssetLibraryManager.Instance.AssetLibrary.Assets;
             var dump = new System.Text.StringBuilder();
             dump.AppendLine($"[TeamTabController] Registered AI-character avatars in AssetLibrary.Assets (Is Ai Character ✓ AND Character Id set): {characterToAssetIndex.Count}");
             foreach (var kv in characterToAssetIndex)
-                dump.AppendLine($"   Character Id='{kv.Key}'  ->  Assets[{kv.Value}] '{(assets0[kv.Value] != null ? assets0[kv.Value].name : "null")}'");
+                dump.AppendLine($"   Character Id='{kv.Key}'  ->  Assets[{kv.Value}] '{(assets[kv.Value] != null ? assets[kv.Value].name : "null")}'");
             dump.AppendLine($"[TeamTabController] Roster '{info.name}' members from backend: {info.members.Count}");
             foreach (var m in info.members)
             {

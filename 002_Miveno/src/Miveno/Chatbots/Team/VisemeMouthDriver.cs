@@ -54,13 +54,13 @@ namespace Miveno.Chatbots.Team
                 enabled = false;
                 return;
             }
-            var m = faceRenderer.sharedMesh;
+            var mesh = faceRenderer.sharedMesh;
             _indices = new int[visemes.Length];
             for (int i = 0; i < visemes.Length; i++)
             {
-                _indices[i] = m.GetBlendShapeIndex(visemes[i]);
+                _indices[i] = mesh.GetBlendShapeIndex(visemes[i]);
                 if (_indices[i] < 0)
-                    Debug.LogWarning("[VisemeMouthDriver] Viseme '" + visemes[i] + "' not found on '" + m.name + "'.");
+                    Debug.LogWarning("[VisemeMouthDriver] Viseme '" + visemes[i] + "' not found on '" + mesh.name + "'.");
             }
             _ready = true;
         }

@@ -206,11 +206,11 @@ namespace Miveno.Chatbots.UI
         {
             if (_scrollRect == null) return false;
             // Hit-tests the ScrollRect's own rect rather than the viewport.
-            var viewportRect = (RectTransform)_scrollRect.transform;
+            var scrollRectTransform = (RectTransform)_scrollRect.transform;
             var canvas = _scrollRect.GetComponentInParent<Canvas>();
             // Screen-space overlay canvases need a null camera for the hit test.
             Camera cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
-            return RectTransformUtility.RectangleContainsScreenPoint(viewportRect, Input.mousePosition, cam);
+            return RectTransformUtility.RectangleContainsScreenPoint(scrollRectTransform, Input.mousePosition, cam);
         }
 
         private void EnsureLayoutConfiguration()
