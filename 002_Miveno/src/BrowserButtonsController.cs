@@ -39,7 +39,7 @@ public class BrowserButtonsController : MonoBehaviour
     private string moodleQuickAccessURL = "https://moodle.school.example";
     private string BrowserlesezeichenURL = "https://classroom.school.example/download/mobile/";
     private string prevUrl;
-    private bool pressed = true; 
+    private bool streamViewerClosed = true; 
 
     /// <summary>
     /// The first toolbar, the shared browser's (awake from the room's start), stays the instance;
@@ -123,12 +123,12 @@ public class BrowserButtonsController : MonoBehaviour
     {
         // The first press saves the current page and shows the local index page, and the second
         // press returns to the saved page.
-        if (pressed)
+        if (streamViewerClosed)
         {
             prevUrl = webBrowser.WebView.Url;
             webBrowser.WebView.LoadUrl(Config.Instance.NetworkSettings.StreamViewerUrl); 
             BrowserAnsehenButton.image.sprite = eyeImage;
-            pressed = false; 
+            streamViewerClosed = false; 
         }
         else
         {
@@ -143,7 +143,7 @@ public class BrowserButtonsController : MonoBehaviour
                 webBrowser.WebView.LoadUrl("https://www.google.com"); 
             }
             BrowserAnsehenButton.image.sprite = hideImage;
-            pressed = true; 
+            streamViewerClosed = true; 
         }
     }
     void OnBrowserShareClick()
